@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
+/// <summary>
+/// Singleton holding per-language text tables loaded from Csv/language, plus fonts cached by
+/// resource path.
+/// </summary>
+public class LanguageManager
+{
+	private static LanguageManager inst;
+
+	private string _baseLanguage;
+
+	private Dictionary<string, string> krData;
+
+	private Dictionary<string, string> enData;
+
+	private Dictionary<string, string> japanData;
+
+	private Dictionary<string, tk2dFontData> fontDataTk2d;
+
+	private Dictionary<string, UIFont> fontDataNgui;
+
+	public LanguageManager()
+	{
+		if (PlayerPrefs.GetString("localLanguage", string.Empty) == string.Empty)
+		{
+			_baseLanguage = Application.systemLanguage.ToString();
+		}
+		else
+		{
+			_baseLanguage = PlayerPrefs.GetString("localLanguage");
+		}
+		// Any saved or system language other than Korean or Japanese falls back to English, so
+		// GetText always finds one of its three tables.
+		if (_baseLanguage != "Korean" && _baseLanguage != "Japanese")
+		{
+			_baseLanguage = "English";
+		}
+		krData = new Dictionary<string, string>();
+		enData = new Dictionary<string, string>();
+		japanData = new Dictionary<string, string>();
+		fontDataTk2d = new Dictionary<string, tk2dFontData>();
+		fontDataNgui = new Dictionary<string, UIFont>();
+		LoadLanguageCsv();
+	}
+
+	public static LanguageManager GetInst()
+	{
+		if (inst == null)
+		{
+			inst = new LanguageManager();
+		}
+		return inst;
+	}
+
+	public UIFont GetNguiFontDataByUser(User user)
+	{
+		// Swaps the base language only for the lookup and restores it, so the player's own setting
+		// is unchanged afterwards; any nation other than JP gets the Korean font.
+		string baseLanguage = _baseLanguage;
+		UIFont result;
+		if (user.NATION == "JP")
+		{
+			_baseLanguage = "Japanese";
+			result = GetNguiFontData();
+			_baseLanguage = baseLanguage;
+		}
+		else
+		{
+			_baseLanguage = "Korean";
+			result = GetNguiFontData();
+			_baseLanguage = baseLanguage;
+		}
+		return result;
+	}
+
+	public tk2dFontData GetTk2dFontDataByUser(User user)
+	{
+		string baseLanguage = _baseLanguage;
+		tk2dFontData result;
+		if (user.NATION == "JP")
+		{
+			_baseLanguage = "Japanese";
+			result = GetTk2dFontData();
+			_baseLanguage = baseLanguage;
+		}
+		else
+		{
+			_baseLanguage = "Korean";
+			result = GetTk2dFontData();
+			_baseLanguage = baseLanguage;
+		}
+		return result;
+	}
+
+	public tk2dFontData GetTk2dFontData()
+	{
+		string text = string.Empty;
+		if (_baseLanguage == "Japanese")
+		{
+			text = "Fonts/jpround/jpround_tk2ddata";
+		}
+		else
+		{
+			text = "Fonts/ngeb/ngeb_tk2ddata";
+		}
+		if (fontDataTk2d.ContainsKey(text))
+		{
+			return fontDataTk2d[text];
+		}
+		// Loaded once per path; a missing resource throws here rather than caching null.
+		tk2dFontData component = (Resources.Load(text) as GameObject).GetComponent<tk2dFontData>();
+		fontDataTk2d.Add(text, component);
+		return component;
+	}
+
+	public UIFont GetNguiFontData()
+	{
+		string text = string.Empty;
+		if (_baseLanguage == "Japanese")
+		{
+			text = "Fonts/jpround/jpround";
+		}
+		else
+		{
+			text = "Fonts/ngeb/ngeb";
+		}
+		if (fontDataNgui.ContainsKey(text))
+		{
+			return fontDataNgui[text];
+		}
+		UIFont component = (Resources.Load(text, typeof(GameObject)) as GameObject).GetComponent<UIFont>();
+		fontDataNgui.Add(text, component);
+		return component;
+	}
+
+	public void SetBaseLanguage(string language)
+	{
+		// Persisted, so the next constructor run starts in this language; the value is not checked
+		// against the three supported names.
+		_baseLanguage = language;
+		PlayerPrefs.SetString("localLanguage", language);
+	}
+
+	private void LoadLanguageCsv()
+	{
+		TextAsset textAsset = (TextAsset)Resources.Load("Csv/language");
+		string text = textAsset.text;
+		string[] array = text.Split('\n');
+		Dictionary<string, int> dictionary = SubUtil.SplitField(array[0]);
+		for (int i = 1; i < array.Length; i++)
+		{
+			// The header row maps column names to indexes; rows with an empty first field are
+			// skipped.
+			string[] array2 = array[i].Split(';');
+			if (array2.Length != 0 && !(array2[0].CompareTo(string.Empty) == 0))
+			{
+				// Split on '\n' already removes newlines, so this trim only acts on data that
+				// still ends in one; an empty last field would throw on index -1.
+				if (array2[array2.Length - 1][array2[array2.Length - 1].Length - 1] == '\n')
+				{
+					array2[array2.Length - 1] = array2[array2.Length - 1].Substring(0, array2[array2.Length - 1].Length - 1);
+				}
+				string key = array2[dictionary["id"]];
+				string value = array2[dictionary["Korean"]];
+				string value2 = array2[dictionary["English"]];
+				string value3 = array2[dictionary["Japanese"]];
+				// Add throws on a duplicate id, so every id in the sheet must be unique.
+				krData.Add(key, value);
+				enData.Add(key, value2);
+				japanData.Add(key, value3);
+			}
+		}
+	}
+
+	public string GetBaseLanguage()
+	{
+		return _baseLanguage;
+	}
+
+	public string GetText(string key, string addText)
+	{
+		string text = string.Empty;
+		// If the language is none of the three, text stays empty rather than throwing; an unknown
+		// key throws KeyNotFoundException.
+		if (_baseLanguage == "Korean")
+		{
+			text = krData[key];
+		}
+		else if (_baseLanguage == "English")
+		{
+			text = enData[key];
+		}
+		else if (_baseLanguage == "Japanese")
+		{
+			text = japanData[key];
+		}
+		// '@' marks a line break in the sheet, and "#1" is replaced only when addText is
+		// non-empty.
+		text = text.Replace('@', '\n');
+		if (addText != string.Empty)
+		{
+			text = text.Replace("#1", addText);
+		}
+		return text;
+	}
+
+	public string GetText(string key)
+	{
+		return GetText(key, string.Empty);
+	}
+
+	public string GetTextNation(string key, string nation)
+	{
+		string baseLanguage = _baseLanguage;
+		// Expects a language name such as "Japanese", not a nation code.
+		_baseLanguage = nation;
+		string text = GetText(key);
+		_baseLanguage = baseLanguage;
+		return text;
+	}
+
+	public string GetMarketLink()
+	{
+		return "https://play.google.com/store/apps/details?id=com.example.chemi";
+	}
+}

@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+/// <summary>
+/// Singleton of league rows loaded from Csv/league, keyed by id.
+/// </summary>
+public class LeagueManager
+{
+	public struct LeagueData
+	{
+		public int ID;
+
+		public string NAME;
+
+		public int MINLEVEL;
+
+		public int NEEDHEART;
+
+		public bool ISNEEDTICKET;
+
+		public int REWARD_PERSONELPOINT;
+
+		public LeagueData(int id, string name, int minLevel, int needHeart, bool isNeedTicket, int rewardPersonelPoint)
+		{
+			ID = id;
+			NAME = name;
+			MINLEVEL = minLevel;
+			NEEDHEART = needHeart;
+			ISNEEDTICKET = isNeedTicket;
+			REWARD_PERSONELPOINT = rewardPersonelPoint;
+		}
+	}
+
+	private static LeagueManager inst;
+
+	private Dictionary<int, LeagueData> leagueDic;
+
+	public LeagueManager()
+	{
+		leagueDic = new Dictionary<int, LeagueData>();
+		LoadLeagueCsv();
+	}
+
+	public static LeagueManager GetInst()
+	{
+		if (inst == null)
+		{
+			inst = new LeagueManager();
+		}
+		return inst;
+	}
+
+	private void LoadLeagueCsv()
+	{
+		TextAsset textAsset = (TextAsset)Resources.Load("Csv/league");
+		string text = textAsset.text;
+		string[] array = text.Split('\n');
+		Dictionary<string, int> dictionary = SubUtil.SplitField(array[0]);
+		for (int i = 1; i < array.Length; i++)
+		{
+			string[] array2 = array[i].Split(';');
+			if (array2.Length != 0 && !(array2[0].CompareTo(string.Empty) == 0))
+			{
+				if (array2[array2.Length - 1][array2[array2.Length - 1].Length - 1] == '\n')
+				{
+					array2[array2.Length - 1] = array2[array2.Length - 1].Substring(0, array2[array2.Length - 1].Length - 1);
+				}
+				// Numeric fields must parse as integers or loading throws; a repeated id
+				// overwrites the earlier row instead of failing.
+				int id = int.Parse(array2[dictionary["id"]]);
+				string name = array2[dictionary["name"]];
+				int minLevel = int.Parse(array2[dictionary["needLevel"]]);
+				int needHeart = int.Parse(array2[dictionary["needHeart"]]);
+				// Only the value 1 means a ticket is needed; any other number means no ticket.
+				bool isNeedTicket = int.Parse(array2[dictionary["isNeedTicket"]]) == 1;
+				int rewardPersonelPoint = int.Parse(array2[dictionary["rewardRankPoint"]]);
+				leagueDic[id] = new LeagueData(id, name, minLevel, needHeart, isNeedTicket, rewardPersonelPoint);
+			}
+		}
+	}
+
+	public LeagueData GetLeagueData(int id)
+	{
+		// Throws for an id not in the sheet.
+		return leagueDic[id];
+	}
+}

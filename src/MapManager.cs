@@ -1,0 +1,427 @@
+using Algorithms;
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+/// <summary>
+/// Singleton for the current map: tile lookups, start and checkpoint tiles, the path grid and the
+/// weighted map choice.
+/// </summary>
+public class MapManager
+{
+	public struct MapData
+	{
+		public string NAME;
+
+		public List<int> USER_COUNT;
+
+		public int RATE;
+	}
+
+	private static MapManager inst;
+
+	public GameObject mapObj;
+
+	public GameObject map_effBg;
+
+	public tk2dTileMap tileMap;
+
+	public static int BLOCK_LAYER = 2;
+
+	public static int START_LAYER = 1;
+
+	public static int CHECKPOINT_LAYER = 3;
+
+	public static float Z_OFFSET = 0.185f;
+
+	public User tagger;
+
+	public int wallId;
+
+	private Dictionary<string, GameObject> mapObjCache;
+
+	private Dictionary<int, List<Point>> checkPointDic;
+
+	private List<Vector2> startPosList = new List<Vector2>();
+
+	private List<int> cpTileIdList = new List<int>();
+
+	private PathFinderFast pathFinder;
+
+	private byte[,] map;
+
+	private List<MapData> mapDatas;
+
+	public MapManager()
+	{
+		mapObjCache = new Dictionary<string, GameObject>();
+		checkPointDic = new Dictionary<int, List<Point>>();
+		mapDatas = new List<MapData>();
+		LoadMapCsv();
+	}
+
+	public static MapManager GetInst()
+	{
+		if (inst == null)
+		{
+			inst = new MapManager();
+		}
+		return inst;
+	}
+
+	public Vector2 GetStartPos(int idx)
+	{
+		// idx indexes the start tiles found by the last LoadMap, in row-major scan order.
+		return GetTileCenterPos((int)startPosList[idx].x, (int)startPosList[idx].y);
+	}
+
+	public void SetRandomSeed(int seed)
+	{
+		Chemi.Random.InitRandom(seed);
+	}
+
+	private void LoadMapCsv()
+	{
+		TextAsset textAsset = (TextAsset)Resources.Load("Csv/map");
+		string text = textAsset.text;
+		string[] array = text.Split('\n');
+		Dictionary<string, int> dictionary = SubUtil.SplitField(array[0]);
+		for (int i = 1; i < array.Length; i++)
+		{
+			string[] array2 = array[i].Split(';');
+			if (array2.Length != 0 && !(array2[0].CompareTo(string.Empty) == 0))
+			{
+				if (array2[array2.Length - 1][array2[array2.Length - 1].Length - 1] == '\n')
+				{
+					array2[array2.Length - 1] = array2[array2.Length - 1].Substring(0, array2[array2.Length - 1].Length - 1);
+				}
+				string name = array2[dictionary["name"]];
+				int[] intArrayStr = SubUtil.GetIntArrayStr(array2[dictionary["user_count"]]);
+				int rATE = int.Parse(array2[dictionary["rate"]]);
+				MapData mapData = default(MapData);
+				mapData.RATE = rATE;
+				mapData.NAME = name;
+				mapData.USER_COUNT = new List<int>();
+				for (int j = 0; j < intArrayStr.Length; j++)
+				{
+					mapData.USER_COUNT.Add(intArrayStr[j]);
+				}
+				mapDatas.Add(mapData);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Weighted pick among maps listing this user count. Rates 3 and 1 give a draw of 1 to 4, so 1
+	/// to 3 picks the first map and 4 the second.
+	/// </summary>
+	public string ChoiceMap(int userCount)
+	{
+		List<MapData> list = new List<MapData>();
+		foreach (MapData mapData2 in mapDatas)
+		{
+			if (mapData2.USER_COUNT.Contains(userCount))
+			{
+				list.Add(mapData2);
+			}
+		}
+		int num = 0;
+		foreach (MapData item in list)
+		{
+			num += item.RATE;
+		}
+		// When no map matches or all rates are zero, the name "debug_map" is returned.
+		if (num >= 1)
+		{
+			// Uses a new unseeded System.Random, not the seeded Chemi.Random, so the choice is not
+			// repeated across clients by SetRandomSeed.
+			int num2 = new System.Random().Next(1, num + 1);
+			foreach (MapData item2 in list)
+			{
+				num2 -= item2.RATE;
+				if (num2 <= 0)
+				{
+					return item2.NAME;
+				}
+			}
+		}
+		return "debug_map";
+	}
+
+	public void SetTagger(User tagger)
+	{
+		this.tagger = tagger;
+	}
+
+	public Point ConvertOrthToIsoCoord(int x, int y)
+	{
+		// Inverse of ConvertIsoToOrthCoord; the 64 offset keeps orthogonal indexes non-negative on
+		// the 128x128 grid.
+		y -= 64;
+		int x2 = (x + y) / 2;
+		int y2 = x - y;
+		return new Point(x2, y2);
+	}
+
+	public Point ConvertIsoToOrthCoord(int x, int y)
+	{
+		// Example: iso (3,5) gives num2 = 2+1+3 = 6 and num = -2+3+64 = 65, so the result is
+		// (6,65).
+		int num = -(y / 2);
+		int num2 = y / 2 + y % 2;
+		num += x + 64;
+		num2 += x;
+		return new Point(num2, num);
+	}
+
+	public void GetIsoTilePos(Vector3 pos, out int oriX, out int oriY)
+	{
+		float num = 0.82f;
+		float num2 = 0.3f;
+		float num3 = num2 * 2f;
+		// Tiles are 0.82 wide and rows step 0.3, so each pair of rows spans 0.6; the slope 0.7317
+		// is 0.6/0.82. The rough cell is then moved to the diamond neighbour on whichever edge
+		// line the point lies beyond.
+		float num4 = (pos.x + num / 2f) / num;
+		float num5 = (pos.y + 0.08f) / num3;
+		float num6 = 0.73170733f;
+		oriX = (int)num4;
+		oriY = (int)num5 * 2;
+		float num7 = pos.y - (float)oriY * num2 - Z_OFFSET;
+		float num8 = pos.x - (float)oriX * num;
+		if (num7 < num6 * num8 - num2)
+		{
+			oriY--;
+		}
+		else if (num7 > 0f - num6 * num8 + num2)
+		{
+			oriY++;
+		}
+		else if (num7 < 0f - num6 * num8 - num2)
+		{
+			oriY--;
+			oriX--;
+		}
+		else if (num7 > num6 * num8 + num2)
+		{
+			oriY++;
+			oriX--;
+		}
+	}
+
+	public float IsoLineFuncChar(int originDir, Vector3 tp, float offset, float x)
+	{
+		float num = 0.73170733f;
+		// Directions 1, 3, 7 and 9 select the four diamond edges, each a line of slope ±0.7317
+		// through tp shifted by offset; any other direction returns 0.
+		if (originDir == 3)
+		{
+			return num * (x - tp.x) - offset + tp.y;
+		}
+		if (originDir == 9)
+		{
+			return 0f - num * (x - tp.x) + offset + tp.y;
+		}
+		if (originDir == 1)
+		{
+			return 0f - num * (x - tp.x) - offset + tp.y;
+		}
+		if (originDir == 7)
+		{
+			return num * (x - tp.x) + offset + tp.y;
+		}
+		return 0f;
+	}
+
+	public Vector2 GetTileCenterPos(int x, int y)
+	{
+		float num = 0.3f;
+		float num2 = 0.82f;
+		float num3 = Z_OFFSET;
+		float num4 = 0f;
+		// Odd rows are shifted half a tile to the right.
+		if (y % 2 != 0)
+		{
+			num4 = num2 / 2f;
+		}
+		return new Vector2(num2 * (float)x + num4, num * (float)y + num3);
+	}
+
+	public float IsoLineFunc(int dir, int x, int y, float curX)
+	{
+		float num = 0.73170733f;
+		float num2 = 0.3f;
+		float num3 = 0.82f;
+		float num4 = Z_OFFSET;
+		float num5 = 0f;
+		if (y % 2 != 0)
+		{
+			num5 = num3 / 2f;
+		}
+		if (dir == 3)
+		{
+			return num * (curX - (float)x * num3 - num5) - num2 + (float)y * num2 + num4;
+		}
+		if (dir == 9)
+		{
+			return 0f - num * (curX - (float)x * num3 - num5) + num2 + (float)y * num2 + num4;
+		}
+		if (dir == 1)
+		{
+			return 0f - num * (curX - (float)x * num3 - num5) - num2 + (float)y * num2 + num4;
+		}
+		if (dir == 7)
+		{
+			return num * (curX - (float)x * num3 - num5) + num2 + (float)y * num2 + num4;
+		}
+		return 0f;
+	}
+
+	public List<PathFinderNode> FindPath(Point start, Point end)
+	{
+		start = ConvertIsoToOrthCoord(start.X, start.Y);
+		end = ConvertIsoToOrthCoord(end.X, end.Y);
+		// The grid is indexed [y,x], so X and Y are swapped going into the finder and into the
+		// returned node.
+		if (start == end)
+		{
+			List<PathFinderNode> list = new List<PathFinderNode>();
+			PathFinderNode item = default(PathFinderNode);
+			item.UX = start.Y;
+			item.UY = start.X;
+			list.Add(item);
+			return list;
+		}
+		List<PathFinderNode> list2 = pathFinder.FindPath(new Point(start.Y, start.X), new Point(end.Y, end.X));
+		if (list2 == null)
+		{
+			MonoBehaviour.print("Noway");
+		}
+		else
+		{
+			// Reversed so the list runs from start to end; null means no path.
+			list2.Reverse();
+		}
+		return list2;
+	}
+
+	public bool IsWay(int x, int y)
+	{
+		if (x < 0 || x > tileMap.width - 1 || y < 0 || y > tileMap.height - 1)
+		{
+			return false;
+		}
+		int tile = tileMap.GetTile(x, y, 0);
+		int tile2 = tileMap.GetTile(x, y, BLOCK_LAYER);
+		// Outside the map, a wall on the block layer, or an empty base tile (-1) counts as
+		// blocked.
+		if (tile2 == wallId || tile == -1)
+		{
+			return false;
+		}
+		return true;
+	}
+
+	public void CheckPointCheck(Unit unit)
+	{
+		// Does nothing outside the tutorial; standing on no checkpoint reports 0.
+		if (!Tutorial.GetInst().IsEnable())
+		{
+			return;
+		}
+		int oriX;
+		int oriY;
+		GetIsoTilePos(unit.curPos, out oriX, out oriY);
+		int tile = tileMap.GetTile(oriX, oriY, CHECKPOINT_LAYER);
+		bool flag = false;
+		foreach (int item in cpTileIdList)
+		{
+			if (tile == item)
+			{
+				tk2dRuntime.TileMap.TileInfo tileInfoForTileId = tileMap.GetTileInfoForTileId(item);
+				if (Tutorial.GetInst().IsEnable())
+				{
+					Tutorial.GetInst().CheckPointIn(unit, tileInfoForTileId.customData);
+				}
+				flag = true;
+				break;
+			}
+		}
+		if (!flag && Tutorial.GetInst().IsEnable())
+		{
+			Tutorial.GetInst().CheckPointIn(unit, 0);
+		}
+	}
+
+	public List<Point> GetCheckPointList(int key)
+	{
+		// Keys are the checkpoint tiles' customData; a key with no tiles on the map throws.
+		return checkPointDic[key];
+	}
+
+	public void LoadMap(string mapName)
+	{
+		// Start and checkpoint lists are rebuilt for each load; the prefab itself is cached by
+		// name.
+		checkPointDic.Clear();
+		startPosList.Clear();
+		if (!mapObjCache.ContainsKey(mapName))
+		{
+			mapObjCache[mapName] = (GameObject)Resources.Load("Maps/map/" + mapName);
+		}
+		mapObj = mapObjCache[mapName];
+		tk2dTileMap component = mapObj.GetComponent<tk2dTileMap>();
+		int spriteIdByName = component.SpriteCollectionInst.GetSpriteIdByName("tile_start");
+		wallId = component.SpriteCollectionInst.GetSpriteIdByName("wall");
+		cpTileIdList.Clear();
+		// Checkpoint sprites are tile_c1 to tile_c10.
+		for (int i = 0; i < 10; i++)
+		{
+			int spriteIdByName2 = component.SpriteCollectionInst.GetSpriteIdByName("tile_c" + (i + 1));
+			cpTileIdList.Add(spriteIdByName2);
+		}
+		// Index of the layer named "start"; if none exists, num ends past the last layer.
+		int num = 0;
+		foreach (tk2dRuntime.TileMap.LayerInfo layer in component._tileMap.Layers)
+		{
+			if (layer._name == "start")
+			{
+				break;
+			}
+			num++;
+		}
+		// Fixed 128x128 grid where 1 is walkable and 0 is a wall; maps whose converted coordinates
+		// leave this range throw.
+		byte[,] array = map = new byte[128, 128];
+		for (int j = 0; j < component.height; j++)
+		{
+			for (int k = 0; k < component.width; k++)
+			{
+				int tile = component.GetTile(k, j, num);
+				int tile2 = component.GetTile(k, j, BLOCK_LAYER);
+				Point point = ConvertIsoToOrthCoord(k, j);
+				if (tile2 == wallId)
+				{
+					array[point.Y, point.X] = 0;
+				}
+				else
+				{
+					array[point.Y, point.X] = 1;
+				}
+				if (tile == spriteIdByName)
+				{
+					startPosList.Add(new Vector2(k, j));
+				}
+				else if (cpTileIdList.Contains(tile))
+				{
+					tk2dRuntime.TileMap.TileInfo tileInfoForTileId = component.GetTileInfoForTileId(tile);
+					if (!checkPointDic.ContainsKey(tileInfoForTileId.customData))
+					{
+						checkPointDic[tileInfoForTileId.customData] = new List<Point>();
+					}
+					checkPointDic[tileInfoForTileId.customData].Add(new Point(k, j));
+				}
+			}
+		}
+		pathFinder = new PathFinderFast(array);
+	}
+}

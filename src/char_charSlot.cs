@@ -1,0 +1,49 @@
+using UnityEngine;
+
+public class char_charSlot : MonoBehaviour {
+
+	UISprite m_charThumnail;
+	UILabel m_userID;
+	UISprite m_nationFlag;
+
+	// Use this for initialization
+	void Start () {
+	
+	}
+	
+	// Update is called once per frame
+	void Update () {
+	
+	}
+
+	public void RefreshInfo(User user)
+	{
+		if (m_charThumnail == null) 
+		{
+			m_charThumnail = GetComponent<UISprite>();
+			m_userID = transform.FindChild("userId").GetComponent<UILabel>();
+			m_nationFlag = transform.FindChild("nation").GetComponent<UISprite>();
+		}
+	
+		if (user == null) // wait
+		{
+			m_charThumnail.spriteName = "result_lose_thumbnail";
+			m_charThumnail.MakePixelPerfect();
+			m_userID.text = "Waiting..";
+			m_nationFlag.gameObject.SetActive(false);
+		}
+		else 
+		{
+			m_charThumnail.spriteName = "char_" + user.m_char.GetChar().GetName() + "_thumnail";
+			m_charThumnail.MakePixelPerfect();
+			m_userID.text = user.m_brief.m_id;
+			string ccode = user.m_brief.m_country;
+			if (SubUtil.IsExistFlag(ccode) == false) 
+			{
+				ccode = "none";
+			}
+			m_nationFlag.spriteName = "game_flag_" + ccode;
+			m_nationFlag.gameObject.SetActive(true);
+		}
+	}
+}

@@ -1,0 +1,34 @@
+using UnityEngine;
+
+public class lobby_modeSelectBtn : MonoBehaviour {
+	// Use this for initialization
+	void Start () {
+		
+	}
+		
+	/// <summary>
+	/// Disabling the button stops repeated clicks from queuing more loads during the fade.
+	/// </summary>
+	void LobbyMoveToLeague ()
+	{
+		UIButton uibtn = GetComponent<UIButton>();
+		if (uibtn)
+			uibtn.isEnabled = false;
+		
+		AutoFade.LoadLevel("League", 0.3f, 0.3f, Color.black );
+	}
+	
+	void LateUpdate() {
+		// Reset right away so the move happens once per request.
+		if (AutoClick.instance.instantSocialClick) {
+			LobbyMoveToLeague ();
+			AutoClick.instance.instantSocialClick = false;
+		}
+	}
+
+	void OnClick ()
+	{
+		LobbyMoveToLeague ();
+	}
+
+}

@@ -2,8 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Singleton of lookup tables. The constructor fills only the rank, time-reward and win-streak
-/// tables; the other getters throw until their loaders have run.
+/// Singleton of lookup tables, all filled by the constructor.
 /// </summary>
 class ExpTable {
 
@@ -43,6 +42,10 @@ class ExpTable {
 		LoadRankExp();
 		LoadTimeRewardTime();
 		LoadWinCntRp();
+		LoadPlayerExp();
+		LoadCharacterExp();
+		LoadEquipUpGold();
+		LoadPetUpGold();
 	}
 
     public static ExpTable GetInst()

@@ -1,0 +1,165 @@
+// Stand-in for NGUI's layout and scrolling: UIGrid (children in a row, cellWidth apart),
+// UIScrollView, UIDragScrollView, UICenterOnChild and SpringPanel (the panel springs over the frames
+// so a child comes to its centre, then onFinished), and NGUITools.AddChild.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UIGrid : MonoBehaviour
+{
+	public float cellWidth = 200f;
+
+	void Start()
+	{
+		Reposition();
+	}
+
+	/// <summary>The child transforms in order.</summary>
+	public List<Transform> GetChildList()
+	{
+		List<Transform> list = new List<Transform>();
+		for (int i = 0; i < transform.childCount; i++)
+			list.Add(transform.GetChild(i));
+		return list;
+	}
+
+	/// <summary>The child at index in GetChildList, or null.</summary>
+	public Transform GetChild(int index)
+	{
+		List<Transform> list = GetChildList();
+		return index >= 0 && index < list.Count ? list[index] : null;
+	}
+
+	public int GetIndex(Transform trans)
+	{
+		return GetChildList().IndexOf(trans);
+	}
+
+	/// <summary>Lays the children out in one row, cellWidth apart.</summary>
+	public void Reposition()
+	{
+		List<Transform> list = GetChildList();
+		for (int i = 0; i < list.Count; i++)
+			list[i].localPosition = new Vector3(i * cellWidth, 0f, list[i].localPosition.z);
+	}
+}
+
+public class UIScrollView : MonoBehaviour
+{
+	Vector3 mStartPos;
+	Vector2 mStartOffset;
+
+	void Awake()
+	{
+		UIPanel panel = GetComponent<UIPanel>();
+		mStartPos = transform.localPosition;
+		mStartOffset = panel != null ? panel.clipOffset : Vector2.zero;
+	}
+
+	/// <summary>Scrolls back to where the view started.</summary>
+	public void ResetPosition()
+	{
+		UIPanel panel = GetComponent<UIPanel>();
+		transform.localPosition = mStartPos;
+		if (panel != null)
+			panel.clipOffset = mStartOffset;
+	}
+}
+
+public class UIDragScrollView : MonoBehaviour
+{
+}
+
+public class UICenterOnChild : MonoBehaviour
+{
+	public delegate void OnCenterCallback(GameObject centeredObject);
+
+	public float springStrength = 8f;
+	public OnCenterCallback onCenter;
+	public SpringPanel.OnFinished onFinished;
+	GameObject mCenteredObject;
+
+	public GameObject centeredObject
+	{
+		get { return mCenteredObject; }
+	}
+
+	/// <summary>Springs the panel above so target comes to its centre (the panel's clipOffset);
+	/// onCenter is told at once, onFinished when the spring ends (at once with no panel).</summary>
+	public void CenterOn(Transform target)
+	{
+		UIPanel panel = null;
+		for (Transform t = transform.parent; t != null && panel == null; t = t.parent)
+			panel = t.GetComponent<UIPanel>();
+		mCenteredObject = target != null ? target.gameObject : null;
+		if (target != null && panel != null)
+		{
+			Transform pt = panel.transform;
+			Vector3 offset = pt.InverseTransformPoint(target.position) - (Vector3)panel.clipOffset;
+			offset.z = 0f;
+			SpringPanel.Begin(panel.gameObject, pt.localPosition - offset, springStrength).onFinished = onFinished;
+		}
+		if (onCenter != null)
+			onCenter(mCenteredObject);
+		if (target != null && panel == null && onFinished != null)
+			onFinished();
+	}
+}
+
+public class SpringPanel : MonoBehaviour
+{
+	public delegate void OnFinished();
+
+	public Vector3 target = Vector3.zero;
+	public float strength = 10f;
+	public OnFinished onFinished;
+
+	/// <summary>Starts (or retargets) the spring moving go's local position to pos.</summary>
+	public static SpringPanel Begin(GameObject go, Vector3 pos, float strength)
+	{
+		SpringPanel sp = go.GetComponent<SpringPanel>() ?? go.AddComponent<SpringPanel>();
+		sp.target = pos;
+		sp.strength = strength;
+		sp.onFinished = null;
+		sp.enabled = true;
+		return sp;
+	}
+
+	void Update()
+	{
+		Vector3 before = transform.localPosition;
+		Vector3 after = before + (target - before) * (1f - (float)Math.Exp(-strength * Time.deltaTime));
+		bool done = (target - after).sqrMagnitude < 1e-4f;
+		if (done)
+			after = target;
+		transform.localPosition = after;
+		UIPanel panel = GetComponent<UIPanel>();
+		if (panel != null)
+			panel.clipOffset = panel.clipOffset - (Vector2)(after - before);
+		if (done)
+		{
+			enabled = false;
+			if (onFinished != null)
+				onFinished();
+		}
+	}
+}
+
+public static class NGUITools
+{
+	/// <summary>An instance of prefab made a child of parent, at its origin with unit scale.</summary>
+	public static GameObject AddChild(GameObject parent, GameObject prefab)
+	{
+		GameObject go = (GameObject)UnityEngine.Object.Instantiate(prefab);
+		if (parent != null)
+		{
+			Transform t = go.transform;
+			t.parent = parent.transform;
+			t.localPosition = Vector3.zero;
+			t.localRotation = Quaternion.identity;
+			t.localScale = Vector3.one;
+			go.layer = parent.layer;
+		}
+		return go;
+	}
+}

@@ -1,0 +1,124 @@
+// Stand-in for Unity's Component, Behaviour and MonoBehaviour (coroutines, print) and the yield
+// instructions a coroutine can wait on. The frame loop that drives them is in Engine.cs.
+using System;
+using System.Collections;
+
+namespace UnityEngine
+{
+	public class Component : Object
+	{
+		internal GameObject go;
+
+		public GameObject gameObject { get { return go; } }
+		public Transform transform { get { return go == null ? null : go.transform; } }
+
+		public override string name
+		{
+			get { return go == null ? base.name : go.name; }
+			set { if (go == null) base.name = value; else go.name = value; }
+		}
+
+		public string tag
+		{
+			get { return go.tag; }
+			set { go.tag = value; }
+		}
+
+		public T GetComponent<T>() { return go.GetComponent<T>(); }
+		public Component GetComponent(Type type) { return go.GetComponent(type); }
+		public Component GetComponent(string type) { return go.GetComponent(type); }
+		public T[] GetComponents<T>() { return go.GetComponents<T>(); }
+		public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
+
+		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+		{
+			go.SendMessage(methodName, value, options);
+		}
+
+		public Renderer renderer { get { return go.renderer; } }
+		public Collider2D collider2D { get { return go.collider2D; } }
+		public ParticleSystem particleSystem { get { return go.particleSystem; } }
+	}
+
+	public class Behaviour : Component
+	{
+		[SerializeField]
+		bool m_Enabled = true;
+
+		public bool enabled
+		{
+			get { return m_Enabled; }
+			set
+			{
+				if (m_Enabled == value)
+					return;
+				m_Enabled = value;
+				MonoBehaviour mb = this as MonoBehaviour;
+				if (mb != null && mb.awoken && !destroyed && go.activeInHierarchy)
+					Engine.Call(mb, value ? "OnEnable" : "OnDisable", null);
+			}
+		}
+	}
+
+	public class MonoBehaviour : Behaviour
+	{
+		internal bool awoken, started;
+
+		public Coroutine StartCoroutine(IEnumerator routine)
+		{
+			return Engine.StartCoroutine(this, routine, null);
+		}
+
+		public Coroutine StartCoroutine(string methodName, object value = null)
+		{
+			IEnumerator routine = Engine.Invoke(this, methodName, value == null ? null : new object[] { value }) as IEnumerator;
+			if (routine == null)
+			{
+				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+				return null;
+			}
+			return Engine.StartCoroutine(this, routine, methodName);
+		}
+
+		public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, methodName); }
+		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, routine); }
+		public void StopCoroutine(Coroutine routine) { Engine.StopCoroutines(this, routine); }
+		public void StopAllCoroutines() { Engine.StopCoroutines(this, null); }
+
+		public static void print(object message)
+		{
+			Debug.Log(message);
+		}
+	}
+
+	public class YieldInstruction
+	{
+	}
+
+	public sealed class WaitForSeconds : YieldInstruction
+	{
+		internal readonly float seconds;
+
+		public WaitForSeconds(float seconds)
+		{
+			this.seconds = seconds;
+		}
+	}
+
+	public sealed class WaitForEndOfFrame : YieldInstruction
+	{
+	}
+
+	/// <summary>A running coroutine; yielding it makes the outer coroutine wait until it ends.</summary>
+	public sealed class Coroutine : YieldInstruction
+	{
+		internal MonoBehaviour owner;
+		internal IEnumerator routine;
+		internal string method;
+		internal object waitOn;
+		internal float resumeAt;
+		internal int lastFrame;
+		internal bool done;
+	}
+}

@@ -1,0 +1,202 @@
+// Stand-in for Unity's Time (on the real clock), Input (keys fed in by Input.PressKey/SetKey),
+// Screen, Application (scene loading, Quit, OpenURL), Debug and print (standard output), the
+// on-screen keyboard (finished by TouchScreenKeyboard.Finish), the SerializeField attribute and
+// the platform enums.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+
+namespace UnityEngine
+{
+	public static class Time
+	{
+		static readonly Stopwatch clock = Stopwatch.StartNew();
+		static float scale = 1f;
+
+		/// <summary>Seconds of game time at the start of this frame (scaled, a frame counting at most maximumDeltaTime).</summary>
+		public static float time { get; private set; }
+		public static float deltaTime { get; private set; }
+		public static int frameCount { get; private set; }
+		public static float fixedDeltaTime = 0.02f;
+		public static float maximumDeltaTime = 1f / 3f;
+		public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
+
+		public static float timeScale
+		{
+			get { return scale; }
+			set { scale = Math.Max(0f, value); }
+		}
+
+		internal static void Advance(float realDelta)
+		{
+			frameCount++;
+			deltaTime = Math.Min(Math.Max(realDelta, 0f), maximumDeltaTime) * scale;
+			time += deltaTime;
+		}
+
+		internal static void Reset()
+		{
+			time = deltaTime = 0f;
+			frameCount = 0;
+			scale = 1f;
+		}
+	}
+
+	public enum KeyCode
+	{
+		None = 0,
+		Backspace = 8,
+		Return = 13,
+		Escape = 27,
+		Space = 32,
+		A = 97,
+		D = 100,
+		S = 115,
+		W = 119,
+		UpArrow = 273,
+		DownArrow = 274,
+		RightArrow = 275,
+		LeftArrow = 276,
+	}
+
+	public static class Input
+	{
+		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), wasHeld = new HashSet<KeyCode>();
+		static readonly HashSet<KeyCode> holding = new HashSet<KeyCode>(), presses = new HashSet<KeyCode>();
+
+		/// <summary>Not Unity's: a key pressed for the next frame only (GetKeyDown and GetKey true
+		/// then, GetKeyUp true the frame after).</summary>
+		public static void PressKey(KeyCode key)
+		{
+			presses.Add(key);
+		}
+
+		/// <summary>Not Unity's: holds a key down from the next frame on, or lets it go.</summary>
+		public static void SetKey(KeyCode key, bool down)
+		{
+			if (down)
+				holding.Add(key);
+			else
+				holding.Remove(key);
+		}
+
+		public static bool GetKey(KeyCode key) { return held.Contains(key); }
+		public static bool GetKeyDown(KeyCode key) { return held.Contains(key) && !wasHeld.Contains(key); }
+		public static bool GetKeyUp(KeyCode key) { return !held.Contains(key) && wasHeld.Contains(key); }
+
+		internal static void NextFrame()
+		{
+			wasHeld.Clear();
+			wasHeld.UnionWith(held);
+			held.Clear();
+			held.UnionWith(holding);
+			held.UnionWith(presses);
+			presses.Clear();
+		}
+
+		internal static void Clear()
+		{
+			held.Clear();
+			wasHeld.Clear();
+			holding.Clear();
+			presses.Clear();
+		}
+	}
+
+	public static class Screen
+	{
+		public static int width { get { return 1280; } }
+		public static int height { get { return 720; } }
+	}
+
+	public enum RuntimePlatform
+	{
+		IPhonePlayer = 8,
+		Android = 11,
+	}
+
+	public enum SystemLanguage
+	{
+		English = 10,
+		Japanese = 22,
+		Korean = 23,
+		Unknown = 42,
+	}
+
+	public static class Application
+	{
+		internal static string levelName = "";
+
+		/// <summary>Not Unity's: set by Quit, read by the Player.</summary>
+		public static bool isQuitting { get; internal set; }
+
+		public static string loadedLevelName { get { return levelName; } }
+		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
+		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
+
+		/// <summary>Loads the scene at the end of the frame: its objects go (not DontDestroyOnLoad
+		/// ones) and /SceneMaker with the "name in lower case"_sceneMaker component comes.</summary>
+		public static void LoadLevel(string name)
+		{
+			Engine.pendingScene = name;
+		}
+
+		public static void Quit()
+		{
+			isQuitting = true;
+			Console.WriteLine("Application.Quit");
+		}
+
+		public static void OpenURL(string url)
+		{
+			Console.WriteLine("Application.OpenURL " + url);
+		}
+	}
+
+	public static class Debug
+	{
+		public static void Log(object message) { Console.WriteLine(message == null ? "Null" : message.ToString()); }
+		public static void LogWarning(object message) { Log("Warning: " + message); }
+		public static void LogError(object message) { Log("Error: " + message); }
+		public static void LogException(Exception exception) { Log(exception); }
+	}
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class SerializeField : Attribute
+	{
+	}
+
+	public enum TouchScreenKeyboardType
+	{
+		Default = 0,
+	}
+
+	public class TouchScreenKeyboard
+	{
+		internal static TouchScreenKeyboard current;
+
+		public string text;
+		public bool done;
+		public bool active;
+
+		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType = TouchScreenKeyboardType.Default, bool autocorrection = true, bool multiline = false, bool secure = false)
+		{
+			current = new TouchScreenKeyboard { text = text, active = true };
+			return current;
+		}
+
+		/// <summary>Not Unity's: the user typed text and pressed done on the open keyboard
+		/// (false when no keyboard is open).</summary>
+		public static bool Finish(string text)
+		{
+			TouchScreenKeyboard k = current;
+			if (k == null)
+				return false;
+			current = null;
+			k.text = text;
+			k.done = true;
+			k.active = false;
+			return true;
+		}
+	}
+}

@@ -14,7 +14,7 @@ public class ATrap_obj : ObjBase
 
 	public void Start()
 	{
-		InitObjBase();
+		InitBase2();
 	}
 
 	public void Destroy()
@@ -33,9 +33,9 @@ public class ATrap_obj : ObjBase
 			if(bush)
 			{
 				int myX, myY, bX, bY;
-				int myZ = MapManager.GetInst().GetIsoTilePos(transform.position, out myX, out myY);
-				int bushZ = MapManager.GetInst().GetIsoTilePos(bush.transform.position, out bX, out bY);
-				// Matches on the iso tile's X and Y only; height is ignored.
+				MapManager.GetInst().GetIsoTilePos(transform.position, out myX, out myY);
+				MapManager.GetInst().GetIsoTilePos(bush.transform.position, out bX, out bY);
+				// Matches on the iso tile's X and Y.
 				if(myX == bX && myY == bY)
 				{
 					BushManager.GetInst().AddBushHideObject(bush.GetGroupNum(), this);
@@ -53,7 +53,7 @@ public class ATrap_obj : ObjBase
 
 					// Hidden unless the local player is inside the same bush group; Bush_obj
 					// toggles it again as the player enters or leaves.
-					if (unit.battle.myPlayer.bushGroup != bush.GetGroupNum())
+					if (unit.sceneMaker.myUnit.bushId != bush.GetGroupNum())
 					{
 						renderer.enabled = false;
 					}

@@ -11,7 +11,7 @@ public class Block_obj : ObjBase
 
 	public void Start()
 	{
-        InitObjBase();
+        InitBase2();
 	}
 
 	public override ObjBase.ObjType GetObjType()

@@ -468,7 +468,7 @@ public class Buff {
 			m_item = Object.Instantiate(obj, Vector3.zero, Quaternion.identity) as GameObject;
 			
 			bool isPlayer = false;
-			if(unit == unit.unitBM.playerUnit)
+			if(unit == unit.sceneMaker.myUnit)
 			{
 				isPlayer = true;
 			}
@@ -558,9 +558,9 @@ public class Buff {
 			unit.AddEffect("debuff", new Vector3(0f, 0.5f, -1f), m_duringTime, true);
 		}
 		
-		if(unit != unit.unitBM.playerUnit)
+		if(unit != unit.sceneMaker.myUnit)
 		{
-			if(unit.IsOnTransparent() == true || unit.m_bush != null)
+			if(unit.IsOnTransparent() == true || unit.bush != null)
 			{
 				SetBuffUIVisible(false);
 			}
@@ -577,7 +577,7 @@ public class Buff {
 		// ChangeNotMe is copied to every other unit when it is first shown, before it has fired.
 		if(m_type == BuffType.ChangeNotMe && m_used == false)
 		{
-			foreach(GameObject goTemp in unit.unitBM.elementList)
+			foreach(GameObject goTemp in unit.sceneMaker.units)
 			{
 				Unit target = goTemp.GetComponent<Unit>();
 				if(unit != target)
@@ -658,16 +658,16 @@ public class Buff {
 		{
 			// This undoes Scan only for the local player: enemies in bushes are hidden again, and
 			// invisible units go back to zero alpha.
-			if(unit.player == UserManager.GetInst().myPlayer)
+			if(unit.user == UserManager.GetInst().myUser)
 			{
-				foreach(GameObject goTemp in unit.unitBM.elementList)
+				foreach(GameObject goTemp in unit.sceneMaker.units)
 				{
 					Unit target = goTemp.GetComponent<Unit>();
 					if(target != unit && target.isDead == false)
 					{
-						if(unit.m_team != target.m_team)
+						if(unit.bushId != target.bushId)
 						{
-							if(target.m_bush != null)
+							if(target.bush != null)
 							{
 								target.SetVisible(false);
 							}
@@ -675,8 +675,8 @@ public class Buff {
 
 						if(target.IsOnTransparent() == true)
 						{
-							target.SetAlpha(0f);
-							target.m_lastAlpha = 0f;
+							target.OnAlphaUpdate(0f);
+							target.alpha = 0f;
 						}
 					}
 				}
@@ -698,7 +698,7 @@ public class Buff {
 
 		if(m_type == BuffType.Transparent)
 		{
-			if(unit.m_bush == null)
+			if(unit.bush == null)
 			{
 				unit.SetVisible(true);
 			}
@@ -734,12 +734,12 @@ public class Buff {
 			m_dir += m_dirStart * m_speed * dt;
 			m_itemResult.transform.localPosition = m_dir;
 			
-			foreach(GameObject goTemp in unit.unitBM.elementList)
+			foreach(GameObject goTemp in unit.sceneMaker.units)
 			{
 				Unit target = goTemp.GetComponent<Unit>();
 				// The net checks only the second child's collider, and it stops at the first
 				// target it hits.
-				if(unit != target && m_itemResult.transform.GetChild(1).collider2D.OverlapPoint(target.m_pos2D) == true && target.isDead == false)
+				if(unit != target && m_itemResult.transform.GetChild(1).collider2D.OverlapPoint(target.netPos) == true && target.isDead == false)
 				{
 					Destroy();
 
@@ -759,26 +759,26 @@ public class Buff {
 					bool invalidity = false;
 					// Any invalidity value above zero cancels the stun and the slow for the
 					// target. The thrower's own speed-up buffs are still applied.
-					float invProb = target.player.GetSkillValuePer(Skill.SkillType.NetAttackInvalidity, 0, unit);
+					float invProb = target.user.GetSkillValuePer(Skill.SkillType.NetAttackInvalidity, 0, unit);
 					if(invProb > 0f)
 					{
 						invalidity = true;
 					}
 
-					float stun = unit.player.GetSkillValue(Skill.SkillType.NetAttackStun, 0, target);
+					float stun = unit.user.GetSkillValue(Skill.SkillType.NetAttackStun, 0, target);
 					if(stun > 0f && invalidity == false)
 					{
 						target.Stun(stun);
 					}
-					float skillTargetTime = unit.player.GetSkillValuePer(Skill.SkillType.NetAttackTargetStun, 1, target);
+					float skillTargetTime = unit.user.GetSkillValuePer(Skill.SkillType.NetAttackTargetStun, 1, target);
 					if(skillTargetTime > 0f && invalidity == false)
 					{
 						target.Stun(skillTargetTime);
 					}
 
 
-					float mySpeedUpTime = unit.player.GetSkillValue(Skill.SkillType.NetAttackMySpeedUp, 0, target);
-					float mySpeedRatio = unit.player.GetSkillValue(Skill.SkillType.NetAttackMySpeedUp, 1, target);
+					float mySpeedUpTime = unit.user.GetSkillValue(Skill.SkillType.NetAttackMySpeedUp, 0, target);
+					float mySpeedRatio = unit.user.GetSkillValue(Skill.SkillType.NetAttackMySpeedUp, 1, target);
 					if(mySpeedUpTime > 0f)
 					{
 						Buff mySpeedUpBuff = new Buff(unit, Buff.BuffType.NetAttackFast);
@@ -787,15 +787,15 @@ public class Buff {
 						unit.ReserveBuff(mySpeedUpBuff);
 					}
 					
-					float skillMySpeedUp = unit.player.GetSkillValuePer(Skill.SkillType.NetAttackStrikerSpeedUp, 0, target);
+					float skillMySpeedUp = unit.user.GetSkillValuePer(Skill.SkillType.NetAttackStrikerSpeedUp, 0, target);
 					if(skillMySpeedUp > 0f)
 					{
 						Buff mySpeedUpBuff = new Buff(unit, Buff.BuffType.Acceleration);
 						unit.ReserveBuff(mySpeedUpBuff);
 					}
 					
-					float targetSpeedDown = unit.player.GetSkillValue(Skill.SkillType.NetAttackSpeedReduce, 0, target);
-					float targetSpeedDownTime = unit.player.GetSkillValue(Skill.SkillType.NetAttackSpeedReduceTime, 0, target);						
+					float targetSpeedDown = unit.user.GetSkillValue(Skill.SkillType.NetAttackSpeedReduce, 0, target);
+					float targetSpeedDownTime = unit.user.GetSkillValue(Skill.SkillType.NetAttackSpeedReduceTime, 0, target);						
 					
 					if(invalidity == false)
 					{
@@ -809,7 +809,7 @@ public class Buff {
 
 
 						//Sp restoration
-						float spUpValue = target.player.GetSkillValuePer(Skill.SkillType.NetAttackSpUp, 1, unit);
+						float spUpValue = target.user.GetSkillValuePer(Skill.SkillType.NetAttackSpUp, 1, unit);
 						
 						if(spUpValue > 0f)
 						{
@@ -841,11 +841,11 @@ public class Buff {
 				// The trap's state moves from 0 (owner is standing on it) to 1, then to 2 once the
 				// owner steps off. This keeps the owner from setting off the trap right after
 				// placing it.
-				if(m_itemResult.collider2D.OverlapPoint(unit.m_pos2D) == true && m_status == 0)
+				if(m_itemResult.collider2D.OverlapPoint(unit.netPos) == true && m_status == 0)
 				{
 					m_status = 1;
 				}
-				else if(m_itemResult.collider2D.OverlapPoint(unit.m_pos2D) == false && m_status == 1)
+				else if(m_itemResult.collider2D.OverlapPoint(unit.netPos) == false && m_status == 1)
 				{
 					m_status = 2;
 				}
@@ -854,17 +854,17 @@ public class Buff {
 				// the owner.
 				if(m_status == 2)
 				{
-					foreach(GameObject goTemp in unit.unitBM.elementList)
+					foreach(GameObject goTemp in unit.sceneMaker.units)
 					{
 						Unit target = goTemp.GetComponent<Unit>();
-						if(m_itemResult.collider2D.OverlapPoint(target.m_pos2D) == true && target.isDead == false)
+						if(m_itemResult.collider2D.OverlapPoint(target.netPos) == true && target.isDead == false)
 						{
 							float actTime = 2f;
 							SoundManager.GetSingleton().PlayShot("snd_trap_out");
-							float skill_TimeUp = m_owner.player.GetSkillValue(Skill.SkillType.TrapStunTimeUp, 0, target);
+							float skill_TimeUp = m_owner.user.GetSkillValue(Skill.SkillType.TrapStunTimeUp, 0, target);
 							actTime += actTime * skill_TimeUp;
 							
-							float skill_TimeIncreaseValue = m_owner.player.GetSkillValuePer(Skill.SkillType.TrapStunTimeIncrease, 0, target);
+							float skill_TimeIncreaseValue = m_owner.user.GetSkillValuePer(Skill.SkillType.TrapStunTimeIncrease, 0, target);
 							if(skill_TimeIncreaseValue > 0f)
 							{
 								// The increase skill doubles the time after the percentage skill
@@ -875,13 +875,13 @@ public class Buff {
 
 
 							bool invalidity = false;
-							float invProb = target.player.GetSkillValuePer(Skill.SkillType.TrapInvalidity, 0, target);
+							float invProb = target.user.GetSkillValuePer(Skill.SkillType.TrapInvalidity, 0, target);
 							if(invProb > 0f)
 							{
 								invalidity = true;
 							}
 
-							if(target.player.ReadyItemActive(ReadyItem.ItemType.DefenceTrap) == true)
+							if(target.user.ReadyItemActive(ReadyItem.ItemType.DefenceTrap) == true)
 							{
 								invalidity = true;
 							}							
@@ -902,7 +902,7 @@ public class Buff {
 		}
 		else if(m_type == BuffType.Transparent)
 		{
-			if(unit == unit.unitBM.playerUnit)
+			if(unit == unit.sceneMaker.myUnit)
 			{
 				float flickerDeldu = 1f;
 				// The player's own invisibility starts a ping-pong alpha blink in its last second.
@@ -1084,25 +1084,25 @@ public class Buff {
 
 	void ControllerReverse(Unit unit)
 	{
-		foreach(GameObject goTemp in unit.unitBM.elementList)
+		foreach(GameObject goTemp in unit.sceneMaker.units)
 		{
 			Unit target = goTemp.GetComponent<Unit>();
 			if(unit != target && target.isDead == false)
 			{
-				float invalidity = target.player.GetSkillValuePer(Skill.SkillType.ControlInverseInvalidity, 0, unit);
+				float invalidity = target.user.GetSkillValuePer(Skill.SkillType.ControlInverseInvalidity, 0, unit);
 				if(invalidity > 0f)
 				{
 					continue;
 				}
 
-				if(target.player.ReadyItemActive(ReadyItem.ItemType.DefenceDebuff) == true)
+				if(target.user.ReadyItemActive(ReadyItem.ItemType.DefenceDebuff) == true)
 				{
 					continue;
 				}
 
 				// Reversed controls are switched on only for the local player's unit. Every
 				// affected target gets a clone that calls End later.
-				if(target.player == UserManager.GetInst().myPlayer)
+				if(target.user == UserManager.GetInst().myUser)
 				{
 					target.ControllerReverse(true);
 				}
@@ -1113,24 +1113,24 @@ public class Buff {
 
 	void ViewReverse(Unit unit)
 	{
-		foreach(GameObject goTemp in unit.unitBM.elementList)
+		foreach(GameObject goTemp in unit.sceneMaker.units)
 		{
 			Unit target = goTemp.GetComponent<Unit>();
 			if(unit != target && target.isDead == false)
 			{
-				float invalidity = target.player.GetSkillValuePer(Skill.SkillType.ViewInverseInvalidity, 0, unit);
+				float invalidity = target.user.GetSkillValuePer(Skill.SkillType.ViewInverseInvalidity, 0, unit);
 				if(invalidity > 0f)
 				{
 					continue;
 				}
 
-				if(target.player.ReadyItemActive(ReadyItem.ItemType.DefenceDebuff) == true)
+				if(target.user.ReadyItemActive(ReadyItem.ItemType.DefenceDebuff) == true)
 				{
 					continue;
 				}
 
 				// Reversed view is switched on only for the local player's unit.
-				if(target.player == UserManager.GetInst().myPlayer)
+				if(target.user == UserManager.GetInst().myUser)
 				{
 					target.ViewReverse(true);
 				}
@@ -1141,24 +1141,24 @@ public class Buff {
 
 	void SightReduce(Unit unit)
 	{
-		foreach(GameObject goTemp in unit.unitBM.elementList)
+		foreach(GameObject goTemp in unit.sceneMaker.units)
 		{
 			Unit target = goTemp.GetComponent<Unit>();
 			if(unit != target && target.isDead == false)
 			{
-				float invalidity = target.player.GetSkillValuePer(Skill.SkillType.SightReducerInvalidity, 0, unit);
+				float invalidity = target.user.GetSkillValuePer(Skill.SkillType.SightReducerInvalidity, 0, unit);
 				if(invalidity > 0f)
 				{
 					continue;
 				}
 
-				if(target.player.ReadyItemActive(ReadyItem.ItemType.DefenceDebuff) == true)
+				if(target.user.ReadyItemActive(ReadyItem.ItemType.DefenceDebuff) == true)
 				{
 					continue;
 				}
 
 
-				if(target.player == UserManager.GetInst().myPlayer)
+				if(target.user == UserManager.GetInst().myUser)
 				{
 					target.SightReduce(true);
 				}
@@ -1169,18 +1169,18 @@ public class Buff {
 
 	void SpeedReduce(Unit unit)
 	{
-		foreach(GameObject goTemp in unit.unitBM.elementList)
+		foreach(GameObject goTemp in unit.sceneMaker.units)
 		{
 			Unit target = goTemp.GetComponent<Unit>();
 			if(unit != target && target.isDead == false)
 			{
-				float invalidity = target.player.GetSkillValuePer(Skill.SkillType.SpeedDownInvalidity, 0, unit);
+				float invalidity = target.user.GetSkillValuePer(Skill.SkillType.SpeedDownInvalidity, 0, unit);
 				if(invalidity > 0f)
 				{
 					continue;
 				}
 
-				if(target.player.ReadyItemActive(ReadyItem.ItemType.DefenceDebuff) == true)
+				if(target.user.ReadyItemActive(ReadyItem.ItemType.DefenceDebuff) == true)
 				{
 					continue;
 				}
@@ -1205,10 +1205,10 @@ public class Buff {
 		
 		Object item = ItemManager.GetInst().GetItemObj(m_eqImageResult);
 		m_itemResult = Object.Instantiate(item) as GameObject;
-		m_itemResult.transform.localPosition = unit.m_pos2D + new Vector3(0f, 0.25f, -100f);
+		m_itemResult.transform.localPosition = unit.netPos + new Vector3(0f, 0.25f, -100f);
 		m_itemResult.transform.localScale = Vector3.one;
 		
-		Vector3 posDest = m_itemResult.transform.localPosition + (unit.aimDir * distance);
+		Vector3 posDest = m_itemResult.transform.localPosition + (unit.lastNetDir * distance);
 		m_speed = speed;
 		m_dirStart = (posDest - m_itemResult.transform.localPosition);
 		m_dirStart.Normalize();
@@ -1235,7 +1235,7 @@ public class Buff {
 	{
 		Object item = ItemManager.GetInst().GetItemObj(m_eqImageResult);
 		m_itemResult = Object.Instantiate(item) as GameObject;
-		m_itemResult.transform.localPosition = unit.m_pos2D + new Vector3(0, -0.2f, -1f);
+		m_itemResult.transform.localPosition = unit.netPos + new Vector3(0, -0.2f, -1f);
 		m_itemResult.transform.localScale = Vector3.one;
 		m_itemResult.GetComponent<ATrap_obj>().BushAreaCheck(unit);
 		SoundManager.GetSingleton().PlayShot("snd_trap_in");
@@ -1246,9 +1246,9 @@ public class Buff {
 		// Both skill ratios compound on top of each other. Example: 2.5 seconds with 0.2 and then
 		// 0.1 gives 2.5 × 1.2 × 1.1 = 3.3 seconds. m_aniTime follows so that End waits for the
 		// whole boost.
-		float skillDurationTime = m_owner.player.GetSkillValue(Skill.SkillType.SpeedItemUp, 0, null);
+		float skillDurationTime = m_owner.user.GetSkillValue(Skill.SkillType.SpeedItemUp, 0, null);
 		m_duringTime += m_duringTime * skillDurationTime;
-		float skillPowerUp = m_owner.player.GetSkillValue(Skill.SkillType.BuffPowerUp, 0, null);
+		float skillPowerUp = m_owner.user.GetSkillValue(Skill.SkillType.BuffPowerUp, 0, null);
 		m_duringTime += m_duringTime * skillPowerUp;
 		
 		m_aniTime = m_duringTime;
@@ -1263,7 +1263,7 @@ public class Buff {
 		float transparentParam = 0f;
 		// The invisible unit is drawn at m_param alpha only for the local player, or when the
 		// local player is scanning. Everyone else sees it fade to 0.
-		if((target == target.unitBM.playerUnit) || target.unitBM.playerUnit.IsOnBuff(BuffType.Scanner))
+		if((target == target.sceneMaker.myUnit) || target.sceneMaker.myUnit.IsOnBuff(BuffType.Scanner))
 		{
 			transparentParam = m_param;
 		}
@@ -1271,7 +1271,7 @@ public class Buff {
 
 		// On other units, existing buff labels fade out so they don't reveal where the invisible
 		// unit is.
-		if(target != target.unitBM.playerUnit)
+		if(target != target.sceneMaker.myUnit)
 		{
 			foreach(Buff b in target.GetBuffList())
 			{
@@ -1299,20 +1299,20 @@ public class Buff {
 		
 		// The duration is extended before the speed buffs copy it, so those buffs last as long as
 		// the extended invisibility.
-		float skillDurationTime = target.player.GetSkillValue(Skill.SkillType.BuffPowerUp, 0, null);
+		float skillDurationTime = target.user.GetSkillValue(Skill.SkillType.BuffPowerUp, 0, null);
 		m_duringTime += m_duringTime * skillDurationTime;
 
-		if(target.m_bush != null)
+		if(target.bush != null)
 		{
 			// Inside a bush the fade starts from 0.5 alpha.
-			target.m_lastAlpha = 0.5f;
+			target.alpha = 0.5f;
 		}
 		
-		iTween.ValueTo(target.gameObject, iTween.Hash("name","transparentValue", "from",target.m_lastAlpha, "to",transparentParam, "time",removeDeldu, "onupdate","OnAlphaUpdate"));
+		iTween.ValueTo(target.gameObject, iTween.Hash("name","transparentValue", "from",target.alpha, "to",transparentParam, "time",removeDeldu, "onupdate","OnAlphaUpdate"));
 		SoundManager.GetSingleton().PlayShot("snd_inv_posion");
-		target.m_lastAlpha = transparentParam;
+		target.alpha = transparentParam;
 		
-		float mySpeedUpTime = target.player.GetSkillValue(Skill.SkillType.TransparentMySpeedUp, 0, null);
+		float mySpeedUpTime = target.user.GetSkillValue(Skill.SkillType.TransparentMySpeedUp, 0, null);
 		
 		if(mySpeedUpTime > 0f)
 		{
@@ -1322,7 +1322,7 @@ public class Buff {
 			target.ReserveBuff(mySpeedUpBuff);
 		}
 		
-		float skillMySpeedUp = target.player.GetSkillValuePer(Skill.SkillType.TransparentStrikerSpeedUp, 0, null);
+		float skillMySpeedUp = target.user.GetSkillValuePer(Skill.SkillType.TransparentStrikerSpeedUp, 0, null);
 		if(skillMySpeedUp > 0f)
 		{
 			Buff mySpeedUpBuff = new Buff(target, Buff.BuffType.Acceleration);
@@ -1333,7 +1333,7 @@ public class Buff {
 
 	void ChangeTagger(Unit unit, bool isNotMe)
 	{
-		unit.isRequestChangePlayer = true;
+		unit.scoreUp = true;
 		
 	}
 
@@ -1349,19 +1349,19 @@ public class Buff {
 
 	void HPPlusAll(Unit unit, float value)
 	{
-		foreach(GameObject goTemp in unit.unitBM.elementList)
+		foreach(GameObject goTemp in unit.sceneMaker.units)
 		{
 			Unit target = goTemp.GetComponent<Unit>();
 			if(unit != target && target.isDead == false)
 			{
 				if(value < 0)
 				{
-					if(target.player.ReadyItemActive(ReadyItem.ItemType.DefenceDebuff) == true)
+					if(target.user.ReadyItemActive(ReadyItem.ItemType.DefenceDebuff) == true)
 					{
 						continue;
 					}
 
-					float minusSkillValue = target.player.GetSkillValue(Skill.SkillType.HPReduceDefence, 0, null);
+					float minusSkillValue = target.user.GetSkillValue(Skill.SkillType.HPReduceDefence, 0, null);
 					// value is reassigned inside the loop, so each target's reduction is applied
 					// on top of the value left by the previous target. Example: -20 with a 0.5
 					// defence gives -10 for that target, and the next target starts from -10.
@@ -1373,7 +1373,7 @@ public class Buff {
 				// below.
 				if(target.GetHp() <= 0)
 				{
-					unit.playerForScorComutationForKillCount++;
+					unit.killCount++;
 				}
 				target.AddBuff(Clone());
 			}
@@ -1382,7 +1382,7 @@ public class Buff {
 	
 	void SPPlusAll(Unit unit, float value)
 	{
-		foreach(GameObject goTemp in unit.unitBM.elementList)
+		foreach(GameObject goTemp in unit.sceneMaker.units)
 		{
 			Unit target = goTemp.GetComponent<Unit>();
 			// Unlike HPPlusAll, dead units are not skipped here.
@@ -1390,12 +1390,12 @@ public class Buff {
 			{
 				if(value < 0)
 				{
-					if(target.player.ReadyItemActive(ReadyItem.ItemType.DefenceDebuff) == true)
+					if(target.user.ReadyItemActive(ReadyItem.ItemType.DefenceDebuff) == true)
 					{
 						continue;
 					}
 
-					float minusSkillValue = target.player.GetSkillValue(Skill.SkillType.SPReduceDefence, 0, null);
+					float minusSkillValue = target.user.GetSkillValue(Skill.SkillType.SPReduceDefence, 0, null);
 					// value carries over between targets here too, so the order of elementList
 					// changes how much SP each target loses.
 					value = value - (value * minusSkillValue);
@@ -1413,12 +1413,12 @@ public class Buff {
 		
 		// Revealing hidden units is a local view change, so only the local player's scanner does
 		// it. The sound plays for everyone.
-		if(UserManager.GetInst().myPlayer != unit.player)
+		if(UserManager.GetInst().myUser != unit.user)
 		{
 			return;
 		}
 		
-		foreach(GameObject goTemp in unit.unitBM.elementList)
+		foreach(GameObject goTemp in unit.sceneMaker.units)
 		{
 			Unit target = goTemp.GetComponent<Unit>();
 			if(target != unit && target.isDead == false)
@@ -1427,8 +1427,8 @@ public class Buff {
 				if(target.IsOnTransparent() == true)
 				{
 					iTween.StopByName(target.gameObject,"transparentValue");
-					target.SetAlpha(0.5f);
-					target.m_lastAlpha = 0.5f;
+					target.OnAlphaUpdate(0.5f);
+					target.alpha = 0.5f;
 				}
 			}
 		}
@@ -1438,19 +1438,19 @@ public class Buff {
 
 	void Teleport(Unit unit, bool isArrowWay)
 	{
-		tk2dTileMap tile = MapManager.GetInst().mapInScene.GetComponent<tk2dTileMap>();
+		tk2dTileMap tile = MapManager.GetInst().tileMap;
 		int mapWidth = tile.width;
 		int mapHeight = tile.height;
 		float gapWidth = 0.82f;
 		float gapHeight = 0.3f;
 		
 		Unit playerUnit = null;
-		// This finds the unit belonging to the map's player. Near teleport lands on a ring of
+		// This finds the unit belonging to the map's tagger. Near teleport lands on a ring of
 		// radius 4 × 0.82 around that unit.
-		foreach(GameObject goTemp in unit.unitBM.elementList)
+		foreach(GameObject goTemp in unit.sceneMaker.units)
 		{
 			Unit target = goTemp.GetComponent<Unit>();
-			if(MapManager.GetInst().player == target.player)
+			if(MapManager.GetInst().tagger == target.user)
 			{
 				playerUnit = target;
 				break;
@@ -1458,7 +1458,7 @@ public class Buff {
 		}
 		
 		// The loop keeps picking random points until one snaps to a tile that exists and isn't on
-		// the CAPOUT layer value. On a map with no valid tile it never returns.
+		// a wall. On a map with no valid tile it never returns.
 		while(true)
 		{
 			int i = 0;
@@ -1469,10 +1469,10 @@ public class Buff {
 			if(isArrowWay == true)
 			{
 				Vector3 dir = Vector3.up;
-				dir = Quaternion.AngleAxis(Obrazo.Random.Range(0, 360), Vector3.forward) * dir;
+				dir = Quaternion.AngleAxis(Chemi.Random.Range(0, 360), Vector3.forward) * dir;
 				float r = gapWidth * 4f;
 
-				Vector3 posResult = playerUnit.m_pos2D + (dir * r);
+				Vector3 posResult = playerUnit.netPos + (dir * r);
 				posx = posResult.x;
 				posy = posResult.y;
 			}
@@ -1480,8 +1480,8 @@ public class Buff {
 			{
 				// The random range covers tiles 0 to width-1 by tile spacing, so the snapped index
 				// stays inside the map.
-				posx = Obrazo.Random.Range(0f, (mapWidth - 1) * gapWidth);
-				posy = Obrazo.Random.Range(0f, (mapHeight - 1) * gapHeight);
+				posx = Chemi.Random.Range(0f, (mapWidth - 1) * gapWidth);
+				posy = Chemi.Random.Range(0f, (mapHeight - 1) * gapHeight);
 			}
 			
 			MapManager.GetInst().GetIsoTilePos(new Vector3(posx, posy, 0f), out i, out j);
@@ -1492,10 +1492,10 @@ public class Buff {
 				randomValue = gapWidth / 2;
 			}
 			posx = (float)i * gapWidth + randomValue;
-			posy = (float)j * gapHeight + MapManager.MARGIN_VALUE_FOR_HALF_HEIGHT;
+			posy = (float)j * gapHeight + MapManager.Z_OFFSET;
 			
 			
-			if(tile.GetTile(i,j,0) != -1 && tile.GetTile(i,j,MapManager.LAYER_NO) != MapManager.GetInst().CAPOUT_NO)
+			if(tile.GetTile(i,j,0) != -1 && tile.GetTile(i,j,MapManager.BLOCK_LAYER) != MapManager.GetInst().wallId)
 			{
 				unit.SetPosition(new Vector3(posx, posy, 0f));
 				break;

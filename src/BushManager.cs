@@ -77,7 +77,7 @@ public class BushManager
 	{
 		foreach(ObjBase obj in hideObjList)
 		{
-			if( !visible && unit.inBush != null && bushHideObjMap.ContainsKey(unit.bushId) && bushHideObjMap[unit.bushId].Contains(obj) )
+			if( !visible && unit.bush != null && bushHideObjMap.ContainsKey(unit.bushId) && bushHideObjMap[unit.bushId].Contains(obj) )
 				continue;
 			
 			obj.renderer.enabled = visible;

@@ -16,18 +16,18 @@ public class Bush_obj : ObjBase
 
 	public void Init()
 	{
-		InitObjBase();
+		InitBase2();
 
-		_transform = base.transform;
+		trans = base.transform;
 
 		// Without map tiles the group number stays 0 and the bush is never registered. Group 0
 		// also means "not in a bush" on units.
-		if(MapManager.GetInst().mapTiles != null)
+		if(MapManager.GetInst().tileMap != null)
 		{
 			int tX, tY;
-			int tZ = MapManager.GetInst().GetIsoTilePos(base.transform.position, out tX, out tY);
-			int tileId = MapManager.GetInst().mapTiles.GetTile(tX, tY, MapManager.bushLayer);
-			tk2dRuntime.TileMap.TileInfo tileInfo = MapManager.GetInst().mapTiles.GetTileInfoForTileId(tileId);
+			MapManager.GetInst().GetIsoTilePos(base.transform.position, out tX, out tY);
+			int tileId = MapManager.GetInst().tileMap.GetTile(tX, tY, (int)BlockType.Object);
+			tk2dRuntime.TileMap.TileInfo tileInfo = MapManager.GetInst().tileMap.GetTileInfoForTileId(tileId);
 
 			_bushNum = tileInfo.intVal;
 			BushManager.GetInst().AddBush(this);
@@ -67,20 +67,20 @@ public class Bush_obj : ObjBase
 	/// </summary>
 	public override void NotCollisionEvent(Unit unit)
 	{
-        if (unit.bushGroup == 0 || unit.prvBush != this)
+        if (unit.bushId == 0 || unit.bush != this)
 			return;
 
 		// Keep the group before clearing it, since the hidden-object list is looked up by the old
 		// group.
-		int oldGroup = unit.bushGroup;
+		int oldGroup = unit.bushId;
 
 		Shake();
 
-		unit.bushGroup = 0;
-		unit.prvBush = null;
-		unit.hiddenFromTagger = false;
+		unit.bushId = 0;
+		unit.bush = null;
+		unit.isHidden = false;
 
-        if (unit != unit.battle.myPlayer)
+        if (unit != unit.sceneMaker.myUnit)
         {
             unit.SetVisible(true);
         }
@@ -90,12 +90,12 @@ public class Bush_obj : ObjBase
             // again.
             if (unit.IsOnBuff(Buff.BuffType.Scanner) == false)
 			{
-				foreach(GameObject gobj in unit.battle.players)
+				foreach(GameObject gobj in unit.sceneMaker.units)
 				{
 					Unit other = gobj.GetComponent<Unit>();
-					// bushGroup is already 0 here, so only players who are inside some bush are
+					// bushId is already 0 here, so only players who are inside some bush are
 					// hidden.
-					if(unit != other && unit.bushGroup != other.bushGroup)
+					if(unit != other && unit.bushId != other.bushId)
 						other.SetVisible(false);
 				}
 				
@@ -110,34 +110,34 @@ public class Bush_obj : ObjBase
 			}
 		}
 
-		unit.StartNameFadeAnimation(unit.nameFadeTime);
+		unit.OnAlphaUpdate(unit.alpha);
 	}
 
 	public override Vector3 CollisionEvent (int itx, int ity, int itz, Unit unit, Vector3 new_pos)
 	{
-		// Still inside the same bush, so only refresh the name fade.
-		if(unit.prvBush == this)
+		// Still inside the same bush, so only refresh the half alpha.
+		if(unit.bush == this)
         {
-            if (unit.IsOnTransparent() == false || unit.battle.myPlayer.IsOnBuff(Buff.BuffType.Scanner))
+            if (unit.IsOnTransparent() == false || unit.sceneMaker.myUnit.IsOnBuff(Buff.BuffType.Scanner))
             {
-                unit.StartNameFadeAnimation(0.5f);
+                unit.OnAlphaUpdate(0.5f);
             }
 			return new_pos;
         }
 
 		// Moving straight from one bush into another shakes the one being left.
-		if(unit.prvBush != null)
-		 	unit.prvBush.Shake();
+		if(unit.bush != null)
+		 	unit.bush.Shake();
 
-		unit.bushGroup = _bushNum;
-		unit.prvBush = this;
+		unit.bushId = _bushNum;
+		unit.bush = this;
 
         if (unit.IsTagger() == false)
         {
             Unit taggerUnit;
-            if (MapManager.GetInst().m_pTaggerUnit != null)
+            if (MapManager.GetInst().tagger != null)
             {
-                taggerUnit = MapManager.GetInst().m_pTaggerUnit.taggerUnit;
+                taggerUnit = MapManager.GetInst().tagger.unit;
             }
             else
             {
@@ -147,11 +147,11 @@ public class Bush_obj : ObjBase
 			if(taggerUnit != null)
 			{
 				// 술래가 봐도 술래간의 거리가 6 이상이거나 자신의 투명성 버프가 걸렸다면 안보이게 한다.
-				float dist = Vector2.Distance(AABB.V2(taggerUnit.myAABB), AABB.V2(unit.myAABB));
+				float dist = Vector2.Distance(AABB.V2(taggerUnit.netPos), AABB.V2(unit.netPos));
                 // Hidden from the tagger when farther than 6 units away or when transparent.
                 if (dist > 6.0f || unit.IsOnTransparent() == true)
 				{
-					unit.hiddenFromTagger = true;
+					unit.isHidden = true;
 				}
 			}
         }
@@ -164,26 +164,26 @@ public class Bush_obj : ObjBase
 		Shake();
 		SoundManager.GetSingleton().PlayShot("snd_bush");
 
-		if(unit.myBox != null)
+		if(unit.itemBox != null)
 		{
-			unit.myBox.CloseBox();
+			unit.itemBox.CloseBox();
 		}
 
-        if (unit != unit.battle.myPlayer)
+        if (unit != unit.sceneMaker.myUnit)
 		{
             // Another unit is hidden unless it is in the local player's bush or the local player
             // has a scanner.
-            if (unit.bushGroup != unit.battle.myPlayer.bushGroup && unit.battle.myPlayer.IsOnBuff(Buff.BuffType.Scanner) == false)
+            if (unit.bushId != unit.sceneMaker.myUnit.bushId && unit.sceneMaker.myUnit.IsOnBuff(Buff.BuffType.Scanner) == false)
             {
                 unit.SetVisible(false);
             }
 		}
 		else
 		{
-            foreach (GameObject gobj in unit.battle.players)
+            foreach (GameObject gobj in unit.sceneMaker.units)
 			{
 				Unit other = gobj.GetComponent<Unit>();
-                if (unit != other && unit.bushGroup == other.bushGroup)
+                if (unit != other && unit.bushId == other.bushId)
 				{
 					bool bVisible = true;
 
@@ -196,7 +196,7 @@ public class Bush_obj : ObjBase
 				}
             }
 
-            List<ObjBase> list = BushManager.GetInst().GetBushHideObjectList(unit.bushGroup);
+            List<ObjBase> list = BushManager.GetInst().GetBushHideObjectList(unit.bushId);
 			if(list != null)
 			{
 				foreach(ObjBase obj in list)
@@ -206,11 +206,11 @@ public class Bush_obj : ObjBase
 			}
 		}
 
-        // Show the name for the local player, for non-transparent units, or when a scanner is
+        // Half alpha for the local player, for non-transparent units, or when a scanner is
         // active.
-        if (unit.IsOnTransparent() == false || unit.battle.myPlayer.IsOnBuff(Buff.BuffType.Scanner) || unit == unit.battle.myPlayer)
+        if (unit.IsOnTransparent() == false || unit.sceneMaker.myUnit.IsOnBuff(Buff.BuffType.Scanner) || unit == unit.sceneMaker.myUnit)
         {
-            unit.StartNameFadeAnimation(0.5f);
+            unit.OnAlphaUpdate(0.5f);
         }
 
 		return new_pos;

@@ -52,6 +52,8 @@ public class CharManager
 		charMap = new Dictionary<int, Character>();
 		this.charGradeMap = new Dictionary<int, CharGradeData>();
 		this.materialGradeMap = new Dictionary<int, MaterialGradeData>();
+		LoadCharacterGradeCsv();
+		LoadMaterialGradeCsv();
 		LoadCharacterCsv();
 	}
 	
@@ -171,7 +173,8 @@ public class CharManager
 	}
 	
 	/// <summary>
-	/// Only id, resName and both prices are used; other Character fields get fixed defaults.
+	/// The grade gives the class, equipment slot count and level cap from the grade table, which
+	/// must be loaded first.
 	/// </summary>
 	void LoadCharacterCsv()
 	{
@@ -197,11 +200,13 @@ public class CharManager
 			
 			int id = int.Parse(values[filedDic["id"]]);
 			string resName = values[filedDic["resName"]];
+			int grade = SubUtil.Grade2Num(values[filedDic["grade"]]);
+			int[] skills = SubUtil.GetIntArrayStr(values[filedDic["skillCsvIds"]]);
 			int rate = int.Parse(values[filedDic["rate"]]);
 			float buyCashGoogle = float.Parse(values[filedDic["buyCashGoogle"]]);
 			float buyCashApple = float.Parse(values[filedDic["buyCashApple"]]);
 
-			Character c = new Character(id, 1, resName, string.Empty, string.Empty, 1, 1, 1, null, buyCashGoogle, buyCashApple);
+			Character c = new Character(id, 1, resName, string.Empty, string.Empty, grade, charGradeMap[grade].equipSlotCnt, charGradeMap[grade].maxLevel, skills, buyCashGoogle, buyCashApple);
 			charMap[id] = c;
 		}		
 	}

@@ -15,6 +15,8 @@ public class CharacterOwn
 
 	public int beforeExp;
 	public int beforeLevel;
+	// How many of this character the player holds, as the server counts them; 1 means newly owned.
+	public int count;
 
 	public CharacterOwn(Character character, int level, int exp)
     {
@@ -74,7 +76,7 @@ public class CharacterOwn
 
 	public int GetMaxLevel()
 	{
-		int maxLv = CharManager.GetInst().GetCharGradeData(GetChar().GetClass()).genealogyLimit;
+		int maxLv = CharManager.GetInst().GetCharGradeData(GetChar().GetClass()).maxLevel;
 		return maxLv;
 	}
 
@@ -140,7 +142,7 @@ public class CharacterOwn
 
 		if(! character.IsMaterial())
 		{
-			int base_price = CharManager.GetInst().GetCharGradeData(character.GetClass()).baseUpgradePrice;
+			int base_price = CharManager.GetInst().GetCharGradeData(character.GetClass()).upgradeGoldPerExp;
 			int sum = 0;
 
 			float ratio = 0.08f;
@@ -156,7 +158,7 @@ public class CharacterOwn
 			return (base_price + (int)(sum * ratio)) * 4;
 		}
 
-		return CharManager.GetInst().GetMaterialGradeData(character.GetClass()).mixPrice;
+		return CharManager.GetInst().GetMaterialGradeData(character.GetClass()).upgradeGold;
 	}
 
 	public int GetSellPrice()
@@ -164,7 +166,7 @@ public class CharacterOwn
 		Character character = GetChar();
 		if(! character.IsMaterial())
 		{
-			int base_price = CharManager.GetInst().GetCharGradeData(character.GetClass()).baseEvolutionPrice;
+			int base_price = CharManager.GetInst().GetCharGradeData(character.GetClass()).sellGold;
 			int sum = 0;
 
 			float ratio = 0.05f;
@@ -179,6 +181,6 @@ public class CharacterOwn
 			return base_price + (int)(base_price * 0.1f*_level) + (int)(sum * ratio);
 		}
 
-		return CharManager.GetInst().GetMaterialGradeData(character.GetClass()).evolutionPrice;
+		return CharManager.GetInst().GetMaterialGradeData(character.GetClass()).sellGold;
 	}
 }

@@ -95,8 +95,8 @@ public class ComUnit : Unit
 
         st = Time.realtimeSinceStartup;
         // Milliseconds are truncated to int. A 16.7 ms frame is sent as 16.
-        RecvSingleData(viewer_state, new Vector3(axis_last.x, axis_last.y, 0), (int)(deltaTime * 1000.0f));
-        RecvNetPos(bundle_state, new Vector3(axis_last.x, axis_last.y, 0), axis_edge, false, is_trunaway, (int)(deltaTime*1000.0f));
+        RecvSingleData(viewPos, new Vector3(axis_last.x, axis_last.y, 0), (int)(deltaTime * 1000.0f));
+        RecvNetPos(sendPos, new Vector3(axis_last.x, axis_last.y, 0), axis_edge, false, is_trunaway, (int)(deltaTime*1000.0f));
         et = Time.realtimeSinceStartup - st;
     }
 
@@ -144,12 +144,12 @@ public class ComUnit : Unit
             }
             else if (item.GetType() == Buff.BuffType.NetAttack)
             {
-                Unit tagger = (MapManager.GetInst().char_select != null)? MapManager.GetInst().char_select.tagger : null;
+                Unit tagger = (MapManager.GetInst().tagger != null)? MapManager.GetInst().tagger.unit : null;
                 if(tagger != null)
                 {
                     use_skill = true;
-                    flashTargetDir = tagger.axis - axis;
-                    flashTargetDir.Normalize();
+                    lastNetDir = tagger.netPos - netPos;
+                    lastNetDir.Normalize();
                 }
             }
         }
@@ -158,7 +158,7 @@ public class ComUnit : Unit
     void MovingCheck()
     {
         int x, y; 
-        MapManager.GetInst().GetIsoTilePos(axis, out x, out y);
+        MapManager.GetInst().GetIsoTilePos(netPos, out x, out y);
         if (path_point.Count > 0)
         {
             // Waypoints are consumed only when the unit's tile matches the head exactly. Moving is
@@ -170,7 +170,7 @@ public class ComUnit : Unit
                 if (path_point.Count > 0)
                 {
                     Vector3 next_dest = MapManager.GetInst().GetTileCenterPos(path_point[0].x, path_point[0].y);
-                    Vector2 moving_axis = AABB.V2(next_dest - axis);
+                    Vector2 moving_axis = AABB.V2(next_dest - netPos);
                     moving_axis.Normalize();
                     axis_last = moving_axis;
                 }
@@ -193,7 +193,7 @@ public class ComUnit : Unit
                         // chase_target can be null when no other live unit is reachable. The next
                         // line dereferences it.
                         Unit chase_target = FindCloserUnit(out path, out nearst, out closest_distance);
-                        Vector2 moving_axis = AABB.V2(chase_target.axis - axis);
+                        Vector2 moving_axis = AABB.V2(chase_target.netPos - netPos);
                         moving_axis.Normalize();
                         axis_last = moving_axis;
                     }
@@ -209,7 +209,7 @@ public class ComUnit : Unit
             if (target_state == AIState.eEatSP && destination == new Algorithms.Point(x, y))
             {
                 Vector3 next_dest = MapManager.GetInst().GetTileCenterPos(x, y);
-                Vector2 moving_axis = AABB.V2(next_dest - axis);
+                Vector2 moving_axis = AABB.V2(next_dest - netPos);
                 moving_axis.Normalize();
                 axis_last = moving_axis;
             }
@@ -224,7 +224,7 @@ public class ComUnit : Unit
     public void MoveTo(Point destination)
     {
         int x, y;
-        MapManager.GetInst().GetIsoTilePos(axis, out x, out y);
+        MapManager.GetInst().GetIsoTilePos(netPos, out x, out y);
 
         // The old path is cleared even when no new path is found. In that case the unit stops.
         path_point.Clear();
@@ -255,7 +255,7 @@ public class ComUnit : Unit
 
         MapManager.GetInst().GetIsoTilePos(obj.transform.position, out x, out y);
         int cx, cy;
-        MapManager.GetInst().GetIsoTilePos(unit.axis, out cx, out cy);
+        MapManager.GetInst().GetIsoTilePos(unit.netPos, out cx, out cy);
         List<PathFinderNode> path = MapManager.GetInst().FindPath(new Point(x, y), new Point(cx, cy));
 
         if (path != null)
@@ -267,10 +267,10 @@ public class ComUnit : Unit
     List<PathFinderNode> FindPath(Unit unit)
     {
         int x, y;
-        MapManager.GetInst().GetIsoTilePos(axis, out x, out y);
+        MapManager.GetInst().GetIsoTilePos(netPos, out x, out y);
         
         int cx,cy;
-        MapManager.GetInst().GetIsoTilePos(unit.axis, out cx, out cy);
+        MapManager.GetInst().GetIsoTilePos(unit.netPos, out cx, out cy);
 
         return MapManager.GetInst().FindPath(new Point(x,y), new Point(cx,cy));
     }
@@ -283,19 +283,19 @@ public class ComUnit : Unit
     Unit FindCloserUnit(out List<PathFinderNode> path, out Point nearst, out int closest_distance)
     {
         int x, y;
-        MapManager.GetInst().GetIsoTilePos(axis, out x, out y);
+        MapManager.GetInst().GetIsoTilePos(netPos, out x, out y);
         closest_distance = int.MaxValue;
         List<PathFinderNode> target_path = null;
         Unit farget = null;
         path = null;
         nearst = new Point(-1, -1);
-        foreach (GameObject item in MapManager.GetInst().char_list)
+        foreach (GameObject item in sceneMaker.units)
         {
             Unit unit = item.GetComponent<Unit>();
-            if (idx != unit.idx && !unit.isGrave)
+            if (user != unit.user && !unit.isDead)
             {
                 int cx, cy;
-                MapManager.GetInst().GetIsoTilePos(unit.axis, out cx, out cy);
+                MapManager.GetInst().GetIsoTilePos(unit.netPos, out cx, out cy);
                 if (cx == 0 && cy == 0)
                     continue;
 
@@ -306,16 +306,16 @@ public class ComUnit : Unit
 
                     // Example: a transparent unit 4 tiles away scores 19. It then loses to a
                     // visible unit 10 tiles away.
-                    if (unit.IsOnTransparent() && unit.onBuff == null && !IsOnBuff(Buff.BuffType.Scanner))
+                    if (unit.IsOnTransparent() && unit.bush == null && !IsOnBuff(Buff.BuffType.Scanner))
                     {
                         distance += 15;
                     }
-                    else if (unit.isAOE && !IsOnBuff(Buff.BuffType.Scanner) && unit.team != team)
+                    else if (unit.isHidden && !IsOnBuff(Buff.BuffType.Scanner) && unit.bushId != bushId)
                     {
                         distance += 15;
                     }
                         
-                    // The comparison is strict, so on a tie the earlier unit in char_list wins.
+                    // The comparison is strict, so on a tie the earlier unit in units wins.
                     if (distance < closest_distance)
                     {
                         closest_distance = distance;
@@ -357,7 +357,7 @@ public class ComUnit : Unit
     Point FindSp(out float distance, out GameObject out_sp)
     {
         int x, y;
-        MapManager.GetInst().GetIsoTilePos(axis, out x, out y);
+        MapManager.GetInst().GetIsoTilePos(netPos, out x, out y);
         out_sp = null;
         distance = float.MaxValue;
         int typeX = 0, typeY = 0,revision = 0;
@@ -365,12 +365,12 @@ public class ComUnit : Unit
         GameObject tempPrefab = null;
 
         Point target = new Point(-1, -1);
-        for (int i = 0; i < MapManager.GetInst().field_toolkit.GetTilePrefabsListCount(); i++)
+        for (int i = 0; i < MapManager.GetInst().tileMap.GetTilePrefabsListCount(); i++)
         {
-            MapManager.GetInst().field_toolkit.GetTilePrefabsListItem(i, ref typeX, ref typeY, ref revision, ref tempPrefab);
+            MapManager.GetInst().tileMap.GetTilePrefabsListItem(i, out typeX, out typeY, out revision, out tempPrefab);
             if (tempPrefab.activeSelf && tempPrefab.name.Contains("sp"))
             {
-                float temp_dist = Vector2.Distance(AABB.V2(axis), AABB.V2(tempPrefab.transform.position));
+                float temp_dist = Vector2.Distance(AABB.V2(netPos), AABB.V2(tempPrefab.transform.position));
                 if (temp_dist < distance)
                 {
                     distance = temp_dist;
@@ -389,7 +389,7 @@ public class ComUnit : Unit
     Point FindBush()
     {
         int x, y;
-        MapManager.GetInst().GetIsoTilePos(axis, out x, out y);
+        MapManager.GetInst().GetIsoTilePos(netPos, out x, out y);
 
         float distance = float.MaxValue;
         int typeX = 0, typeY = 0, revision = 0;
@@ -397,12 +397,12 @@ public class ComUnit : Unit
         GameObject tempPrefab = null;
         Point target = new Point(-1, -1);
 
-        for (int i = 0; i < MapManager.GetInst().field_toolkit.GetTilePrefabsListCount(); i++)
+        for (int i = 0; i < MapManager.GetInst().tileMap.GetTilePrefabsListCount(); i++)
         {
-            MapManager.GetInst().field_toolkit.GetTilePrefabsListItem(i, ref typeX, ref typeY, ref revision, ref tempPrefab);
+            MapManager.GetInst().tileMap.GetTilePrefabsListItem(i, out typeX, out typeY, out revision, out tempPrefab);
             if (tempPrefab.name.Contains("bush"))
             {
-                float temp_dist = Vector2.Distance(AABB.V2(axis), AABB.V2(tempPrefab.transform.position));
+                float temp_dist = Vector2.Distance(AABB.V2(netPos), AABB.V2(tempPrefab.transform.position));
                 if (temp_dist < distance)
                 {
                     distance = temp_dist;
@@ -422,26 +422,26 @@ public class ComUnit : Unit
     Point FindItemBox(ItemBox_obj.ItemBoxType type, out float distance, out GameObject out_item)
     {
         int x, y;
-        MapManager.GetInst().GetIsoTilePos(axis, out x, out y);
+        MapManager.GetInst().GetIsoTilePos(netPos, out x, out y);
         out_item = null;
         distance = float.MaxValue;
         int typeX = 0, typeY = 0, revision = 0;
         GameObject tempPrefab = null;
         Point target = new Point(-1, -1);
-        for (int i = 0; i < MapManager.GetInst().field_toolkit.GetTilePrefabsListCount(); i++)
+        for (int i = 0; i < MapManager.GetInst().tileMap.GetTilePrefabsListCount(); i++)
         {
-            MapManager.GetInst().field_toolkit.GetTilePrefabsListItem(i, ref typeX, ref typeY, ref revision, ref tempPrefab);
+            MapManager.GetInst().tileMap.GetTilePrefabsListItem(i, out typeX, out typeY, out revision, out tempPrefab);
     
             if (tempPrefab.name.Contains("Box"))
             {                
                 ItemBox_obj itemBox = tempPrefab.GetComponent<ItemBox_obj>();
                 if(itemBox != null)
                 {
-                    if (itemBox.type == type && itemBox.IsEnable())
+                    if (itemBox.boxType == type && itemBox.IsEnable())
                     {
                         if (itemBox.GetOwner() == null || itemBox.GetOwner() == this)
                         {
-                            float temp_dist = Vector2.Distance(AABB.V2(axis), AABB.V2(tempPrefab.transform.position));
+                            float temp_dist = Vector2.Distance(AABB.V2(netPos), AABB.V2(tempPrefab.transform.position));
                             if (temp_dist < distance)
                             {
                                 distance = temp_dist;
@@ -463,7 +463,7 @@ public class ComUnit : Unit
     void AIThink()
     {
         int x, y;
-        MapManager.GetInst().GetIsoTilePos(axis, out x, out y);
+        MapManager.GetInst().GetIsoTilePos(netPos, out x, out y);
 
         List<PathFinderNode> path = null;
         Point nearst = new Point(-1, -1);
@@ -508,7 +508,7 @@ public class ComUnit : Unit
         }
         else
         {
-            Unit tagger = (MapManager.GetInst().char_select != null)? MapManager.GetInst().char_select.tagger : null;
+            Unit tagger = (MapManager.GetInst().tagger != null)? MapManager.GetInst().tagger.unit : null;
             if (tagger == null)
             {
                 ThinkInFreedom(out nearst);
@@ -528,7 +528,7 @@ public class ComUnit : Unit
                         cur_state = AIState.eRunaway;
                         isGrave = false;
                     }
-                    else if (onBuff != null && team == tagger.team)
+                    else if (bush != null && bushId == tagger.bushId)
                     {
                         cur_state = AIState.eRunaway;
                     }
@@ -537,7 +537,7 @@ public class ComUnit : Unit
                 }
                 else if(path != null)
                 {
-                    float distance = Vector2.Distance(AABB.V2(tagger.axis), AABB.V2(axis));
+                    float distance = Vector2.Distance(AABB.V2(tagger.netPos), AABB.V2(netPos));
 
                     // A runner that is transparent and more than 6 world units from the tagger
                     // heads to the nearest bush. If no bush exists it keeps its previous state.
@@ -573,7 +573,7 @@ public class ComUnit : Unit
     void AIAct()
     {
         int x, y;
-        MapManager.GetInst().GetIsoTilePos(axis, out x, out y);
+        MapManager.GetInst().GetIsoTilePos(netPos, out x, out y);
 
         axis_edge = false;
         if (cur_state == AIState.eChase)
@@ -604,7 +604,7 @@ public class ComUnit : Unit
             int ee_x = 0;
             int ee_y = 0;
             List<PathFinderNode> path = null;
-            Unit escape = (MapManager.GetInst().char_select != null)? MapManager.GetInst().char_select.tagger : null;
+            Unit escape = (MapManager.GetInst().tagger != null)? MapManager.GetInst().tagger.unit : null;
             if(escape == null)
             {
                 Point nears = new Point(-1, -1);
@@ -615,7 +615,7 @@ public class ComUnit : Unit
             
             // The chaser is found as the current tagger, or else the nearest unit. Without either,
             // the runner does nothing this tick.
-            if(escape.isGrave || escape.velocity == Vector3.zero)
+            if(escape.isDead || escape.netDir == Vector3.zero)
             {
                 re_x = 8;
                 re_y = 5 + 2 * threat_level;
@@ -629,14 +629,14 @@ public class ComUnit : Unit
             int tx = x;
             int ty = y;
 
-            Vector3 dr = axis - escape.axis;
+            Vector3 dr = netPos - escape.netPos;
             dr.Normalize();
             Vector2 base_vector = AABB.V2(dr);
 
             int ex;
             int ey;
-            MapManager.GetInst().GetIsoTilePos(axis, out tx, out ty);
-            MapManager.GetInst().GetIsoTilePos(escape.axis, out ex, out ey);
+            MapManager.GetInst().GetIsoTilePos(netPos, out tx, out ty);
+            MapManager.GetInst().GetIsoTilePos(escape.netPos, out ex, out ey);
 
             List<float> lenghts = new List<float>();
             Dictionary<float, Point> lengths_and_points = new Dictionary<float, Point>();
@@ -648,13 +648,13 @@ public class ComUnit : Unit
                     continue;
 
                 Vector3 t_pos = MapManager.GetInst().GetTileCenterPos(p.x, p.y);
-                float length = Vector2.Distance(AABB.V2(escape.axis), AABB.V2(t_pos));
+                float length = Vector2.Distance(AABB.V2(escape.netPos), AABB.V2(t_pos));
                 // Score is 10 times the straight-line distance from the chaser. A candidate is
                 // kept only if its path avoids the chaser's tile, or the chaser is grave.
                 float cost = length*10;
 
                 path = MapManager.GetInst().FindPath(new Point(x, y), p);
-                bool distanceBonus = escape.isGrave && true;
+                bool distanceBonus = escape.isDead && true;
                 if (path != null && path.Count > 1)
                 {
                     if (!IsContainsPoint(path, new Point(ex, ey)))
@@ -664,7 +664,7 @@ public class ComUnit : Unit
                     // degrees of either side of the direction away from the chaser adds 20 to the
                     // score.
                     Point temp = ConvertPathTileToIsoTile(path[1]);
-                    Vector2 nextDir = MapManager.GetInst().GetTileCenterPos(temp.x, temp.y) - AABB.V2(axis);
+                    Vector2 nextDir = MapManager.GetInst().GetTileCenterPos(temp.x, temp.y) - AABB.V2(netPos);
                     nextDir.Normalize();
 
                     Vector2 dest45 = Quaternion.AngleAxis(45, Vector3.forward) * base_vector;
@@ -733,7 +733,7 @@ public class ComUnit : Unit
 
     /// <summary>
     /// Picks random walkable tiles in [min, max). The upper bounds are excluded if
-    /// Obrazo.Random.Range follows the int convention. After 1000 misses it returns (0,0), which
+    /// Chemi.Random.Range follows the int convention. After 1000 misses it returns (0,0), which
     /// callers do not treat as a failure.
     /// </summary>
     Point FindRandomPlace(Point min, Point max)
@@ -748,8 +748,8 @@ public class ComUnit : Unit
                 break;
             }
             ++loop;
-            int x = Obrazo.Random.Range(min.x, max.x);
-            int y = Obrazo.Random.Range(min.y, max.y);
+            int x = Chemi.Random.Range(min.x, max.x);
+            int y = Chemi.Random.Range(min.y, max.y);
             bool canstop = MapManager.GetInst().IsWay(x, y);
             if (canstop)
             {
@@ -772,7 +772,7 @@ public class ComUnit : Unit
 
         nearst = new Point(-1, -1);
         //item
-        Unit tagger = (MapManager.GetInst().char_select != null)? MapManager.GetInst().char_select.tagger : null;
+        Unit tagger = (MapManager.GetInst().tagger != null)? MapManager.GetInst().tagger.unit : null;
 
         Point itemPoint, curseItemPoint, spPoint;
         GameObject itemObj, curseItemObj, spObj;
@@ -783,7 +783,7 @@ public class ComUnit : Unit
             List<float> lengths = new List<float>();
             float item_length;
             if ((itemPoint = FindItemBox(ItemBox_obj.ItemBoxType.Active, out item_length, out itemObj)) != new Point(-1, -1) 
-                && onBuff == null && power >= MAX_ATTACK_POWER * 0.5f)
+                && bush == null && sp >= spMax * 0.5f)
             {
                 lengths.Add(item_length);
             }
@@ -794,7 +794,7 @@ public class ComUnit : Unit
             }
 
             float sp_length;
-            if ((spPoint = FindSp(out sp_length, out spObj)) != new Point(-1, -1) && ap < MAX_ATTACK_POWER * 0.5f)
+            if ((spPoint = FindSp(out sp_length, out spObj)) != new Point(-1, -1) && sp < spMax * 0.5f)
             {
                 lengths.Add(sp_length);
             }
@@ -871,7 +871,7 @@ public class ComUnit : Unit
 
             // Range(1, max) with an int exclusive upper bound draws from 1 to max-1. With an empty
             // list both bounds are 0, no loop runs, and destState stays eNone.
-            int dice = Obrazo.Random.Range(1, maxPercent);
+            int dice = Chemi.Random.Range(1, maxPercent);
             AIState destState = AIState.eNone;
             foreach (var item in percentage_list)
             {
@@ -925,7 +925,7 @@ public class ComUnit : Unit
                     Dictionary<int, Point> points = new Dictionary<int, Point>();
 
                     int tx, ty;
-                    MapManager.GetInst().GetIsoTilePos(axis, out tx, out ty);
+                    MapManager.GetInst().GetIsoTilePos(netPos, out tx, out ty);
                     int distance = 10;
 
                     for (int i = 0; i < max_escape; ++i)
@@ -937,7 +937,7 @@ public class ComUnit : Unit
 
                         int tagger_x, tagger_y;
                         if (tagger != null)
-                            MapManager.GetInst().GetIsoTilePos(tagger.axis, out tagger_x, out tagger_y);
+                            MapManager.GetInst().GetIsoTilePos(tagger.netPos, out tagger_x, out tagger_y);
                         else
                         {
                             // With no tagger, the path is measured from the spot to itself. This
@@ -973,7 +973,7 @@ public class ComUnit : Unit
         else
         {
             int x, y;
-            MapManager.GetInst().GetIsoTilePos(axis, out x, out y);
+            MapManager.GetInst().GetIsoTilePos(netPos, out x, out y);
 
             // An ongoing goal is dropped when its box is disabled or, for a runner, owned by
             // someone else. An energy target is dropped when its object is inactive. A flee target

@@ -205,7 +205,7 @@ public class ItemBox_obj : ObjBase
 
                 SoundManager.GetSingleton().PlayShot("snd_box2");
 
-                if (unit_.user != UserManager.GetInst().currentUser)
+                if (unit_.user != UserManager.GetInst().myUser)
                 {
                     SoundManager.GetSingleton().PlayShot("snd_curse");
                 }
@@ -227,7 +227,7 @@ public class ItemBox_obj : ObjBase
             else
             {
                 Buff buff_ = new Buff(unit_, new_state);
-                if (buff_.isItem)
+                if (buff_.m_canOverlap)
                 {
                     unit_.EatItem(buff_);
                 }
@@ -276,7 +276,7 @@ public class ItemBox_obj : ObjBase
         delduTime = 0;
         if (owner_)
         {
-            owner_.existBox = null;
+            owner_.itemBox = null;
         }
         owner_ = null;
         progressBar.renderer.enabled = false;
@@ -291,10 +291,10 @@ public class ItemBox_obj : ObjBase
         if (pop && owner_ == null && !collidee.isDead)
         {
             owner_ = collidee;
-            owner_.existBox = this;
+            owner_.itemBox = this;
             progressBar.renderer.enabled = true;
             progressBar.Foreground.renderer.enabled = true;
-            delElse = owner_.user.GetSkillValue(Skill.SkillType.OpenBoxTimeReduce, 0);
+            delElse = owner_.user.GetSkillValue(Skill.SkillType.OpenBoxTimeReduce, 0, null);
 
             if (Tutorial.GetInst().IsEnable())
             {
@@ -308,7 +308,7 @@ public class ItemBox_obj : ObjBase
             {
 
 
-                float skill_value = owner_.user.GetSkillValuePer(Skill.SkillType.OpenItemBoxTimeZero, 0);
+                float skill_value = owner_.user.GetSkillValuePer(Skill.SkillType.OpenItemBoxTimeZero, 0, null);
 
                 if (skill_value != 0)
                 {
@@ -321,7 +321,7 @@ public class ItemBox_obj : ObjBase
             {
 
 
-                float skill_value = owner_.user.GetSkillValuePer(Skill.SkillType.OpenCurseBoxTimeZero, 0);
+                float skill_value = owner_.user.GetSkillValuePer(Skill.SkillType.OpenCurseBoxTimeZero, 0, null);
 
                 if (skill_value != 0)
                 {

@@ -144,7 +144,7 @@ public class ItemManager
 		List<BuffItem> randRateList = null;
 		
 		// Any other box type leaves the list null, and the loop below throws.
-		if( type == ItemBox_obj.ItemBoxType.Normal )
+		if( type == ItemBox_obj.ItemBoxType.Buff )
 			randRateList = randomItemRateList;
 		else if( type == ItemBox_obj.ItemBoxType.Curse )
 			randRateList = cursedItemRateList;
@@ -157,9 +157,8 @@ public class ItemManager
 			totalRate += resultItem.rate;
 		}
 	
-		// Range on ints excludes the upper bound, so the roll is 1..totalRate-1 and the last
-		// entry's final weight unit cannot be picked.
-		int r = Obrazo.Random.Range(1, totalRate);
+		// Range on ints excludes the upper bound, so the roll is 1..totalRate.
+		int r = Chemi.Random.Range(1, totalRate + 1);
 		BuffItem pickItem = new BuffItem();
 		foreach(BuffItem resultItem in randRateList)
 		{

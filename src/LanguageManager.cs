@@ -61,7 +61,7 @@ public class LanguageManager
 		// is unchanged afterwards; any nation other than JP gets the Korean font.
 		string baseLanguage = _baseLanguage;
 		UIFont result;
-		if (user.NATION == "JP")
+		if (user.country == "JP")
 		{
 			_baseLanguage = "Japanese";
 			result = GetNguiFontData();
@@ -80,7 +80,7 @@ public class LanguageManager
 	{
 		string baseLanguage = _baseLanguage;
 		tk2dFontData result;
-		if (user.NATION == "JP")
+		if (user.country == "JP")
 		{
 			_baseLanguage = "Japanese";
 			result = GetTk2dFontData();

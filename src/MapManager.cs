@@ -276,6 +276,46 @@ public class MapManager
 		return 0f;
 	}
 
+	/// <summary>
+	/// Whether next, reached from start along dir, lies on a tile that is not a way (IsWay). The hit
+	/// edge is the edge of that tile's diamond (IsoLineFunc) the move crosses last: normal is its
+	/// outward unit normal, tangent the unit vector along it on dir's side. When start is not
+	/// outside any edge, normal points back against dir and tangent is zero.
+	/// </summary>
+	public bool IsCollisionIsoBody(Vector3 start, Vector3 next, Vector3 dir, out Vector3 normal, out Vector3 tangent)
+	{
+		float num = 0.73170733f;
+		int oriX;
+		int oriY;
+		GetIsoTilePos(next, out oriX, out oriY);
+		normal = -dir.normalized;
+		tangent = Vector3.zero;
+		if (IsWay(oriX, oriY))
+		{
+			return false;
+		}
+		int[] array = new int[4] { 3, 1, 9, 7 };
+		float num2 = -1f;
+		foreach (int num3 in array)
+		{
+			// The lower edges (3, 1) have the outside below their line, the upper edges (9, 7) above.
+			float num4 = (num3 == 3 || num3 == 1) ? -1f : 1f;
+			float num5 = num4 * (start.y - IsoLineFunc(num3, oriX, oriY, start.x));
+			float num6 = num4 * (next.y - IsoLineFunc(num3, oriX, oriY, next.x));
+			if (num5 > 0f && num6 <= 0f && num5 / (num5 - num6) > num2)
+			{
+				num2 = num5 / (num5 - num6);
+				normal = new Vector3((num3 == 3 || num3 == 9) ? num : (0f - num), num4, 0f).normalized;
+				tangent = new Vector3(0f - normal.y, normal.x, 0f);
+				if (Vector3.Dot(tangent, dir) < 0f)
+				{
+					tangent = -tangent;
+				}
+			}
+		}
+		return true;
+	}
+
 	public List<PathFinderNode> FindPath(Point start, Point end)
 	{
 		start = ConvertIsoToOrthCoord(start.X, start.Y);
@@ -330,7 +370,7 @@ public class MapManager
 		}
 		int oriX;
 		int oriY;
-		GetIsoTilePos(unit.curPos, out oriX, out oriY);
+		GetIsoTilePos(unit.netPos, out oriX, out oriY);
 		int tile = tileMap.GetTile(oriX, oriY, CHECKPOINT_LAYER);
 		bool flag = false;
 		foreach (int item in cpTileIdList)

@@ -30,6 +30,7 @@ public class MatchServer
 	public bool				m_isPingTest;
 	public int				m_pingChanllengeCount;
 	public string			m_userToken;
+	public float			gameStartTime;	// when the game's first tick went out
 
 	int					m_pingSec;
 	float				m_pingSendTime;
@@ -306,7 +307,7 @@ public class MatchServer
 						for (int i=0; i<userSequence.Count; i++) 
 						{
 							int charSlotIdx = int.Parse(((JsonObject)userSequence[i].GetValue()).ToString());
-							UserManager.GetInst().GetUser(i).m_charSlotIdx = charSlotIdx;
+							UserManager.GetInst().GetUser(i).index = charSlotIdx;
 						}
 						MapManager.GetInst().SetRandomSeed(seed);
 						MapManager.GetInst().LoadMap(mapName);
@@ -365,7 +366,7 @@ public class MatchServer
 			string pack = "{\"api\":\"evt:match\",\"ref\":{\"srl\":\"com"+i+"\",\"brief\":{\"_id\":\""+randomNickStr+"\",\"_level\":1,\"country\":\""+country+"\",\"charInfo\":{\"charId\":"+randomCharId+",\"level\":1},\"equipList\":[]}}}";
 			User newUser = UserManager.GetInst().OtherUserJoin(pack);
 			newUser.m_isOnline = true;
-			newUser.m_isAI = true;
+			newUser.isAI = true;
 		}
 	}
 
@@ -403,9 +404,9 @@ public class MatchServer
 		root.Add(new JsonStringValue("api", "match"));
 		JsonObjectCollection brief = new JsonObjectCollection("brief");
 		
-		brief.Add(new JsonStringValue("_id", myUser.m_brief.m_id));
+		brief.Add(new JsonStringValue("_id", myUser.id));
 		brief.Add(new JsonNumericValue("_level", PlayerManager.GetInst().GetLevel()));
-		brief.Add(new JsonStringValue("country", PlayerManager.GetInst().m_country));
+		brief.Add(new JsonStringValue("country", PlayerManager.GetInst().countryCode));
 		
 		JsonObjectCollection charInfoNode = new JsonObjectCollection("charInfo");
 		charInfoNode.Add(new JsonNumericValue("charId", curChar.GetChar().GetId()));
@@ -607,7 +608,8 @@ public class WServer
 
 	public WServer()
 	{
-		m_url = "game-api.example";
+		// The address is a setting (GAME_WEB_SERVER, host:port); the game's own server is the default.
+		m_url = System.Environment.GetEnvironmentVariable("GAME_WEB_SERVER") ?? "game-api.example";
 	}
 
 	static WServer m_inst = null;

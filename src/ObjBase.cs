@@ -55,7 +55,7 @@ public class ObjBase : MonoBehaviour
 
     protected void InitBase2()
     {
-        float z = MapManager.basePositionZ;
+        float z = MapManager.Z_OFFSET;
 
         if (isUmpa)
         {

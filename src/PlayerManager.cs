@@ -66,6 +66,14 @@ public class PlayerManager {
 	public int withdrawSeq = 0;
 	public int maxMultiKillCount;
 	public string extraInfo;
+	public bool IS_GPGS_AUTHERICATED;	// signed in to Google Play Games (slobby_sceneMaker)
+	public bool IS_SINGLE_PLAY;			// the game is played alone against computer players, driven locally
+	public bool lastIsSinglePlay;		// IS_SINGLE_PLAY when the last game started
+	public int lastMatchUserCount;		// the room's user count when the last game started
+	public int lastGameRank;
+	public int spCount;					// sp acquired in the last game
+	public int revivalCnt;				// the victory streak the last loss ended, offered for revival
+	public string countryCode = string.Empty;	// no server answer carries the player's country
 	
 	private int specialItemId;
 	private int withdrawSeqValue;
@@ -622,8 +630,8 @@ public class PlayerManager {
 			var level = int.Parse(e["level"].GetValue().ToString());
 			var petOwn = AddPetOwn(PetManager.GetInst().GetPetInfo(petCsvId), id, level);
 			
-			// petId starts as an empty string, so the current pet is chosen here only when it
-			// matches an assigned id.
+			// petId is the pet mounted at login (empty when none), so the current pet is the owned
+			// one with that id.
 			if(id == petId) {
 				curPet = petOwn;
 			}
@@ -812,6 +820,12 @@ public class PlayerManager {
 		gold = int.Parse(user["gold"].GetValue().ToString());
 		totalScore = int.Parse(user["rankPoint"].GetValue().ToString());
 		bestScore = int.Parse(user["bestRankPoint"].GetValue().ToString());
+		level = int.Parse(user["level"].GetValue().ToString());
+		exp = int.Parse(user["exp"].GetValue().ToString());
+		gem = int.Parse(user["gem"].GetValue().ToString());
+		heart = int.Parse(user["heart"].GetValue().ToString());
+		winCount = int.Parse(user["victoryCnt"].GetValue().ToString());
+		loseCount = int.Parse(user["loseCnt"].GetValue().ToString());
 		showId = user["name"].GetValue().ToString();
 		// isNaming is treated as true only when its text is exactly "1".
 		isNamed = user["isNaming"].GetValue().ToString() == "1";
@@ -836,13 +850,18 @@ public class PlayerManager {
 		}
 		
 		curMountChar = int.Parse(user["mountCharacterCsvId"].GetValue().ToString());
+		petId = user["mountPetId"].GetValue().ToString();
+		saveEquipedMap.Clear();
+		foreach(JsonObject slot in (JsonObjectCollection)user["mountEquips"]) {
+			saveEquipedMap.Add(int.Parse(slot.Name), slot.GetValue().ToString());
+		}
 		
 		// ユーザ情報
 		var u = new User();
 		u.auth = false;
-		u.accountId = id;
-		u.name = showId;
-		UserManager.GetInst().loginUser = u;
+		u.m_srl = id;
+		u.id = showId;
+		UserManager.GetInst().myUser = u;
 		
 		return true;
 	}
@@ -850,7 +869,7 @@ public class PlayerManager {
 
 	public void SetNick(string name) {
 		showId = name;
-		UserManager.GetInst().loginUser.name = name;
+		UserManager.GetInst().myUser.id = name;
 	}
 	
 	public int GetLastTimeRewardTime() {

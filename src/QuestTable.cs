@@ -131,7 +131,7 @@ class QuestTable {
 		
 		// Without a sign-in nothing is reported or queued, so an achievement reached while signed
 		// out is lost unless the check is run again later.
-		if(PlayerManager.GetInst().isGGPlayLogin)
+		if(PlayerManager.GetInst().IS_GPGS_AUTHERICATED)
 		{
 			Social.ReportProgress(
 				temp, 

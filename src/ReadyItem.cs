@@ -121,7 +121,7 @@ public class ReadyItem
 
 
             // Gives one of the four item buffs.
-            int idx = Obrazo.Random.Range(0, list.Count - 1);
+            int idx = Chemi.Random.Range(0, list.Count - 1);
 
             Buff buff = new Buff(unit, list[idx]);
 
@@ -176,8 +176,8 @@ public class ReadyItem
         {
             // Speed-up with a duration, added as a buff and not as a held item.
             Buff buff = new Buff(unit, Buff.BuffType.TransparentFast);
-            buff.fSpeedtValue = _amountvalue;
-            buff.duringTime = _duringTime;
+            buff.m_param = _amountvalue;
+            buff.m_duringTime = _duringTime;
             unit.AddBuff(buff);
         }
 

@@ -13,6 +13,9 @@ public class ShopManager {
 	public bool 					isHaveShopData; // 허가쿠폰이 로드된 후  true. 
 	public bool						isShopDataLoadFinish;
 	public bool 					isWaitForPayment;	// 구매 결제 진행 플래그
+	public bool						isRefillHeart;	// Set by the status bar's refill buttons before the Shop opens.
+	public bool						isRefillGem;
+	public bool						isRefillGold;
 	
 	public ShopManager()
 	{

@@ -57,7 +57,7 @@ class Tutorial
   
 	/// <summary>
 	/// The order matters here. The match response adds the player, then AddAIComUser adds the
-	/// opponent, and OpenGameScene later reads _AIUser._unit.
+	/// opponent, and OpenGameScene later reads _AIUser.unit.
 	/// </summary>
 	public void StartTutorial()  
 	{  
@@ -67,7 +67,7 @@ class Tutorial
 		  
 		string s = "{\"api\":\"res:match\",\"ref\":{\"data\":{\"users\":[{\"srl\":\"" + PlayerManager.GetInst().GetId()   
 			+ "\",\"brief\":{\"_id\":\"" + PlayerManager.GetInst().GetShowName() + "\",\"_level\":1, \"charInfo\":{\"charId\":100,\"level\":1}" +  
-			",\"country\":\"" + PlayerManager.GetInst().bjn + "\",\"equipList\":[]" +   
+			",\"country\":\"" + PlayerManager.GetInst().countryCode + "\",\"equipList\":[]" +   
 			"},\"isReady\":false}],\"masterUserId\":\"" + PlayerManager.GetInst().GetId() + "\"}}}";  
 		  
 		MatchServer.GetInst().MsgProcess(s);  
@@ -85,8 +85,8 @@ class Tutorial
 	{  
 		_gameScene = gameScene;  
 		myUnit = _myUnit;  
-		AIUnit = _AIUser._unit as ComUnit;  
-		AIUnit.pathFinding = false;  
+		AIUnit = _AIUser.unit as ComUnit;  
+		AIUnit.isAIThink = false;  
 		_tutorialScene = GameObject.Find("TutorialSceneMaker").GetComponent<game_tutorialMaker>();  
 		  
 		curStep = 0;  
@@ -337,7 +337,7 @@ class Tutorial
 			buffType = Buff.BuffType.HPMinusAll_M;  
 		}  
 		Buff _buff = new Buff(unit, buffType);  
-		if (_buff.isItem)  
+		if (_buff.m_canOverlap)  
 		{  
 			unit.EatItem(_buff);  
 		}  
@@ -609,7 +609,7 @@ class Tutorial
 			// The opponent's Transparent buff is given a long lifetime so it lasts until step 350
 			// sets it to 0. The reference is kept in _pushedBuff for that purpose.
 			_pushedBuff = new Buff(AIUnit,Buff.BuffType.Transparent);  
-			_pushedBuff._time = 9999;  
+			_pushedBuff.m_duringTime = 9999;  
 			AIUnit.AddBuff(_pushedBuff);  
 			break;  
 		case 310:  
@@ -648,7 +648,7 @@ class Tutorial
 			HideNotice();  
 			SetVisibleTouchIcon(false);  
 			_tutorialScene.ShowExclamationMark(myUnit);  
-			_pushedBuff._time = 0;  
+			_pushedBuff.m_duringTime = 0;  
 			NextStepDelay(2);  
 			nextStep = 360;  
 			break;  
@@ -746,10 +746,10 @@ class Tutorial
 			break;  
 		case 480:  
 			// This step depends on OpenItemBoxFirst having stored _itemBox on step 460.
-			_itemBox.mesh.renderer.enabled = true;  
-			_itemBox.mesh.boxCollider.enabled = true;  
-			_itemBox._bAcquireMistake = false;  
-			if (myUnit._OnItemBox != _itemBox)  
+			_itemBox.renderer.enabled = true;  
+			_itemBox.collider2D.enabled = true;  
+			_itemBox.islunch = false;  
+			if (myUnit.itemBox != _itemBox)  
 				myUnit.SetPosition(_itemBox.transform.position);  
 			nextStep = 490;  
 			break;  
@@ -820,7 +820,7 @@ class Tutorial
 			SetVisibleTouchIcon(false);  
 			HideNotice();  
 			// nextStep is reset to 0 after the result screen is shown.
-			myUnit._bGameResultRequest.StartCoroutine(myUnit._bGameResultRequest.ShowGameOverUI(0, true, 1, (int)myUnit.GetHp(), myUnit.GetAcquireSp(),0 , 0 , 0));  
+			myUnit.sceneMaker.StartCoroutine(myUnit.sceneMaker.ShowGameOverUI(0, true, 1, (int)myUnit.GetHp(), myUnit.GetAcquireSp(),0 , 0 , 0));  
 			nextStep = 0;  
 			break;  
 		}  
@@ -905,7 +905,7 @@ class Tutorial
 	public void MoveBack(Unit myUnit, int curDir)  
 	{  
 		int sx, sy;  
-		MapManager.GetInst().GetIsoTilePos(myUnit.curPosition, out sx , out sy);  
+		MapManager.GetInst().GetIsoTilePos(myUnit.netPos, out sx , out sy);  
 		Vector2[] evenArray = {new Vector2(-1, 1), new Vector2(-1, -1), new Vector2(0, 1), new Vector2(0, -1)};  
 		Vector2[] oddArray = {new Vector2(0, 1), new Vector2(0, -1), new Vector2(1, 1), new Vector2(1, -1)};  
 		Vector2[] targetArray;  
@@ -934,7 +934,7 @@ class Tutorial
 	}  
 
 	/// <summary>
-	/// The first box opened on step 460 is hidden and marked with _bAcquireMistake. Step 480
+	/// The first box opened on step 460 is hidden and marked with islunch. Step 480
 	/// restores it and moves the player back onto it, so it can be opened again.
 	/// </summary>
 	public void OpenItemBoxFirst(Unit unit, ItemBox_obj itemBox)  
@@ -942,9 +942,9 @@ class Tutorial
 		if (myUnit == unit && curStep == 460)  
 		{  
 			NextStepTouch();  
-			itemBox.mesh.renderer.enabled = false;  
-			itemBox.mesh.boxCollider.enabled = false;  
-			itemBox._bAcquireMistake = true;  
+			itemBox.renderer.enabled = false;  
+			itemBox.collider2D.enabled = false;  
+			itemBox.islunch = true;  
 			_itemBox = itemBox;  
 		}  
 	}  
@@ -981,7 +981,7 @@ class Tutorial
 		{  
 			if (_buff.GetType() == Buff.BuffType.SightDecreaseAll_S)  
 			{  
-				_buff._time = 0;  
+				_buff.m_duringTime = 0;  
 				break;  
 			}  
 		}  
@@ -1029,7 +1029,7 @@ class Tutorial
 		}  
 		PlayerPrefs.SetInt("tutorial", 1);  
   
-		if (PlayerManager.GetInst().bGoogleLogin)  
+		if (PlayerManager.GetInst().IS_GPGS_AUTHERICATED)  
 		{  
 			Social.ReportProgress("ACHIEVEMENT_ID_PLACEHOLDER", 100.0, (bool success) => {MonoBehaviour.print ("Quest2 : " + success);});  
 		}  
@@ -1043,11 +1043,11 @@ class Tutorial
   
 	public void AddAIComUser()  
 	{  
-		string s = "{\"api\":\"evt:match\",\"ref\":{\"srl\":\"54894afe9515bc7d2526f4fe\",\"brief\":{\"_id\":\"[AI]Doom\",\"_level\":1,\"charInfo\":{\"charId\":105,\"level\":1},\"country\":\"" + PlayerManager.GetInst().bjn + "\",\"equipList\":[]}}}";  
+		string s = "{\"api\":\"evt:match\",\"ref\":{\"srl\":\"54894afe9515bc7d2526f4fe\",\"brief\":{\"_id\":\"[AI]Doom\",\"_level\":1,\"charInfo\":{\"charId\":105,\"level\":1},\"country\":\"" + PlayerManager.GetInst().countryCode + "\",\"equipList\":[]}}}";  
   
 		User newUser = UserManager.GetInst().OtherUserJoin(s);  
   
-		newUser._bAIUser = true;  
+		newUser.isAI = true;  
 		newUser._bAutoIdleState = true;  
 		_AIUser = newUser;  
 	}  

@@ -97,6 +97,14 @@ public class Unit : MonoBehaviour {
 	private game_equipEffect equipEffect;
 	public bool isLoaded;
 	public int tagReason = 0;
+	// Kills credited by this unit's HP curses; counted into the result score.
+	public int killCount = 0;
+	// The tagger role must pass on (a Change curse, or the tagger going out); game_sceneMaker
+	// picks the new tagger on its next tick and clears it.
+	public bool scoreUp = false;
+	public bool isFirstCurseEat = false;
+	// The tutorial is reviving this unit.
+	public bool bDying = false;
 	
 
 	protected bool isControlReversed = false;
@@ -154,7 +162,7 @@ public class Unit : MonoBehaviour {
 		aniChangeTagger = charName + "_change_m";
 		aniWin = charName + "_win";
 
-		nameLabel.text = user.displayName;
+		nameLabel.text = user.id;
 		nameLabel.font = LanguageManager.GetInst().GetTk2dFontDataByUser(user);
 
 		for (int n = 0; n < nameLabel.transform.childCount; n++) {
@@ -171,9 +179,9 @@ public class Unit : MonoBehaviour {
 		mapManager = MapManager.GetInst();
 		statusHpBar = GameObject.Find ("/UI Root/Panel1/Status/hpBar").GetComponent<UIProgressBar> ();
 		statusSpBar = GameObject.Find ("/UI Root/Panel1/Status/spBar").GetComponent<UIProgressBar> ();
-		if( SubUtil.IsExistFlag(user.nation) )
+		if( SubUtil.IsExistFlag(user.country) )
 		{
-			flagIcon.SetSprite("game_flag_" + user.nation);
+			flagIcon.SetSprite("game_flag_" + user.country);
 		}
 		else
 		{
@@ -232,15 +240,15 @@ public class Unit : MonoBehaviour {
 
 	/// <summary>
 	/// Shows one queued equipment effect at a time: 0.1 s fade-in, 0.7 s hold, 0.1 s fade-out.
-	/// isPlaying blocks the next one until the fade-out ends; a remote unit that is transparent
+	/// m_bComplete blocks the next one until the fade-out ends; a remote unit that is transparent
 	/// fades to 0 instead.
 	/// </summary>
 	private void UpdateEquipEffect()
 	{
-		if (!equipEffect.isPlaying && equipShowList.Count > 0) {
+		if (!equipEffect.m_bComplete && equipShowList.Count > 0) {
 			Equipment equip=equipShowList[0];
 			equipEffect.RefreshEffect(equip);
-			equipEffect.isPlaying=true;
+			equipEffect.m_bComplete=true;
 			equipEffect.SetAlpha(0);
 			equipEffectTransform.gameObject.SetActive(true);
 			float a = 1.0f;
@@ -269,7 +277,7 @@ public class Unit : MonoBehaviour {
 					equipEffect.SetAlpha(value);
 				}), "oncomplete", (Action<object>)((obj2) => {
 					equipEffectTransform.gameObject.SetActive(false);
-					equipEffect.isPlaying = false;
+					equipEffect.m_bComplete = false;
 				})
 				                                           ));
 			})
@@ -317,14 +325,14 @@ public class Unit : MonoBehaviour {
 			return;
 		}
 
-		if (buff.isDebuff && buff.IsUsed ()) {
-			float powerUp = buff.caster.user.GetSkillValue(Skill.SkillType.DebuffPowerIncrease,0,this);
-			buff.amount += buff.amount * powerUp;
-			buff.rate += buff.rate * powerUp;
+		if (buff.m_enableRemove && buff.IsUsed ()) {
+			float powerUp = buff.m_owner.user.GetSkillValue(Skill.SkillType.DebuffPowerIncrease,0,this);
+			buff.m_duringTime += buff.m_duringTime * powerUp;
+			buff.m_param += buff.m_param * powerUp;
 
 			float powerDown = user.GetSkillValue(Skill.SkillType.DebuffMyPowerReduce,0,null);
-			buff.amount -= buff.amount * powerDown;
-			buff.rate -= buff.rate * powerDown;
+			buff.m_duringTime -= buff.m_duringTime * powerDown;
+			buff.m_param -= buff.m_param * powerDown;
 			if (buff.GetType () == Buff.BuffType.SpeedMinusAll_S) {
 				float spGain = user.GetSkillValuePer(Skill.SkillType.SlowCurseSpUp, 1, this);
 				if (spGain>0) {
@@ -348,7 +356,7 @@ public class Unit : MonoBehaviour {
 			}
 		}
 
-		if (buff.GetType () == Buff.BuffType.HPPlus) {
+		if (buff.GetType () == Buff.BuffType.HPPlus_S) {
 			UnityEngine.Object heal = EffectManager.GetInst().GetParticleObj("eft_Heal");
 			GameObject healObj = (GameObject)UnityEngine.Object.Instantiate(heal);
 			healObj.transform.parent = myTransform;
@@ -366,7 +374,7 @@ public class Unit : MonoBehaviour {
 
 		// A refreshable buff whose type is already active re-initializes the existing buff and is
 		// not added; the new buff object is never begun.
-		if (buff.isRefreshable) {
+		if (buff.m_accumulated) {
 			foreach(Buff b1 in buffs)
 			{
 				if(b1.GetType() == buff.GetType())
@@ -427,7 +435,7 @@ public class Unit : MonoBehaviour {
 	{
 		foreach (Buff buff in buffs) {
 			if (buff.GetType() == type) {
-				if(buff.isActive)
+				if(buff.m_enable)
 				{
 					return true;
 				}
@@ -575,25 +583,25 @@ public class Unit : MonoBehaviour {
 			
 			if(b.GetType() == Buff.BuffType.Acceleration)
 			{
-				speedUp+=b.rate;
+				speedUp+=b.m_param;
 			}
 			// The slow curse only slows while SpeedReduce(true) is in effect, even though the buff
 			// stays in the list.
 			if(b.GetType() == Buff.BuffType.SpeedMinusAll_S && isSpeedReduced)
 			{
-				speedDown*=(1-b.rate);
+				speedDown*=(1-b.m_param);
 			}
 			if(b.GetType() == Buff.BuffType.NetAttackSlow)
 			{
-				speedDown*=(1-b.rate);
+				speedDown*=(1-b.m_param);
 			}
 			if(b.GetType() == Buff.BuffType.NetAttackFast)
 			{
-				speedUp+=b.rate;
+				speedUp+=b.m_param;
 			}
 			if(b.GetType() == Buff.BuffType.TransparentFast)
 			{
-				speedUp+=b.rate;
+				speedUp+=b.m_param;
 			}
 		}
 
@@ -616,7 +624,7 @@ public class Unit : MonoBehaviour {
 
 			buff.UpdateDeldu (this,deltaTime);
 
-			if (!buff.isActive) {
+			if (!buff.m_enable) {
 				buffs.Remove(buff);
 				i--;
 			}
@@ -830,7 +838,7 @@ public class Unit : MonoBehaviour {
 		if (bush) {
 			myTransform.localPosition = new Vector3 (myTransform.localPosition.x, 
                                                        myTransform.localPosition.y, 
-                                                       bush.body.position.z - 1.0f);
+                                                       bush.trans.position.z - 1.0f);
 		} else {
 			myTransform.localPosition = new Vector3( myTransform.localPosition.x,
 			                                myTransform.localPosition.y,
@@ -867,13 +875,13 @@ public class Unit : MonoBehaviour {
 		UnityEngine.Object.Destroy(stunEft, stunDuration);
 	}
 	/// <summary>
-	/// Once a second the tagger loses 1 HP unless time is stopped or the unit is both locked and in
+	/// Once a second the tagger loses 1 HP unless the round is over or the unit is both locked and in
 	/// the tutorial. Only the unit of user 0 advances map objects, so they tick once per second,
 	/// not once per unit.
 	/// </summary>
 	private void SecondUpdate()
 	{
-		if (IsTagger() && !sceneMaker.isTimeStopped) {
+		if (IsTagger() && !sceneMaker.isObserverMode) {
 			if (!isMovingLocked || !Tutorial.GetInst().IsEnable()) {
 				OffsetHp (-1);
 			}
@@ -1352,7 +1360,7 @@ public class Unit : MonoBehaviour {
 
 	/// <summary>
 	/// Only a tagger that is alive and not stunned can tag. The first other living unit within 0.5
-	/// of netPos, in unitObjects order, becomes the target, and at most one tag happens per call.
+	/// of netPos, in units order, becomes the target, and at most one tag happens per call.
 	/// </summary>
 	public virtual void TaggerCheck()
 	{
@@ -1363,7 +1371,7 @@ public class Unit : MonoBehaviour {
 		}
 		if( IsTagger()==true && !isStunned)
 		{
-			foreach(GameObject obj in sceneMaker.unitObjects)
+			foreach(GameObject obj in sceneMaker.units)
 			{
 				Unit unit = obj.GetComponent<Unit>();
 				if( user != unit.user )
@@ -1411,31 +1419,31 @@ public class Unit : MonoBehaviour {
 		
 		GameObject obj = null;
 		for (int b = 0; b < tileMap.GetTilePrefabsListCount (); b++) {
-			tileMap.GetTilePrefabsListItem(b, ref tileX, ref tileY, ref layer, ref obj);
+			tileMap.GetTilePrefabsListItem(b, out tileX, out tileY, out layer, out obj);
 			
 			Transform o = obj.transform;
 			
 			float dx = netPos.x - o.position.x;
 			float dy = netPos.y - o.position.y;
-			if (layer == MapManager.objectLayer && dx*dx + dy*dy < 4)
+			if (layer == (int)BlockType.Object && dx*dx + dy*dy < 4)
 			{
 				ObjManager.ObjCache cache = ObjManager.GetInst().GetObjCache (obj);
 				if (obj != null) {
-					if (cache.polygonCollider != null || cache.objBase.isTileCollision) {
-						if (cache.colliderBehaviour != null) {
+					if (cache.collider != null || cache.objBase.isDontCollision) {
+						if (cache.collider != null) {
 							ObjBase objBase = cache.objBase;
 							Vector3 point = netPos;
 							bool isCollision = false;
 							// Objects with tile collision count as hit when they share the unit's
 							// iso tile; others need an enabled collider that contains the point.
-							if (objBase.isTileCollision) {
+							if (objBase.isDontCollision) {
 								MapManager.GetInst().GetIsoTilePos(o.position, out objTileX, out objTileY);
 								MapManager.GetInst().GetIsoTilePos(netPos, out myTileX, out myTileY);
 								if (objTileX==myTileX && objTileY==myTileY) {
 									isCollision = true;
 								}
 							}
-							else if( cache.colliderBehaviour.enabled && cache.polygonCollider.OverlapPoint(point) )
+							else if( cache.collider.enabled && cache.collider.OverlapPoint(point) )
 							{
 								isCollision = true;
 							}
@@ -1477,14 +1485,14 @@ public class Unit : MonoBehaviour {
 		for (int i = 0; i < time / step; i++) {
 			nextPos = startPos + a * speed * (step * (i+1));
 			MapManager.GetInst().GetIsoTilePos(nextPos, out tileX, out tileY);
-			int tile = tileMap.GetTile(tileX, tileY, MapManager.collisionLayer);
+			int tile = tileMap.GetTile(tileX, tileY, MapManager.BLOCK_LAYER);
 			
-			if (tile == MapManager.GetInst().wallTile) {
+			if (tile == MapManager.GetInst().wallId) {
 				break;
 			}
 		}
 
-		int wallTile = MapManager.GetInst().wallTile;
+		int wallTile = MapManager.GetInst().wallId;
 		Vector3 slideDir = new Vector3(a.x, a.y, a.z);
 		Vector3 slideDirNorm = new Vector3(a.x, a.y, a.z);
 		Vector3 normal = Vector3.zero;
@@ -1528,7 +1536,7 @@ public class Unit : MonoBehaviour {
 				
 				nextPos = startPos + slideDir * speed * (step * (i + 1) );
 				mapManager.GetIsoTilePos(nextPos, out tileX, out tileY);
-				int tile = tileMap.GetTile(tileX, tileY, MapManager.collisionLayer);
+				int tile = tileMap.GetTile(tileX, tileY, MapManager.BLOCK_LAYER);
 
 				if (tile == wallTile)		break;
 			}
@@ -1557,7 +1565,7 @@ public class Unit : MonoBehaviour {
 					
 					nextPos = startPos + slideDir * speed * (step * (i + 1) );
 					mapManager.GetIsoTilePos(nextPos, out tileX, out tileY);
-					int tile = tileMap.GetTile(tileX, tileY, MapManager.collisionLayer);
+					int tile = tileMap.GetTile(tileX, tileY, MapManager.BLOCK_LAYER);
 
 					if (tile == wallTile)			break;
 				}
@@ -1693,9 +1701,9 @@ public class Unit : MonoBehaviour {
 			effectObj.transform.localPosition = localPos;
 			effectObj.transform.localScale = Vector3.one;
 			EffectManager.EffectProp e = new EffectManager.EffectProp ();
-			e.remainTime = time;
-			e.animation = effectObj.GetComponent<SmoothMoves.BoneAnimation> ();
-			e.name = a;
+			e.end_eff_time = time;
+			e.run_eff_index = effectObj.GetComponent<SmoothMoves.BoneAnimation> ();
+			e.start_eff_index = a;
 			if (this != sceneMaker.myUnit) {
 				if (IsOnTransparent () || bush != null) {
 					effectObj.renderer.enabled = false;
@@ -1706,9 +1714,9 @@ public class Unit : MonoBehaviour {
 
 		EffectManager.EffectProp ef = effects [a];
 		if (refresh) {
-			ef.remainTime = Mathf.Max(ef.remainTime, time);
+			ef.end_eff_time = Mathf.Max(ef.end_eff_time, time);
 		} else {
-			ef.remainTime = time;
+			ef.end_eff_time = time;
 		}
 	}
 	
@@ -1716,7 +1724,7 @@ public class Unit : MonoBehaviour {
 	{
 		foreach(var ef in effects)
 		{
-			ef.Value.animation.renderer.enabled = a;
+			ef.Value.run_eff_index.renderer.enabled = a;
 		}
 	}
 
@@ -1724,7 +1732,7 @@ public class Unit : MonoBehaviour {
 	{
 		foreach(var ef in effects)
 		{
-			ef.Value.animation.SetMeshColor( new Color( baseColor.r, baseColor.g, baseColor.b, enabled) );
+			ef.Value.run_eff_index.SetMeshColor( new Color( baseColor.r, baseColor.g, baseColor.b, enabled) );
 		}
 	}
 
@@ -1735,22 +1743,22 @@ public class Unit : MonoBehaviour {
 		List<string> list = new List<string>();
 		foreach (var ef in effects)
 		{
-			ef.Value.remainTime = ef.Value.remainTime - deltaTime;
-			if(ef.Value.remainTime <= blinkTime && !ef.Value.isBlinking)
+			ef.Value.end_eff_time = ef.Value.end_eff_time - deltaTime;
+			if(ef.Value.end_eff_time <= blinkTime && !ef.Value.parent_scale_use)
 			{
-				ef.Value.isBlinking = true;
-				iTween.ValueTo(gameObject, iTween.Hash("name", "blink:"+ef.Value.name
+				ef.Value.parent_scale_use = true;
+				iTween.ValueTo(gameObject, iTween.Hash("name", "blink:"+ef.Value.start_eff_index
 				                                       ,"from", 1f
 				                                       ,"to", 0.25f
 				                                       ,"time", 0.2f
 				                                       ,"onupdate", "SetEffectsAlpha"
 				                                       ,"looptype", "pingpong"));
 			}
-			if(ef.Value.remainTime <= 0)
+			if(ef.Value.end_eff_time <= 0)
 			{
-				iTween.StopByName(gameObject, "blink:"+ef.Value.name);
+				iTween.StopByName(gameObject, "blink:"+ef.Value.start_eff_index);
 				list.Add(ef.Key);
-                          	UnityEngine.Object.Destroy (ef.Value.animation.gameObject);
+                          	UnityEngine.Object.Destroy (ef.Value.run_eff_index.gameObject);
 			}
 		}
 		foreach (var l in list) {
@@ -1811,7 +1819,7 @@ public class Unit : MonoBehaviour {
 			UISprite sprite = GameObject.Find ("/UI Root/Panel1/itemUseBtn/itemImg").GetComponent<UISprite> ();
 			if(sprite)
 			{
-				sprite.spriteName = item.iconName;
+				sprite.spriteName = item.m_eqImage;
 				sprite.enabled = true;
 			}
 			StartCoroutine(sceneMaker.PlayItemEatAni());
@@ -2060,7 +2068,7 @@ public class Unit : MonoBehaviour {
 		rootO.Add(dirArray);
 		root.Add(rootO);
 		x.Add(root);
-		if( Tutorial.GetInst().IsEnable() || PlayerManager.GetInst().isPracticeMode )
+		if( Tutorial.GetInst().IsEnable() || PlayerManager.GetInst().IS_SINGLE_PLAY )
 		{
 			Tutorial.GetInst().RecvMovingData(rootO);
 		}

@@ -21,6 +21,12 @@ public class User
 	public List<ReadyItem> readyItemList;
 	public Unit unit;
 	public bool isLeave;
+	// The player's server id: the match server's "srl", the login's "srl" for the own user.
+	public string m_srl;
+	public bool isAI;
+	public bool m_isOnline;
+	public bool auth;
+	public bool _bAutoIdleState;
 	
 	public User()
 	{
@@ -99,7 +105,7 @@ public class User
 	/// </summary>
 	public float GetSkillValuePer(Skill.SkillType type, int index, Unit target)
 	{
-		int randVal = Obrazo.Random.Range(1, 100);
+		int randVal = Chemi.Random.Range(1, 100);
 		if( randVal <= GetSkillValue(type, 0, target, false) * 100f )
 		{
 			if( index == 0 || index == 1 )
@@ -142,7 +148,7 @@ public class User
 					unit.AddEquipShow(equip.GetEquip());
 					if( this == UserManager.GetInst().myUser )
 					{
-						unit.hud.AddEquipExplain(equip);
+						unit.sceneMaker.AddEquipExplain(equip);
 					}
 				}
 				else if( equip.GetEquip().GetEffectTarget() == 1 && target != null )
@@ -175,7 +181,7 @@ public class User
 				item.Active(unit);
 				if( this == UserManager.GetInst().myUser )
 				{
-					unit.hud.AddEquipExplain(item);
+					unit.sceneMaker.AddEquipExplain(item);
 				}
 				readyItemList.Remove(item);
 				return true;
@@ -197,20 +203,20 @@ public class User
 		if( this != UserManager.GetInst().myUser || Tutorial.GetInst().IsEnable() )
 			return;
 		
-		// A win extends the streak and the max; any other rank saves the streak in lastWinStreak
+		// A win extends the streak and the max; any other rank saves the streak in revivalCnt
 		// and resets it.
 		if( gameRank == 1 )
 		{
-			PlayerManager.GetInst().winStreak++;
-			if( PlayerManager.GetInst().maxWinStreak < PlayerManager.GetInst().winStreak )
+			PlayerManager.GetInst().RepeatCount++;
+			if( PlayerManager.GetInst().BestRepeatCount < PlayerManager.GetInst().RepeatCount )
 			{
-				PlayerManager.GetInst().maxWinStreak = PlayerManager.GetInst().winStreak;
+				PlayerManager.GetInst().BestRepeatCount = PlayerManager.GetInst().RepeatCount;
 			}
 		}
 		else
 		{
-			PlayerManager.GetInst().lastWinStreak = PlayerManager.GetInst().winStreak;
-			PlayerManager.GetInst().winStreak = 0;
+			PlayerManager.GetInst().revivalCnt = PlayerManager.GetInst().RepeatCount;
+			PlayerManager.GetInst().RepeatCount = 0;
 		}
 		
 		// Measured in real time since startup, so pauses count.
@@ -218,9 +224,9 @@ public class User
 		
 		int rankPoint = ExpTable.GetInst().GetRankRankPoint(gameRank);
 		int hpPoint = (int)unit.GetHp();
-		int killCnt = unit.killCnt;
+		int killCnt = unit.killCount;
 		int spPoint = unit.GetAcquireSp();
-		int winStreak = PlayerManager.GetInst().winStreak;
+		int winStreak = PlayerManager.GetInst().RepeatCount;
 		// Uses the streak after this match's update. Example: third win in a row gives 3 * 500 =
 		// 1500.
 		winStreakBonus = winStreak * 500;

@@ -76,7 +76,7 @@ public class UserManager
 	{
 		foreach (User u in m_users) 
 		{
-			if (u.m_isAI == false) 
+			if (u.isAI == false) 
 			{
 				u.m_isOnline = false;
 			}
@@ -129,9 +129,9 @@ public class UserManager
 
 	public void RemoveUser(User user)
 	{
-		if (MatchServer.GetInst().GetStep() == (int)ServerStep.IN_GAME && !user.m_unit.m_stateMachine.m_isDeath) 
+		if (MatchServer.GetInst().GetStep() == (int)ServerStep.IN_GAME && !user.unit.isDead) 
 		{
-			m_outedUnits.Add(user.m_unit);
+			m_outedUnits.Add(user.unit);
 		}
 		m_users.Remove(user);
 		m_userMap.Remove(user.m_srl);

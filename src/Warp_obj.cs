@@ -32,7 +32,7 @@ public class Warp_obj : ObjBase
             if (pCollisionUnit.RemoveKey())
             {
 
-                tk2dTileMap sTmpMap = MapManager.GetInst().mapborder.GetComponent<tk2dTileMap>();
+                tk2dTileMap sTmpMap = MapManager.GetInst().tileMap;
                 for (int i = 0; i < sTmpMap.GetTilePrefabsListCount(); i++)
                 {
                     int x, y, z;
@@ -41,9 +41,9 @@ public class Warp_obj : ObjBase
 
                     sTmpMap.GetTilePrefabsListItem(i, out x, out y, out z, out Outprefab);
 
-                    // Picks the first other warp on the bottom layer of the tile map, so with
+                    // Picks the first other warp on the object layer of the tile map, so with
                     // several warps the target depends on list order.
-                    if (z == MapManager.bottomLineIndex && Outprefab && Outprefab != gameObject)
+                    if (z == (int)BlockType.Object && Outprefab && Outprefab != gameObject)
                     {
                         ObjBase warp = Outprefab.GetComponent<ObjBase>();
                         if (warp && warp.GetObjType() == ObjType.Warp)

@@ -34,10 +34,10 @@ public class char_charSlot : MonoBehaviour {
 		}
 		else 
 		{
-			m_charThumnail.spriteName = "char_" + user.m_char.GetChar().GetName() + "_thumnail";
+			m_charThumnail.spriteName = "char_" + user.charOwn.GetChar().GetName() + "_thumnail";
 			m_charThumnail.MakePixelPerfect();
-			m_userID.text = user.m_brief.m_id;
-			string ccode = user.m_brief.m_country;
+			m_userID.text = user.id;
+			string ccode = user.country;
 			if (SubUtil.IsExistFlag(ccode) == false) 
 			{
 				ccode = "none";

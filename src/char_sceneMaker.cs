@@ -111,7 +111,7 @@ public class char_sceneMaker : MonoBehaviour
 		UnityAnalytics.Transaction (pvi.ItemId, price, priceCode, orderId, purchaseToken);
 
 		// php 애널리틱스
-		StartCoroutine (SendPayLog (PlayerManager.GetInst ().userId, pvi.ItemId, priceCode, (double)price, orderId, purchaseToken));
+		StartCoroutine (SendPayLog (PlayerManager.GetInst ().GetId(), pvi.ItemId, priceCode, (double)price, orderId, purchaseToken));
 
 		StartCoroutine (RequestWebCharBuy ());
 	}

@@ -134,7 +134,7 @@ public class equip_equipSlot : MonoBehaviour
 		}
 		else if(state == State.UpgradeTarget)
 		{
-			if(sceneMaker.upgradeTargetSlot != gameObject)
+			if(sceneMaker.m_EquipUpBefDialog != gameObject)
 			{
 				transform.GetChild(2).gameObject.SetActive(true);
 				transform.GetChild(2).GetComponent<UISprite>().spriteName = "equipment_lvupbox_status_baseitem";
@@ -142,7 +142,7 @@ public class equip_equipSlot : MonoBehaviour
 		}
 		else if(state == State.Material)
 		{
-			if(sceneMaker.selectedMaterialSlot != gameObject)
+			if(sceneMaker.m_EquipUpAftDialog != gameObject)
 			{
 				transform.GetChild(2).gameObject.SetActive(true);
 				transform.GetChild(2).GetComponent<UISprite>().spriteName = "equipment_lvupbox_status_materialitem";

@@ -210,7 +210,7 @@ public class equip_sceneMaker : MonoBehaviour
 				// The rate key comes from the grade gap between target and material. With target
 				// gradeId 3 and material gradeId 1 the key is EQUIP_GRADE_GAP2_UPGRADE_RATE; a
 				// material of a higher grade is clamped to GAP0.
-				int gradeDiff = EquipManager.GetInst ().GetEquipGradeData (m_upgradePreEquip.GetEquip ().GetClass ()).gradeId - EquipManager.GetInst ().GetEquipGradeData (m_upgradeLFEquip.GetEquip ().GetClass ()).gradeId;
+				int gradeDiff = m_upgradePreEquip.GetEquip ().GetClass () - m_upgradeLFEquip.GetEquip ().GetClass ();
 				gradeDiff = Mathf.Max (0, gradeDiff);
 				string strKey = "EQUIP_GRADE_GAP" + gradeDiff + "_UPGRADE_RATE";
 				int successRate = ConstManager.GetInst ().GetConstValue (strKey);
@@ -765,7 +765,7 @@ public class equip_sceneMaker : MonoBehaviour
 			
 				
 			GameObject go = (GameObject)NGUITools.AddChild(m_equipSlotGrid.gameObject, m_equipSlotPrefab);
-			go.GetComponent<equip_equipSlot>().m_equipSceneMaker = this;
+			go.GetComponent<equip_equipSlot>().sceneMaker = this;
 
 			RefreshSlotInfo(go, equipObj);
 		}

@@ -67,7 +67,7 @@ public class game_equipExplain : MonoBehaviour
 
     transform.FindChild("title").GetComponent<UILabel>().text = equipOwn.GetEquip().GetName();
     // The explanation comes only from the equipment's first skill.
-    transform.FindChild("explain").GetComponent<UILabel>().text = SkillManager.GetInst().GetSkillData(equipOwn.GetEquip().GetFirstSkill().GetSkillType()).Explain;
+    transform.FindChild("explain").GetComponent<UILabel>().text = SkillManager.GetInst().GetSkillData((int)equipOwn.GetEquip().GetFirstSkill().GetSkillType()).explain;
 
     //==========================
     GetComponent<TweenPosition>().enabled = true;

@@ -4,8 +4,8 @@ public class game_itemUseBtn : MonoBehaviour
 {
 	private void OnClick() 
 	{
-    // Only raises the flag; the use queue reads it and moves on by itself.
-    m_SceneMaker.m_rItemUseQueue.m_bNextWaitingFlg = true;
+    // Only raises the flag; the local unit sends it with its next moving data.
+    m_SceneMaker.myUnit.itemUsePressed = true;
 	}
 
   public game_sceneMaker              m_SceneMaker = null;

@@ -52,7 +52,7 @@ public class game_rankBar : MonoBehaviour
 		
 		// Compares by reference with the logged-in user's data. The "me" marker is only ever
 		// switched on here, so a reused row keeps it on.
-		if(unitInfo.user == UserManager.GetInst().m_UserData)
+		if(unitInfo.user == UserManager.GetInst().myUser)
 		{
 			Transform meTransform = transform.FindChild("me");
 			meTransform.gameObject.SetActive(true);

@@ -34,6 +34,12 @@ public class game_sceneMaker : MonoBehaviour
     private bool bsceneOver;
     private UILabel myUnitName_comment;
     public UISprite tentSprite;
+    // The dash button; the local unit sends it as held while it is pressed.
+    public UIButton skillButton;
+    // The tutorial's notice panel and guide popups (driven by Tutorial).
+    public GameObject _tutorialNoticeUI;
+    public GameObject popupGuideR;
+    public GameObject popupTouch;
     private Unit commentCaller;
     private bool bCommentBox;
     private bool isStart;
@@ -59,8 +65,8 @@ public class game_sceneMaker : MonoBehaviour
         this.queEquipExplain = new List<object>();
         BushManager.Destroy();
         PlayerManager.GetInst().ClearSpecialItem();
-        MapManager.GetInst().MapObj = UnityEngine.Object.Instantiate(MapManager.GetInst().MapPrefObj, Vector3.zero, Quaternion.identity) as GameObject;
-        MapManager.GetInst().TileMapObj = MapManager.GetInst().MapObj.GetComponent<tk2dTileMap>();
+        GameObject mapObj = UnityEngine.Object.Instantiate(MapManager.GetInst().mapObj, Vector3.zero, Quaternion.identity) as GameObject;
+        MapManager.GetInst().tileMap = mapObj.GetComponent<tk2dTileMap>();
         
         foreach (UILabel n in this.gameUIIDNames)
         {
@@ -75,7 +81,7 @@ public class game_sceneMaker : MonoBehaviour
             gameUIIDNames[i].transform.parent.gameObject.SetActive(true);
             gameUIIDNames[i].ambigiousFont = LanguageManager.GetInst().GetNguiFontDataByUser(user);
             gameUIIDNames[i].text = user.id;
-            var flagName = user.nation;
+            var flagName = user.country;
             if (!SubUtil.IsExistFlag(flagName))
             {
                 flagName = "none";
@@ -83,7 +89,7 @@ public class game_sceneMaker : MonoBehaviour
 
             gameUIIDNames[i].transform.parent.FindChild("country").GetComponent<UISprite>().spriteName = "game_flag_" + flagName;
 
-            UnityEngine.Object charObj = CharManager.GetInst().GetCharObj(user.curCharacter.GetChar().GetName());
+            UnityEngine.Object charObj = CharManager.GetInst().GetCharObj(user.charOwn.GetChar().GetName());
             GameObject unitObj = UnityEngine.Object.Instantiate(charObj) as GameObject;
             if (user.isAI)
             {
@@ -92,9 +98,9 @@ public class game_sceneMaker : MonoBehaviour
                 // back from user.unit.
                 UnityEngine.Object.DestroyImmediate(unitObj.GetComponent<Unit>());
                 ComUnit comUnit = unitObj.AddComponent<ComUnit>();
-                if (PlayerManager.GetInst().isAddSigned)
+                if (PlayerManager.GetInst().IS_SINGLE_PLAY)
                 {
-                    // For isAddSigned rounds, opponents in the first 5 games get difficulty 1 and
+                    // For IS_SINGLE_PLAY rounds, opponents in the first 5 games get difficulty 1 and
                     // in games 5 to 9 get difficulty 2; from game 10 no level is set here.
                     if (PlayerManager.GetInst().GetTotalGameCount() < 5)
                     {
@@ -110,29 +116,29 @@ public class game_sceneMaker : MonoBehaviour
             Unit unit = unitObj.GetComponent<Unit>();
             unit.sceneMaker = this;
             unit.user = user;
-            unit.javelin = GameObject.Find("/GUI Camera/Joystick").GetComponent<CNJoystick>();
+            unit.joystick = GameObject.Find("/GUI Camera/Joystick").GetComponent<CNJoystick>();
 
-            // Unit 스크립트 내부에서 MapManager.GetInst().MapObj.GetComponent<tk2dTileMap>()를 사용
+            // Unit 스크립트 내부에서 MapManager.GetInst().tileMap 을 사용
             // 해서 시작시 설정 필요
-            unit.tilemap = MapManager.GetInst().MapObj.GetComponent<tk2dTileMap>();
+            unit.tileMap = MapManager.GetInst().tileMap;
 
-            unit.hpBar = gameUIHPBars[i];
-            unit.userName = gameUIIDNames[i];
+            unit.listHpBar = gameUIHPBars[i];
+            unit.listNameLabel = gameUIIDNames[i];
             // The key must match the object names in the server's tick JSON, which MsgProcess uses
             // to look up units.
-            dicIDUnit[user.gDeviceId] = unitObj;
+            dicIDUnit[user.m_srl] = unitObj;
 
             // 유닛밑에 그림자 설정
             GameObject shadowObj = UnityEngine.Object.Instantiate(EffectManager.GetInst().GetEffectObj("shadow")) as GameObject;
             shadowObj.transform.parent = unit.transform;
-            unit.shadow = shadowObj.GetComponent<tk2dSprite>();
+            unit.subIcon = shadowObj.GetComponent<tk2dSprite>();
 
             user.unit = unit;
-            Vector2 pos = MapManager.GetInst().GetStartPos(user.startPos);
+            Vector2 pos = MapManager.GetInst().GetStartPos(user.index);
             unitObj.transform.localPosition = new Vector3(pos.x, pos.y, unitObj.transform.localPosition.z);
             unit.SetPosition(new Vector3(pos.x, pos.y, unitObj.transform.localPosition.z));
 
-            if (user == UserManager.GetInst().myInfo)
+            if (user == UserManager.GetInst().myUser)
             {
                 myUnit = unitObj.GetComponent<Unit>();
                 var followCam = GameObject.Find("/tk2dCamera").GetComponent<tk2dTileMapDemoFollowCam>();
@@ -143,18 +149,18 @@ public class game_sceneMaker : MonoBehaviour
                 position.y = unit.transform.localPosition.y;
                 followCam.transform.localPosition = position;
 
-                // The local player's sprite, id text, hp bar and portrait are drawn on higher
-                // sorting orders so they stay above other units.
-                myUnit.spr.SortingOrder = 6;
-                myUnit.idText.SortingOrder = 10;
-                for (int j = 0; j < myUnit.idText.transform.childCount; ++j)
+                // The local player's flag icon, id text and hp bar are drawn on higher sorting
+                // orders so they stay above other units.
+                myUnit.flagIcon.SortingOrder = 6;
+                myUnit.nameLabel.SortingOrder = 10;
+                for (int j = 0; j < myUnit.nameLabel.transform.childCount; ++j)
                 {
-                    var child = myUnit.idText.transform.GetChild(j).GetComponent<tk2dTextMesh>();
+                    var child = myUnit.nameLabel.transform.GetChild(j).GetComponent<tk2dTextMesh>();
                     child.SortingOrder = 9;
                 }
 
                 unitObj.transform.FindChild("hpBar").GetComponent<tk2dSprite>().SortingOrder = 6;
-                myUnit.userPortrait.sprite.SortingOrder = 6;
+                myUnit.miniHpBar.clippedSpriteBar.SortingOrder = 6;
             }
 
             units.Add(unitObj);
@@ -165,13 +171,13 @@ public class game_sceneMaker : MonoBehaviour
             Tutorial.GetInst().OpenGameScene(this, myUnit);
         }
 
-        // In the tutorial and isAddSigned cases there may be no server tick to start things, so
+        // In the tutorial and IS_SINGLE_PLAY cases there may be no server tick to start things, so
         // the first moving data is sent here instead of in MsgProcess.
-        if (PlayerManager.GetInst().isAddSigned || Tutorial.GetInst().IsEnable())
+        if (PlayerManager.GetInst().IS_SINGLE_PLAY || Tutorial.GetInst().IsEnable())
         {
             bCommentBox = true;
             myUnit.SendMovingData();
-            MatchServer.GetInst().send_comm_timer = Time.realtimeSinceStartup;
+            MatchServer.GetInst().gameStartTime = Time.realtimeSinceStartup;
         }
     }
 
@@ -181,7 +187,7 @@ public class game_sceneMaker : MonoBehaviour
         {
             bCommentBox = true;
             myUnit.SendMovingData();
-            MatchServer.GetInst().send_comm_timer = Time.realtimeSinceStartup;
+            MatchServer.GetInst().gameStartTime = Time.realtimeSinceStartup;
         }
 
         foreach (JsonObject jo in json)
@@ -189,7 +195,7 @@ public class game_sceneMaker : MonoBehaviour
             var obj = (JsonObjectCollection)jo;
             var jsonShare = (JsonObjectCollection)obj["share"];
             var id = obj.Name;
-            // Every id in the packet must be a key in dicIDUnit, which holds the gDeviceId of each
+            // Every id in the packet must be a key in dicIDUnit, which holds the m_srl of each
             // user spawned in Start; any other id makes the indexer throw.
             GameObject gu = dicIDUnit[id];
             Unit unit = gu.GetComponent<Unit>();
@@ -217,7 +223,7 @@ public class game_sceneMaker : MonoBehaviour
             var user = UserManager.GetInst().GetUser(i);
             if (user.isAI)
             {
-                if (!user.unit.isOut)
+                if (!user.unit.isDead)
                 {
                     float prepareTime = Time.realtimeSinceStartup;
                     ((ComUnit)user.unit).AIRecvNetPos(0.1f);
@@ -252,8 +258,8 @@ public class game_sceneMaker : MonoBehaviour
             {
                 unit.scoreUp = false;
                 // A tagger that went out and then scored passes the tag on with defence skipped
-                // and diffuseType 3 (see ChangeTagger).
-                if (unit.isOut && unit.IsTagger())
+                // and tagReason 3 (see ChangeTagger).
+                if (unit.isDead && unit.IsTagger())
                 {
                     bIceTarumTagDefence = true;
                 }
@@ -271,7 +277,7 @@ public class game_sceneMaker : MonoBehaviour
         {
             // 하트 : 0  (퇴장)
             outedUnit.OffsetHp(-999999);
-            outedUnit.isOfflineSign = true;
+            outedUnit.isExited = true;
             outedUnit.CheckHP();
             outedUnit.AnimationUpdate(Vector3.zero);
 
@@ -302,21 +308,21 @@ public class game_sceneMaker : MonoBehaviour
             }
         }
 
-        User commentOwnerUser = MapManager.GetInst().Comm_State;
+        User commentOwnerUser = MapManager.GetInst().tagger;
         if (commentOwnerUser != null)
         {
-            GameObject obj = dicIDUnit[commentOwnerUser.gDeviceId];
+            GameObject obj = dicIDUnit[commentOwnerUser.m_srl];
             obj.GetComponent<Unit>().TaggerCheck();
         }
 
         TimeStamp(0.1f);
-        // Runs only once per scene: the flags are reset and isAddSigned set to true before
+        // Runs only once per scene: the flags are reset and IS_SINGLE_PLAY set to true before
         // re-entering, so the recursive call with the same json cannot take this branch again.
-        if (bsceneOver == true && PlayerManager.GetInst().isAddSigned == false)
+        if (bsceneOver == true && PlayerManager.GetInst().IS_SINGLE_PLAY == false)
         {
             bsceneOver = false;
-            PlayerManager.GetInst().isAddSigned = true;
-            // Replays the whole tick for the same json now that isAddSigned is true, which also
+            PlayerManager.GetInst().IS_SINGLE_PLAY = true;
+            // Replays the whole tick for the same json now that IS_SINGLE_PLAY is true, which also
             // lets Update start driving the tutorial step logic.
             this.MsgProcess(json);
         }
@@ -397,7 +403,7 @@ public class game_sceneMaker : MonoBehaviour
         int flags;
         int colliderType;
         GameObject forceObject;
-        tk2dTileMap tilemap = MapManager.GetInst().TileMapObj;
+        tk2dTileMap tilemap = MapManager.GetInst().tileMap;
         for (int i = 0; i < tilemap.GetTilePrefabsListCount(); ++i)
         {
             tilemap.GetTilePrefabsListItem(i, out tileId, out flags, out colliderType, out forceObject);
@@ -405,7 +411,7 @@ public class game_sceneMaker : MonoBehaviour
             {
                 if (forceObject.name.Contains("sp") || forceObject.name.Contains("Box"))
                 {
-                    ObjBase cache = ObjManager.GetInst().GetObjCache(forceObject).obj;
+                    ObjBase cache = ObjManager.GetInst().GetObjCache(forceObject).objBase;
                     cache.TimeStamp(deltaTime);
                 }
             }
@@ -429,9 +435,9 @@ public class game_sceneMaker : MonoBehaviour
             // out.
             int idx = Chemi.Random.Range(0, units.Count - 1);
             var controlUnit = units[idx].GetComponent<Unit>();
-            if (!controlUnit.isOut)
+            if (!controlUnit.isDead)
             {
-                controlUnit.diffuseType = 0;
+                controlUnit.tagReason = 0;
                 controlUnit.TagMe();
                 break;
             }
@@ -445,9 +451,9 @@ public class game_sceneMaker : MonoBehaviour
     /// </summary>
     public void ChangeTagger(Unit target_unit, bool fromScoreUpdate)
     {
-        // Reads the current tagger from Comm_State, so Comm_State must already be set; MsgProcess
+        // Reads the current tagger from MapManager, so the tagger must already be set; MsgProcess
         // also reads it to run TaggerCheck each tick.
-        Unit oldTarumUnit = MapManager.GetInst().Comm_State.unit;
+        Unit oldTarumUnit = MapManager.GetInst().tagger.unit;
 
         int aliveCount = 0;
         foreach (var m_u in target_unit.sceneMaker.units)
@@ -458,7 +464,7 @@ public class game_sceneMaker : MonoBehaviour
                 continue;
             }
 
-            if (unit.isOut == true)
+            if (unit.isDead == true)
             {
                 continue;
             }
@@ -485,7 +491,7 @@ public class game_sceneMaker : MonoBehaviour
             }
 
             Unit newTarumUnit = newTarumObj.GetComponent<Unit>();
-            if (!newTarumUnit.isOut)
+            if (!newTarumUnit.isDead)
             {
                 bool checkDefence = false;
                 if (!this.bIceTarumTagDefence)
@@ -503,14 +509,14 @@ public class game_sceneMaker : MonoBehaviour
                         checkDefence = true;
                     }
 
-                    // diffuseType 2 marks a normal tag change. Type 3, for a tagger that went out,
+                    // tagReason 2 marks a normal tag change. Type 3, for a tagger that went out,
                     // is only set when the defence checks are skipped; type 0 is used by
                     // RandomPickTagger.
-                    newTarumUnit.diffuseType = 2;
+                    newTarumUnit.tagReason = 2;
                 }
-                else if (target_unit.isOut && target_unit.IsTagger())
+                else if (target_unit.isDead && target_unit.IsTagger())
                 {
-                    newTarumUnit.diffuseType = 3;
+                    newTarumUnit.tagReason = 3;
                 }
 
                 if (!checkDefence)
@@ -557,7 +563,7 @@ public class game_sceneMaker : MonoBehaviour
             winCnt.color = new Color(251f / 255f, 1.0f, 0.0f);
             winCnt.gradientBottom = new Color(85f / 255f, 45f / 255f, 0.0f);
             winCnt.text = LanguageManager.GetInst().GetText("SURVIVALCOUNT_WIN",
-                PlayerManager.GetInst().survivalCount.ToString());
+                PlayerManager.GetInst().RepeatCount.ToString());
         }
         else
         {
@@ -567,7 +573,7 @@ public class game_sceneMaker : MonoBehaviour
             winCnt.gradientBottom = new Color(38f / 255f, 38f / 255f, 38f / 255f);
             winCnt.text = LanguageManager.GetInst()
                 .GetText("SURVIVALCOUNT_LOSE",
-                    (PlayerManager.GetInst().prevSurvivalCount + 1).ToString());
+                    (PlayerManager.GetInst().revivalCnt + 1).ToString());
         }
 
         resultObjects.transform.FindChild("resultBg").FindChild("rankImg").GetComponent<UISprite>().spriteName =
@@ -579,7 +585,7 @@ public class game_sceneMaker : MonoBehaviour
             var particsObj = resultObjects.transform.FindChild("resultBg").FindChild("eft_Win").gameObject;
             particsObj.SetActive(true);
             particsObj.GetComponent<ParticleSystem>().Play();
-            characterSprite.spriteName = "char_" + myUnit.user.curCharacter.GetChar().GetName() + "_thumnail";
+            characterSprite.spriteName = "char_" + myUnit.user.charOwn.GetChar().GetName() + "_thumnail";
         }
         else
         {
@@ -620,7 +626,7 @@ public class game_sceneMaker : MonoBehaviour
         }
 
         totalRpLb.text = PlayerManager.GetInst().GetBestScore().ToString();
-        if (PlayerManager.GetInst().socialEnable)
+        if (PlayerManager.GetInst().IS_GPGS_AUTHERICATED)
         {
             long score = PlayerManager.GetInst().GetBestScore();
             string leaderBoardID = "LEADERBOARD_ID_BEST_SCORE";
@@ -631,16 +637,16 @@ public class game_sceneMaker : MonoBehaviour
                 });
         }
 
-        if (PlayerManager.GetInst().socialEnable)
+        if (PlayerManager.GetInst().IS_GPGS_AUTHERICATED)
         {
-            Social.ReportScore(PlayerManager.GetInst().survivalCount, "LEADERBOARD_ID_SURVIVAL_COUNT",
+            Social.ReportScore(PlayerManager.GetInst().RepeatCount, "LEADERBOARD_ID_SURVIVAL_COUNT",
                 (bool a) =>
                 {
                     MonoBehaviour.print("LeaderBoard2 : " + a);
                 });
         }
 
-        QuestTable.GetInst().QuestCheckWinRepeatCnt(PlayerManager.GetInst().survivalCount);
+        QuestTable.GetInst().QuestCheckWinRepeatCnt(PlayerManager.GetInst().RepeatCount);
         QuestTable.GetInst().QuestCheckBestScore(PlayerManager.GetInst().GetBestScore());
         QuestTable.GetInst().QuestCheckTotalScore(PlayerManager.GetInst().GetTotalScore());
         PlayerManager.GetInst().spCount = acquireGoldBase;
@@ -679,7 +685,7 @@ public class game_sceneMaker : MonoBehaviour
                 continue;
             }
 
-            if (u.isOut == true)
+            if (u.isDead == true)
             {
                 continue;
             }
@@ -694,7 +700,7 @@ public class game_sceneMaker : MonoBehaviour
 
         // A unit that went out through disconnection is still counted among users here, so it is
         // removed from the count.
-        if (unit.isOfflineSign)
+        if (unit.isExited)
         {
             --userCnt;
         }
@@ -704,10 +710,10 @@ public class game_sceneMaker : MonoBehaviour
             isObserverMode = true;
         }
 
-        unit.user.curRank = aliveCount + 1;
+        unit.user.rank = aliveCount + 1;
         if (isObserverMode == true)
         {
-            unitWon.user.curRank = 1;
+            unitWon.user.rank = 1;
             if (continueEndPanel.activeSelf)
             {
                 ScoreBtn();
@@ -723,11 +729,11 @@ public class game_sceneMaker : MonoBehaviour
         // that went out, or when it is the last unit alive.
         if (myUnit == unit)
         {
-            unit.user.GameEndSetReward(unit.user.curRank, out a, out b, out c);
+            unit.user.GameEndSetReward(unit.user.rank, out a, out b, out c);
             this.SetTentColor(Color.black);
             if (Tutorial.GetInst().IsEnable() == false)
             {
-                MatchServer.GetInst().SendResultInfo(myUnit.user.curRank, (int)myUnit.GetHp(), myUnit.user.gameScore,
+                MatchServer.GetInst().SendResultInfo(myUnit.user.rank, (int)myUnit.GetHp(), myUnit.user.playTime,
                     myUnit.GetAcquireSp(), myUnit.killCount);
             }
 
@@ -735,17 +741,17 @@ public class game_sceneMaker : MonoBehaviour
 
             if (Tutorial.GetInst().IsEnable() == false)
             {
-                StartCoroutine(this.ShowGameOverUI(3.0f, false, myUnit.user.curRank, (int)myUnit.GetHp(),
+                StartCoroutine(this.ShowGameOverUI(3.0f, false, myUnit.user.rank, (int)myUnit.GetHp(),
                     myUnit.GetAcquireSp(), myUnit.killCount, c, b));
             }
         }
-        else if (myUnit.isOut == false && aliveCount == 1)
+        else if (myUnit.isDead == false && aliveCount == 1)
         {
-            myUnit.user.GameEndSetReward(myUnit.user.curRank, out a, out b, out c);
+            myUnit.user.GameEndSetReward(myUnit.user.rank, out a, out b, out c);
             this.SetTentColor(Color.black);
             if (Tutorial.GetInst().IsEnable() == false)
             {
-                MatchServer.GetInst().SendResultInfo(myUnit.user.curRank, (int)myUnit.GetHp(), myUnit.user.gameScore,
+                MatchServer.GetInst().SendResultInfo(myUnit.user.rank, (int)myUnit.GetHp(), myUnit.user.playTime,
                     myUnit.GetAcquireSp(), myUnit.killCount);
             }
 
@@ -753,7 +759,7 @@ public class game_sceneMaker : MonoBehaviour
 
             if (Tutorial.GetInst().IsEnable() == false)
             {
-                StartCoroutine(this.ShowGameOverUI(3.0f, true, myUnit.user.curRank, (int)myUnit.GetHp(),
+                StartCoroutine(this.ShowGameOverUI(3.0f, true, myUnit.user.rank, (int)myUnit.GetHp(),
                     myUnit.GetAcquireSp(), myUnit.killCount, c, b));
             }
             else
@@ -843,7 +849,7 @@ public class game_sceneMaker : MonoBehaviour
             boardEquipExplain)
         {
             var script = go.GetComponent<game_equipExplain>();
-            if (script.isFree)
+            if (script.m_bComplete)
             {
                 if (equip != null)
                 {
@@ -877,7 +883,7 @@ public class game_sceneMaker : MonoBehaviour
     private IEnumerator RequestWebReward()
     {
         JsonObjectCollection json = new JsonObjectCollection();
-        json.Add(new JsonStringValue("srl", MatchServer.GetInst().srl));
+        json.Add(new JsonStringValue("srl", MatchServer.GetInst().m_matchResultSrl));
         string api = "room/reward";
         WWW www = WServer.GetInst().RequestT(api, json.ToString());
         yield return www;
@@ -896,21 +902,21 @@ public class game_sceneMaker : MonoBehaviour
         else if (bSucceed)
         {
             // 게임종료
-            PlayerManager.GetInst().lastGameSurvialCnt = myUnit.user.curRank;
+            PlayerManager.GetInst().lastGameRank = myUnit.user.rank;
             MatchServer.GetInst().GoToLobby();
 
             var eventName = "EndGame";
-            // "S" on beta builds and "M" otherwise sets the event name, e.g. "EndGameS".
-            var unityVersionPostfix = PlayerManager.GetInst().isBeta ? "S" : "M";
+            // "S" after a single play start and "M" otherwise sets the event name, e.g. "EndGameS".
+            var unityVersionPostfix = PlayerManager.GetInst().lastIsSinglePlay ? "S" : "M";
             string successEvent = eventName + unityVersionPostfix;
             Dictionary<string, System.Object> eventData = new Dictionary<string, System.Object>();
-            eventData.Add("userCnt", PlayerManager.GetInst().lastGameUserCnt);
+            eventData.Add("userCnt", PlayerManager.GetInst().lastMatchUserCount);
             eventData.Add("rank", PlayerManager.GetInst().lastGameRank);
-            eventData.Add("survivalCnt", PlayerManager.GetInst().survivalCount);
+            eventData.Add("survivalCnt", PlayerManager.GetInst().RepeatCount);
             eventData.Add("rewardGold", PlayerManager.GetInst().GetGoldAdder());
             eventData.Add("spCount", PlayerManager.GetInst().spCount);
             eventData.Add("charId", "charId:" + PlayerManager.GetInst().GetCurCharacter().GetChar().GetId());
-            eventData.Add("nation", PlayerManager.GetInst().userNation);
+            eventData.Add("nation", PlayerManager.GetInst().countryCode);
             UnityAnalytics.CustomEvent(successEvent, eventData);
         }
         else
@@ -938,10 +944,10 @@ public class game_sceneMaker : MonoBehaviour
     {
         // The best-record title and picture are used when this round's survival count equals the
         // best survival count.
-        var bBestScoreMsg = PlayerManager.GetInst().survivalCount == PlayerManager.GetInst().bestSurvivalCount;
+        var bBestScoreMsg = PlayerManager.GetInst().RepeatCount == PlayerManager.GetInst().BestRepeatCount;
         LanguageManager lm = LanguageManager.GetInst();
         string title = lm.GetText("FACEBOOK_SHARE_TITLE" + (bBestScoreMsg ? "_BEST" : string.Empty),
-            PlayerManager.GetInst().survivalCount.ToString());
+            PlayerManager.GetInst().RepeatCount.ToString());
         string body = LanguageManager.GetInst().GetText("FACEBOOK_SHARE_BODY");
         string caption = LanguageManager.GetInst().GetText("FACEBOOK_SHARE_CAPTION");
         string linkTo = LanguageManager.GetInst().GetMarketLink();
@@ -1034,15 +1040,15 @@ public class game_sceneMaker : MonoBehaviour
             return;
         }
 
-        if (Tutorial.GetInst().IsEnable() || PlayerManager.GetInst().isAddSigned)
+        if (Tutorial.GetInst().IsEnable() || PlayerManager.GetInst().IS_SINGLE_PLAY)
         {
-            Tutorial.GetInst().UpdateTutorial();
+            Tutorial.GetInst().Update();
         }
 
         if (Tutorial.GetInst().IsEnable() == false)
         {
             MatchServer.GetInst().Update();
-            if (MatchServer.GetInst().isConnectBroken && !bdisconected)
+            if (MatchServer.GetInst().m_isDisconnected && !bdisconected)
             {
                 bdisconected = true;
                 StartCoroutine(CheckDisconnected());
@@ -1053,7 +1059,7 @@ public class game_sceneMaker : MonoBehaviour
     IEnumerator CheckDisconnected()
     {
         yield return new WaitForSeconds(1f);
-        PlayerManager.GetInst().survivalCount = 0;
+        PlayerManager.GetInst().RepeatCount = 0;
         OpenOkPanel(LanguageManager.GetInst().GetText("DISCONNECTED"));
         yield break;
     }
@@ -1065,12 +1071,12 @@ public class game_sceneMaker : MonoBehaviour
     }
 
     /// <summary>
-    /// A unit that is out or dead does nothing here. For a live unit the room is left when the app
+    /// A dead (out) unit does nothing here. For a live unit the room is left when the app
     /// resumes, not when it pauses.
     /// </summary>
     void OnApplicationPause(bool bPause)
     {
-        if (myUnit.isOut || myUnit.isDie)
+        if (myUnit.isDead)
         {
             return;
         }

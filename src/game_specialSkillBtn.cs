@@ -5,8 +5,7 @@ public class game_specialSkillBtn : MonoBehaviour {
 
 	void OnClick ()
 	{
-		// Only raises the flag on the play state; whatever consumes isUsingSpSkill acts on it
-		// later.
-		sceneMaker.playState.isUsingSpSkill = true;
+		// Only raises the flag; the local unit sends it with its next moving data.
+		sceneMaker.myUnit.skill2Pressed = true;
 	}
 }

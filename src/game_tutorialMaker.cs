@@ -74,9 +74,9 @@ public class game_tutorialMaker : MonoBehaviour {
 
 		GameObject tileObj = null;
 
-		for(int i = 0; i < MapManager.GetInst().GetTilePrefabsListCount(); i++) {
+		for(int i = 0; i < MapManager.GetInst().tileMap.GetTilePrefabsListCount(); i++) {
 			// n, o and p are filled by the call but not used here; only tileObj matters.
-			MapManager.GetInst().GetTilePrefabsListItem(i, ref n, ref o, ref p, ref tileObj);
+			MapManager.GetInst().tileMap.GetTilePrefabsListItem(i, out n, out o, out p, out tileObj);
 			if (tileObj.GetComponent<Sp_obj>() != null) {
 				GameObject obj = GameObject.Instantiate(spArrow) as GameObject;
 				obj.transform.parent = tileObj.transform;
@@ -102,8 +102,8 @@ public class game_tutorialMaker : MonoBehaviour {
 		
 		GameObject tileObj = null;
 		
-		for(int i = 0; i < MapManager.GetInst().GetTilePrefabsListCount(); i++) {
-			MapManager.GetInst().GetTilePrefabsListItem(i, ref n, ref o, ref p, ref tileObj);
+		for(int i = 0; i < MapManager.GetInst().tileMap.GetTilePrefabsListCount(); i++) {
+			MapManager.GetInst().tileMap.GetTilePrefabsListItem(i, out n, out o, out p, out tileObj);
 			// Hidden item boxes (renderer disabled) get no arrow.
 			if (tileObj.GetComponent<ItemBox_obj>() != null && tileObj.renderer.enabled) {
 				// Reuses the spArrow prefab, placed higher (y 0.6 to 0.7) than on special tiles.

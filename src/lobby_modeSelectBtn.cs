@@ -20,9 +20,9 @@ public class lobby_modeSelectBtn : MonoBehaviour {
 	
 	void LateUpdate() {
 		// Reset right away so the move happens once per request.
-		if (AutoClick.instance.instantSocialClick) {
+		if (AutoClick.Instance.clickEnabled) {
 			LobbyMoveToLeague ();
-			AutoClick.instance.instantSocialClick = false;
+			AutoClick.Instance.clickEnabled = false;
 		}
 	}
 

@@ -74,7 +74,7 @@ public class lobby_playerStatus : MonoBehaviour {
 		// one.
 		ready_sceneMaker sceneMaker = GameObject.Find("SceneMaker").GetComponent<ready_sceneMaker>();
 		if (sceneMaker != null) {		
-			User user = UserManager.GetInst().masterUser;
+			User user = UserManager.GetInst().myUser;
 			// Turns the user's ready state off before leaving, unless the user is the room master.
 			if (user.isReady && !UserManager.GetInst().IsRoomMaster())
 				user.isReady = !user.isReady;		

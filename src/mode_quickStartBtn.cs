@@ -29,7 +29,7 @@ public class mode_quickStartBtn : MonoBehaviour
 
 	IEnumerator MatchRequest()
 	{
-		User own_user = UserManager.GetInst().Get_my_user_info();
+		User own_user = UserManager.GetInst().myUser;
 		
 		JsonObjectCollection my_robot = new JsonObjectCollection();
 		
@@ -78,16 +78,16 @@ public class mode_quickStartBtn : MonoBehaviour
 	{
 		// The flag is cleared right after starting, so an automated test clicks only once per time
 		// it is set.
-		if (AutoClick.is_sequential_mode)
+		if (AutoClick.Instance.clickEnabled)
 		{
 			StartCoroutine(BtnClickAfterDelay());
-			AutoClick.is_sequential_mode = false;
+			AutoClick.Instance.clickEnabled = false;
 		}
 	}
 
 	IEnumerator BtnClickAfterDelay()
 	{
-		yield return new WaitForSeconds(AutoClick.click_delay);
+		yield return new WaitForSeconds(AutoClick.Instance.clickDelayMs / 1000f);
 		OnClick();
 	}
 }

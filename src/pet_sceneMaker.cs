@@ -144,7 +144,7 @@ public class pet_sceneMaker : MonoBehaviour {
 		Dictionary<Skill.SkillType,Skill> skillMap = csvPet.GetSkillMap();
 		foreach(KeyValuePair<Skill.SkillType,Skill> pair in skillMap){
 			SkillManager.SkillData skillData = SkillManager.GetInst().GetSkillData((int)pair.Value.GetSkillType());
-			string sSkillName = skillData.skillName;
+			string sSkillName = skillData.explain;
 			
 			float fShowValue = 0f;
 			// Skill values are shown against a fixed scale of 100, so 25 fills a quarter bar and

@@ -33,7 +33,7 @@ public class ready_readyBtn : MonoBehaviour {
         {            
             // Outside the tutorial the map is picked from the current player count, so the count
             // must be final before this runs.
-            MatchServer.GetInst().currentMap = MapManager.GetInst().ChoiceMap(UserManager.GetInst().GetUserCount()); 
+            MatchServer.GetInst().m_curMapName = MapManager.GetInst().ChoiceMap(UserManager.GetInst().GetUserCount()); 
         }
     }
 
@@ -44,19 +44,19 @@ public class ready_readyBtn : MonoBehaviour {
     }
 	void DoGameStartBtnClick()
 	{
-		if(AutoClick.instance.isWorking)
+		if(AutoClick.Instance.clickEnabled)
 		{
 			StartCoroutine( BtnClickAfterDelay());
 			// Cleared right after the coroutine starts so the next LateUpdate does not queue a
 			// second delayed click.
-			AutoClick.instance.isWorking=false;
+			AutoClick.Instance.clickEnabled=false;
 		}	
 	}
 	
 	IEnumerator  BtnClickAfterDelay()
 	{
 		// The delay comes from the shared AutoClick setting, read when the coroutine first runs.
-		yield return new WaitForSeconds(AutoClick.instance.waitForSeconds);
+		yield return new WaitForSeconds(AutoClick.Instance.clickDelayMs / 1000f);
         OnClick();
 	}
 

@@ -36,7 +36,7 @@ public class ready_sceneMaker : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        roomNumberLabel.text = MatchServer.GetInst().roomNumber;
+        roomNumberLabel.text = MatchServer.GetInst().m_userToken;
         RefreshUserList();
         ClearChat();        
     }
@@ -60,11 +60,11 @@ public class ready_sceneMaker : MonoBehaviour
         //single->multi-> single...
         MatchServer.GetInst().Update();
 
-        // The disconnect notice opens only after a single-player session, and only when
-        // isSinglePlayBefore2 is still false.
-        if(MatchServer.GetInst().isPlayedSingleBefore && !isConnectChekcing)
+        // The disconnect notice opens once the match server connection is lost, unless the game
+        // is single play.
+        if(MatchServer.GetInst().m_isDisconnected && !isConnectChekcing)
         {
-            if (!PlayerManager.GetInst().isSinglePlayBefore2)
+            if (!PlayerManager.GetInst().IS_SINGLE_PLAY)
             {
                 isConnectChekcing = true;
                 StartCoroutine(CheckDisconnected());
@@ -193,7 +193,7 @@ public class ready_sceneMaker : MonoBehaviour
         // Counts are stored after the start message, so they show the room as it was when play
         // began.
         PlayerManager.GetInst().lastMatchUserCount = UserManager.GetInst().GetUserCount();
-        PlayerManager.GetInst().lastIsSinglePlay = PlayerManager.GetInst().isSinglePlayBefore2;
+        PlayerManager.GetInst().lastIsSinglePlay = PlayerManager.GetInst().IS_SINGLE_PLAY;
 
     }
 
@@ -229,7 +229,7 @@ public class ready_sceneMaker : MonoBehaviour
     {
         // The map is always chosen for four players here, whatever the real count.
         // ready_readyBtn.GameStart uses the real count instead.
-        MatchServer.GetInst().currentMap = MapManager.GetInst().ChoiceMap(4);//always use 4 user map        
+        MatchServer.GetInst().m_curMapName = MapManager.GetInst().ChoiceMap(4);//always use 4 user map        
         MatchServer.GetInst().SendStartMsg();
     }
 
@@ -282,7 +282,7 @@ public class ready_sceneMaker : MonoBehaviour
 
     void UpdateChat(User user, string text)
     {
-        string writeString = user.name + " : "+text;
+        string writeString = user.id + " : "+text;
 
         // Each label takes the text and font of the next one, moving the log up by one. The oldest
         // line at index 0 is dropped, and the last label gets the new line.

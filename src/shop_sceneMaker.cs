@@ -143,8 +143,8 @@ public class shop_sceneMaker : MonoBehaviour {
 
         // confirmcharacter
         CharacterOwn co = PlayerManager.GetInst().GetCharacterOwn(cid);
-        // IsNew == 1 marks a character owned for the first time, which shows the new badge.
-        if( co.IsNew == 1 )
+        // A count of 1 marks a character owned for the first time, which shows the new badge.
+        if( co.count == 1 )
         {
             effbg2.transform.FindChild("newBadge").gameObject.SetActive(true);
         }

@@ -86,7 +86,7 @@ public class slobby_sceneMaker : MonoBehaviour
 					print("LeaderBoard1(ChangeUser) : " + success);
 				});
 
-				long surv = PlayerManager.GetInst().meteorSurvivalCnt;
+				long surv = PlayerManager.GetInst().RepeatCount;
 				Social.ReportScore( surv, "YOUR_LEADERBOARD_SURVIVAL_ID", (bool success)=>{
 					print("LeaderBoard2(ChangeUser) : " + success);
 				});
@@ -151,7 +151,7 @@ public class slobby_sceneMaker : MonoBehaviour
 			if(PlayerManager.GetInst().GetGoldAdder() > 0)
 			{
 				// 보상팝업 활성.
-				OpenGoldBox(PlayerManager.GetInst().rank, PlayerManager.GetInst().GetGoldAdder());
+				OpenGoldBox(PlayerManager.GetInst().lastGameRank, PlayerManager.GetInst().GetGoldAdder());
 			}
 			else
 			{
@@ -160,10 +160,10 @@ public class slobby_sceneMaker : MonoBehaviour
 		}
 		else if(page == 2)
 		{
-			if(PlayerManager.GetInst().newUnlockChars.Count > 0)
+			if(PlayerManager.GetInst().questCharacterList.Count > 0)
 			{
 				// 신규해금 캐릭터 획득 팝업 활성.
-				OpenCharUnlock(PlayerManager.GetInst().newUnlockChars[0]);
+				OpenCharUnlock(PlayerManager.GetInst().questCharacterList[0]);
 			}
 			else
 			{
@@ -284,7 +284,7 @@ public class slobby_sceneMaker : MonoBehaviour
 			{
 				// A non-empty roomId means the match server has placed us in a room, so the ready
 				// scene loads at once. Setting counter to 0 stops further ticks.
-				if(MatchServer.GetInst().roomId != string.Empty)
+				if(MatchServer.GetInst().m_userToken != string.Empty)
 				{
 					// 바로게임시작.
 					counter = 0;
@@ -323,10 +323,9 @@ public class slobby_sceneMaker : MonoBehaviour
 							PlayerManager.GetInst().IS_SINGLE_PLAY = false;
 						}
 						
-						PlayerManager.GetInst().multiUserCnt = UserManager.GetInst().GetUserCount();
-						// isMasterPlayer follows IS_SINGLE_PLAY, so only a solo room master counts
-						// as master here.
-						PlayerManager.GetInst().isMasterPlayer = PlayerManager.GetInst().IS_SINGLE_PLAY;
+						PlayerManager.GetInst().lastMatchUserCount = UserManager.GetInst().GetUserCount();
+						// lastIsSinglePlay keeps IS_SINGLE_PLAY for the game being started.
+						PlayerManager.GetInst().lastIsSinglePlay = PlayerManager.GetInst().IS_SINGLE_PLAY;
 					}
 				}
 			}
@@ -336,7 +335,7 @@ public class slobby_sceneMaker : MonoBehaviour
 	void GameStart()
 	{
 		// 맵 선택.
-		MatchServer.GetInst().stageId = MapManager.GetInst().ChoiceMap(4);
+		MatchServer.GetInst().m_curMapName = MapManager.GetInst().ChoiceMap(4);
 		
 		MatchServer.GetInst().SendStartMsg();
 	}
@@ -390,7 +389,7 @@ public class slobby_sceneMaker : MonoBehaviour
 		else{
 			// Clearing roomId makes the world match request send no token, so open matchmaking is
 			// used.
-			MatchServer.GetInst().roomId = string.Empty;
+			MatchServer.GetInst().m_userToken = string.Empty;
 			playDialog.SetActive(true);
 		}
 	}
@@ -415,7 +414,7 @@ public class slobby_sceneMaker : MonoBehaviour
 			PlayerPrefs.SetString("localId", string.Empty);
 			
 			// 채널아이디 새로 설정 갱신.
-			PlayerManager.GetInst().channelId = Social.localUser.id;
+			PlayerManager.GetInst().channelRefId = Social.localUser.id;
 			
 			// GPGS
 			print("ChangedUser");
@@ -444,7 +443,7 @@ public class slobby_sceneMaker : MonoBehaviour
 		// An empty room id is ignored silently and the dialog stays open.
 		if(roomId == string.Empty) return;
 		
-		MatchServer.GetInst().roomId = roomId;
+		MatchServer.GetInst().m_userToken = roomId;
 		PlayerPrefs.SetString("roomId", roomId);
 		roomIdDialog.SetActive(false);
 		
@@ -547,11 +546,11 @@ public class slobby_sceneMaker : MonoBehaviour
 	
 	IEnumerator MatchRequest()
 	{
-		User userInfo = UserManager.GetInst().userInfo;
+		User userInfo = UserManager.GetInst().myUser;
 		JsonObjectCollection jsonData = new JsonObjectCollection();
-		if(MatchServer.GetInst().roomId != string.Empty)
+		if(MatchServer.GetInst().m_userToken != string.Empty)
 		{
-			jsonData.Add(new JsonStringValue("token", MatchServer.GetInst().roomId));
+			jsonData.Add(new JsonStringValue("token", MatchServer.GetInst().m_userToken));
 		}
 		string procName = "room/match";
 		WWW www = WServer.GetInst().RequestT(procName, jsonData.ToString());
@@ -672,9 +671,9 @@ public class slobby_sceneMaker : MonoBehaviour
 			JsonObjectCollection rs = (JsonObjectCollection) jsonData["roomServer"];
 			string host = rs["host"].GetValue().ToString();
 			int port = int.Parse(rs["port"].GetValue().ToString());
-			// WillConnect is set before Connect. Connected or ConnectionFail then report back to
+			// m_isPingTest is set before Connect. Connected or ConnectionFail then report back to
 			// this scene.
-			MatchServer.GetInst().WillConnect = true;
+			MatchServer.GetInst().m_isPingTest = true;
 			MatchServer.GetInst().Connect(host, port);
 			print(host + ":" + port);
 		}
@@ -751,7 +750,7 @@ public class slobby_sceneMaker : MonoBehaviour
 						print("LeaderBoard1(LeaderBoard) : " + success2);
 					});
 
-					long surv = PlayerManager.GetInst().meteorSurvivalCnt;
+					long surv = PlayerManager.GetInst().RepeatCount;
 					Social.ReportScore( surv, "YOUR_LEADERBOARD_SURVIVAL_ID", (bool success3)=>{
 						print("LeaderBoard2(LeaderBoard) : " + success3);
 						ShowLeaderBoard();
@@ -780,7 +779,7 @@ public class slobby_sceneMaker : MonoBehaviour
             print("LeaderBoard1(Quest) : " + success2);
           });
           
-          long surv = PlayerManager.GetInst().meteorSurvivalCnt;
+          long surv = PlayerManager.GetInst().RepeatCount;
           Social.ReportScore( surv, "YOUR_LEADERBOARD_SURVIVAL_ID", (bool success3)=>{
             print("LeaderBoard2(Quest) : " + success3);
             ShowQuest();
@@ -960,7 +959,7 @@ public class slobby_sceneMaker : MonoBehaviour
 		optDialog.transform.FindChild("Dialog").FindChild("Panel2").gameObject.SetActive(false);
 		
 		// 회원 아이디 갱신.
-		optDialog.transform.FindChild("Dialog").FindChild("Panel1").FindChild("channelId").GetComponent<UILabel>().text = "CSID:" + PlayerManager.GetInst().channelId;
+		optDialog.transform.FindChild("Dialog").FindChild("Panel1").FindChild("channelId").GetComponent<UILabel>().text = "CSID:" + PlayerManager.GetInst().channelRefId;
 		
 		optDialog.SetActive(true);
 	}
@@ -987,13 +986,13 @@ public class slobby_sceneMaker : MonoBehaviour
 	public void OnCharUnlockOk()
 	{
 		// 팝업 제거.
-		int id = PlayerManager.GetInst().newUnlockChars[0];
-		PlayerManager.GetInst().newUnlockChars.RemoveAt(0);
+		int id = PlayerManager.GetInst().questCharacterList[0];
+		PlayerManager.GetInst().questCharacterList.RemoveAt(0);
 		
 		// 팝업 다시 오픈.
-		if(PlayerManager.GetInst().newUnlockChars.Count > 0)
+		if(PlayerManager.GetInst().questCharacterList.Count > 0)
 		{
-			OpenCharUnlock(PlayerManager.GetInst().newUnlockChars[0]);
+			OpenCharUnlock(PlayerManager.GetInst().questCharacterList[0]);
 		}
 		else{
 			// 다음 페이지.
@@ -1117,7 +1116,7 @@ public class slobby_sceneMaker : MonoBehaviour
 	
 	public void OnOptionMuteBgm(UIToggle toggle)
 	{
-		bool muteBgm = toggle.startsActive;
+		bool muteBgm = toggle.value;
 		if(muteBgm)
 		{
 			PlayerPrefs.SetInt("muteBgm", 1);
@@ -1131,7 +1130,7 @@ public class slobby_sceneMaker : MonoBehaviour
 	
 	public void OnOptionMuteSound(UIToggle toggle)
 	{
-		bool muteSound = toggle.startsActive;
+		bool muteSound = toggle.value;
 		if(muteSound)
 		{
 			PlayerPrefs.SetInt("muteSound", 1);
@@ -1148,7 +1147,7 @@ public class slobby_sceneMaker : MonoBehaviour
   /// </summary>
   public bool OpenAdRevivalCondition()
   {
-  	if(PlayerManager.GetInst().meteorSurvivalCnt == 0 && PlayerManager.GetInst().revivalCnt > 0)
+  	if(PlayerManager.GetInst().RepeatCount == 0 && PlayerManager.GetInst().revivalCnt > 0)
     {
       int defaultRevivalProb = 20;
       int upRevivalProb = 20;
@@ -1357,7 +1356,7 @@ public class slobby_sceneMaker : MonoBehaviour
 			}
 		}
 		// 갱신.
-		grid.FindChild("bestWinCnt").GetChild(0).GetComponent<UILabel>().text = PlayerManager.GetInst().bestPlayCnt.ToString();
+		grid.FindChild("bestWinCnt").GetChild(0).GetComponent<UILabel>().text = PlayerManager.GetInst().BestRepeatCount.ToString();
 		grid.FindChild("bestScore").GetChild(0).GetComponent<UILabel>().text = PlayerManager.GetInst().GetBestScore().ToString();
 		grid.FindChild("totalScore").GetChild(0).GetComponent<UILabel>().text = PlayerManager.GetInst().GetTotalScore().ToString();
 		grid.FindChild("charCnt").GetChild(0).GetComponent<UILabel>().text = open + "/" + openCnt;
@@ -1370,7 +1369,7 @@ public class slobby_sceneMaker : MonoBehaviour
 	{
 		GameObject charPanel = GameObject.Find("/UI Root/Panel1/CharpickBtn");
 		
-		GameObject.Find("/UI Root/Panel1/survivalBoard/survivalCnt").GetComponent<UILabel>().text = PlayerManager.GetInst().meteorSurvivalCnt.ToString();
+		GameObject.Find("/UI Root/Panel1/survivalBoard/survivalCnt").GetComponent<UILabel>().text = PlayerManager.GetInst().RepeatCount.ToString();
 		GameObject.Find("/UI Root/Panel1/nickname").GetComponent<UILabel>().text = PlayerManager.GetInst().GetShowName();
 
 		// Only Japanese and English have their own logo sprite. All other languages use the base

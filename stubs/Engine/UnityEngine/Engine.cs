@@ -542,11 +542,19 @@ namespace UnityEngine
 
 		static Object MakePlaceholder(GameObject parent, string name, Type type, int depth)
 		{
+			// Under a placeholder parent of its own, as a scene's widget sits in its panel or button.
+			GameObject holder = new GameObject(name, parent.asset);
+			holder.isPlaceholder = true;
+			holder.transform.Attach(parent.transform);
 			GameObject g = new GameObject(name, parent.asset);
 			g.isPlaceholder = true;
-			g.transform.Attach(parent.transform);
+			g.transform.Attach(holder.transform);
+			// A GameObject field stands for a panel or dialog, which a scene keeps hidden until the code shows it.
 			if (type == typeof(GameObject))
+			{
+				g.selfActive = false;
 				return g;
+			}
 			if (type == typeof(Transform))
 				return g.transform;
 			return AddComponent(g, type, depth + 1);
@@ -574,6 +582,9 @@ namespace UnityEngine
 							f.SetValue(kv.Value, v);
 					}
 			copy.name = src.name + "(Clone)";
+			// A placeholder used as a prefab stands for a prefab asset, which is active.
+			if (src.isPlaceholder)
+				copy.selfActive = true;
 			copy.transform.position = position ?? src.transform.position;
 			copy.transform.rotation = rotation ?? src.transform.rotation;
 			if (copy.activeInHierarchy)

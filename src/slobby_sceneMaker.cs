@@ -1015,12 +1015,14 @@ public class slobby_sceneMaker : MonoBehaviour
 		
 		Application.OpenURL(LanguageManager.GetInst().GetMarketLink());
 		PlayerPrefs.SetInt("reviewStep", 2);
+		NextPageStep();
 	}
 	
 	public void OnCloseReviewBox()
 	{
 		rwHint.SetActive(false);
 		PlayerPrefs.SetInt("reviewStep", 3);
+		NextPageStep();
 	}
 	
 	IEnumerator RequestWebCharMount(int id)

@@ -71,6 +71,7 @@ public class MatchServer
 	public void Connect(string ip, int port)
 	{
 		m_hostEP = new IPEndPoint(IPAddress.Parse(ip), port);
+		m_pingSec = 0;
 		m_socket.BeginConnect(m_hostEP, OnConnected, m_socket);		
 	}
 

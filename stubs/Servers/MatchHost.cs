@@ -13,6 +13,8 @@
 // - evt:sync ticks start once every user in the started room has sent standby (game_sceneMaker
 //   handles no message before it sends standby) and carry only users that have sent a sync share
 //   (game_sceneMaker.MsgProcess reads skill1, skill2, itemUse, pos and dir from each one).
+// - A room started by its master alone gets no ticks: the client then plays by itself
+//   (IS_SINGLE_PLAY, its own 0.1 s loop through Tutorial.Update) and sends no sync.
 // - evt:bc goes to the others only: ready_sceneMaker.SendChat shows the sender's own line itself.
 // - A started room takes no one (res:match fail FULL_ROOM, the only fail the client knows).
 using System;
@@ -51,6 +53,7 @@ namespace Servers
 			public List<Conn> users = new List<Conn>();	// in order of joining; users[0] is the master
 			public bool started;
 			public bool running;
+			public bool solo;	// started with one user
 		}
 
 		readonly int port;
@@ -320,6 +323,7 @@ namespace Servers
 			if (!isMaster) return;
 
 			room.started = true;
+			room.solo = room.users.Count == 1;
 			JsonObject all = new JsonObject();
 			foreach (Conn u in room.users)
 			{
@@ -335,7 +339,7 @@ namespace Servers
 			{
 				foreach (Room room in rooms.Values)
 				{
-					if (!room.started) continue;
+					if (!room.started || room.solo) continue;
 					if (!room.running)
 					{
 						if (!room.users.TrueForAll(u => u.standby)) continue;

@@ -10,6 +10,7 @@ static class Stage
 {
 	public static WebApi Web;
 	public static MatchHost Match;
+	public static int MatchPort;	// for a test's other players in a room
 
 	public static void Reset()
 	{
@@ -24,7 +25,7 @@ static class Stage
 	static void Start()
 	{
 		int webPort = FreePort();
-		int matchPort = FreePort();
+		int matchPort = MatchPort = FreePort();
 		Program.Start(webPort, matchPort, out Web, out Match);
 		Environment.SetEnvironmentVariable("GAME_WEB_SERVER", "127.0.0.1:" + webPort);
 	}

@@ -23,9 +23,11 @@ public class UIGrid : MonoBehaviour
 		return list;
 	}
 
-	/// <summary>The child at index in GetChildList, or null.</summary>
+	/// <summary>The child at index in GetChildList, or null; a placeholder grid makes children up to it.</summary>
 	public Transform GetChild(int index)
 	{
+		if (gameObject.isPlaceholder && index >= 0)
+			return transform.GetChild(index);
 		List<Transform> list = GetChildList();
 		return index >= 0 && index < list.Count ? list[index] : null;
 	}

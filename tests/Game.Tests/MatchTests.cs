@@ -1,0 +1,208 @@
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+// Matching from the lobby: MatchServer against the match stand-in, other players being raw clients.
+public class MatchTests : IDisposable
+{
+	public MatchTests()
+	{
+		Stage.Reset();
+		PlayerPrefs.SetInt("tutorial", 1);
+	}
+
+	public void Dispose()
+	{
+		MatchServer.GetInst().ExitRoom();	// the next test finds no room of this game open
+	}
+
+	// Another player in a room, speaking the match protocol as MatchServer does.
+	sealed class Friend : IDisposable
+	{
+		readonly TcpClient tcp = new TcpClient();
+		string data = string.Empty;
+
+		public Friend(string token, string name)
+		{
+			tcp.Connect("127.0.0.1", Stage.MatchPort);
+			tcp.GetStream().ReadTimeout = 5000;
+			Send("{\"api\":\"match\",\"ref\":{\"ticket\":\"" + name + "\",\"token\":\"" + token + "\",\"brief\":{\"_id\":\"" + name
+				+ "\",\"_level\":1,\"country\":\"KR\",\"charInfo\":{\"charId\":100,\"level\":1},\"equipList\":[]}}}");
+		}
+
+		void Send(string json)
+		{
+			byte[] b = Encoding.UTF8.GetBytes(json.Length + ":" + json);
+			tcp.GetStream().Write(b, 0, b.Length);
+		}
+
+		// The next message with this api (others are skipped).
+		public JsonNode Next(string api)
+		{
+			byte[] buf = new byte[8192];
+			while (true)
+			{
+				int colon = data.IndexOf(':');
+				if (colon > 0 && data.Length >= colon + 1 + int.Parse(data.Substring(0, colon)))
+				{
+					int size = int.Parse(data.Substring(0, colon));
+					JsonNode msg = JsonNode.Parse(data.Substring(colon + 1, size));
+					data = data.Substring(colon + 1 + size);
+					if ((string)msg["api"] == api) return msg;
+					continue;
+				}
+				int n = tcp.GetStream().Read(buf, 0, buf.Length);
+				if (n == 0) throw new IOException("closed");
+				data += Encoding.UTF8.GetString(buf, 0, n);
+			}
+		}
+
+		public void Dispose()
+		{
+			tcp.Close();
+		}
+	}
+
+	static string Notice(slobby_sceneMaker lobby)
+	{
+		return lobby.preLoading.transform.GetChild(1).GetComponent<UILabel>().text;
+	}
+
+	static string OkText(slobby_sceneMaker lobby)
+	{
+		return lobby.okDialog.activeSelf ? lobby.okDialog.transform.FindChild("Dialog").FindChild("body").GetComponent<UILabel>().text : null;
+	}
+
+	static UIInput RoomInput(slobby_sceneMaker lobby)
+	{
+		return lobby.roomIdDialog.transform.FindChild("inputBg").FindChild("idInput").GetComponent<UIInput>();
+	}
+
+	static slobby_sceneMaker WorldMatch()
+	{
+		slobby_sceneMaker lobby = Stage.Lobby();
+		lobby.Play();
+		Assert.True(lobby.playDialog.activeSelf);
+		lobby.PlayWorld();
+		return lobby;
+	}
+
+	[Fact]
+	public void WorldMatchAloneStartsTheGameWithThreeComputerPlayers()
+	{
+		slobby_sceneMaker lobby = WorldMatch();
+		Stage.Until(() => Notice(lobby) == "Waiting for players... 5");
+		Assert.True(UserManager.GetInst().IsRoomMaster());
+		Stage.Until(() => Application.loadedLevelName == "Game");
+		Assert.True(PlayerManager.GetInst().IS_SINGLE_PLAY);
+		Assert.NotEmpty(MatchServer.GetInst().m_curMapName);
+		Assert.Equal(4, UserManager.GetInst().GetUserCount());
+		Assert.Same(UserManager.GetInst().myUser, UserManager.GetInst().GetUser(0));
+		for (int i = 1; i < 4; i++)
+			Assert.True(UserManager.GetInst().GetUser(i).isAI);
+	}
+
+	[Fact]
+	public void FriendsMeetInTheRoomOfTheirId()
+	{
+		PlayerPrefs.SetString("roomId", "4711");
+		slobby_sceneMaker lobby = Stage.Lobby();
+		lobby.Play();
+		lobby.PlayFriends();
+		Assert.True(lobby.roomIdDialog.activeSelf);
+		Assert.Equal("4711", RoomInput(lobby).value);
+
+		RoomInput(lobby).value = string.Empty;
+		lobby.OnRoomIdInputOk();
+		Assert.True(lobby.roomIdDialog.activeSelf);
+		Assert.False(lobby.preLoading.activeSelf);
+
+		RoomInput(lobby).value = "friends1";
+		lobby.OnRoomIdInputOk();
+		ready_sceneMaker ready = Stage.Scene<ready_sceneMaker>("Ready");
+		Assert.Equal("friends1", ready.roomNumberLabel.text);
+		Assert.Equal("friends1", PlayerPrefs.GetString("roomId"));
+		using (Friend friend = new Friend("friends1", "Mika"))
+		{
+			JsonArray users = (JsonArray)friend.Next("res:match")["ref"]["data"]["users"];
+			Assert.Equal(2, users.Count);
+			Assert.Equal(PlayerManager.GetInst().GetId(), (string)users[0]["srl"]);
+			Stage.Until(() => UserManager.GetInst().GetUserCount() == 2);
+			Engine.Frame();
+			Assert.Equal("Mika", ready.userList.GetChild(1).FindChild("userId").GetComponent<UILabel>().text);
+			Assert.True(ready.startBtn.activeSelf);
+		}
+	}
+
+	[Fact]
+	public void AFifthPlayerGetsTheFullRoomMessage()
+	{
+		Friend[] four = new Friend[4];
+		try
+		{
+			for (int i = 0; i < 4; i++)
+			{
+				four[i] = new Friend("full1", "F" + i);
+				four[i].Next("res:match");
+			}
+			slobby_sceneMaker lobby = Stage.Lobby();
+			lobby.Play();
+			lobby.PlayFriends();
+			RoomInput(lobby).value = "full1";
+			lobby.OnRoomIdInputOk();
+			Stage.Until(() => OkText(lobby) != null);
+			Assert.Equal("The room is full.", OkText(lobby));
+			Assert.False(lobby.preLoading.activeSelf);
+			Engine.Run(1.5f);
+			Assert.Equal("SLobby", Application.loadedLevelName);
+		}
+		finally
+		{
+			foreach (Friend f in four)
+				f?.Dispose();
+		}
+	}
+
+	[Fact]
+	public void WithNoMatchServerTheLobbyTriesThreeTimesThenShowsItsError()
+	{
+		StringWriter log = new StringWriter();
+		TextWriter was = Console.Out;
+		Stage.Match.Stop();
+		try
+		{
+			Console.SetOut(TextWriter.Synchronized(log));
+			slobby_sceneMaker lobby = WorldMatch();
+			Stage.Until(() => OkText(lobby) != null);
+			Assert.Equal("Connect Failed. - RoomServer", OkText(lobby));
+			Assert.False(lobby.preLoading.activeSelf);
+			Assert.Equal(3, log.ToString().Split("web room/match").Length - 1);
+		}
+		finally
+		{
+			Console.SetOut(was);
+			Stage.Match.Start();
+		}
+	}
+
+	[Fact]
+	public void EscapeWhileMatchingCancelsIt()
+	{
+		slobby_sceneMaker lobby = WorldMatch();
+		Stage.Until(() => Notice(lobby) == "Waiting for players... 5");
+		Input.PressKey(KeyCode.Escape);
+		Engine.Frame();
+		Engine.Frame();
+		Assert.False(lobby.preLoading.activeSelf);
+		Assert.False(lobby.exitDialog.activeSelf);
+		Stage.Until(() => MatchServer.GetInst().m_isDisconnected);
+		string notice = Notice(lobby);
+		Engine.Run(1.5f);
+		Assert.Equal(notice, Notice(lobby));
+		Assert.Equal("SLobby", Application.loadedLevelName);
+	}
+}

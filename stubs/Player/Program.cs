@@ -64,6 +64,9 @@ public static class Program
 			case "type":
 				TypeText(rest);
 				break;
+			case "drag":
+				Drag(rest);
+				break;
 			case "key":
 				Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
 				break;
@@ -82,7 +85,7 @@ public static class Program
 			case "quit":
 				return false;
 			default:
-				Console.WriteLine("commands: scene NAME, click METHOD [/PATH], click /PATH, type [/PATH] TEXT, key KEY, move X Y, wait SECONDS, show, quit");
+				Console.WriteLine("commands: scene NAME, click METHOD [/PATH], click /PATH, type [/PATH] TEXT, drag /PATH DX DY, key KEY, move X Y, wait SECONDS, show, quit");
 				break;
 			}
 		}
@@ -117,6 +120,18 @@ public static class Program
 		object result = method.Invoke(maker, args);
 		if (result is System.Collections.IEnumerator)
 			maker.StartCoroutine((System.Collections.IEnumerator)result);
+	}
+
+	// "drag /PATH DX DY" presses the object at PATH, drags it by (DX, DY) and lets go, as NGUI's
+	// OnPress, OnDrag and OnPress messages tell it.
+	static void Drag(string rest)
+	{
+		string[] words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		GameObject target = Find(words[0]);
+		Vector2 delta = new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
+		target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+		target.SendMessage("OnDrag", delta, SendMessageOptions.DontRequireReceiver);
+		target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 	}
 
 	// "type /PATH TEXT" sets that UIInput's value; "type TEXT" finishes the open on-screen keyboard.

@@ -1,6 +1,7 @@
 // Stand-in for NGUI's layout and scrolling: UIGrid (children in a row, cellWidth apart),
-// UIScrollView, UIDragScrollView, UICenterOnChild and SpringPanel (the panel springs over the frames
-// so a child comes to its centre, then onFinished), and NGUITools.AddChild.
+// UIScrollView, UIDragScrollView (a drag moves the panel above; on release the UICenterOnChild above
+// recentres), UICenterOnChild and SpringPanel (the panel springs over the frames so a child comes to
+// its centre, then onFinished), and NGUITools.AddChild.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -70,6 +71,37 @@ public class UIScrollView : MonoBehaviour
 
 public class UIDragScrollView : MonoBehaviour
 {
+	/// <summary>Moves the panel above by delta; its clipping stays where it is.</summary>
+	void OnDrag(Vector2 delta)
+	{
+		UIPanel panel = Above<UIPanel>(transform);
+		if (panel == null)
+			return;
+		SpringPanel sp = panel.GetComponent<SpringPanel>();
+		if (sp != null)
+			sp.enabled = false;
+		panel.transform.localPosition = panel.transform.localPosition + (Vector3)delta;
+		panel.clipOffset = panel.clipOffset - delta;
+	}
+
+	/// <summary>On release the UICenterOnChild above centres on the child nearest the panel's centre.</summary>
+	void OnPress(bool pressed)
+	{
+		UICenterOnChild center = Above<UICenterOnChild>(transform);
+		if (!pressed && center != null)
+			center.Recenter();
+	}
+
+	internal static T Above<T>(Transform from) where T : Component
+	{
+		for (Transform t = from.parent; t != null; t = t.parent)
+		{
+			T c = t.GetComponent<T>();
+			if (c != null)
+				return c;
+		}
+		return null;
+	}
 }
 
 public class UICenterOnChild : MonoBehaviour
@@ -90,9 +122,7 @@ public class UICenterOnChild : MonoBehaviour
 	/// onCenter is told at once, onFinished when the spring ends (at once with no panel).</summary>
 	public void CenterOn(Transform target)
 	{
-		UIPanel panel = null;
-		for (Transform t = transform.parent; t != null && panel == null; t = t.parent)
-			panel = t.GetComponent<UIPanel>();
+		UIPanel panel = UIDragScrollView.Above<UIPanel>(transform);
 		mCenteredObject = target != null ? target.gameObject : null;
 		if (target != null && panel != null)
 		{
@@ -105,6 +135,27 @@ public class UICenterOnChild : MonoBehaviour
 			onCenter(mCenteredObject);
 		if (target != null && panel == null && onFinished != null)
 			onFinished();
+	}
+
+	/// <summary>Centres on the child nearest the panel's centre; nothing without a panel.</summary>
+	public void Recenter()
+	{
+		UIPanel panel = UIDragScrollView.Above<UIPanel>(transform);
+		if (panel == null)
+			return;
+		Transform closest = null;
+		float best = float.MaxValue;
+		for (int i = 0; i < transform.childCount; i++)
+		{
+			Vector3 d = panel.transform.InverseTransformPoint(transform.GetChild(i).position) - (Vector3)panel.clipOffset;
+			d.z = 0f;
+			if (d.sqrMagnitude < best)
+			{
+				best = d.sqrMagnitude;
+				closest = transform.GetChild(i);
+			}
+		}
+		CenterOn(closest);
 	}
 }
 

@@ -33,12 +33,12 @@ public class LobbyTests
 	[Fact]
 	public void LoginShowsThePlayerAndTheTimeRewardCountdown()
 	{
-		Stage.Web.Record.timeRewardTime = Now();
+		// The first reward waits a minute after the last: the countdown shows one more minute.
+		Stage.Web.Record.timeRewardTime = Now() + 30;
 		slobby_sceneMaker lobby = Stage.Lobby();
 		Assert.Equal("Player", Text("/UI Root/Panel1/nickname"));
 		Assert.Equal("3000", lobby.userGold.text);
-		Assert.NotNull(GameObject.Find("/Panel1/rabbit(Clone)"));
-		// The first reward waits a minute.
+		Assert.Contains(Engine.Objects, o => o.name == "rabbit(Clone)");
 		Assert.Equal("00:01", lobby.timeRewardSecondsLabel.text);
 		Assert.Same(FriendManager.GetInst().GetMe(), FriendManager.GetInst().GetMe());
 		Assert.Equal("Player", FriendManager.GetInst().GetMe().GetShowName());

@@ -1062,6 +1062,7 @@ public class PlayerManager {
 		// This expects a "PlayerStatus" object with these named children to be in the current
 		// scene. Otherwise it throws a NullReferenceException.
 		var status = GameObject.Find("PlayerStatus");
+		if(status.GetComponent<lobby_playerStatus>() == null) status.AddComponent<lobby_playerStatus>();
 
 		var levelLabel = status.transform.FindChild("LevelLabel").GetComponent<UILabel>();
 		levelLabel.text = string.Empty + GetLevel();

@@ -50,6 +50,7 @@ public class equip_sceneMaker : MonoBehaviour
 			// Snapshot of slot index to mounted item, taken on entry. IsChangedMount compares
 			// against it, and MountComplete refreshes it after the server accepts a mount.
 			m_beforeMountData.Add (i, PlayerManager.GetInst ().GetEquiped (i));
+			m_equippedSlotObj [i].GetComponent<equip_equipSlot> ().index = i;
 		}
 		RefreshEquipSlotList ();
 		CharacterOwn ch = PlayerManager.GetInst ().GetCurCharacter ();
@@ -513,7 +514,9 @@ public class equip_sceneMaker : MonoBehaviour
 		m_EquipUpResultPanel.transform.GetChild (0).gameObject.SetActive (false);
 		m_EquipUpResultPanel.transform.GetChild (1).GetComponent<UISprite> ().color = new Color (0, 0, 0, 0);			
 
+		m_EquipUpBefDialog.SetActive (true);
 		m_EquipUpBefDialog.transform.GetChild (6).gameObject.SetActive (true);
+		m_EquipUpBefDialog.transform.GetChild (6).GetComponent<TweenAlpha> ().SetOnFinished (ShowUpgradeEffect_LightEnd);
 		m_EquipUpBefDialog.transform.GetChild (6).GetComponent<TweenAlpha> ().PlayForward ();
 
 		m_EquipUpAftDialog.transform.GetChild (6).gameObject.SetActive (true);
@@ -524,6 +527,7 @@ public class equip_sceneMaker : MonoBehaviour
 	public void ShowUpgradeEffect_LightEnd() {
 		// 우측으로 슬라이드 효과.
 		m_EquipUpBefDialog.GetComponent<TweenPosition> ().gameObject.SetActive (true);
+		m_EquipUpBefDialog.GetComponent<TweenPosition> ().SetOnFinished (ShowUpgradeEffect_MoveEnd);
 		m_EquipUpBefDialog.GetComponent<TweenPosition> ().PlayForward ();
 
 		m_EquipUpAftDialog.GetComponent<TweenPosition> ().gameObject.SetActive (true);
@@ -537,6 +541,7 @@ public class equip_sceneMaker : MonoBehaviour
 		lightObj.transform.localPosition = Vector3.zero;
 
 		m_EquipUpBefDialog.GetComponent<TweenAlpha> ().gameObject.SetActive (true);
+		m_EquipUpBefDialog.GetComponent<TweenAlpha> ().SetOnFinished (ShowUpgradeEffect_FadeOutEnd);
 		m_EquipUpBefDialog.GetComponent<TweenAlpha> ().PlayForward ();
 
 		// 마지막 장비 사라짐.

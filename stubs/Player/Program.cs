@@ -154,7 +154,7 @@ public static class Program
 		throw new ArgumentException("no scene maker");
 	}
 
-	// The scene object at a path such as /UI Root/Panel/Button, inactive ones too; below a
+	// The scene object at a path such as /UI Root/Panel/Button[1], inactive ones too; below a
 	// placeholder a missing child is made, as the engine does, else it is an error.
 	static GameObject Find(string path)
 	{
@@ -165,11 +165,24 @@ public static class Program
 				continue;
 			Transform t = g.transform;
 			for (int i = 1; i < names.Length && t != null; i++)
-				t = t.gameObject.isPlaceholder ? t.FindChild(names[i]) : Child(t, names[i]);
+				t = Nth(t, names[i]) ?? (t.gameObject.isPlaceholder ? t.FindChild(names[i]) : Child(t, names[i]));
 			if (t != null)
 				return t.gameObject;
 		}
 		throw new ArgumentException("no object at " + path);
+	}
+
+	// "NAME[N]": the child N (from 0) of those named NAME, as a grid's cloned slots share a name.
+	static Transform Nth(Transform parent, string part)
+	{
+		int at = part.LastIndexOf('[');
+		int n;
+		if (at <= 0 || !part.EndsWith("]") || !int.TryParse(part.Substring(at + 1, part.Length - at - 2), out n))
+			return null;
+		for (int i = 0; i < parent.childCount; i++)
+			if (parent.GetChild(i).name == part.Substring(0, at) && n-- == 0)
+				return parent.GetChild(i);
+		throw new ArgumentException("no " + part);
 	}
 
 	static Transform Child(Transform parent, string name)

@@ -1,5 +1,6 @@
 // Stand-in for NGUI's tweens: UITweener (played forward or back over `duration` seconds after
-// `delay`, by Time.deltaTime in Update; onFinished runs when it ends), TweenAlpha (the UIWidget's or
+// `delay`, by Time.deltaTime in Update; onFinished runs when it ends; one on a placeholder waits,
+// disabled, to be played), TweenAlpha (the UIWidget's or
 // UIPanel's alpha), TweenPosition (transform.localPosition), TweenScale (transform.localScale), and
 // the EventDelegate callbacks they call.
 using System.Collections.Generic;
@@ -57,6 +58,13 @@ public abstract class UITweener : MonoBehaviour
 	float amountPerDelta
 	{
 		get { return (duration > 0f ? 1f / duration : 1000f) * mDirection; }
+	}
+
+	// A scene's tween that the code plays is off until played: one a placeholder gets starts disabled.
+	void Awake()
+	{
+		if (gameObject.isPlaceholder)
+			enabled = false;
 	}
 
 	void Start()

@@ -503,7 +503,8 @@ namespace UnityEngine
 
 		/// <summary>Each serialized field of c left null (GameObject, Transform, a Component type, or
 		/// an array or List of those) gets a placeholder child named after it; an array or List gets
-		/// four. A type already being filled further up is left null, so cycles end.</summary>
+		/// four. A type already being filled further up is left null, so cycles end. A field of a scene
+		/// maker's type refers to the open scene's /SceneMaker (null when it is another's): a scene has one.</summary>
 		static void FillPlaceholders(Component c, int depth)
 		{
 			if (depth > 8 || filling.Contains(c.GetType()))
@@ -517,7 +518,12 @@ namespace UnityEngine
 					Type et = ft.IsArray ? ft.GetElementType()
 						: ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
 					object value = f.GetValue(c);
-					if (et == null && IsSceneRef(ft) && Object.IsNull(value as Object) && !filling.Contains(ft))
+					if (et == null && ft.Name.EndsWith("_sceneMaker"))
+					{
+						if (Object.IsNull(value as Object))
+							f.SetValue(c, SceneMaker(ft));
+					}
+					else if (et == null && IsSceneRef(ft) && Object.IsNull(value as Object) && !filling.Contains(ft))
 						f.SetValue(c, MakePlaceholder(c.go, f.Name, ft, depth));
 					else if (et != null && value == null && IsSceneRef(et) && !filling.Contains(et))
 					{
@@ -538,6 +544,12 @@ namespace UnityEngine
 			{
 				filling.Remove(c.GetType());
 			}
+		}
+
+		static Component SceneMaker(Type type)
+		{
+			GameObject maker = objects.FirstOrDefault(o => !o.destroyed && o.transform.parent == null && o.name == "SceneMaker");
+			return maker == null ? null : maker.GetComponent(type);
 		}
 
 		static Object MakePlaceholder(GameObject parent, string name, Type type, int depth)

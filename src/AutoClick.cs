@@ -41,6 +41,14 @@ public class AutoClick : MonoBehaviour
 
 	public bool debugMap;
 
+	public bool instantSocialClick;
+
+	public bool instantGame;
+
+	public bool is_sequential_mode;
+
+	public bool isWorking;
+
 	private static AutoClick instance;
 
 	/// <summary>

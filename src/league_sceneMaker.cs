@@ -44,9 +44,9 @@ public class league_sceneMaker : MonoBehaviour {
 
 	void LateUpdate() {
 		// The flag is cleared after one use, so an auto-click triggers the league load only once.
-		if (AutoClick.Instance.clickEnabled) {
+		if (AutoClick.Instance.instantGame) {
 			OnBaseLeagueClick ();
-			AutoClick.Instance.clickEnabled = false;
+			AutoClick.Instance.instantGame = false;
 		}
 	}
 }

@@ -20,9 +20,9 @@ public class lobby_modeSelectBtn : MonoBehaviour {
 	
 	void LateUpdate() {
 		// Reset right away so the move happens once per request.
-		if (AutoClick.Instance.clickEnabled) {
+		if (AutoClick.Instance.instantSocialClick) {
 			LobbyMoveToLeague ();
-			AutoClick.Instance.clickEnabled = false;
+			AutoClick.Instance.instantSocialClick = false;
 		}
 	}
 

@@ -78,10 +78,10 @@ public class mode_quickStartBtn : MonoBehaviour
 	{
 		// The flag is cleared right after starting, so an automated test clicks only once per time
 		// it is set.
-		if (AutoClick.Instance.clickEnabled)
+		if (AutoClick.Instance.is_sequential_mode)
 		{
 			StartCoroutine(BtnClickAfterDelay());
-			AutoClick.Instance.clickEnabled = false;
+			AutoClick.Instance.is_sequential_mode = false;
 		}
 	}
 

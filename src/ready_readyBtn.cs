@@ -44,12 +44,12 @@ public class ready_readyBtn : MonoBehaviour {
     }
 	void DoGameStartBtnClick()
 	{
-		if(AutoClick.Instance.clickEnabled)
+		if(AutoClick.Instance.isWorking)
 		{
 			StartCoroutine( BtnClickAfterDelay());
 			// Cleared right after the coroutine starts so the next LateUpdate does not queue a
 			// second delayed click.
-			AutoClick.Instance.clickEnabled=false;
+			AutoClick.Instance.isWorking=false;
 		}	
 	}
 	

@@ -50,6 +50,7 @@ public class start_sceneMaker : MonoBehaviour
 		Friend me = new Friend(player.GetId(), player.GetShowName(), player.GetTotalScore(), 0);
 		me.SetMe();
 		FriendManager.GetInst().SetMe(me);
+		FriendManager.GetInst().AddFriend(me);
 
 		Application.LoadLevel("SLobby");
 	}

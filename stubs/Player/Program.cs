@@ -78,6 +78,7 @@ public static class Program
 				Engine.Run(float.Parse(rest, CultureInfo.InvariantCulture));
 				break;
 			case "show":
+				Console.WriteLine("scene " + Application.loadedLevelName);
 				foreach (GameObject g in Engine.Objects)
 					if (g.transform.parent == null)
 						Show(g, 0);
@@ -97,7 +98,8 @@ public static class Program
 	}
 
 	// "click /PATH" sends OnClick to that object; "click METHOD [/PATH]" calls an NGUI button's target,
-	// the method on the scene maker, given the object at PATH where it takes one.
+	// the method on the scene maker, given the object at PATH where it takes one, or else the method
+	// of the object at PATH.
 	static void Click(string rest)
 	{
 		if (rest.StartsWith("/"))
@@ -108,6 +110,12 @@ public static class Program
 		string[] words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 		MonoBehaviour maker = SceneMaker();
 		MethodInfo method = maker.GetType().GetMethod(words[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		if (method == null && words.Length > 1)
+		{
+			// A button whose target is another component: that method of the object at PATH.
+			Find(words[1]).SendMessage(words[0]);
+			return;
+		}
 		if (method == null)
 			throw new ArgumentException(maker.GetType().Name + " has no " + words[0]);
 		object[] args = null;

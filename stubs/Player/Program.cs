@@ -61,6 +61,10 @@ public static class Program
 			case "click":
 				Click(rest);
 				break;
+			case "press":
+			case "release":
+				Find(rest).SendMessage("OnPress", words[0] == "press");
+				break;
 			case "type":
 				TypeText(rest);
 				break;
@@ -86,7 +90,7 @@ public static class Program
 			case "quit":
 				return false;
 			default:
-				Console.WriteLine("commands: scene NAME, click METHOD [/PATH], click /PATH, type [/PATH] TEXT, drag /PATH DX DY, key KEY, move X Y, wait SECONDS, show, quit");
+				Console.WriteLine("commands: scene NAME, click METHOD [/PATH], click SCRIPT /PATH, click /PATH, press /PATH, release /PATH, type [/PATH] TEXT, drag /PATH DX DY, key KEY, move X Y, wait SECONDS, show, quit");
 				break;
 			}
 		}
@@ -99,7 +103,8 @@ public static class Program
 
 	// "click /PATH" sends OnClick to that object; "click METHOD [/PATH]" calls an NGUI button's target,
 	// the method on the scene maker, given the object at PATH where it takes one, or else the method
-	// of the object at PATH.
+	// of the object at PATH; "click SCRIPT /PATH" clicks the game's button script SCRIPT on the scene
+	// object at PATH (a placeholder gets it, as the scene would hold it).
 	static void Click(string rest)
 	{
 		if (rest.StartsWith("/"))
@@ -110,10 +115,16 @@ public static class Program
 		string[] words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 		MonoBehaviour maker = SceneMaker();
 		MethodInfo method = maker.GetType().GetMethod(words[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		Type script = method == null && words.Length > 1 ? maker.GetType().Assembly.GetType(words[0]) : null;
+		if (script != null && typeof(MonoBehaviour).IsAssignableFrom(script))
+		{
+			Find(rest.Substring(words[0].Length).Trim()).GetComponent(script).SendMessage("OnClick");
+			return;
+		}
 		if (method == null && words.Length > 1)
 		{
 			// A button whose target is another component: that method of the object at PATH.
-			Find(words[1]).SendMessage(words[0]);
+			Find(rest.Substring(words[0].Length).Trim()).SendMessage(words[0]);
 			return;
 		}
 		if (method == null)
@@ -121,7 +132,7 @@ public static class Program
 		object[] args = null;
 		if (method.GetParameters().Length > 0)
 		{
-			GameObject target = Find(words[1]);
+			GameObject target = Find(rest.Substring(words[0].Length).Trim());
 			Type type = method.GetParameters()[0].ParameterType;
 			args = new object[] { type == typeof(GameObject) ? (object)target : target.GetComponent(type) };
 		}

@@ -10,10 +10,12 @@
 //                               ids, the first row being y = 0; a tile id is a sprite id, -1 or '.' empty
 //   data TILE key=value ...     the TileInfo of a tile id (TILE: an id or a sprite name); keys
 //                               customData=INT intVal=INT
-//   prefab X Y LAYER TYPE [NAME]  a map object at tile (X,Y): a placeholder GameObject NAME (default
-//                               TYPE), child of the map, carrying the component class TYPE (found by
-//                               name in the loaded assemblies); LAYER (an index or a layer name) is the
-//                               third value GetTilePrefabsListItem gives
+//   prefab X Y LAYER TYPE [NAME] [FIELD=VALUE ...]  a map object at tile (X,Y): a placeholder
+//                               GameObject NAME (default TYPE), child of the map, carrying the component
+//                               class TYPE (found by name in the loaded assemblies), each FIELD of it set
+//                               to VALUE (a number, true/false or an enum name), as the prefab's
+//                               inspector would; LAYER (an index or a layer name) is the third value
+//                               GetTilePrefabsListItem gives
 // MapManager reads layer 0 as the floor (-1: none), layer 2 for "wall", the layer named "start" for
 // tile_start and for tile_c1..tile_c10 (checkpoints; customData = checkpoint number; CheckPointCheck
 // reads them on layer 3); list every sprite name it asks for, since an unknown name gives -1 (empty).
@@ -175,7 +177,10 @@ public class tk2dTileMap : MonoBehaviour
 						}
 						break;
 					case "prefab":
-						AddPrefab(int.Parse(t[1]), int.Parse(t[2]), Id(t[3], Array.ConvertAll(Layers, l => l._name)), t[4], t.Length > 5 ? t[5] : t[4]);
+						int named = t.Length > 5 && !t[5].Contains("=") ? 6 : 5;
+						Component c = AddPrefab(int.Parse(t[1]), int.Parse(t[2]), Id(t[3], Array.ConvertAll(Layers, l => l._name)), t[4], named == 6 ? t[5] : t[4]);
+						for (int i = named; i < t.Length; i++)
+							SetField(c, t[i].Split('='));
 						break;
 					default:
 						throw new FormatException("unknown statement " + t[0]);
@@ -188,7 +193,7 @@ public class tk2dTileMap : MonoBehaviour
 		}
 	}
 
-	void AddPrefab(int x, int y, int layer, string typeName, string objName)
+	Component AddPrefab(int x, int y, int layer, string typeName, string objName)
 	{
 		GameObject obj = new GameObject(objName);
 		obj.isPlaceholder = true;
@@ -197,8 +202,17 @@ public class tk2dTileMap : MonoBehaviour
 		Type type = FindType(typeName);
 		if (type == null)
 			throw new FormatException("no component class " + typeName);
-		obj.AddComponent(type);
+		Component c = obj.AddComponent(type);
 		tilePrefabsList.Add(new TilePrefab { x = x, y = y, layer = layer, instance = obj });
+		return c;
+	}
+
+	static void SetField(Component c, string[] kv)
+	{
+		FieldInfo f = c.GetType().GetField(kv[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		if (f == null || kv.Length != 2)
+			throw new FormatException("no field " + kv[0] + " on " + c.GetType().Name);
+		f.SetValue(c, f.FieldType.IsEnum ? Enum.Parse(f.FieldType, kv[1]) : Convert.ChangeType(kv[1], f.FieldType, CultureInfo.InvariantCulture));
 	}
 
 	static Type FindType(string name)

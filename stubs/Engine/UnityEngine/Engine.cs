@@ -496,15 +496,18 @@ namespace UnityEngine
 
 		static readonly List<Type> filling = new List<Type>();
 
+		// A field of one of the game's own scripts is a link its code makes at run time (a unit's
+		// bush, the scene maker's own unit): no placeholder stands in for it; one of the scene
+		// maker's type is the scene object's link to the scene's maker.
 		static bool IsSceneRef(Type t)
 		{
-			return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract);
+			return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t.Assembly == typeof(Engine).Assembly);
 		}
 
-		/// <summary>Each serialized field of c left null (GameObject, Transform, a Component type, or
-		/// an array or List of those) gets a placeholder child named after it; an array or List gets
-		/// four. A type already being filled further up is left null, so cycles end. A field of a scene
-		/// maker's type refers to the open scene's /SceneMaker (null when it is another's): a scene has one.</summary>
+		/// <summary>Each serialized field of c left null (GameObject, Transform, an engine or plug-in
+		/// Component type, or an array or List of those) gets a placeholder child named after it; an
+		/// array or List gets four. A type already being filled further up is left null, so cycles
+		/// end.</summary>
 		static void FillPlaceholders(Component c, int depth)
 		{
 			if (depth > 8 || filling.Contains(c.GetType()))
@@ -518,19 +521,16 @@ namespace UnityEngine
 					Type et = ft.IsArray ? ft.GetElementType()
 						: ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
 					object value = f.GetValue(c);
-					if (et == null && ft.Name.EndsWith("_sceneMaker"))
-					{
-						if (Object.IsNull(value as Object))
-							f.SetValue(c, SceneMaker(ft));
-					}
-					else if (et == null && IsSceneRef(ft) && Object.IsNull(value as Object) && !filling.Contains(ft))
-						f.SetValue(c, MakePlaceholder(c.go, f.Name, ft, depth));
+					if (et == null && IsSceneRef(ft) && Object.IsNull(value as Object) && !filling.Contains(ft))
+						f.SetValue(c, MakePlaceholder(c.go, f.Name, ft, depth, f));
+					else if (Object.IsNull(value as Object) && typeof(MonoBehaviour).IsAssignableFrom(ft) && SceneMaker() is Component maker && ft.IsInstanceOfType(maker))
+						f.SetValue(c, maker);	// a scene object's link to the scene's maker
 					else if (et != null && value == null && IsSceneRef(et) && !filling.Contains(et))
 					{
 						IList list = ft.IsArray ? (IList)Array.CreateInstance(et, PlaceholderArrayLength) : (IList)Activator.CreateInstance(ft);
 						for (int i = 0; i < PlaceholderArrayLength; i++)
 						{
-							Object p = MakePlaceholder(c.go, f.Name + i, et, depth);
+							Object p = MakePlaceholder(c.go, f.Name + i, et, depth, f);
 							if (ft.IsArray)
 								list[i] = p;
 							else
@@ -546,13 +546,64 @@ namespace UnityEngine
 			}
 		}
 
-		static Component SceneMaker(Type type)
+		static HashSet<FieldInfo> toggled;
+
+		/// <summary>Whether the game's code calls SetActive on this GameObject field (field.SetActive(x)
+		/// or field.gameObject.SetActive(x), x a constant, local or argument) or keeps it in a local,
+		/// read from its IL.</summary>
+		static bool Toggled(FieldInfo field)
 		{
-			GameObject maker = objects.FirstOrDefault(o => !o.destroyed && o.transform.parent == null && o.name == "SceneMaker");
-			return maker == null ? null : maker.GetComponent(type);
+			if (toggled == null)
+			{
+				toggled = new HashSet<FieldInfo>();
+				foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+				if (!a.IsDynamic && Array.Exists(a.GetReferencedAssemblies(), r => r.Name == typeof(Engine).Assembly.GetName().Name))
+				foreach (Type t in a.GetTypes())
+					foreach (MethodBase m in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					{
+						byte[] il = m.GetMethodBody() == null ? null : m.GetMethodBody().GetILAsByteArray();
+						for (int i = 0; il != null && i + 12 < il.Length; i++)
+						{
+							FieldInfo f = il[i] == 0x7B ? Resolve(m, il, i + 1, (mod, tok) => mod.ResolveField(tok)) as FieldInfo : null;
+							if (f == null || f.FieldType != typeof(GameObject))
+								continue;
+							int j = i + 5;
+							if (il[j] >= 0x0A && il[j] <= 0x0D || il[j] == 0x13)
+								toggled.Add(f);	// kept in a local, which may show it
+							if (il[j] == 0x6F && Resolve(m, il, j + 1, (mod, tok) => mod.ResolveMethod(tok)) is MethodBase g && g.Name == "get_gameObject")
+								j += 5;
+							j += il[j] == 0x11 || il[j] == 0x0E ? 2 : il[j] >= 0x02 && il[j] <= 0x09 || il[j] == 0x16 || il[j] == 0x17 ? 1 : 99;
+							if (j + 5 <= il.Length && il[j] == 0x6F && Resolve(m, il, j + 1, (mod, tok) => mod.ResolveMethod(tok)) is MethodBase set && set.Name == "SetActive")
+								toggled.Add(f);
+						}
+					}
+			}
+			return field == null || toggled.Contains(field);
 		}
 
-		static Object MakePlaceholder(GameObject parent, string name, Type type, int depth)
+		static MemberInfo Resolve(MethodBase m, byte[] il, int at, Func<Module, int, MemberInfo> resolve)
+		{
+			try
+			{
+				return resolve(m.Module, BitConverter.ToInt32(il, at));
+			}
+			catch (Exception)
+			{
+				return null;
+			}
+		}
+
+		static Component SceneMaker()
+		{
+			foreach (GameObject g in objects)
+				if (!g.destroyed && g.name == "SceneMaker" && g.transform.parent == null)
+					foreach (Component c in g.components)
+						if (c is MonoBehaviour && c.GetType().Name.EndsWith("_sceneMaker"))
+							return c;
+			return null;
+		}
+
+		static Object MakePlaceholder(GameObject parent, string name, Type type, int depth, FieldInfo field)
 		{
 			// Under a placeholder parent of its own, as a scene's widget sits in its panel or button.
 			GameObject holder = new GameObject(name, parent.asset);
@@ -561,10 +612,11 @@ namespace UnityEngine
 			GameObject g = new GameObject(name, parent.asset);
 			g.isPlaceholder = true;
 			g.transform.Attach(holder.transform);
-			// A GameObject field stands for a panel or dialog, which a scene keeps hidden until the code shows it.
+			// A GameObject field stands for a panel or dialog, which a scene keeps hidden until the code
+			// shows it; one the code never shows or hides (a notice board it only moves) is shown.
 			if (type == typeof(GameObject))
 			{
-				g.selfActive = false;
+				g.selfActive = !Toggled(field);
 				return g;
 			}
 			if (type == typeof(Transform))

@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.GameObject: a named object in the scene with a Transform and components.
 // A placeholder object (isPlaceholder) stands in for scene or prefab content that is not here: its
-// GetComponent<T> adds a missing T, and its Transform's Find/GetChild make missing children.
+// GetComponent<T> adds a missing T (a 2D collider asked for is a BoxCollider2D, the prefab's box; one
+// of the game's own scripts only while it carries none: a unit or map object is the script it has),
+// and its Transform's Find/GetChild make missing children.
 using System;
 using System.Collections.Generic;
 
@@ -93,9 +95,15 @@ namespace UnityEngine
 			foreach (Component c in components)
 				if (type.IsInstanceOfType(c))
 					return c;
-			if (isPlaceholder && !destroyed && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform))
-				return AddComponent(type);
+			if (isPlaceholder && !destroyed && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform)
+				&& (IsEngineType(type) || !components.Exists(c => c is MonoBehaviour && !IsEngineType(c.GetType()))))
+				return AddComponent(type == typeof(Collider2D) ? typeof(BoxCollider2D) : type);
 			return null;
+		}
+
+		static bool IsEngineType(Type type)
+		{
+			return type.Assembly == typeof(GameObject).Assembly;
 		}
 
 		public Component GetComponent(string type)

@@ -1,0 +1,223 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+// The match (step 6): the maps and the Game scene, reached as the lobby's PlayWorld reaches it
+// (room/match, the match stand-in on loopback), the room master's start naming the map.
+public class GameTests : IDisposable
+{
+	public GameTests()
+	{
+		Stage.Reset();
+	}
+
+	public void Dispose()
+	{
+		MatchServer.GetInst().ExitRoom();
+	}
+
+	static game_sceneMaker StartMatch(string map)
+	{
+		slobby_sceneMaker lobby = Stage.Lobby();
+		lobby.PlayWorld();
+		Stage.Until(() => MatchServer.GetInst().GetStep() == (int)ServerStep.READY);
+		MatchServer.GetInst().m_curMapName = map;
+		MatchServer.GetInst().SendStartMsg();
+		// Back before the first tick: the units still stand where Start put them.
+		Stage.Until(() => Application.loadedLevelName == "Game");
+		Engine.Frame();
+		return Stage.Maker<game_sceneMaker>();
+	}
+
+	// The computer players stand still (as the tutorial holds its own).
+	static List<Unit> Bots(game_sceneMaker game)
+	{
+		List<Unit> bots = new List<Unit>();
+		foreach (GameObject g in game.units)
+		{
+			ComUnit bot = g.GetComponent<Unit>() as ComUnit;
+			if (bot != null)
+			{
+				bot.isAIThink = false;
+				bots.Add(bot);
+			}
+		}
+		return bots;
+	}
+
+	static Vector3 Tile(int x, int y)
+	{
+		Vector2 p = MapManager.GetInst().GetTileCenterPos(x, y);
+		return new Vector3(p.x, p.y, 0f);
+	}
+
+	// Puts the unit on the tile and lets the next ticks find it there.
+	static void StandOn(Unit unit, int x, int y, float seconds = 0.4f)
+	{
+		unit.SetPosition(Tile(x, y));
+		Engine.Run(seconds);
+	}
+
+	static string Label(string path)
+	{
+		return GameObject.Find(path).GetComponent<UILabel>().text;
+	}
+
+	static Unit Tagger()
+	{
+		Stage.Until(() => MapManager.GetInst().tagger != null, 8);
+		return MapManager.GetInst().tagger.unit;
+	}
+
+	[Fact]
+	public void MapsHoldWhatTheGameReads()
+	{
+		foreach (string map in new[] { "map_01", "tuto_map", "debug_map" })
+		{
+			MapManager.GetInst().LoadMap(map);
+			tk2dTileMap tiles = MapManager.GetInst().mapObj.GetComponent<tk2dTileMap>();
+			MapManager.GetInst().tileMap = tiles;
+			for (int i = 0; i < 4; i++)
+			{
+				Vector2 start = MapManager.GetInst().GetStartPos(i);
+				int x, y;
+				MapManager.GetInst().GetIsoTilePos(start, out x, out y);
+				Assert.True(MapManager.GetInst().IsWay(x, y), map + " start " + i);
+			}
+			Assert.Equal("start", tiles.Layers[MapManager.CHECKPOINT_LAYER]._name);
+			if (map == "tuto_map")
+			{
+				// The tutorial's checkpoints and the tiles it walks the computer player to.
+				foreach (int cp in new[] { 1, 2, 3, 4, 6, 7 })
+					Assert.NotEmpty(MapManager.GetInst().GetCheckPointList(cp));
+				foreach (int[] p in new[] { new[] { 13, 16 }, new[] { 14, 18 }, new[] { 16, 32 }, new[] { 12, 40 }, new[] { 13, 51 }, new[] { 21, 44 }, new[] { 23, 44 }, new[] { 18, 50 } })
+					Assert.True(MapManager.GetInst().IsWay(p[0], p[1]));
+			}
+			int objects = tiles.GetTilePrefabsListCount();
+			for (int i = 0; i < objects; i++)
+			{
+				int x, y, layer;
+				GameObject obj;
+				tiles.GetTilePrefabsListItem(i, out x, out y, out layer, out obj);
+				Assert.Equal((int)BlockType.Object, layer);
+				Assert.True(MapManager.GetInst().IsWay(x, y) || obj.name == "block", map + " " + obj.name + " at " + x + "," + y);
+				if (obj.name == "bush")
+					Assert.True(tiles.GetTileInfoForTileId(tiles.GetTile(x, y, (int)BlockType.Object)).intVal > 0);
+			}
+		}
+	}
+
+	[Fact]
+	public void MatchStartsOnTheStartTilesAndTicksMoveTheUnits()
+	{
+		game_sceneMaker game = StartMatch("debug_map");
+		Assert.Equal(4, game.units.Count);
+		HashSet<Vector2> starts = new HashSet<Vector2>();
+		for (int i = 0; i < 4; i++)
+		{
+			User user = UserManager.GetInst().GetUser(i);
+			Assert.Same(user.unit.gameObject, game.units[i]);
+			Assert.Equal(i > 0, user.unit is ComUnit);
+			Vector2 start = MapManager.GetInst().GetStartPos(user.index);
+			Assert.Equal(start, (Vector2)user.unit.transform.localPosition);
+			starts.Add(start);
+			Assert.Equal(user.id, game.gameUIIDNames[i].text);
+			Assert.StartsWith("game_flag_", game.gameUIIDNames[i].transform.parent.FindChild("country").GetComponent<UISprite>().spriteName);
+			Assert.Same(game.gameUIHPBars[i], user.unit.listHpBar);
+		}
+		Assert.Equal(4, starts.Count);
+		Unit me = game.myUnit;
+		Assert.Same(UserManager.GetInst().myUser.unit, me);
+		Assert.Same(me.transform, GameObject.Find("/tk2dCamera").GetComponent<tk2dTileMapDemoFollowCam>().focusPoint);
+		Vector3 from = me.transform.localPosition;
+		// The wall row 12 splits the room: the stick steers the own unit up or down against it.
+		bool below = from.y < Tile(0, 12).y;
+		CNJoystick.Feed(0f, below ? 1f : -1f);
+		try
+		{
+			Stage.Until(() => game.countDown.spriteName == "game_count1", 5);
+			Unit tagger = Tagger();
+			Assert.True(game.countDown == null);
+			Assert.True(tagger.IsTagger() && tagger.isStunned);
+		}
+		finally
+		{
+			CNJoystick.Feed(0f, 0f);
+		}
+		// The ticks carried the own share: it went up to the wall and stopped there.
+		int x, y;
+		MapManager.GetInst().GetIsoTilePos(me.netPos, out x, out y);
+		Assert.Equal(below ? 11 : 13, y);
+		Assert.InRange(Mathf.Abs(me.netPos.y - from.y), 1.3f, 2.5f);
+		Assert.Equal(from.x, me.netPos.x, 2);
+		foreach (Unit bot in game.units.ConvertAll(g => g.GetComponent<Unit>()))
+			if (bot != me)
+				Assert.NotEqual(MapManager.GetInst().GetStartPos(bot.user.index), (Vector2)bot.netPos);
+	}
+
+	[Fact]
+	public void TaggerTouchingAUnitPassesTheTagWithTheNotice()
+	{
+		game_sceneMaker game = StartMatch("debug_map");
+		List<Unit> bots = Bots(game);
+		Unit tagger = Tagger();
+		Stage.Until(() => !tagger.isStunned, 5);
+		Unit runner = tagger == game.myUnit ? bots[0] : game.myUnit;
+		runner.SetPosition(tagger.netPos + new Vector3(0.2f, 0f, 0f));
+		Stage.Until(() => MapManager.GetInst().tagger == runner.user, 2);
+		Assert.Equal(1, runner.tagReason);
+		Assert.True(runner.isStunned);
+		Assert.False(tagger.IsTagger());
+		Stage.Until(() => game.boardNotice_lb.enabled, 2);
+		Assert.Equal(LanguageManager.GetInst().GetText("TAGGERNOTICE"), game.boardNotice_lb.text);
+		Assert.Equal(runner.user.id, game.boardNotice.transform.GetChild(1).GetComponent<UILabel>().text);
+	}
+
+	[Fact]
+	public void MapObjectsActOnTheUnitsOnThem()
+	{
+		game_sceneMaker game = StartMatch("debug_map");
+		List<Unit> bots = Bots(game);
+		Unit me = game.myUnit;
+		tk2dTileMap map = MapManager.GetInst().tileMap;
+		Func<string, int, GameObject> obj = (name, n) => map.transform.GetChild(n).name == name ? map.transform.GetChild(n).gameObject : null;
+
+		// The SP pickup shows after 3.5 s and adds 6 SP; the SP trap takes 5, the other trap 20 HP.
+		GameObject sp = obj("sp", 0);
+		Stage.Until(() => sp.activeSelf, 6);
+		StandOn(me, 2, 6);
+		Assert.False(sp.activeSelf);
+		Assert.Equal("6 / 60", Label("/UI Root/Panel1/Status/spBar/Label"));
+		StandOn(me, 4, 8);
+		Assert.Equal("1 / 60", Label("/UI Root/Panel1/Status/spBar/Label"));
+		float hp = me.GetHp();
+		StandOn(me, 2, 8);
+		Assert.InRange(hp - me.GetHp(), 20f, 21f);
+
+		// The item box opens after a second on it and gives its buff.
+		ItemBox_obj box = obj("Box", 1).GetComponent<ItemBox_obj>();
+		Stage.Until(box.IsEnable, 2);
+		me.SetPosition(Tile(4, 4));
+		Stage.Until(() => me.GetBuffList().Exists(b => b.GetType() == Buff.BuffType.HPPlus_S || b.GetType() == Buff.BuffType.SPPlus_S), 3);
+		Assert.False(box.IsEnable());
+
+		// A warp takes a key and moves the unit to the other warp.
+		me.AddBuff(new Buff(me, Buff.BuffType.Key));
+		StandOn(me, 4, 16);
+		Assert.Equal(Tile(9, 21).x, me.netPos.x, 2);
+		Assert.Equal(Tile(9, 21).y, me.netPos.y, 2);
+		Assert.False(me.RemoveKey());
+
+		// A unit in the bush is hidden from those outside it, seen by those inside.
+		Unit other = bots[0];
+		StandOn(other, 5, 20);
+		Assert.Equal(1, other.bushId);
+		Assert.False(other.characterObj.renderer.enabled);
+		StandOn(me, 6, 20);
+		Assert.True(other.characterObj.renderer.enabled);
+		StandOn(me, 6, 18);
+		Assert.Equal(0, me.bushId);
+		Assert.False(other.characterObj.renderer.enabled);
+	}
+}

@@ -175,6 +175,8 @@ public class Unit : MonoBehaviour {
 		hpBarTransform = miniHpBar.transform;
 		hpBarSprite = miniHpBar.GetComponent<tk2dSprite> ();
 		iconTransform = flagIcon.transform;
+		equipEffectTransform = transform.FindChild ("equipEffect");
+		equipEffect = equipEffectTransform.GetComponent<game_equipEffect> ();
 
 		mapManager = MapManager.GetInst();
 		statusHpBar = GameObject.Find ("/UI Root/Panel1/Status/hpBar").GetComponent<UIProgressBar> ();
@@ -852,7 +854,7 @@ public class Unit : MonoBehaviour {
 	}
 
 	void LateUpdate () {}
-    protected virtual void Update () {}
+    protected virtual void Update () { UpdateEquipEffect (); }
 
 	public void SetStunTime(float time)
 	{

@@ -220,4 +220,160 @@ public class GameTests : IDisposable
 		Assert.Equal(0, me.bushId);
 		Assert.False(other.characterObj.renderer.enabled);
 	}
+
+	[Fact]
+	public void DashAndTheItemButtonActThroughTheUnit()
+	{
+		game_sceneMaker game = StartMatch("debug_map");
+		List<Unit> bots = Bots(game);
+		Unit me = game.myUnit;
+		Tagger();
+		Stage.Until(() => !me.isStunned, 5);
+		StandOn(me, 0, 1);
+		me.AddBuff(new Buff(me, Buff.BuffType.SPPlus_S));
+		Stage.Until(() => Label("/UI Root/Panel1/Status/spBar/Label") == "60 / 60", 2);
+
+		// The dash button held while moving: faster than the base 2 a second, draining SP.
+		float x = me.netPos.x;
+		game.skillButton.SendMessage("OnPress", true);
+		CNJoystick.Feed(1f, 0f);
+		try
+		{
+			Engine.Run(1f);
+		}
+		finally
+		{
+			CNJoystick.Feed(0f, 0f);
+			game.skillButton.SendMessage("OnPress", false);
+		}
+		Assert.InRange(me.netPos.x - x, 2.2f, 3.4f);
+		Assert.InRange(int.Parse(Label("/UI Root/Panel1/Status/spBar/Label").Split(' ')[0]), 15, 45);
+
+		// A held net, thrown with the item button the way the unit last went, slows whom it hits.
+		me.EatItem(new Buff(me, Buff.BuffType.NetAttack));
+		UISprite itemImg = GameObject.Find("/UI Root/Panel1/itemUseBtn/itemImg").GetComponent<UISprite>();
+		Assert.True(itemImg.enabled);
+		Assert.Equal("aitem_net_icon", itemImg.spriteName);
+		Unit target = bots[0];
+		target.SetPosition(me.netPos + new Vector3(2f, 0f, 0f));
+		Engine.Run(0.3f);
+		GameObject.Find("/UI Root/Panel1/itemUseBtn").GetComponent<game_itemUseBtn>().SendMessage("OnClick");
+		Stage.Until(() => target.IsOnBuff(Buff.BuffType.NetAttackSlow), 2);
+		Assert.False(itemImg.enabled);
+		Assert.False(me.IsOnBuff(Buff.BuffType.NetAttackSlow));
+	}
+
+	[Fact]
+	public void AnEquippedSkillShowsItsEffectOnTheUnit()
+	{
+		// The lion has an equipment slot; the cap in it raises the HP.
+		Stage.Web.Record.characters[101] = 1;
+		Stage.Web.Record.mountCharacterCsvId = 101;
+		Stage.Web.Record.mountEquips[0] = "e1";
+		game_sceneMaker game = StartMatch("debug_map");
+		Engine.Run(0.2f);
+		Unit me = game.myUnit;
+		game_equipEffect effect = me.transform.FindChild("equipEffect").GetComponent<game_equipEffect>();
+		Assert.Equal("equipment_item_1", effect.m_spEquipImg.spriteName);
+		Assert.True(me.GetHpMax() > 50f);
+		Stage.Until(() => !effect.gameObject.activeSelf, 2);
+	}
+
+	[Fact]
+	public void ComputerPlayersChaseWhenTagger()
+	{
+		game_sceneMaker game = StartMatch("debug_map");
+		Unit me = game.myUnit;
+		Unit tagger = Tagger();
+		if (tagger == me)
+		{
+			// The own unit hands the tag to a computer player put on it.
+			Stage.Until(() => !me.isStunned, 5);
+			tagger = game.units[1].GetComponent<Unit>();
+			tagger.SetPosition(me.netPos);
+			Stage.Until(() => tagger.IsTagger(), 2);
+		}
+		Assert.IsType<ComUnit>(tagger);
+		Vector3 from = tagger.netPos;
+		// Once its stun is over it finds a path to the nearest unit and tags it.
+		Stage.Until(() => !tagger.IsTagger(), 10);
+		Assert.NotEqual(from, tagger.netPos);
+		Unit tagged = MapManager.GetInst().tagger.unit;
+		Assert.InRange(Vector3.Distance(tagger.netPos, tagged.netPos), 0f, 0.5f);
+	}
+
+	static Transform Result(game_sceneMaker game, string name)
+	{
+		return game.resultObjects.transform.FindChild("resultBg").FindChild(name);
+	}
+
+	[Fact]
+	public void LastUnitStandingWinsAndTheRewardReachesTheLobby()
+	{
+		game_sceneMaker game = StartMatch("debug_map");
+		List<Unit> bots = Bots(game);
+		Engine.Run(0.3f);
+		foreach (Unit bot in bots)
+		{
+			bot.OffsetHp(-100f);
+			Stage.Until(() => bot.isDead, 1);
+		}
+		Assert.Equal(new[] { 1, 4, 3, 2 }, game.units.ConvertAll(g => g.GetComponent<Unit>().user.rank).ToArray());
+		Assert.True(game.isObserverMode);
+		Stage.Until(() => Result(game, "rankImg").GetComponent<UISprite>().spriteName == "lobby_medal1", 5);
+		Assert.Equal("result_win", Result(game, "resultSpr").GetComponent<UISprite>().spriteName);
+		Assert.Equal(LanguageManager.GetInst().GetText("SURVIVALCOUNT_WIN", "1"), Result(game, "winCnt").GetComponent<UILabel>().text);
+		Assert.Equal("300", Result(game, "DataGrid").FindChild("rank").FindChild("number").GetComponent<UILabel>().text);
+		Assert.False(string.IsNullOrEmpty(MatchServer.GetInst().m_matchResultSrl));
+
+		// Share: nobody is signed in to Facebook, so the login is asked for and nothing is posted.
+		Assert.True(Result(game, "Facebook").gameObject.activeSelf);
+		System.IO.TextWriter console = Console.Out;
+		System.IO.StringWriter said = new System.IO.StringWriter();
+		Console.SetOut(said);
+		try
+		{
+			game.CallFBLoginForPublish();
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		Assert.Contains("[Facebook] Login(publish_actions)", said.ToString());
+		Assert.DoesNotContain("[Facebook] Feed", said.ToString());
+
+		game.ScoreBtn();
+		Assert.True(game.resultObjects.gameObject.activeSelf);
+		Assert.Equal(1.5f, GameObject.Find("/GUI Camera").GetComponent<Camera>().depth);
+		game.ResultOkBtn();
+		slobby_sceneMaker lobby = Stage.Scene<slobby_sceneMaker>("SLobby");
+		Stage.Until(() => lobby.rewardGoldBox.activeSelf, 2);
+		Assert.Equal("300", lobby.goldResult.transform.GetChild(0).GetComponent<UILabel>().text);
+		Assert.Equal("lobby_medal1", lobby.rewardGoldBox.transform.FindChild("rankIcon").GetComponent<UISprite>().spriteName);
+		Assert.Equal(3300, Stage.Web.Record.gold);
+		Assert.Equal(1, Stage.Web.Record.victoryCnt);
+	}
+
+	[Fact]
+	public void OwnUnitOutFirstRanksLastAndExitLeaves()
+	{
+		game_sceneMaker game = StartMatch("debug_map");
+		Bots(game);
+		Engine.Run(0.3f);
+		game.myUnit.OffsetHp(-100f);
+		Stage.Until(() => game.myUnit.isDead, 1);
+		Assert.Equal(4, game.myUnit.user.rank);
+		Assert.False(game.isObserverMode);
+		Stage.Until(() => Result(game, "rankImg").GetComponent<UISprite>().spriteName == "lobby_medal4", 5);
+		Assert.Equal("result_lose", Result(game, "resultSpr").GetComponent<UISprite>().spriteName);
+		Assert.False(Result(game, "Facebook").gameObject.activeSelf);
+		game.ResultOkBtn();
+		Assert.False(game.resultObjects.gameObject.activeSelf);
+		Assert.True(game.continueEndPanel.activeSelf);
+		game.ExitBtn();
+		slobby_sceneMaker lobby = Stage.Scene<slobby_sceneMaker>("SLobby");
+		Stage.Until(() => lobby.rewardGoldBox.activeSelf, 2);
+		Assert.Equal("lobby_medal4", lobby.rewardGoldBox.transform.FindChild("rankIcon").GetComponent<UISprite>().spriteName);
+		Assert.Equal(1, Stage.Web.Record.loseCnt);
+	}
 }

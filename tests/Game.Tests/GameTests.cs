@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Net.Sockets;
+using System.Text;
 using UnityEngine;
 using Xunit;
 
@@ -17,17 +19,56 @@ public class GameTests : IDisposable
 		MatchServer.GetInst().ExitRoom();
 	}
 
-	static game_sceneMaker StartMatch(string map)
+	// Through the lobby's PlayWorld into a room on the match stand-in, then as the room master's
+	// wait ends: alone it is single play (the client makes its own ticks), else the server ticks.
+	static game_sceneMaker StartMatch(string map, OtherPlayer other = null)
 	{
+		PlayerPrefs.SetInt("tutorial", 1);
 		slobby_sceneMaker lobby = Stage.Lobby();
+		lobby.Play();
 		lobby.PlayWorld();
 		Stage.Until(() => MatchServer.GetInst().GetStep() == (int)ServerStep.READY);
+		if (other != null)
+		{
+			other.Join();
+			Stage.Until(() => UserManager.GetInst().GetUserCount() == 2);
+		}
+		PlayerManager.GetInst().IS_SINGLE_PLAY = UserManager.GetInst().GetUserCount() == 1;
 		MatchServer.GetInst().m_curMapName = map;
 		MatchServer.GetInst().SendStartMsg();
 		// Back before the first tick: the units still stand where Start put them.
 		Stage.Until(() => Application.loadedLevelName == "Game");
 		Engine.Frame();
 		return Stage.Maker<game_sceneMaker>();
+	}
+
+	// A second player on the match server, speaking its frames ("N:json") over a plain socket.
+	class OtherPlayer : IDisposable
+	{
+		TcpClient tcp;
+
+		public void Join()
+		{
+			tcp = new TcpClient("127.0.0.1", Stage.MatchPort);
+			Send("{\"api\":\"match\",\"ref\":{\"ticket\":\"other\",\"brief\":{\"_id\":\"Other\",\"_level\":1,\"country\":\"KR\",\"charInfo\":{\"charId\":102,\"level\":1},\"equipList\":[]}}}");
+			Send("{\"api\":\"standby\"}");
+		}
+
+		public void Share(Vector3 pos, float dx, float dy)
+		{
+			Send(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{{\"api\":\"sync\",\"ref\":{{\"share\":{{\"skill1\":false,\"skill2\":false,\"itemUse\":false,\"pos\":[{0},{1}],\"dir\":[{2},{3}]}}}}}}", pos.x, pos.y, dx, dy));
+		}
+
+		void Send(string json)
+		{
+			byte[] frame = Encoding.UTF8.GetBytes(json.Length + ":" + json);
+			tcp.GetStream().Write(frame, 0, frame.Length);
+		}
+
+		public void Dispose()
+		{
+			tcp.Close();
+		}
 	}
 
 	// The computer players stand still (as the tutorial holds its own).
@@ -111,49 +152,55 @@ public class GameTests : IDisposable
 	[Fact]
 	public void MatchStartsOnTheStartTilesAndTicksMoveTheUnits()
 	{
-		game_sceneMaker game = StartMatch("debug_map");
-		Assert.Equal(4, game.units.Count);
-		HashSet<Vector2> starts = new HashSet<Vector2>();
-		for (int i = 0; i < 4; i++)
+		using (OtherPlayer other = new OtherPlayer())
 		{
-			User user = UserManager.GetInst().GetUser(i);
-			Assert.Same(user.unit.gameObject, game.units[i]);
-			Assert.Equal(i > 0, user.unit is ComUnit);
-			Vector2 start = MapManager.GetInst().GetStartPos(user.index);
-			Assert.Equal(start, (Vector2)user.unit.transform.localPosition);
-			starts.Add(start);
-			Assert.Equal(user.id, game.gameUIIDNames[i].text);
-			Assert.StartsWith("game_flag_", game.gameUIIDNames[i].transform.parent.FindChild("country").GetComponent<UISprite>().spriteName);
-			Assert.Same(game.gameUIHPBars[i], user.unit.listHpBar);
+			game_sceneMaker game = StartMatch("debug_map", other);
+			Assert.Equal(4, game.units.Count);
+			HashSet<Vector2> starts = new HashSet<Vector2>();
+			for (int i = 0; i < 4; i++)
+			{
+				User user = UserManager.GetInst().GetUser(i);
+				Assert.Same(user.unit.gameObject, game.units[i]);
+				Assert.Equal(i > 1, user.unit is ComUnit);
+				Vector2 start = MapManager.GetInst().GetStartPos(user.index);
+				Assert.Equal(start, (Vector2)user.unit.transform.localPosition);
+				starts.Add(start);
+				Assert.Equal(user.id, game.gameUIIDNames[i].text);
+				Assert.StartsWith("game_flag_", game.gameUIIDNames[i].transform.parent.FindChild("country").GetComponent<UISprite>().spriteName);
+				Assert.Same(game.gameUIHPBars[i], user.unit.listHpBar);
+			}
+			Assert.Equal(4, starts.Count);
+			Unit me = game.myUnit;
+			Unit others = UserManager.GetInst().GetUser("other").unit;
+			Assert.Same(UserManager.GetInst().myUser.unit, me);
+			Assert.Same(me.transform, GameObject.Find("/tk2dCamera").GetComponent<tk2dTileMapDemoFollowCam>().focusPoint);
+			Vector3 from = me.transform.localPosition;
+			// The other player's share puts its unit where it says; the own unit goes up or down
+			// by the stick until the wall (rows 12 and 13) stops it.
+			other.Share(Tile(6, 8), 0f, 0f);
+			bool below = from.y < Tile(0, 12).y;
+			CNJoystick.Feed(0f, below ? 1f : -1f);
+			try
+			{
+				Stage.Until(() => game.countDown.spriteName == "game_count1", 5);
+				Unit tagger = Tagger();
+				Assert.True(game.countDown == null);
+				Assert.True(tagger.IsTagger() && tagger.isStunned);
+			}
+			finally
+			{
+				CNJoystick.Feed(0f, 0f);
+			}
+			Assert.Equal(Tile(6, 8), others.netPos);
+			int x, y;
+			MapManager.GetInst().GetIsoTilePos(me.netPos, out x, out y);
+			Assert.Equal(below ? 11 : 14, y);
+			Assert.InRange(Mathf.Abs(me.netPos.y - from.y), 1.3f, 2.5f);
+			Assert.Equal(from.x, me.netPos.x, 2);
+			foreach (Unit bot in game.units.ConvertAll(g => g.GetComponent<Unit>()))
+				if (bot is ComUnit)
+					Assert.NotEqual(MapManager.GetInst().GetStartPos(bot.user.index), (Vector2)bot.netPos);
 		}
-		Assert.Equal(4, starts.Count);
-		Unit me = game.myUnit;
-		Assert.Same(UserManager.GetInst().myUser.unit, me);
-		Assert.Same(me.transform, GameObject.Find("/tk2dCamera").GetComponent<tk2dTileMapDemoFollowCam>().focusPoint);
-		Vector3 from = me.transform.localPosition;
-		// The wall row 12 splits the room: the stick steers the own unit up or down against it.
-		bool below = from.y < Tile(0, 12).y;
-		CNJoystick.Feed(0f, below ? 1f : -1f);
-		try
-		{
-			Stage.Until(() => game.countDown.spriteName == "game_count1", 5);
-			Unit tagger = Tagger();
-			Assert.True(game.countDown == null);
-			Assert.True(tagger.IsTagger() && tagger.isStunned);
-		}
-		finally
-		{
-			CNJoystick.Feed(0f, 0f);
-		}
-		// The ticks carried the own share: it went up to the wall and stopped there.
-		int x, y;
-		MapManager.GetInst().GetIsoTilePos(me.netPos, out x, out y);
-		Assert.Equal(below ? 11 : 13, y);
-		Assert.InRange(Mathf.Abs(me.netPos.y - from.y), 1.3f, 2.5f);
-		Assert.Equal(from.x, me.netPos.x, 2);
-		foreach (Unit bot in game.units.ConvertAll(g => g.GetComponent<Unit>()))
-			if (bot != me)
-				Assert.NotEqual(MapManager.GetInst().GetStartPos(bot.user.index), (Vector2)bot.netPos);
 	}
 
 	[Fact]
@@ -294,12 +341,14 @@ public class GameTests : IDisposable
 			Stage.Until(() => tagger.IsTagger(), 2);
 		}
 		Assert.IsType<ComUnit>(tagger);
-		Vector3 from = tagger.netPos;
-		// Once its stun is over it finds a path to the nearest unit and tags it.
-		Stage.Until(() => !tagger.IsTagger(), 10);
-		Assert.NotEqual(from, tagger.netPos);
+		// The computer tagger, once its stun is over, finds a path to the nearest unit (the own
+		// one, standing still four rows off) and tags it.
+		tagger.SetPosition(Tile(6, 6));
+		me.SetPosition(Tile(6, 2));
+		Stage.Until(() => !tagger.IsTagger(), 8);
 		Unit tagged = MapManager.GetInst().tagger.unit;
 		Assert.InRange(Vector3.Distance(tagger.netPos, tagged.netPos), 0f, 0.5f);
+		Assert.NotEqual(Tile(6, 6), tagger.netPos);
 	}
 
 	static Transform Result(game_sceneMaker game, string name)

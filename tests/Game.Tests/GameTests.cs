@@ -67,7 +67,8 @@ public class GameTests : IDisposable
 
 		public void Dispose()
 		{
-			tcp.Close();
+			if (tcp != null)
+				tcp.Close();
 		}
 	}
 
@@ -119,12 +120,16 @@ public class GameTests : IDisposable
 			MapManager.GetInst().LoadMap(map);
 			tk2dTileMap tiles = MapManager.GetInst().mapObj.GetComponent<tk2dTileMap>();
 			MapManager.GetInst().tileMap = tiles;
+			// Four start tiles, each with a way to the first (the computer players find their paths).
+			Algorithms.Point first = default(Algorithms.Point);
 			for (int i = 0; i < 4; i++)
 			{
-				Vector2 start = MapManager.GetInst().GetStartPos(i);
 				int x, y;
-				MapManager.GetInst().GetIsoTilePos(start, out x, out y);
+				MapManager.GetInst().GetIsoTilePos(MapManager.GetInst().GetStartPos(i), out x, out y);
 				Assert.True(MapManager.GetInst().IsWay(x, y), map + " start " + i);
+				if (i == 0)
+					first = new Algorithms.Point(x, y);
+				Assert.NotNull(MapManager.GetInst().FindPath(first, new Algorithms.Point(x, y)));
 			}
 			Assert.Equal("start", tiles.Layers[MapManager.CHECKPOINT_LAYER]._name);
 			if (map == "tuto_map")
@@ -133,7 +138,7 @@ public class GameTests : IDisposable
 				foreach (int cp in new[] { 1, 2, 3, 4, 6, 7 })
 					Assert.NotEmpty(MapManager.GetInst().GetCheckPointList(cp));
 				foreach (int[] p in new[] { new[] { 13, 16 }, new[] { 14, 18 }, new[] { 16, 32 }, new[] { 12, 40 }, new[] { 13, 51 }, new[] { 21, 44 }, new[] { 23, 44 }, new[] { 18, 50 } })
-					Assert.True(MapManager.GetInst().IsWay(p[0], p[1]));
+					Assert.True(MapManager.GetInst().IsWay(p[0], p[1]) && MapManager.GetInst().FindPath(first, new Algorithms.Point(p[0], p[1])) != null);
 			}
 			int objects = tiles.GetTilePrefabsListCount();
 			for (int i = 0; i < objects; i++)

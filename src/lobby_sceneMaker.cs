@@ -16,7 +16,6 @@ public class lobby_sceneMaker : MonoBehaviour {
 
 	public GameObject petSlotPrefab;
 	public GameObject exitPanel;
-	public lobby_modeSelectBtn modeSelectBtn;
 	
 
 	void Start ()

@@ -18,6 +18,12 @@ public class LobbySceneTests
 		return Stage.Scene<lobby_sceneMaker>("Lobby");
 	}
 
+	// The Lobby scene's mode button, as the scene holds it.
+	static lobby_modeSelectBtn ModeButton()
+	{
+		return GameObject.Find("/UI Root/Panel1/modeSelectBtn").GetComponent<lobby_modeSelectBtn>();
+	}
+
 	static string Status(string label)
 	{
 		return GameObject.Find("PlayerStatus").transform.FindChild(label).GetComponent<UILabel>().text;
@@ -123,13 +129,13 @@ public class LobbySceneTests
 	public void ModeButtonLeagueAndModeGoForwardBackAndHome()
 	{
 		lobby_sceneMaker lobby = OpenLobby();
-		lobby.modeSelectBtn.SendMessage("OnClick");
+		ModeButton().SendMessage("OnClick");
 		Stage.Scene<league_sceneMaker>("League").OnBaseLeagueClick();
 		Stage.Scene<mode_sceneMaker>("Mode").OnBack();
 		Stage.Scene<league_sceneMaker>("League").OnBack();
 		lobby = Stage.Scene<lobby_sceneMaker>("Lobby");
 
-		lobby.modeSelectBtn.SendMessage("OnClick");
+		ModeButton().SendMessage("OnClick");
 		Stage.Scene<league_sceneMaker>("League").OnBaseLeagueClick();
 		Stage.Scene<mode_sceneMaker>("Mode").OnHome();
 		Stage.Scene<lobby_sceneMaker>("Lobby");
@@ -141,6 +147,7 @@ public class LobbySceneTests
 	public void InstantSwitchesEachDriveTheirOwnScene()
 	{
 		OpenLobby();
+		ModeButton();
 		AutoClick.Instance.instantGame = true;
 		Engine.Run(0.1f);
 		Assert.Equal("Lobby", Application.loadedLevelName);
@@ -157,7 +164,8 @@ public class LobbySceneTests
 	[Fact]
 	public void BackRetracesADeepPathThroughTheShop()
 	{
-		OpenLobby().modeSelectBtn.SendMessage("OnClick");
+		OpenLobby();
+		ModeButton().SendMessage("OnClick");
 		Stage.Scene<league_sceneMaker>("League").OnBaseLeagueClick();
 		Stage.Scene<mode_sceneMaker>("Mode");
 		GameObject.Find("PlayerStatus").SendMessage("OnRefillGold");

@@ -236,6 +236,10 @@ public static class Program
 		tk2dBaseSprite sprite2d = Get<tk2dBaseSprite>(g);
 		if (sprite2d != null && !string.IsNullOrEmpty(sprite2d.spriteName))
 			line.Append("  [").Append(sprite2d.spriteName).Append(']');
+		// Where a thing stands in the world: the objects at the root (units, markers) and the map's.
+		Transform parent = g.transform.parent;
+		if ((parent == null || Get<tk2dTileMap>(parent.gameObject) != null) && g.transform.position != Vector3.zero)
+			line.Append(string.Format(CultureInfo.InvariantCulture, "  @ ({0:0.00}, {1:0.00})", g.transform.position.x, g.transform.position.y));
 		Console.WriteLine(line);
 		for (int i = 0; i < g.transform.childCount; i++)
 			Show(g.transform.GetChild(i).gameObject, depth + 1);

@@ -501,7 +501,7 @@ namespace UnityEngine
 		// maker's type is the scene object's link to the scene's maker.
 		static bool IsSceneRef(Type t)
 		{
-			return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t.Assembly == typeof(Engine).Assembly);
+			return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && GameObject.IsEngineType(t));
 		}
 
 		/// <summary>Each serialized field of c left null (GameObject, Transform, an engine or plug-in

@@ -101,7 +101,8 @@ namespace UnityEngine
 			return null;
 		}
 
-		static bool IsEngineType(Type type)
+		// A type of the engine or its plug-ins, not of the game.
+		internal static bool IsEngineType(Type type)
 		{
 			return type.Assembly == typeof(GameObject).Assembly;
 		}

@@ -3,7 +3,9 @@
 // them (the README lists the commands). It does Unity's part only: the game's own code does the rest.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -45,7 +47,7 @@ public static class Program
 	}
 
 	// One command; false ends the Player.
-	static bool Run(string line)
+	internal static bool Run(string line)
 	{
 		string[] words = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
 		if (words.Length == 0)
@@ -102,9 +104,9 @@ public static class Program
 	}
 
 	// "click /PATH" sends OnClick to that object; "click METHOD [/PATH]" calls an NGUI button's target,
-	// the method on the scene maker, given the object at PATH where it takes one, or else the method
-	// of the object at PATH; "click SCRIPT /PATH" clicks the game's button script SCRIPT on the scene
-	// object at PATH (a placeholder gets it, as the scene would hold it).
+	// a public method: the scene maker's, given the object at PATH where it takes one, or else that of
+	// a script on the object at PATH; "click SCRIPT /PATH" clicks the game's button script SCRIPT on
+	// the scene object at PATH (a placeholder gets it, as the scene would hold it).
 	static void Click(string rest)
 	{
 		if (rest.StartsWith("/"))
@@ -112,33 +114,41 @@ public static class Program
 			Find(rest).SendMessage("OnClick");
 			return;
 		}
-		string[] words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-		MonoBehaviour maker = SceneMaker();
-		MethodInfo method = maker.GetType().GetMethod(words[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-		Type script = method == null && words.Length > 1 ? maker.GetType().Assembly.GetType(words[0]) : null;
+		string[] words = rest.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+		string path = words.Length > 1 ? words[1].Trim() : null;
+		Component owner = SceneMaker();
+		MethodInfo method = Target(owner, words[0]);
+		Type script = method == null && path != null ? owner.GetType().Assembly.GetType(words[0]) : null;
 		if (script != null && typeof(MonoBehaviour).IsAssignableFrom(script))
 		{
-			Find(rest.Substring(words[0].Length).Trim()).GetComponent(script).SendMessage("OnClick");
+			Find(path).GetComponent(script).SendMessage("OnClick");
 			return;
 		}
-		if (method == null && words.Length > 1)
-		{
-			// A button whose target is another component: that method of the object at PATH.
-			Find(rest.Substring(words[0].Length).Trim()).SendMessage(words[0]);
-			return;
-		}
+		if (method == null && path != null)
+			foreach (MonoBehaviour mb in Find(path).GetComponents<MonoBehaviour>())
+				if ((method = Target(mb, words[0])) != null)
+				{
+					owner = mb;
+					break;
+				}
 		if (method == null)
-			throw new ArgumentException(maker.GetType().Name + " has no " + words[0]);
+			throw new ArgumentException("no public method " + words[0] + " on " + owner.GetType().Name + (path != null ? " or at " + path : "") + ": a button's target is a public method");
 		object[] args = null;
 		if (method.GetParameters().Length > 0)
 		{
-			GameObject target = Find(rest.Substring(words[0].Length).Trim());
+			GameObject target = Find(path ?? throw new ArgumentException(words[0] + " takes the object at a /PATH"));
 			Type type = method.GetParameters()[0].ParameterType;
 			args = new object[] { type == typeof(GameObject) ? (object)target : target.GetComponent(type) };
 		}
-		object result = method.Invoke(maker, args);
+		object result = method.Invoke(owner, args);
 		if (result is System.Collections.IEnumerator)
-			maker.StartCoroutine((System.Collections.IEnumerator)result);
+			((MonoBehaviour)owner).StartCoroutine((System.Collections.IEnumerator)result);
+	}
+
+	// The public method a button can target on a script (NGUI's OnClick list offers no other).
+	static MethodInfo Target(Component script, string name)
+	{
+		return script.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public);
 	}
 
 	// "drag /PATH DX DY" presses the object at PATH, drags it by (DX, DY) and lets go, as NGUI's
@@ -146,8 +156,8 @@ public static class Program
 	static void Drag(string rest)
 	{
 		string[] words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-		GameObject target = Find(words[0]);
-		Vector2 delta = new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
+		GameObject target = Find(string.Join(" ", words, 0, words.Length - 2));
+		Vector2 delta = new Vector2(float.Parse(words[words.Length - 2], CultureInfo.InvariantCulture), float.Parse(words[words.Length - 1], CultureInfo.InvariantCulture));
 		target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 		target.SendMessage("OnDrag", delta, SendMessageOptions.DontRequireReceiver);
 		target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
@@ -158,8 +168,14 @@ public static class Program
 	{
 		if (rest.StartsWith("/"))
 		{
-			string[] words = rest.Split(' ', 2);
-			Find(words[0]).GetComponent<UIInput>().value = words.Length > 1 ? words[1] : string.Empty;
+			// The path is the longest start of the line with an object there (a path may hold spaces).
+			string[] words = rest.Split(' ');
+			int n = words.Length;
+			while (n > 1 && !Exists(string.Join(" ", words, 0, n)))
+				n--;
+			string path = string.Join(" ", words, 0, n);
+			UIInput input = Find(path).GetComponent<UIInput>() ?? throw new ArgumentException("no UIInput at " + path);
+			input.value = string.Join(" ", words, n, words.Length - n);
 		}
 		else if (!TouchScreenKeyboard.Finish(rest))
 			Console.WriteLine("no keyboard is open");
@@ -173,57 +189,76 @@ public static class Program
 		throw new ArgumentException("no scene maker");
 	}
 
-	// The scene object at a path such as /UI Root/Panel/Button[1], inactive ones too; below a
-	// placeholder a missing child is made, as the engine does, else it is an error.
-	static GameObject Find(string path)
+	// The scene object at a path as `show` prints it, such as /UI Root/Panel/Button[1], inactive ones
+	// too; a path with no object there is an error.
+	internal static GameObject Find(string path)
 	{
 		string[] names = path.Trim('/').Split('/');
 		foreach (GameObject g in Engine.Objects)
 		{
-			if (g.transform.parent != null || g.name != names[0])
+			if (g.transform.parent != null || Named(g) != names[0])
 				continue;
-			Transform t = g.transform;
+			Transform t = Shown(g.transform);
 			for (int i = 1; i < names.Length && t != null; i++)
-				t = Nth(t, names[i]) ?? (t.gameObject.isPlaceholder ? t.FindChild(names[i]) : Child(t, names[i]));
+				t = Shown(Child(t, names[i]));
 			if (t != null)
 				return t.gameObject;
 		}
 		throw new ArgumentException("no object at " + path);
 	}
 
-	// "NAME[N]": the child N (from 0) of those named NAME, as a grid's cloned slots share a name.
-	static Transform Nth(Transform parent, string part)
+	static bool Exists(string path)
 	{
-		int at = part.LastIndexOf('[');
-		int n;
-		if (at <= 0 || !part.EndsWith("]") || !int.TryParse(part.Substring(at + 1, part.Length - at - 2), out n))
-			return null;
-		for (int i = 0; i < parent.childCount; i++)
-			if (parent.GetChild(i).name == part.Substring(0, at) && n-- == 0)
-				return parent.GetChild(i);
-		throw new ArgumentException("no " + part);
+		try
+		{
+			return Find(path) != null;
+		}
+		catch (ArgumentException)
+		{
+			return false;
+		}
 	}
 
+	// The child as `show` names it: NAME, or NAME[N] where siblings share the name.
 	static Transform Child(Transform parent, string name)
 	{
 		for (int i = 0; i < parent.childCount; i++)
-			if (parent.GetChild(i).name == name)
+			if (Named(parent.GetChild(i).gameObject) == name)
 				return parent.GetChild(i);
 		return null;
 	}
 
-	// The active objects, with their labels' text and sprite names.
-	static void Show(GameObject g, int depth)
+	// How `show` names an object: NAME[N] (N from 0) where others beside it (its siblings, or the
+	// other roots) share its name, else NAME.
+	static string Named(GameObject g)
+	{
+		IEnumerable<GameObject> beside = g.transform.parent == null
+			? Engine.Objects.Where(o => o.transform.parent == null)
+			: g.transform.parent.Cast<Transform>().Select(t => t.gameObject);
+		List<GameObject> same = beside.Where(o => o.name == g.name).ToList();
+		return same.Count > 1 ? g.name + "[" + same.IndexOf(g) + "]" : g.name;
+	}
+
+	// A field's placeholder sits alone in a holder of its name; `show` prints the field itself.
+	static Transform Shown(Transform t)
+	{
+		while (t != null && t.gameObject.isPlaceholder && t.childCount == 1 && t.GetChild(0).name == t.name)
+			t = t.GetChild(0);
+		return t;
+	}
+
+	// The active objects, named as Find reads them, with their labels' text and sprite names.
+	static void Show(GameObject g, int depth, string name = null)
 	{
 		if (!g.activeSelf)
 			return;
-		// A field's placeholder sits alone in a holder of its name: the field itself is shown.
-		if (g.isPlaceholder && g.transform.childCount == 1 && g.transform.GetChild(0).name == g.name)
+		name = name ?? Named(g);
+		if (Shown(g.transform) != g.transform)
 		{
-			Show(g.transform.GetChild(0).gameObject, depth);
+			Show(g.transform.GetChild(0).gameObject, depth, name);
 			return;
 		}
-		StringBuilder line = new StringBuilder(new string(' ', depth * 2)).Append(g.name);
+		StringBuilder line = new StringBuilder(new string(' ', depth * 2)).Append(name);
 		UILabel label = Get<UILabel>(g);
 		if (label != null && !string.IsNullOrEmpty(label.text))
 			line.Append("  \"").Append(label.text.Replace("\n", "\\n")).Append('"');
@@ -240,9 +275,24 @@ public static class Program
 		Transform parent = g.transform.parent;
 		if ((parent == null || Get<tk2dTileMap>(parent.gameObject) != null) && g.transform.position != Vector3.zero)
 			line.Append(string.Format(CultureInfo.InvariantCulture, "  @ ({0:0.00}, {1:0.00})", g.transform.position.x, g.transform.position.y));
+		if (Hidden(g))
+			line.Append("  (hidden)");
 		Console.WriteLine(line);
 		for (int i = 0; i < g.transform.childCount; i++)
 			Show(g.transform.GetChild(i).gameObject, depth + 1);
+	}
+
+	// Not seen though active, as a unit in a bush or under the transparent item: its renderer is
+	// off, or its colour fully transparent.
+	static bool Hidden(GameObject g)
+	{
+		Renderer renderer = Get<Renderer>(g);
+		UIWidget widget = Get<UIWidget>(g);
+		tk2dBaseSprite sprite = Get<tk2dBaseSprite>(g);
+		tk2dTextMesh text = Get<tk2dTextMesh>(g);
+		SmoothMoves.BoneAnimation bones = Get<SmoothMoves.BoneAnimation>(g);
+		return (renderer != null && !renderer.enabled) || (widget != null && widget.alpha == 0f) || (sprite != null && sprite.color.a == 0f)
+			|| (text != null && text.color.a == 0f) || (bones != null && bones.mMeshColor.a == 0f);
 	}
 
 	// A component the object has; unlike GetComponent, it adds none to a placeholder.

@@ -150,6 +150,18 @@ public class CharShopTests : IDisposable
 		Assert.Equal("OK", scene.okBtn.transform.FindChild("Label").GetComponent<UILabel>().text);
 	}
 
+	// A button's target is a public method: the Player does not reach the private after-purchase step.
+	[Fact]
+	public void ThePlayerRefusesAMethodNoButtonTargets()
+	{
+		Stage.Lobby();
+		char_sceneMaker scene = OpenChar();
+		Drag(scene, -scene.scroll.cellWidth * 2);
+		Assert.Contains("no public method RequestWebCharBuy", Stage.Say("click RequestWebCharBuy"));
+		Engine.Run(0.5f);
+		Assert.False(Stage.Web.Record.characters.ContainsKey(102));
+	}
+
 	[Fact]
 	public void CharBackEscapeAndTheHiddenCharacterGoBack()
 	{

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
@@ -136,6 +137,30 @@ public class MatchTests : IDisposable
 			Assert.Equal("Mika", ready.userList.GetChild(1).FindChild("userId").GetComponent<UILabel>().text);
 			Assert.True(ready.startBtn.activeSelf);
 		}
+	}
+
+	// Each path the Player's show prints reaches its object and makes none: the room id typed at
+	// the dialog's input is the one the game sends.
+	[Fact]
+	public void EveryPathThePlayerShowsReachesItsObject()
+	{
+		Stage.Lobby();
+		Stage.Say("click Play");
+		Stage.Say("click PlayFriends");
+		int count = Engine.Objects.Count;
+		List<string> path = new List<string>();
+		foreach (string line in Stage.Say("show").Split('\n', StringSplitOptions.RemoveEmptyEntries)[1..])
+		{
+			int depth = (line.Length - line.TrimStart().Length) / 2;
+			path.RemoveRange(depth, path.Count - depth);
+			path.Add(line.Trim().Split("  ")[0]);
+			Assert.NotNull(Program.Find("/" + string.Join("/", path)));
+		}
+		Assert.Contains("no object at", Stage.Say("press /SceneMaker/roomIdDialog/nothing"));
+		Assert.Equal(count, Engine.Objects.Count);
+		Stage.Say("type /SceneMaker/roomIdDialog/inputBg/idInput friends2");
+		Stage.Say("click OnRoomIdInputOk");
+		Assert.Equal("friends2", MatchServer.GetInst().m_userToken);
 	}
 
 	[Fact]

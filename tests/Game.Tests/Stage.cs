@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using Servers;
@@ -26,7 +27,7 @@ static class Stage
 	{
 		int webPort = FreePort();
 		int matchPort = MatchPort = FreePort();
-		Program.Start(webPort, matchPort, out Web, out Match);
+		Servers.Program.Start(webPort, matchPort, out Web, out Match);
 		Environment.SetEnvironmentVariable("GAME_WEB_SERVER", "127.0.0.1:" + webPort);
 	}
 
@@ -57,6 +58,23 @@ static class Stage
 	public static T Maker<T>() where T : Component
 	{
 		return GameObject.Find("/SceneMaker").GetComponent<T>();
+	}
+
+	// A line typed at the Player; what it printed.
+	public static string Say(string command)
+	{
+		StringWriter output = new StringWriter();
+		TextWriter was = Console.Out;
+		Console.SetOut(output);
+		try
+		{
+			Program.Run(command);
+		}
+		finally
+		{
+			Console.SetOut(was);
+		}
+		return output.ToString();
 	}
 
 	public static void Until(Func<bool> done, float seconds = 10f)

@@ -1,8 +1,9 @@
 // Stand-in for the Unity player loop (not a Unity type): the static Engine drives frames for the
 // Player program and the tests. One Frame(): Start on behaviours not started yet, Update, coroutine
-// steps, LateUpdate, FixedUpdate, end-of-frame coroutines, pending destroys, then a pending scene
-// load. Messages (Awake, Start, Update, OnEnable, OnDestroy, ...) are found by name like Unity does,
-// private ones too. It also holds Instantiate, Destroy, scene loading and the placeholder filling.
+// steps, LateUpdate, FixedUpdate (once per Time.fixedDeltaTime of game time passed), end-of-frame
+// coroutines, pending destroys, then a pending scene load. Messages (Awake, Start, Update, OnEnable,
+// OnDestroy, ...) are found by name like Unity does, private ones too. It also holds Instantiate,
+// Destroy, scene loading and the placeholder filling.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -80,7 +81,8 @@ namespace UnityEngine
 			Send("Update", true, null);
 			StepCoroutines(false);
 			Send("LateUpdate", true, null);
-			Send("FixedUpdate", true, null);
+			while (Time.NextFixedStep())
+				Send("FixedUpdate", true, null);
 			StepCoroutines(true);
 
 			try
@@ -121,9 +123,10 @@ namespace UnityEngine
 				if (sw.Elapsed.TotalSeconds >= timeoutSeconds || Application.isQuitting)
 					return false;
 				Frame();
+				// Until the next frame is due, or the end: a sleep rounded up, so no frames come in a burst.
 				double wait = Math.Min(n / 60.0, timeoutSeconds) - sw.Elapsed.TotalSeconds;
 				if (wait > 0)
-					Thread.Sleep(TimeSpan.FromSeconds(wait));
+					Thread.Sleep((int)Math.Ceiling(wait * 1000));
 				else if (wait < -0.25)
 					n = (int)(sw.Elapsed.TotalSeconds * 60);
 			}

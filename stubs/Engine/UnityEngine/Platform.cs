@@ -11,11 +11,14 @@ namespace UnityEngine
 	public static class Time
 	{
 		static readonly Stopwatch clock = Stopwatch.StartNew();
-		static float scale = 1f;
+		static float scale = 1f, frameTime, frameDelta, fixedTime;
+		static bool inFixedStep;
 
-		/// <summary>Seconds of game time at the start of this frame (scaled, a frame counting at most maximumDeltaTime).</summary>
-		public static float time { get; private set; }
-		public static float deltaTime { get; private set; }
+		/// <summary>Seconds of game time at the start of this frame (scaled, a frame counting at most
+		/// maximumDeltaTime); in FixedUpdate, the time of that fixed step.</summary>
+		public static float time { get { return inFixedStep ? fixedTime : frameTime; } }
+		/// <summary>This frame's seconds; in FixedUpdate, fixedDeltaTime.</summary>
+		public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : frameDelta; } }
 		public static int frameCount { get; private set; }
 		public static float fixedDeltaTime = 0.02f;
 		public static float maximumDeltaTime = 1f / 3f;
@@ -30,13 +33,24 @@ namespace UnityEngine
 		internal static void Advance(float realDelta)
 		{
 			frameCount++;
-			deltaTime = Math.Min(Math.Max(realDelta, 0f), maximumDeltaTime) * scale;
-			time += deltaTime;
+			frameDelta = Math.Min(Math.Max(realDelta, 0f), maximumDeltaTime) * scale;
+			frameTime += frameDelta;
+		}
+
+		/// <summary>Enters the next fixed step that game time has reached, as Unity runs FixedUpdate once
+		/// per fixedDeltaTime passed; false (and out of fixed steps) when none is due.</summary>
+		internal static bool NextFixedStep()
+		{
+			if (inFixedStep)
+				fixedTime += fixedDeltaTime;
+			inFixedStep = fixedTime <= frameTime;
+			return inFixedStep;
 		}
 
 		internal static void Reset()
 		{
-			time = deltaTime = 0f;
+			frameTime = frameDelta = fixedTime = 0f;
+			inFixedStep = false;
 			frameCount = 0;
 			scale = 1f;
 		}

@@ -121,7 +121,7 @@ public class ReadyItem
 
 
             // Gives one of the four item buffs.
-            int idx = Chemi.Random.Range(0, list.Count - 1);
+            int idx = Chemi.Random.Range(0, list.Count);
 
             Buff buff = new Buff(unit, list[idx]);
 

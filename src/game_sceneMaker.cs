@@ -476,7 +476,7 @@ public class game_sceneMaker : MonoBehaviour
         // depends on a valid candidate existing.
         while (aliveCount > 1)
         {
-            int randomIdx = Chemi.Random.Range(0, target_unit.sceneMaker.units.Count - 1);
+            int randomIdx = Chemi.Random.Range(0, target_unit.sceneMaker.units.Count);
             GameObject newTarumObj = target_unit.sceneMaker.units[randomIdx];
             if (fromScoreUpdate && newTarumObj == target_unit.gameObject)
             {

@@ -227,6 +227,17 @@ public class GameTests : IDisposable
 	}
 
 	[Fact]
+	public void ChangeTaggerCanPickTheLastUnit()
+	{
+		game_sceneMaker game = StartMatch("debug_map");
+		Bots(game);
+		Unit last = game.units[3].GetComponent<Unit>();
+		for (int i = 0; i < 30 && !last.IsTagger(); i++)
+			game.ChangeTagger(Tagger(), false);
+		Assert.True(last.IsTagger());
+	}
+
+	[Fact]
 	public void MapObjectsActOnTheUnitsOnThem()
 	{
 		game_sceneMaker game = StartMatch("debug_map");
@@ -313,6 +324,16 @@ public class GameTests : IDisposable
 		Stage.Until(() => target.IsOnBuff(Buff.BuffType.NetAttackSlow), 2);
 		Assert.False(itemImg.enabled);
 		Assert.False(me.IsOnBuff(Buff.BuffType.NetAttackSlow));
+	}
+
+	[Fact]
+	public void TheRandomReadyItemCanGiveAcceleration()
+	{
+		game_sceneMaker game = StartMatch("debug_map");
+		UISprite itemImg = GameObject.Find("/UI Root/Panel1/itemUseBtn/itemImg").GetComponent<UISprite>();
+		for (int i = 0; i < 60 && itemImg.spriteName != "aitem_speed_icon"; i++)
+			ReadyItemManager.GetInst().GetReadyItem(100).Active(game.myUnit);
+		Assert.Equal("aitem_speed_icon", itemImg.spriteName);
 	}
 
 	[Fact]

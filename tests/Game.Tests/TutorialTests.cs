@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using Algorithms;
 using UnityEngine;
 using Xunit;
 
@@ -192,8 +193,12 @@ public class TutorialTests
 		On(me, 12, 14);
 		Assert.Equal(190, Step());
 		Touch(game, 200);
-		On(me, 14, 12);
+		On(me, 13, 12);
 		Until(210, 2f);
+		// From each tile of checkpoint 2 this box is a shorter walk than the one at (14,18) that the
+		// computer player opens at step 250.
+		foreach (Point c in MapManager.GetInst().GetCheckPointList(2))
+			Assert.True(MapManager.GetInst().FindPath(c, new Point(13, 12)).Count < MapManager.GetInst().FindPath(c, new Point(14, 18)).Count);
 		Assert.True(me.IsOnBuff(Buff.BuffType.HPPlus_S));
 		Touch(game, 220);
 		Touch(game, 230);

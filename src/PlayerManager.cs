@@ -838,6 +838,7 @@ public class PlayerManager {
 		killCount = int.Parse(user["killCnt"].GetValue().ToString());
 		lastAdReward = int.Parse(user["adRewardTime"].GetValue().ToString());
 		gachaCount = int.Parse(user["characterGachaCnt"].GetValue().ToString());
+		equipmentMaxCount = int.Parse(user["equipmentMaxCount"].GetValue().ToString());
 
 		// shiftTime holds the server time minus the seconds since app start, so adding
 		// realtimeSinceStartup later gives an estimate of the server time.

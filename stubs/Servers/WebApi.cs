@@ -71,6 +71,7 @@ namespace Servers
 		public int adRewardTime = 0;
 		public int killCnt = 0;
 		public int characterGachaCnt = 0;
+		public int equipmentMaxCount = 30;	// the equipment capacity
 		public int mountCharacterCsvId = 100;
 		public Dictionary<int, int> characters = new Dictionary<int, int> { { 100, 1 } };	// csv id to count
 		public List<OwnedItem> equips = new List<OwnedItem>
@@ -339,7 +340,7 @@ namespace Servers
 				["victoryCnt"] = r.victoryCnt, ["loseCnt"] = r.loseCnt,
 				["repeatVictoryCnt"] = r.repeatVictoryCnt, ["bestRepeatVictoryCnt"] = r.bestRepeatVictoryCnt,
 				["timeRewardTime"] = r.timeRewardTime, ["timeRewardCnt"] = r.timeRewardCnt, ["adRewardTime"] = r.adRewardTime,
-				["killCnt"] = r.killCnt, ["characterGachaCnt"] = r.characterGachaCnt,
+				["killCnt"] = r.killCnt, ["characterGachaCnt"] = r.characterGachaCnt, ["equipmentMaxCount"] = r.equipmentMaxCount,
 				["mountCharacterCsvId"] = r.mountCharacterCsvId, ["mountPetId"] = r.mountPetId, ["mountEquips"] = slots,
 			};
 		}

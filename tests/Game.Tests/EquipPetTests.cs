@@ -71,6 +71,7 @@ public class EquipPetTests
 		equip_sceneMaker equip = Open<equip_sceneMaker>("Equip");
 
 		Assert.Equal(3, equip.m_equipSlotGrid.transform.childCount);
+		Assert.Equal("3 / 30", equip.m_equipCntLabel.text);	// the capacity from the login
 		Assert.Equal("+2", Text(Slot(equip, 0).transform.GetChild(0)));
 		Assert.Equal("equipment_grade_2", Slot(equip, 1).GetComponent<UISprite>().spriteName);
 		Assert.Equal("", Text(Slot(equip, 2).transform.GetChild(0)));

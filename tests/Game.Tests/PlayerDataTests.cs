@@ -7,7 +7,7 @@ public class PlayerDataTests
 	const string Login = @"{""data"":{""ticket"":""t1"",""time"":1000,""user"":{""srl"":""t1"",""channelType"":0,""channelRefId"":""local1"",
 		""name"":""Hana"",""isNaming"":1,""level"":2,""exp"":30,""gold"":3000,""gem"":50,""heart"":5,""rankPoint"":120,""bestRankPoint"":90,
 		""victoryCnt"":3,""loseCnt"":1,""repeatVictoryCnt"":2,""bestRepeatVictoryCnt"":4,""timeRewardTime"":0,""timeRewardCnt"":0,
-		""adRewardTime"":0,""killCnt"":7,""characterGachaCnt"":0,""mountCharacterCsvId"":101,""mountPetId"":""p1"",""mountEquips"":{""0"":""e2""}},
+		""adRewardTime"":0,""killCnt"":7,""characterGachaCnt"":0,""equipmentMaxCount"":30,""mountCharacterCsvId"":101,""mountPetId"":""p1"",""mountEquips"":{""0"":""e2""}},
 		""characters"":[{""characterCsvId"":100,""cnt"":1},{""characterCsvId"":101,""cnt"":2}],
 		""equips"":[{""_id"":""e1"",""equipCsvId"":1,""level"":1},{""_id"":""e2"",""equipCsvId"":2,""level"":3}],
 		""pets"":[{""_id"":""p1"",""petCsvId"":1,""level"":2}]}}";

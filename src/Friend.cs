@@ -63,6 +63,11 @@ public class Friend : IComparable<Friend>
 		_rankPoint = score;
 	}
 
+	public void SetShowName(string showName)
+	{
+		_showName = showName;
+	}
+
 	public bool IsAllowMsg()
 	{
 		return _isAllowMsg;

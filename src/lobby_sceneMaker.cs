@@ -28,8 +28,9 @@ public class lobby_sceneMaker : MonoBehaviour {
 		// The second argument true is passed when starting the out-of-game music.
 		SoundManager.GetSingleton().Play("bgm_outgame", true);
 		
-		// set my rank score
+		// set my rank score and name
 		FriendManager.GetInst().GetMe().SetRankPoint(PlayerManager.GetInst().GetTotalScore());
+		FriendManager.GetInst().GetMe().SetShowName(PlayerManager.GetInst().GetShowName());
 
 		// set Data
 		RefreshScene();

@@ -123,6 +123,11 @@ public class LobbyTests
 		Stage.Until(() => !lobby.nickDialog.activeSelf);
 		Assert.Equal(2500, PlayerManager.GetInst().GetGold());
 		Assert.Equal("Mina", Stage.Web.Record.name);
+
+		// The Lobby scene's ranking row shows the new name.
+		Application.LoadLevel("Lobby");
+		lobby_sceneMaker ranking = Stage.Scene<lobby_sceneMaker>("Lobby");
+		Assert.Equal("Mina", ranking.friendListGrid.GetComponentInChildren<lobby_rankSlot>().transform.GetChild(3).GetComponent<UILabel>().text);
 	}
 
 	[Fact]

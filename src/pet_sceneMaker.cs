@@ -236,9 +236,6 @@ public class pet_sceneMaker : MonoBehaviour {
 		yield return reqWWW;
 		print(reqWWW.url);
 		
-		// The body is parsed before the error check, so a failed request is still passed to
-		// ParsePetBuyData.
-		bool result = PlayerManager.GetInst().ParsePetBuyData(reqWWW.text);
 		//에러
 		if(reqWWW.error != null){
 			settingSpr.SetActive(false);
@@ -246,6 +243,7 @@ public class pet_sceneMaker : MonoBehaviour {
 			PlayerManager.GetInst().WebRequestNetError(reqWWW,reqUrl);
 			yield break;
 		}
+		bool result = PlayerManager.GetInst().ParsePetBuyData(reqWWW.text);
 		//통신 성공시
 		if(result == true){
 			settingSpr.SetActive(false);

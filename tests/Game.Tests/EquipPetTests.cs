@@ -334,6 +334,24 @@ public class EquipPetTests
 	}
 
 	[Fact]
+	public void BuyingWithTheServerStoppedShowsTheError()
+	{
+		pet_sceneMaker pet = Open<pet_sceneMaker>("Pet");
+		Click(PetSlot(pet, 0));
+		Stage.Web.Stop();
+		try
+		{
+			pet.UpgradeBtnClick();
+			Stage.Until(() => PetOkText(pet) != null);
+			Assert.False(pet.settingSpr.activeSelf);
+		}
+		finally
+		{
+			Stage.Web.Start();
+		}
+	}
+
+	[Fact]
 	public void UpgradingAndSellingAPet()
 	{
 		Stage.Web.Record.pets.Add(new OwnedItem { id = "p1", csvId = 1 });

@@ -219,6 +219,10 @@ public class MatchServer
 						sceneMaker.Connected();
 						m_step = (int)ServerStep.READY;
 					}
+					else
+					{
+						GoToReadyRoom();
+					}
 				}
 				else 
 				{

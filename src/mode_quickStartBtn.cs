@@ -69,6 +69,7 @@ public class mode_quickStartBtn : MonoBehaviour
 		bool isStart = _room["isStart"].GetValue().ToString() == "True"? true: false;
 		int userCnt = int.Parse(_room["userCnt"].GetValue().ToString());
 	
+		MatchServer.GetInst().m_isPingTest = true;
 		MatchServer.GetInst().Connect(host_address, port);
 		print (host_address + ":" + port);
 	}

@@ -139,6 +139,26 @@ public class MatchTests : IDisposable
 	}
 
 	[Fact]
+	public void QuickStartFromModeMeetsAnotherPlayerInTheReadyRoomAndStartsOneGame()
+	{
+		Stage.Lobby();
+		Application.LoadLevel("Mode");
+		Stage.Scene<mode_sceneMaker>("Mode");
+		GameObject.Find("/UI Root/Panel1/quickStartBtn").GetComponent<mode_quickStartBtn>().SendMessage("OnClick");
+		ready_sceneMaker ready = Stage.Scene<ready_sceneMaker>("Ready");
+		using (Friend friend = new Friend("", "Mika"))
+		{
+			Assert.Equal(2, ((JsonArray)friend.Next("res:match")["ref"]["data"]["users"]).Count);
+			Stage.Until(() => UserManager.GetInst().GetUserCount() == 2);
+			ready.Play();
+			Stage.Until(() => Application.loadedLevelName == "Game");
+			JsonObject start = (JsonObject)friend.Next("evt:start")["ref"];
+			Assert.True(start.ContainsKey(PlayerManager.GetInst().GetId()) && start.ContainsKey("Mika"));
+			Assert.False(PlayerManager.GetInst().IS_SINGLE_PLAY);
+		}
+	}
+
+	[Fact]
 	public void AFifthPlayerGetsTheFullRoomMessage()
 	{
 		Friend[] four = new Friend[4];

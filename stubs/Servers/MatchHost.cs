@@ -14,7 +14,9 @@
 //   handles no message before it sends standby) and carry only users that have sent a sync share
 //   (game_sceneMaker.MsgProcess reads skill1, skill2, itemUse, pos and dir from each one).
 // - A room started by its master alone gets no ticks: the client then plays by itself
-//   (IS_SINGLE_PLAY, its own 0.1 s loop through Tutorial.Update) and sends no sync.
+//   (IS_SINGLE_PLAY, its own 0.1 s loop through Tutorial.Update) and sends no sync. So does a
+//   started room left with one user after one more tick: game_sceneMaker reads the evt:out in a
+//   tick, then plays by itself.
 // - evt:bc goes to the others only: ready_sceneMaker.SendChat shows the sender's own line itself.
 // - A started room takes no one (res:match fail FULL_ROOM, the only fail the client knows).
 using System;
@@ -53,7 +55,7 @@ namespace Servers
 			public List<Conn> users = new List<Conn>();	// in order of joining; users[0] is the master
 			public bool started;
 			public bool running;
-			public bool solo;	// started with one user
+			public bool solo;	// started with one user, or left with one
 		}
 
 		readonly int port;
@@ -355,6 +357,7 @@ namespace Servers
 						}
 					}
 					SendRoom(room, new JsonObject { ["api"] = "evt:sync", ["ref"] = all }, null);
+					room.solo = room.users.Count == 1;
 				}
 			}
 		}

@@ -34,7 +34,7 @@ public class MatchTests : IDisposable
 				+ "\",\"_level\":1,\"country\":\"KR\",\"charInfo\":{\"charId\":100,\"level\":1},\"equipList\":[]}}}");
 		}
 
-		void Send(string json)
+		public void Send(string json)
 		{
 			byte[] b = Encoding.UTF8.GetBytes(json.Length + ":" + json);
 			tcp.GetStream().Write(b, 0, b.Length);
@@ -138,14 +138,20 @@ public class MatchTests : IDisposable
 		}
 	}
 
-	[Fact]
-	public void QuickStartFromModeMeetsAnotherPlayerInTheReadyRoomAndStartsOneGame()
+	// The Mode scene's quick start button, into a room of the match stand-in.
+	static ready_sceneMaker QuickStart()
 	{
 		Stage.Lobby();
 		Application.LoadLevel("Mode");
 		Stage.Scene<mode_sceneMaker>("Mode");
 		GameObject.Find("/UI Root/Panel1/quickStartBtn").GetComponent<mode_quickStartBtn>().SendMessage("OnClick");
-		ready_sceneMaker ready = Stage.Scene<ready_sceneMaker>("Ready");
+		return Stage.Scene<ready_sceneMaker>("Ready");
+	}
+
+	[Fact]
+	public void QuickStartFromModeMeetsAnotherPlayerInTheReadyRoomAndStartsOneGame()
+	{
+		ready_sceneMaker ready = QuickStart();
 		using (Friend friend = new Friend("", "Mika"))
 		{
 			Assert.Equal(2, ((JsonArray)friend.Next("res:match")["ref"]["data"]["users"]).Count);
@@ -155,6 +161,25 @@ public class MatchTests : IDisposable
 			JsonObject start = (JsonObject)friend.Next("evt:start")["ref"];
 			Assert.True(start.ContainsKey(PlayerManager.GetInst().GetId()) && start.ContainsKey("Mika"));
 			Assert.False(PlayerManager.GetInst().IS_SINGLE_PLAY);
+		}
+	}
+
+	[Fact]
+	public void ChatLinesShowOnBothSidesAndTheCountdownStartsAfterChatting()
+	{
+		ready_sceneMaker ready = QuickStart();
+		using (Friend friend = new Friend("", "Mika"))
+		{
+			Stage.Until(() => UserManager.GetInst().GetUserCount() == 2);
+			ready.OpenChat();
+			TouchScreenKeyboard.Finish("hello");
+			Engine.Frame();
+			Assert.Equal("hello", (string)friend.Next("evt:bc")["ref"]["data"]["chat"]);
+			friend.Send("{\"api\":\"bc\",\"ref\":{\"chat\":\"hi\"}}");
+			Stage.Until(() => ready.chatGrid.GetChildList()[3].GetComponent<UILabel>().text == "Mika : hi");
+			Assert.Equal("Player : hello", ready.chatGrid.GetChildList()[2].GetComponent<UILabel>().text);
+			ready.Play();
+			Stage.Until(() => ready.loadingPanel.transform.GetChild(1).GetComponent<UILabel>().text == "Waiting for players... 4", 3);
 		}
 	}
 

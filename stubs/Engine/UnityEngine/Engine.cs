@@ -450,10 +450,13 @@ namespace UnityEngine
 			if (type == null)
 				Debug.LogError("Scene '" + scene + "': no scene maker class " + typeName);
 			else
+			{
 				AddComponent(maker, type, 0, true);
+				SceneContent.Build(scene);
+			}
 		}
 
-		static Type FindType(string name)
+		internal static Type FindType(string name)
 		{
 			List<Assembly> assemblies = AppDomain.CurrentDomain.GetAssemblies().ToList();
 			Assembly entry = Assembly.GetEntryAssembly();

@@ -321,6 +321,13 @@ public class MatchServer
 				}
 			}
 
+			// The chosen ready items are paid as the game starts, and the gold held back for them let go.
+			foreach (ReadyItem item in UserManager.GetInst().myUser.readyItemList)
+			{
+				PlayerManager.GetInst().OffsetGold(-item.GetGold());
+			}
+			PlayerManager.GetInst().SetGoldReducer(0);
+
 			AutoFade.LoadLevel("Game", 0.3f, 0.3f, Color.black);
 			m_step = (int)ServerStep.IN_GAME;
 		}
@@ -552,6 +559,16 @@ public class MatchServer
 
 			shareNode.Add(masterNode);
 		}
+
+		JsonArrayCollection itemCsvIdsNode = new JsonArrayCollection("itemCsvIds");
+		foreach (ready_itemBtn item in UnityEngine.Object.FindObjectsOfType(typeof(ready_itemBtn)))
+		{
+			if (item.IsSelected())
+			{
+				itemCsvIdsNode.Add(new JsonNumericValue((int)item.type));
+			}
+		}
+		shareNode.Add(itemCsvIdsNode);
 
 		refNode.Add(shareNode);
 		root.Add(refNode);

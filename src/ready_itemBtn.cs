@@ -38,6 +38,15 @@ public class ready_itemBtn : MonoBehaviour {
             StartCoroutine(SetCheckValue(false));
             return;
         }
+
+        // The chosen items' gold is held back until the game starts.
+        int usedGold = 0;
+        foreach (ready_itemBtn item in FindObjectsOfType(typeof(ready_itemBtn))) {
+            if (item.IsSelected()) {
+                usedGold += item.GetGold();
+            }
+        }
+        PlayerManager.GetInst().SetGoldReducer(usedGold);
     }
 
     // Toggle은 체크 해제시키는 기능이 없음. 체크까지만 시켜능듯.

@@ -21,6 +21,7 @@
 // - A started room takes no one (res:match fail FULL_ROOM, the only fail the client knows).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -69,6 +70,9 @@ namespace Servers
 		// Called on each end message with the user's ticket, rank, remainHp, acquireSp and killCnt, for
 		// the web API's room/reward (WebApi.ReportEnd); unset, the result is only answered.
 		public Action<string, int, int, int, int> OnEnd;
+		// Called as a game starts with each user's ticket and the ready items of its start share
+		// (itemCsvIds), for the web API to take their gold (WebApi.ReportItems).
+		public Action<string, int[]> OnStart;
 
 		public MatchHost(int port)
 		{
@@ -330,6 +334,7 @@ namespace Servers
 			foreach (Conn u in room.users)
 			{
 				all[u.srl] = new JsonObject { ["share"] = u.startShare == null ? new JsonObject() : u.startShare.DeepClone() };
+				if (u.startShare?["itemCsvIds"] is JsonArray items) OnStart?.Invoke(u.ticket, items.Select(Int).ToArray());
 			}
 			SendRoom(room, new JsonObject { ["api"] = "evt:start", ["ref"] = all }, null);
 		}

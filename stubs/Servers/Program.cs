@@ -18,12 +18,14 @@ namespace Servers
 			Thread.Sleep(Timeout.Infinite);
 		}
 
-		// Both servers, the match server telling the web API each game's end for room/reward.
+		// Both servers, the match server telling the web API the ready items each game starts with and
+		// each game's end for room/reward.
 		public static void Start(int webPort, int matchPort, out WebApi web, out MatchHost match)
 		{
 			WebApi api = new WebApi(webPort, "127.0.0.1", matchPort);
 			match = new MatchHost(matchPort);
 			match.OnEnd = (ticket, rank, remainHp, acquireSp, killCnt) => api.ReportEnd(rank, remainHp, acquireSp, killCnt);
+			match.OnStart = (ticket, items) => api.ReportItems(items);
 			match.Start();
 			api.Start();
 			web = api;

@@ -16,6 +16,7 @@
 // Its gold is the rank table's points plus the acquired sp; the rank points follow the client's
 // User.GameEndSetReward. The first victory clears a quest granting character 200 (clearQuest).
 // The gacha draws by the character table's rate among the characters no quest grants.
+// ReportItems (the match stand-in's, as a game starts) takes the ready items' gold (Csv/item).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -126,6 +127,7 @@ namespace Servers
 		Dictionary<string, int> petUpGold = new Dictionary<string, int>();			// "petId;level" to gold
 		SortedDictionary<int, int> timeRewardMinutes = new SortedDictionary<int, int>();
 		Dictionary<int, int> rankPoints = new Dictionary<int, int>();
+		Dictionary<int, int> itemGold = new Dictionary<int, int>();		// ready item id to gold
 
 		public WebApi(int port, string matchHost, int matchPort)
 		{
@@ -141,6 +143,7 @@ namespace Servers
 			foreach (var row in Table("pet_level")) petUpGold[row["petId"] + ";" + row["level"]] = int.Parse(row["upgradeGold"]);
 			foreach (var row in Table("time_reward_cnt")) timeRewardMinutes[int.Parse(row["cnt"])] = int.Parse(row["refreshMinute"]);
 			foreach (var row in Table("rank")) rankPoints[int.Parse(row["rank"])] = int.Parse(row["rankPoint"]);
+			foreach (var row in Table("item")) itemGold[int.Parse(row["id"])] = int.Parse(row["gold"]);
 		}
 
 		public void Start()
@@ -167,6 +170,15 @@ namespace Servers
 			lock (Record)
 			{
 				Record.pendingResult = new GameResult { rank = rank, remainHp = remainHp, acquireSp = acquireSp, killCnt = killCnt };
+			}
+		}
+
+		// The ready items a game starts with, as the match server learns them: their gold is paid.
+		public void ReportItems(int[] items)
+		{
+			lock (Record)
+			{
+				foreach (int id in items) Record.gold -= itemGold[id];
 			}
 		}
 

@@ -184,6 +184,29 @@ public class MatchTests : IDisposable
 	}
 
 	[Fact]
+	public void ReadyItemsWithinTheGoldAreChosenAndPaidAsTheGameStarts()
+	{
+		Stage.Web.Record.gold = 500;
+		ready_sceneMaker ready = QuickStart();
+		using (Friend friend = new Friend("", "Mika"))
+		{
+			Stage.Until(() => UserManager.GetInst().GetUserCount() == 2);
+			GameObject hp10 = GameObject.Find("/UI Root/items/item200"), hp10Special = GameObject.Find("/UI Root/items/item600");
+			hp10.SendMessage("OnClick");
+			Assert.True(hp10.GetComponent<UIToggle>().value);
+			Assert.Equal(200, PlayerManager.GetInst().GetGold());
+			hp10Special.SendMessage("OnClick");
+			Engine.Frame();
+			Assert.False(hp10Special.GetComponent<UIToggle>().value);
+			Assert.Equal("골드가 부족합니다.", ready.okPanel.transform.FindChild("Dialog").FindChild("noticeLabel").GetComponent<UILabel>().text);
+			ready.Play();
+			Assert.Equal(55, Stage.Scene<game_sceneMaker>("Game").myUnit.GetHpMax(), 2);
+			Assert.Equal(200, Stage.Web.Record.gold);
+			Assert.Equal(200, PlayerManager.GetInst().GetGold());
+		}
+	}
+
+	[Fact]
 	public void AFifthPlayerGetsTheFullRoomMessage()
 	{
 		Friend[] four = new Friend[4];

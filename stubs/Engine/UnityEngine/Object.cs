@@ -1,5 +1,8 @@
 // Stand-in for UnityEngine.Object, the base of every engine object: its name, Instantiate, Destroy,
-// DontDestroyOnLoad, and Unity's null rules (a destroyed object compares equal to null and is false).
+// DontDestroyOnLoad, FindObjectsOfType, and Unity's null rules (a destroyed object compares equal to
+// null and is false).
+using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -78,6 +81,16 @@ namespace UnityEngine
 		public static void DestroyImmediate(Object obj)
 		{
 			Engine.DestroyNow(obj);
+		}
+
+		/// <summary>The components of that type on the active scene objects.</summary>
+		public static Object[] FindObjectsOfType(Type type)
+		{
+			List<Object> found = new List<Object>();
+			foreach (GameObject g in Engine.Objects)
+				if (g.activeInHierarchy)
+					found.AddRange(g.components.FindAll(c => type.IsInstanceOfType(c)));
+			return found.ToArray();
 		}
 
 		public static void DontDestroyOnLoad(Object target)

@@ -1,8 +1,12 @@
 // Stand-in for the part of the game's scene files that no scene maker field names (a field's object is
 // a blank placeholder, see Engine): per scene, the few objects the game's scripts look for there, made
-// when the scene loads, right after its scene maker. A line "PATH: TYPE, TYPE" is the object at PATH
-// (from a root; a part missing on the way is a blank placeholder) with those components in that order.
+// when the scene loads, right after its scene maker. A line "PATH: TYPE, TYPE(field=value)" is the
+// object at PATH (from a root; a part missing on the way is a blank placeholder) with those components
+// in that order, the value set in that enum field. "TABLE | LINE" is the line for each row of that
+// data table, "{column}" standing for the row's value.
+using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -10,12 +14,14 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, string[]> scenes = new Dictionary<string, string[]>
 		{
-			// The chat log's lines.
+			// The chat log's lines; a button for each ready item, its toggle flipping before its script.
 			{ "Ready", new[] {
 				"/SceneMaker/chatGrid/chatGrid/line0: UILabel",
 				"/SceneMaker/chatGrid/chatGrid/line1: UILabel",
 				"/SceneMaker/chatGrid/chatGrid/line2: UILabel",
-				"/SceneMaker/chatGrid/chatGrid/line3: UILabel" } },
+				"/SceneMaker/chatGrid/chatGrid/line3: UILabel",
+				"Csv/item | /UI Root/items/item{id}: UIToggle, ready_itemBtn(type={id})",
+				"Csv/item | /UI Root/items/item{id}/Background: UISprite" } },
 		};
 
 		internal static void Build(string scene)
@@ -24,7 +30,26 @@ namespace UnityEngine
 			if (!scenes.TryGetValue(scene, out lines))
 				return;
 			foreach (string line in lines)
-				Make(line);
+			{
+				string[] table = line.Split(" | ");
+				if (table.Length == 1)
+				{
+					Make(line);
+					continue;
+				}
+				string[] rows = ((TextAsset)Resources.Load(table[0])).text.Replace("\r", "").Split('\n');
+				string[] columns = rows[0].Split(';');
+				for (int r = 1; r < rows.Length; r++)
+				{
+					string[] cells = rows[r].Split(';');
+					if (cells.Length != columns.Length)
+						continue;	// a blank line
+					string made = table[1];
+					for (int c = 0; c < columns.Length; c++)
+						made = made.Replace("{" + columns[c] + "}", cells[c]);
+					Make(made);
+				}
+			}
 		}
 
 		static void Make(string line)
@@ -35,8 +60,16 @@ namespace UnityEngine
 			for (int i = 0; i < parts.Length - 1; i++)
 				parent = Child(parent, parts[i]);
 			GameObject g = Child(parent, parts[parts.Length - 1]).gameObject;
-			foreach (string type in pathAndTypes[1].Split(", "))
-				g.AddComponent(Engine.FindType(type));
+			foreach (string spec in pathAndTypes[1].Split(", "))
+			{
+				string[] typeAndField = spec.TrimEnd(')').Split('(', '=');
+				Component c = g.AddComponent(Engine.FindType(typeAndField[0]));
+				if (typeAndField.Length == 3)
+				{
+					FieldInfo f = c.GetType().GetField(typeAndField[1]);
+					f.SetValue(c, Enum.Parse(f.FieldType, typeAndField[2]));
+				}
+			}
 		}
 
 		// The child of that name (a root when parent is null), inactive ones too, or a new placeholder.

@@ -211,13 +211,13 @@ public class GameTests : IDisposable
 	[Fact]
 	public void AfterTheOtherPlayerDropsHpDrainsAtOneASecond()
 	{
-		Unit tagger;
 		using (OtherPlayer other = new OtherPlayer())
 		{
 			Bots(StartMatch("debug_map", other));
-			tagger = Tagger();
+			Tagger();
 		}
 		Stage.Until(() => PlayerManager.GetInst().IS_SINGLE_PLAY, 2);
+		Unit tagger = Tagger();
 		float hp = tagger.GetHp();
 		Engine.Run(3f);
 		Assert.InRange(hp - tagger.GetHp(), 2.5f, 3.5f);

@@ -175,6 +175,19 @@ public class LobbyTests
 	}
 
 	[Fact]
+	public void MutedMusicShowsOnItsToggleAfterARestartAndOneClickUnmutes()
+	{
+		PlayerPrefs.SetInt("muteBgm", 1);
+		slobby_sceneMaker lobby = Stage.Lobby();
+		lobby.OnOpenOption();
+		Engine.Frame();
+		Assert.True(lobby.optMuteBgm.value);
+		lobby.optMuteBgm.SendMessage("OnClick");
+		lobby.OnOptionMuteBgm(lobby.optMuteBgm);
+		Assert.Equal(0, PlayerPrefs.GetInt("muteBgm"));
+	}
+
+	[Fact]
 	public void OpeningPopupsComeInTheirOrder()
 	{
 		Stage.Web.Record.characters[200] = 1;

@@ -450,10 +450,7 @@ namespace UnityEngine
 			if (type == null)
 				Debug.LogError("Scene '" + scene + "': no scene maker class " + typeName);
 			else
-			{
-				AddComponent(maker, type, 0, true);
-				SceneContent.Build(scene);
-			}
+				SceneContent.Build(scene, AddComponent(maker, type, 0, true));
 		}
 
 		internal static Type FindType(string name)

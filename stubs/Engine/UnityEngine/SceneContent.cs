@@ -2,8 +2,9 @@
 // a blank placeholder, see Engine): per scene, the few objects the game's scripts look for there, made
 // when the scene loads, right after its scene maker. A line "PATH: TYPE, TYPE(field=value)" is the
 // object at PATH (from a root; a part missing on the way is a blank placeholder) with those components
-// in that order, the value set in that enum field. "TABLE | LINE" is the line for each row of that
-// data table, "{column}" standing for the row's value.
+// in that order, the value set in that enum field. An object named after a field of the scene maker
+// is that field's placeholder, put there with its holder. "TABLE | LINE" is the line for each row of
+// that data table, "{column}" standing for the row's value.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -14,6 +15,10 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, string[]> scenes = new Dictionary<string, string[]>
 		{
+			// The option dialog holds the sound toggles, so they start when it first shows.
+			{ "SLobby", new[] {
+				"/SceneMaker/optDialog/optDialog/optMuteBgm",
+				"/SceneMaker/optDialog/optDialog/optMuteSound" } },
 			// The chat log's lines; a button for each ready item, its toggle flipping before its script.
 			{ "Ready", new[] {
 				"/SceneMaker/chatGrid/chatGrid/line0: UILabel",
@@ -24,7 +29,7 @@ namespace UnityEngine
 				"Csv/item | /UI Root/items/item{id}/Background: UISprite" } },
 		};
 
-		internal static void Build(string scene)
+		internal static void Build(string scene, Component maker)
 		{
 			string[] lines;
 			if (!scenes.TryGetValue(scene, out lines))
@@ -34,7 +39,7 @@ namespace UnityEngine
 				string[] table = line.Split(" | ");
 				if (table.Length == 1)
 				{
-					Make(line);
+					Make(line, maker);
 					continue;
 				}
 				string[] rows = ((TextAsset)Resources.Load(table[0])).text.Replace("\r", "").Split('\n');
@@ -47,18 +52,24 @@ namespace UnityEngine
 					string made = table[1];
 					for (int c = 0; c < columns.Length; c++)
 						made = made.Replace("{" + columns[c] + "}", cells[c]);
-					Make(made);
+					Make(made, maker);
 				}
 			}
 		}
 
-		static void Make(string line)
+		static void Make(string line, Component maker)
 		{
 			string[] pathAndTypes = line.Split(": ");
 			string[] parts = pathAndTypes[0].Trim('/').Split('/');
 			Transform parent = null;
 			for (int i = 0; i < parts.Length - 1; i++)
 				parent = Child(parent, parts[i]);
+			FieldInfo field = maker.GetType().GetField(parts[parts.Length - 1]);
+			if (field != null)
+			{
+				((Component)field.GetValue(maker)).transform.parent.SetParent(parent, false);
+				return;
+			}
 			GameObject g = Child(parent, parts[parts.Length - 1]).gameObject;
 			foreach (string spec in pathAndTypes[1].Split(", "))
 			{

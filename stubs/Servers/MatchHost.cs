@@ -14,11 +14,14 @@
 //   handles no message before it sends standby) and carry only users that have sent a sync share
 //   (game_sceneMaker.MsgProcess reads skill1, skill2, itemUse, pos and dir from each one).
 // - A room started by its master alone gets no ticks: the client then plays by itself
-//   (IS_SINGLE_PLAY, its own 0.1 s loop through Tutorial.Update) and sends no sync.
+//   (IS_SINGLE_PLAY, its own 0.1 s loop through Tutorial.Update) and sends no sync. So does a
+//   started room left with one user after one more tick: game_sceneMaker reads the evt:out in a
+//   tick, then plays by itself.
 // - evt:bc goes to the others only: ready_sceneMaker.SendChat shows the sender's own line itself.
 // - A started room takes no one (res:match fail FULL_ROOM, the only fail the client knows).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -53,7 +56,7 @@ namespace Servers
 			public List<Conn> users = new List<Conn>();	// in order of joining; users[0] is the master
 			public bool started;
 			public bool running;
-			public bool solo;	// started with one user
+			public bool solo;	// started with one user, or left with one
 		}
 
 		readonly int port;
@@ -67,6 +70,9 @@ namespace Servers
 		// Called on each end message with the user's ticket, rank, remainHp, acquireSp and killCnt, for
 		// the web API's room/reward (WebApi.ReportEnd); unset, the result is only answered.
 		public Action<string, int, int, int, int> OnEnd;
+		// Called as a game starts with each user's ticket and the ready items of its start share
+		// (itemCsvIds), for the web API to take their gold (WebApi.ReportItems).
+		public Action<string, int[]> OnStart;
 
 		public MatchHost(int port)
 		{
@@ -328,6 +334,7 @@ namespace Servers
 			foreach (Conn u in room.users)
 			{
 				all[u.srl] = new JsonObject { ["share"] = u.startShare == null ? new JsonObject() : u.startShare.DeepClone() };
+				if (u.startShare?["itemCsvIds"] is JsonArray items) OnStart?.Invoke(u.ticket, items.Select(Int).ToArray());
 			}
 			SendRoom(room, new JsonObject { ["api"] = "evt:start", ["ref"] = all }, null);
 		}
@@ -355,6 +362,7 @@ namespace Servers
 						}
 					}
 					SendRoom(room, new JsonObject { ["api"] = "evt:sync", ["ref"] = all }, null);
+					room.solo = room.users.Count == 1;
 				}
 			}
 		}

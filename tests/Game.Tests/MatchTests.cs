@@ -35,7 +35,7 @@ public class MatchTests : IDisposable
 				+ "\",\"_level\":1,\"country\":\"KR\",\"charInfo\":{\"charId\":100,\"level\":1},\"equipList\":[]}}}");
 		}
 
-		void Send(string json)
+		public void Send(string json)
 		{
 			byte[] b = Encoding.UTF8.GetBytes(json.Length + ":" + json);
 			tcp.GetStream().Write(b, 0, b.Length);
@@ -161,6 +161,74 @@ public class MatchTests : IDisposable
 		Stage.Say("type /SceneMaker/roomIdDialog/inputBg/idInput friends2");
 		Stage.Say("click OnRoomIdInputOk");
 		Assert.Equal("friends2", MatchServer.GetInst().m_userToken);
+	}
+
+	// The Mode scene's quick start button, into a room of the match stand-in.
+	static ready_sceneMaker QuickStart()
+	{
+		Stage.Lobby();
+		Application.LoadLevel("Mode");
+		Stage.Scene<mode_sceneMaker>("Mode");
+		GameObject.Find("/UI Root/Panel1/quickStartBtn").GetComponent<mode_quickStartBtn>().SendMessage("OnClick");
+		return Stage.Scene<ready_sceneMaker>("Ready");
+	}
+
+	[Fact]
+	public void QuickStartFromModeMeetsAnotherPlayerInTheReadyRoomAndStartsOneGame()
+	{
+		ready_sceneMaker ready = QuickStart();
+		using (Friend friend = new Friend("", "Mika"))
+		{
+			Assert.Equal(2, ((JsonArray)friend.Next("res:match")["ref"]["data"]["users"]).Count);
+			Stage.Until(() => UserManager.GetInst().GetUserCount() == 2);
+			ready.Play();
+			Stage.Until(() => Application.loadedLevelName == "Game");
+			JsonObject start = (JsonObject)friend.Next("evt:start")["ref"];
+			Assert.True(start.ContainsKey(PlayerManager.GetInst().GetId()) && start.ContainsKey("Mika"));
+			Assert.False(PlayerManager.GetInst().IS_SINGLE_PLAY);
+		}
+	}
+
+	[Fact]
+	public void ChatLinesShowOnBothSidesAndTheCountdownStartsAfterChatting()
+	{
+		ready_sceneMaker ready = QuickStart();
+		using (Friend friend = new Friend("", "Mika"))
+		{
+			Stage.Until(() => UserManager.GetInst().GetUserCount() == 2);
+			ready.OpenChat();
+			TouchScreenKeyboard.Finish("hello");
+			Engine.Frame();
+			Assert.Equal("hello", (string)friend.Next("evt:bc")["ref"]["data"]["chat"]);
+			friend.Send("{\"api\":\"bc\",\"ref\":{\"chat\":\"hi\"}}");
+			Stage.Until(() => ready.chatGrid.GetChildList()[3].GetComponent<UILabel>().text == "Mika : hi");
+			Assert.Equal("Player : hello", ready.chatGrid.GetChildList()[2].GetComponent<UILabel>().text);
+			ready.Play();
+			Stage.Until(() => ready.loadingPanel.transform.GetChild(1).GetComponent<UILabel>().text == "Waiting for players... 4", 3);
+		}
+	}
+
+	[Fact]
+	public void ReadyItemsWithinTheGoldAreChosenAndPaidAsTheGameStarts()
+	{
+		Stage.Web.Record.gold = 500;
+		ready_sceneMaker ready = QuickStart();
+		using (Friend friend = new Friend("", "Mika"))
+		{
+			Stage.Until(() => UserManager.GetInst().GetUserCount() == 2);
+			GameObject hp10 = GameObject.Find("/UI Root/items/item200"), hp10Special = GameObject.Find("/UI Root/items/item600");
+			hp10.SendMessage("OnClick");
+			Assert.True(hp10.GetComponent<UIToggle>().value);
+			Assert.Equal(200, PlayerManager.GetInst().GetGold());
+			hp10Special.SendMessage("OnClick");
+			Engine.Frame();
+			Assert.False(hp10Special.GetComponent<UIToggle>().value);
+			Assert.Equal("골드가 부족합니다.", ready.okPanel.transform.FindChild("Dialog").FindChild("noticeLabel").GetComponent<UILabel>().text);
+			ready.Play();
+			Assert.Equal(55, Stage.Scene<game_sceneMaker>("Game").myUnit.GetHpMax(), 2);
+			Assert.Equal(200, Stage.Web.Record.gold);
+			Assert.Equal(200, PlayerManager.GetInst().GetGold());
+		}
 	}
 
 	[Fact]

@@ -19,6 +19,9 @@ namespace UnityEngine
 			{ "SLobby", new[] {
 				"/SceneMaker/optDialog/optDialog/optMuteBgm",
 				"/SceneMaker/optDialog/optDialog/optMuteSound" } },
+			// The buttons that take the Lobby to League and Mode to a quick start's room.
+			{ "Lobby", new[] { "/UI Root/Panel1/modeSelectBtn: lobby_modeSelectBtn" } },
+			{ "Mode", new[] { "/UI Root/Panel1/quickStartBtn: mode_quickStartBtn" } },
 			// The chat log's lines; a button for each ready item, its toggle flipping before its script.
 			{ "Ready", new[] {
 				"/SceneMaker/chatGrid/chatGrid/line0: UILabel",

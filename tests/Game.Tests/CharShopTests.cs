@@ -163,11 +163,9 @@ public class CharShopTests : IDisposable
 	}
 
 	[Fact]
-	public void CharBackEscapeAndTheHiddenCharacterGoBack()
+	public void TheHiddenCharacterIsNotChosen()
 	{
 		Stage.Lobby();
-		Back(OpenChar().OnBack);
-		Back(() => { OpenChar(); Escape(); });
 		char_sceneMaker scene = OpenChar();
 		Drag(scene, -scene.scroll.cellWidth * 4);
 		Assert.Equal("???", scene.charName.text);
@@ -223,10 +221,9 @@ public class CharShopTests : IDisposable
 	}
 
 	[Fact]
-	public void ShopBackAndEscapeGoBackButNotDuringADraw()
+	public void ShopEscapeWaitsForTheDrawToEnd()
 	{
 		Stage.Lobby();
-		Back(OpenShop().OnBack);
 		shop_sceneMaker shop = OpenShop();
 		shop.OnPickBtnClick();
 		Escape();

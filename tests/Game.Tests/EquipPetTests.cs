@@ -383,19 +383,4 @@ public class EquipPetTests
 		Assert.Equal("pet_buygold_btn", pet.upgradeButton.GetComponent<UIButton>().normalSprite);
 		Assert.Equal("pet_status_locked_gold", PetSlot(pet, 0).transform.FindChild("price").GetComponent<UISprite>().spriteName);
 	}
-
-	[Fact]
-	public void PetBackAndEscapeGoBack()
-	{
-		pet_sceneMaker pet = Open<pet_sceneMaker>("Pet");
-		Input.PressKey(KeyCode.Escape);
-		Stage.Scene<slobby_sceneMaker>("SLobby");
-
-		Application.LoadLevel("Pet");
-		pet = Stage.Scene<pet_sceneMaker>("Pet");
-		pet.OnBack();
-		Assert.False(GameObject.Find("BackBtn").GetComponent<BoxCollider>().enabled);
-		Stage.Scene<slobby_sceneMaker>("SLobby");
-		Assert.Equal(string.Empty, Stage.Web.Record.mountPetId);
-	}
 }

@@ -1,6 +1,10 @@
 using System;
 using System.Reflection;
 using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one process-wide state, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // A fresh game for each test: the engine emptied, the settings cleared and every singleton of the
 // game (a static field of its own type) dropped, as at a new start.

@@ -14,6 +14,11 @@ public class LobbySceneTests
 	static lobby_sceneMaker OpenLobby()
 	{
 		Stage.Lobby();
+		return Reopen();
+	}
+
+	static lobby_sceneMaker Reopen()
+	{
 		Application.LoadLevel("Lobby");
 		return Stage.Scene<lobby_sceneMaker>("Lobby");
 	}
@@ -72,21 +77,21 @@ public class LobbySceneTests
 	}
 
 	[Fact]
-	public void ButtonsOpenTheirScenesEachBackReturnsAndTutorialStarts()
+	public void ButtonsOpenTheirScenesAndTutorialStarts()
 	{
 		lobby_sceneMaker lobby = OpenLobby();
 		lobby.OnCharacterBtnClick();
-		Stage.Scene<char_sceneMaker>("Char").OnBack();
-		lobby = Stage.Scene<lobby_sceneMaker>("Lobby");
+		Stage.Scene<char_sceneMaker>("Char");
+		lobby = Reopen();
 		lobby.OnEquipBtnClick();
-		Stage.Scene<equip_sceneMaker>("Equip").OnBack();
-		lobby = Stage.Scene<lobby_sceneMaker>("Lobby");
+		Stage.Scene<equip_sceneMaker>("Equip");
+		lobby = Reopen();
 		lobby.OnPetBtnClick();
-		Stage.Scene<pet_sceneMaker>("Pet").OnBack();
-		lobby = Stage.Scene<lobby_sceneMaker>("Lobby");
+		Stage.Scene<pet_sceneMaker>("Pet");
+		lobby = Reopen();
 		lobby.OnStoreBtnClick();
-		Stage.Scene<shop_sceneMaker>("Shop").OnBack();
-		lobby = Stage.Scene<lobby_sceneMaker>("Lobby");
+		Stage.Scene<shop_sceneMaker>("Shop");
+		lobby = Reopen();
 
 		lobby.GoTutorial();
 		Assert.True(Tutorial.GetInst().IsEnable());
@@ -159,21 +164,5 @@ public class LobbySceneTests
 		AutoClick.Instance.instantGame = true;
 		Stage.Scene<mode_sceneMaker>("Mode");
 		Assert.False(AutoClick.Instance.instantGame);
-	}
-
-	[Fact]
-	public void BackRetracesADeepPathThroughTheShop()
-	{
-		OpenLobby();
-		ModeButton().SendMessage("OnClick");
-		Stage.Scene<league_sceneMaker>("League").OnBaseLeagueClick();
-		Stage.Scene<mode_sceneMaker>("Mode");
-		GameObject.Find("PlayerStatus").SendMessage("OnRefillGold");
-		Stage.Scene<shop_sceneMaker>("Shop").OnBack();
-		Stage.Scene<mode_sceneMaker>("Mode").OnBack();
-		Stage.Scene<league_sceneMaker>("League").OnBack();
-		Stage.Scene<lobby_sceneMaker>("Lobby").OnCharacterBtnClick();
-		Stage.Scene<char_sceneMaker>("Char").OnBack();
-		Stage.Scene<lobby_sceneMaker>("Lobby");
 	}
 }

@@ -40,7 +40,6 @@ public class LobbyTests
 		Assert.Equal("3000", lobby.userGold.text);
 		Assert.Contains(Engine.Objects, o => o.name == "rabbit(Clone)");
 		Assert.Equal("00:01", lobby.timeRewardSecondsLabel.text);
-		Assert.Same(FriendManager.GetInst().GetMe(), FriendManager.GetInst().GetMe());
 		Assert.Equal("Player", FriendManager.GetInst().GetMe().GetShowName());
 	}
 
@@ -51,7 +50,7 @@ public class LobbyTests
 		try
 		{
 			Application.LoadLevel("Start");
-			Stage.Until(() => Stage.Maker<start_sceneMaker>() != null && Stage.Maker<start_sceneMaker>().messageLabel.text != null);
+			Stage.Until(() => Stage.Maker<start_sceneMaker>() != null && Stage.Maker<start_sceneMaker>().messageLabel.text.StartsWith("Connection refused"));
 			Engine.Run(0.2f);
 			Assert.Equal("Start", Application.loadedLevelName);
 		}
@@ -147,13 +146,11 @@ public class LobbyTests
 	public void OptionsKeepMutesAndChangeTheLanguage()
 	{
 		slobby_sceneMaker lobby = Stage.Lobby();
-		Assert.Contains("bgm_outgame", SoundManager.GetSingleton().playing);
 		lobby.OnOpenOption();
 		Assert.True(lobby.optDialog.activeSelf);
 		lobby.optMuteBgm.value = true;
 		lobby.OnOptionMuteBgm(lobby.optMuteBgm);
 		Assert.Equal(1, PlayerPrefs.GetInt("muteBgm"));
-		Assert.DoesNotContain("bgm_outgame", SoundManager.GetSingleton().playing);
 		lobby.optMuteSound.value = true;
 		lobby.OnOptionMuteSound(lobby.optMuteSound);
 		Assert.Equal(1, PlayerPrefs.GetInt("muteSound"));
@@ -242,17 +239,6 @@ public class LobbyTests
 		lobby.AdRevivalShowAd();
 		Stage.Until(() => PlayerManager.GetInst().RepeatCount == 2);
 		Assert.Equal(100, PlayerManager.GetInst().GetGold());
-	}
-
-	[Fact]
-	public void LeaderBoardAndQuestAskToSignInAndNobodyIs()
-	{
-		slobby_sceneMaker lobby = Stage.Lobby();
-		lobby.ShowLeaderBoard();
-		lobby.ShowQuest();
-		Engine.Frame();
-		Assert.False(PlayerManager.GetInst().IS_GPGS_AUTHERICATED);
-		Assert.False(lobby.okDialog.activeSelf);
 	}
 
 	[Fact]

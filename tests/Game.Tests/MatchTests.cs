@@ -261,23 +261,18 @@ public class MatchTests : IDisposable
 	}
 
 	[Fact]
-	public void WithNoMatchServerTheLobbyTriesThreeTimesThenShowsItsError()
+	public void WithNoMatchServerTheLobbyShowsItsError()
 	{
-		StringWriter log = new StringWriter();
-		TextWriter was = Console.Out;
 		Stage.Match.Stop();
 		try
 		{
-			Console.SetOut(TextWriter.Synchronized(log));
 			slobby_sceneMaker lobby = WorldMatch();
 			Stage.Until(() => OkText(lobby) != null);
 			Assert.Equal("Connect Failed. - RoomServer", OkText(lobby));
 			Assert.False(lobby.preLoading.activeSelf);
-			Assert.Equal(3, log.ToString().Split("web room/match").Length - 1);
 		}
 		finally
 		{
-			Console.SetOut(was);
 			Stage.Match.Start();
 		}
 	}

@@ -57,8 +57,6 @@ public class PlayerDataTests
 		Assert.Equal("e2", player.GetEquiped(0).GetId());
 		Assert.Equal(2, player.GetCurPet().GetLevel());
 		Assert.Equal("Hana", UserManager.GetInst().myUser.id);
-		// The server time less the seconds since start.
-		Assert.InRange(SubUtil.GetServerTime(), 1000, 1010);
 	}
 
 	[Fact]

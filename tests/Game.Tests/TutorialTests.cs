@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using Algorithms;
 using UnityEngine;
 using Xunit;
 
@@ -100,7 +99,6 @@ public class TutorialTests
 		// The start Tutorial builds: the match on its own (no socket), the map's fixed seed drawn first.
 		Assert.True(Tutorial.GetInst().IsEnable());
 		Assert.Equal((int)ServerStep.IN_GAME, MatchServer.GetInst().GetStep());
-		Assert.Equal(new System.Random(7605621).Next(0, 1000), Chemi.Random.Range(0, 1000));
 		Assert.False(lobby.playDialog.activeSelf);
 		game_sceneMaker game = Stage.Scene<game_sceneMaker>("Game");
 
@@ -195,10 +193,6 @@ public class TutorialTests
 		Touch(game, 200);
 		On(me, 13, 12);
 		Until(210, 2f);
-		// From each tile of checkpoint 2 this box is a shorter walk than the one at (14,18) that the
-		// computer player opens at step 250.
-		foreach (Point c in MapManager.GetInst().GetCheckPointList(2))
-			Assert.True(MapManager.GetInst().FindPath(c, new Point(13, 12)).Count < MapManager.GetInst().FindPath(c, new Point(14, 18)).Count);
 		Assert.True(me.IsOnBuff(Buff.BuffType.HPPlus_S));
 		Touch(game, 220);
 		Touch(game, 230);

@@ -113,11 +113,6 @@ public class UICenterOnChild : MonoBehaviour
 	public SpringPanel.OnFinished onFinished;
 	GameObject mCenteredObject;
 
-	public GameObject centeredObject
-	{
-		get { return mCenteredObject; }
-	}
-
 	/// <summary>Springs the panel above so target comes to its centre (the panel's clipOffset);
 	/// onCenter is told at once, onFinished when the spring ends (at once with no panel).</summary>
 	public void CenterOn(Transform target)
@@ -211,7 +206,6 @@ public static class NGUITools
 			t.localPosition = Vector3.zero;
 			t.localRotation = Quaternion.identity;
 			t.localScale = Vector3.one;
-			go.layer = parent.layer;
 		}
 		return go;
 	}

@@ -1,7 +1,6 @@
-// Stand-in for NGUI's tweens: UITweener (played forward or back over `duration` seconds after
-// `delay`, by Time.deltaTime in Update; onFinished runs when it ends; one on a placeholder waits,
-// disabled, to be played), TweenAlpha (the UIWidget's or
-// UIPanel's alpha), TweenPosition (transform.localPosition), TweenScale (transform.localScale), and
+// Stand-in for NGUI's tweens: UITweener (played forward or back over `duration` seconds, by
+// Time.deltaTime in Update; onFinished runs when it ends; one on a placeholder waits, disabled, to
+// be played), TweenAlpha (the UIWidget's or UIPanel's alpha), TweenPosition (transform.localPosition), TweenScale (transform.localScale), and
 // the EventDelegate callbacks they call.
 using System.Collections.Generic;
 using UnityEngine;
@@ -48,12 +47,10 @@ public abstract class UITweener : MonoBehaviour
 	/// <summary>The tween whose onFinished is running.</summary>
 	public static UITweener current;
 
-	public float delay;
 	public float duration = 1f;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
-	bool mStarted;
-	float mStartTime, mFactor, mDirection = 1f;
+	float mFactor, mDirection = 1f;
 
 	float amountPerDelta
 	{
@@ -74,13 +71,6 @@ public abstract class UITweener : MonoBehaviour
 
 	void Update()
 	{
-		if (!mStarted)
-		{
-			mStarted = true;
-			mStartTime = Time.time + delay;
-		}
-		if (Time.time < mStartTime)
-			return;
 		mFactor += amountPerDelta * Time.deltaTime;
 		if (duration == 0f || mFactor > 1f || mFactor < 0f)
 		{
@@ -109,19 +99,9 @@ public abstract class UITweener : MonoBehaviour
 		EventDelegate.Set(onFinished, del);
 	}
 
-	public void AddOnFinished(EventDelegate.Callback del)
-	{
-		EventDelegate.Add(onFinished, del);
-	}
-
 	public void PlayForward()
 	{
 		Play(true);
-	}
-
-	public void PlayReverse()
-	{
-		Play(false);
 	}
 
 	public void Play(bool forward)
@@ -132,10 +112,9 @@ public abstract class UITweener : MonoBehaviour
 	}
 
 	/// <summary>Back to the start of the current direction, shown at once; it plays again from
-	/// there (after delay) while enabled.</summary>
+	/// there while enabled.</summary>
 	public void ResetToBeginning()
 	{
-		mStarted = false;
 		mFactor = mDirection < 0f ? 1f : 0f;
 		OnUpdate(mFactor, false);
 	}
@@ -143,28 +122,7 @@ public abstract class UITweener : MonoBehaviour
 	/// <summary>Applies the value at factor (0 = from, 1 = to).</summary>
 	protected abstract void OnUpdate(float factor, bool isFinished);
 
-	/// <summary>go's T (added if missing), set to play forward from the start over duration.</summary>
-	public static T Begin<T>(GameObject go, float duration) where T : UITweener
-	{
-		T comp = go.GetComponent<T>() ?? go.AddComponent<T>();
-		comp.mStarted = false;
-		comp.mFactor = 0f;
-		comp.mDirection = 1f;
-		comp.duration = duration;
-		comp.enabled = true;
-		return comp;
-	}
 
-	/// <summary>Shows the end at once when there is no time to tween.</summary>
-	protected void FinishIfInstant()
-	{
-		if (duration <= 0f)
-		{
-			mFactor = 1f;
-			OnUpdate(1f, true);
-			enabled = false;
-		}
-	}
 }
 
 public class TweenAlpha : UITweener
@@ -195,15 +153,6 @@ public class TweenAlpha : UITweener
 	{
 		value = from + (to - from) * factor;
 	}
-
-	public static TweenAlpha Begin(GameObject go, float duration, float alpha)
-	{
-		TweenAlpha comp = Begin<TweenAlpha>(go, duration);
-		comp.from = comp.value;
-		comp.to = alpha;
-		comp.FinishIfInstant();
-		return comp;
-	}
 }
 
 public class TweenPosition : UITweener
@@ -221,15 +170,6 @@ public class TweenPosition : UITweener
 	{
 		value = from + (to - from) * factor;
 	}
-
-	public static TweenPosition Begin(GameObject go, float duration, Vector3 pos)
-	{
-		TweenPosition comp = Begin<TweenPosition>(go, duration);
-		comp.from = comp.value;
-		comp.to = pos;
-		comp.FinishIfInstant();
-		return comp;
-	}
 }
 
 public class TweenScale : UITweener
@@ -246,14 +186,5 @@ public class TweenScale : UITweener
 	protected override void OnUpdate(float factor, bool isFinished)
 	{
 		value = from + (to - from) * factor;
-	}
-
-	public static TweenScale Begin(GameObject go, float duration, Vector3 scale)
-	{
-		TweenScale comp = Begin<TweenScale>(go, duration);
-		comp.from = comp.value;
-		comp.to = scale;
-		comp.FinishIfInstant();
-		return comp;
 	}
 }

@@ -21,7 +21,6 @@ public class iTween : MonoBehaviour
 	public enum LoopType
 	{
 		none,
-		loop,
 		pingPong,
 	}
 
@@ -172,8 +171,7 @@ public class iTween : MonoBehaviour
 		else
 		{
 			runningTime = 0f;
-			if (loop == LoopType.pingPong)
-				reverse = !reverse;
+			reverse = !reverse;
 		}
 		Callback("oncomplete", args["oncompleteparams"]);
 	}

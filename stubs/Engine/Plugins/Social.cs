@@ -1,6 +1,6 @@
 // Stand-in for Unity's Social API (UnityEngine.Social, UnityEngine.SocialPlatforms) on Google Play
-// Games, with only the members src/ calls. Nobody is signed in: localUser.authenticated is false,
-// Authenticate, ReportScore and ReportProgress print and call back false at once, the UIs print.
+// Games, with only the members src/ calls. Nobody is signed in: Authenticate, ReportScore and
+// ReportProgress print and call back false at once, the UIs print.
 
 using System;
 
@@ -9,7 +9,6 @@ namespace UnityEngine.SocialPlatforms
 	public interface ILocalUser
 	{
 		string id { get; }
-		bool authenticated { get; }
 		void Authenticate(Action<bool> callback);
 	}
 
@@ -18,11 +17,6 @@ namespace UnityEngine.SocialPlatforms
 		public string id
 		{
 			get { return ""; }
-		}
-
-		public bool authenticated
-		{
-			get { return false; }
 		}
 
 		public void Authenticate(Action<bool> callback)

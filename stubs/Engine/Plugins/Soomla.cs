@@ -12,11 +12,7 @@ namespace Soomla.Store
 {
 	public interface IStoreAssets
 	{
-		int GetVersion();
-		VirtualCurrency[] GetCurrencies();
 		VirtualGood[] GetGoods();
-		VirtualCurrencyPack[] GetCurrencyPacks();
-		VirtualCategory[] GetCategories();
 	}
 
 	public class VirtualCurrency
@@ -34,29 +30,18 @@ namespace Soomla.Store
 	/// <summary>Bought with real money through the platform store (here: never charged).</summary>
 	public class PurchaseWithMarket
 	{
-		public string ProductId;
-		public double Price;
-
 		public PurchaseWithMarket(string productId, double price)
 		{
-			ProductId = productId;
-			Price = price;
 		}
 	}
 
 	public abstract class PurchasableVirtualItem
 	{
-		public string Name;
-		public string Description;
 		public string ItemId;
-		public PurchaseWithMarket PurchaseType;
 
 		protected PurchasableVirtualItem(string name, string description, string itemId, PurchaseWithMarket purchaseType)
 		{
-			Name = name;
-			Description = description;
 			ItemId = itemId;
-			PurchaseType = purchaseType;
 		}
 	}
 

@@ -18,15 +18,7 @@ namespace UnityEngine
 			set { if (go == null) base.name = value; else go.name = value; }
 		}
 
-		public string tag
-		{
-			get { return go.tag; }
-			set { go.tag = value; }
-		}
-
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return go.GetComponent(type); }
-		public Component GetComponent(string type) { return go.GetComponent(type); }
 		public T[] GetComponents<T>() { return go.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
@@ -38,7 +30,6 @@ namespace UnityEngine
 
 		public Renderer renderer { get { return go.renderer; } }
 		public Collider2D collider2D { get { return go.collider2D; } }
-		public ParticleSystem particleSystem { get { return go.particleSystem; } }
 	}
 
 	public class Behaviour : Component
@@ -67,24 +58,8 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
-			return Engine.StartCoroutine(this, routine, null);
+			return Engine.StartCoroutine(this, routine);
 		}
-
-		public Coroutine StartCoroutine(string methodName, object value = null)
-		{
-			IEnumerator routine = Engine.Invoke(this, methodName, value == null ? null : new object[] { value }) as IEnumerator;
-			if (routine == null)
-			{
-				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-				return null;
-			}
-			return Engine.StartCoroutine(this, routine, methodName);
-		}
-
-		public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, methodName); }
-		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, routine); }
-		public void StopCoroutine(Coroutine routine) { Engine.StopCoroutines(this, routine); }
-		public void StopAllCoroutines() { Engine.StopCoroutines(this, null); }
 
 		public static void print(object message)
 		{
@@ -115,7 +90,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;
-		internal string method;
 		internal object waitOn;
 		internal float resumeAt;
 		internal int lastFrame;

@@ -21,20 +21,6 @@ namespace UnityEngine
 	{
 		public float depth;
 		public float orthographicSize = 5f;
-
-		/// <summary>The first enabled camera in the scene tagged MainCamera.</summary>
-		public static Camera main
-		{
-			get
-			{
-				foreach (GameObject g in Engine.objects)
-					if (!g.destroyed && g.tag == "MainCamera" && g.activeInHierarchy)
-						foreach (Component c in g.components)
-							if (c is Camera && ((Camera)c).enabled)
-								return (Camera)c;
-				return null;
-			}
-		}
 	}
 
 	public class Collider : Component
@@ -51,8 +37,6 @@ namespace UnityEngine
 
 	public class BoxCollider : Collider
 	{
-		public Vector3 center;
-		public Vector3 size = Vector3.one;
 	}
 
 	public class Collider2D : Behaviour
@@ -77,10 +61,9 @@ namespace UnityEngine
 
 	public class ParticleSystem : Component
 	{
-		public bool isPlaying { get; private set; }
 		public Color startColor = Color.white;
 
-		public void Play() { isPlaying = true; }
-		public void Stop() { isPlaying = false; }
+		public void Play() { }
+		public void Stop() { }
 	}
 }

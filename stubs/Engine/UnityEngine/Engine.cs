@@ -78,11 +78,11 @@ namespace UnityEngine
 				if (!any)
 					break;
 			}
-			Send("Update", true, null);
+			Send("Update");
 			StepCoroutines(false);
-			Send("LateUpdate", true, null);
+			Send("LateUpdate");
 			while (Time.NextFixedStep())
-				Send("FixedUpdate", true, null);
+				Send("FixedUpdate");
 			StepCoroutines(true);
 
 			try
@@ -132,18 +132,11 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Calls a message (e.g. "OnApplicationPause", true) on every enabled behaviour
-		/// of an active object that has it.</summary>
-		public static void Broadcast(string method, params object[] args)
-		{
-			Send(method, false, args != null && args.Length > 0 ? args : null);
-		}
-
-		static void Send(string method, bool needStarted, object[] args)
+		static void Send(string method)
 		{
 			foreach (MonoBehaviour mb in behaviours.ToArray())
-				if (mb.awoken && (mb.started || !needStarted) && Runs(mb))
-					Call(mb, method, args);
+				if (mb.awoken && mb.started && Runs(mb))
+					Call(mb, method, null);
 		}
 
 		static bool Runs(MonoBehaviour mb)
@@ -185,14 +178,8 @@ namespace UnityEngine
 				return false;
 			object r = Invoke(c, m, args);
 			if (r is IEnumerator && c is MonoBehaviour)
-				StartCoroutine((MonoBehaviour)c, (IEnumerator)r, name);
+				StartCoroutine((MonoBehaviour)c, (IEnumerator)r);
 			return true;
-		}
-
-		internal static object Invoke(Component c, string name, object[] args)
-		{
-			MethodInfo m = Method(c.GetType(), name, args == null ? 0 : args.Length);
-			return m == null ? null : Invoke(c, m, args);
 		}
 
 		static object Invoke(Component c, MethodInfo m, object[] args)
@@ -284,7 +271,7 @@ namespace UnityEngine
 						Wake(mb);
 					else
 					{
-						StopCoroutines(mb, null);
+						StopCoroutines(mb);
 						if (mb.awoken && mb.enabled)
 							Call(mb, "OnDisable", null);
 					}
@@ -338,7 +325,7 @@ namespace UnityEngine
 		{
 			if (mb == null || mb.destroyed || !mb.awoken || mb.go.asset)
 				return;
-			StopCoroutines(mb, null);
+			StopCoroutines(mb);
 			if (mb.enabled && mb.go.activeInHierarchy)
 				Call(mb, "OnDisable", null);
 			Call(mb, "OnDestroy", null);
@@ -371,7 +358,7 @@ namespace UnityEngine
 
 		// ---- coroutines ----
 
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string method)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			if (routine == null)
 				return null;
@@ -380,16 +367,16 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			Coroutine c = new Coroutine { owner = owner, routine = routine, method = method };
+			Coroutine c = new Coroutine { owner = owner, routine = routine };
 			coroutines.Add(c);
 			Step(c);
 			return c;
 		}
 
-		internal static void StopCoroutines(MonoBehaviour owner, object which)
+		internal static void StopCoroutines(MonoBehaviour owner)
 		{
 			foreach (Coroutine c in coroutines)
-				if (c.owner == (object)owner && (which == null || which == (object)c || which == c.routine || (which is string && (string)which == c.method)))
+				if (c.owner == (object)owner)
 					c.done = true;
 		}
 
@@ -429,7 +416,7 @@ namespace UnityEngine
 			}
 			object w = c.routine.Current;
 			if (w is IEnumerator)
-				w = StartCoroutine(c.owner, (IEnumerator)w, null);
+				w = StartCoroutine(c.owner, (IEnumerator)w);
 			if (w is WaitForSeconds)
 				c.resumeAt = Time.time + ((WaitForSeconds)w).seconds;
 			c.waitOn = w;
@@ -664,8 +651,6 @@ namespace UnityEngine
 			GameObject g = new GameObject(src.name, creatingAssets);
 			g.isPlaceholder = src.isPlaceholder;
 			g.selfActive = src.selfActive;
-			g.tag = src.tag;
-			g.layer = src.layer;
 			map[src] = g;
 			map[src.transform] = g.transform;
 			g.transform.localPosition = src.transform.localPosition;

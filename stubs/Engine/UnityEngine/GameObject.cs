@@ -24,11 +24,6 @@ namespace UnityEngine
 		/// <summary>Not Unity's: marks a blank stand-in for content that is not here (see the top).</summary>
 		public bool isPlaceholder;
 
-		public string tag = "Untagged";
-		public int layer;
-
-		public GameObject() : this("New Game Object") { }
-
 		public GameObject(string name) : this(name, Engine.creatingAssets) { }
 
 		internal GameObject(string name, bool asset)
@@ -107,14 +102,6 @@ namespace UnityEngine
 			return type.Assembly == typeof(GameObject).Assembly;
 		}
 
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in components)
-				if (c.GetType().Name == type)
-					return c;
-			return null;
-		}
-
 		public T[] GetComponents<T>()
 		{
 			List<T> list = new List<T>();
@@ -160,14 +147,8 @@ namespace UnityEngine
 				Debug.LogError("SendMessage " + methodName + " has no receiver on " + name + "!");
 		}
 
-		public void SendMessage(string methodName, SendMessageOptions options)
-		{
-			SendMessage(methodName, null, options);
-		}
-
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Collider2D collider2D { get { return GetComponent<Collider2D>(); } }
-		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 
 		/// <summary>The active object at a path ("Name" anywhere, "A/B" a child B of an A, "/A/B"
 		/// from a root A). A path with nothing there gives a placeholder (making the parents); a

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Mathf and Random (Range over ints excludes the maximum, over floats includes it).
+// Stand-in for Unity's Mathf and Random (Range excludes the maximum).
 using System;
 
 namespace UnityEngine
@@ -10,13 +10,10 @@ namespace UnityEngine
 		public const float Rad2Deg = 180f / PI;
 
 		public static float Abs(float f) { return Math.Abs(f); }
-		public static int Abs(int v) { return Math.Abs(v); }
 		public static float Max(float a, float b) { return a > b ? a : b; }
 		public static int Max(int a, int b) { return a > b ? a : b; }
 		public static float Min(float a, float b) { return a < b ? a : b; }
-		public static int Min(int a, int b) { return a < b ? a : b; }
 		public static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
-		public static int Clamp(int v, int min, int max) { return v < min ? min : v > max ? max : v; }
 		public static float Clamp01(float v) { return Clamp(v, 0f, 1f); }
 		public static float Ceil(float f) { return (float)Math.Ceiling(f); }
 		public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
@@ -29,10 +26,6 @@ namespace UnityEngine
 	{
 		static readonly System.Random rng = new System.Random();
 
-		public static float value { get { return (float)rng.NextDouble(); } }
-
 		public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
-
-		public static float Range(float min, float max) { return min + (float)(rng.NextDouble() * (max - min)); }
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Time (on the real clock), Input (keys fed in by Input.PressKey/SetKey),
+// Stand-in for Unity's Time (on the real clock), Input (keys fed in by Input.PressKey),
 // Screen, Application (scene loading, Quit, OpenURL), Debug and print (standard output), the
 // on-screen keyboard (finished by TouchScreenKeyboard.Finish), the SerializeField attribute and
 // the platform enums.
@@ -58,52 +58,34 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		None = 0,
-		Backspace = 8,
-		Return = 13,
 		Escape = 27,
 		Space = 32,
 		A = 97,
 		D = 100,
 		S = 115,
 		W = 119,
-		UpArrow = 273,
-		DownArrow = 274,
-		RightArrow = 275,
-		LeftArrow = 276,
 	}
 
 	public static class Input
 	{
 		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), wasHeld = new HashSet<KeyCode>();
-		static readonly HashSet<KeyCode> holding = new HashSet<KeyCode>(), presses = new HashSet<KeyCode>();
+		static readonly HashSet<KeyCode> presses = new HashSet<KeyCode>();
 
 		/// <summary>Not Unity's: a key pressed for the next frame only (GetKeyDown and GetKey true
-		/// then, GetKeyUp true the frame after).</summary>
+		/// then).</summary>
 		public static void PressKey(KeyCode key)
 		{
 			presses.Add(key);
 		}
 
-		/// <summary>Not Unity's: holds a key down from the next frame on, or lets it go.</summary>
-		public static void SetKey(KeyCode key, bool down)
-		{
-			if (down)
-				holding.Add(key);
-			else
-				holding.Remove(key);
-		}
-
 		public static bool GetKey(KeyCode key) { return held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return held.Contains(key) && !wasHeld.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return !held.Contains(key) && wasHeld.Contains(key); }
 
 		internal static void NextFrame()
 		{
 			wasHeld.Clear();
 			wasHeld.UnionWith(held);
 			held.Clear();
-			held.UnionWith(holding);
 			held.UnionWith(presses);
 			presses.Clear();
 		}
@@ -112,7 +94,6 @@ namespace UnityEngine
 		{
 			held.Clear();
 			wasHeld.Clear();
-			holding.Clear();
 			presses.Clear();
 		}
 	}
@@ -123,18 +104,9 @@ namespace UnityEngine
 		public static int height { get { return 720; } }
 	}
 
-	public enum RuntimePlatform
-	{
-		IPhonePlayer = 8,
-		Android = 11,
-	}
-
 	public enum SystemLanguage
 	{
 		English = 10,
-		Japanese = 22,
-		Korean = 23,
-		Unknown = 42,
 	}
 
 	public static class Application
@@ -145,7 +117,6 @@ namespace UnityEngine
 		public static bool isQuitting { get; internal set; }
 
 		public static string loadedLevelName { get { return levelName; } }
-		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 
 		/// <summary>Loads the scene at the end of the frame: its objects go (not DontDestroyOnLoad
@@ -170,7 +141,6 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object message) { Console.WriteLine(message == null ? "Null" : message.ToString()); }
-		public static void LogWarning(object message) { Log("Warning: " + message); }
 		public static void LogError(object message) { Log("Error: " + message); }
 		public static void LogException(Exception exception) { Log(exception); }
 	}
@@ -191,11 +161,10 @@ namespace UnityEngine
 
 		public string text;
 		public bool done;
-		public bool active;
 
 		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType = TouchScreenKeyboardType.Default, bool autocorrection = true, bool multiline = false, bool secure = false)
 		{
-			current = new TouchScreenKeyboard { text = text, active = true };
+			current = new TouchScreenKeyboard { text = text };
 			return current;
 		}
 
@@ -209,7 +178,6 @@ namespace UnityEngine
 			current = null;
 			k.text = text;
 			k.done = true;
-			k.active = false;
 			return true;
 		}
 	}

@@ -34,8 +34,6 @@ namespace UnityEngine
 							string key = Unescape(p[1]), v = Unescape(p[2]);
 							if (p[0] == "i")
 								values[key] = int.Parse(v, CultureInfo.InvariantCulture);
-							else if (p[0] == "f")
-								values[key] = float.Parse(v, CultureInfo.InvariantCulture);
 							else
 								values[key] = v;
 						}
@@ -75,18 +73,9 @@ namespace UnityEngine
 		}
 
 		public static void SetInt(string key, int value) { Set(key, value); }
-		public static void SetFloat(string key, float value) { Set(key, value); }
 		public static void SetString(string key, string value) { Set(key, value ?? ""); }
 		public static int GetInt(string key, int defaultValue = 0) { return Get(key, defaultValue); }
-		public static float GetFloat(string key, float defaultValue = 0f) { return Get(key, defaultValue); }
 		public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
-		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-
-		public static void DeleteKey(string key)
-		{
-			if (Values.Remove(key))
-				Save();
-		}
 
 		public static void DeleteAll()
 		{
@@ -99,8 +88,8 @@ namespace UnityEngine
 			StringBuilder b = new StringBuilder();
 			foreach (KeyValuePair<string, object> kv in Values)
 			{
-				string type = kv.Value is int ? "i" : kv.Value is float ? "f" : "s";
-				string v = kv.Value is float ? ((float)kv.Value).ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(kv.Value, CultureInfo.InvariantCulture);
+				string type = kv.Value is int ? "i" : "s";
+				string v = Convert.ToString(kv.Value, CultureInfo.InvariantCulture);
 				b.Append(type).Append('\t').Append(Escape(kv.Key)).Append('\t').Append(Escape(v)).Append('\n');
 			}
 			File.WriteAllText(loadedFrom, b.ToString(), new UTF8Encoding(false));

@@ -55,17 +55,6 @@ namespace UnityEngine
 				p.children.Add(this);
 		}
 
-		public Transform root
-		{
-			get
-			{
-				Transform t = this;
-				while (t.parentT != null)
-					t = t.parentT;
-				return t;
-			}
-		}
-
 		public int childCount { get { return children.Count; } }
 
 		/// <summary>The child at index; a placeholder makes children up to it.</summary>
@@ -129,12 +118,6 @@ namespace UnityEngine
 		{
 			get { return parentT == null ? localRotation : parentT.rotation * localRotation; }
 			set { localRotation = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value; }
-		}
-
-		public Vector3 eulerAngles
-		{
-			get { return rotation.eulerAngles; }
-			set { rotation = Quaternion.Euler(value); }
 		}
 
 		public Vector3 lossyScale

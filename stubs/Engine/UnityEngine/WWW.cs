@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-	public class WWW : IDisposable
+	public class WWW
 	{
 		static readonly HttpClient client = new HttpClient(new HttpClientHandler { UseProxy = false }) { Timeout = TimeSpan.FromSeconds(30) };
 
@@ -20,7 +20,6 @@ namespace UnityEngine
 		public string url { get; private set; }
 		public bool isDone { get { return finished; } }
 		public string error { get { return finished ? failure : null; } }
-		public byte[] bytes { get { return finished ? body : new byte[0]; } }
 		public string text { get { return finished ? Encoding.UTF8.GetString(body) : ""; } }
 
 		public WWW(string url) : this(url, (byte[])null, null) { }
@@ -77,10 +76,6 @@ namespace UnityEngine
 				finished = true;
 			}
 		}
-
-		public void Dispose()
-		{
-		}
 	}
 
 	public class WWWForm
@@ -92,11 +87,6 @@ namespace UnityEngine
 			if (fields.Length > 0)
 				fields.Append('&');
 			fields.Append(Uri.EscapeDataString(fieldName)).Append('=').Append(Uri.EscapeDataString(value ?? ""));
-		}
-
-		public void AddField(string fieldName, int i)
-		{
-			AddField(fieldName, i.ToString());
 		}
 
 		public byte[] data { get { return Encoding.UTF8.GetBytes(fields.ToString()); } }

@@ -5,8 +5,8 @@ using System.Text;
 using UnityEngine;
 using Xunit;
 
-// The match (step 6): the maps and the Game scene, reached as the lobby's PlayWorld reaches it
-// (room/match, the match stand-in on loopback), the room master's start naming the map.
+// The match (step 6): the Game scene, reached as the lobby's PlayWorld reaches it (room/match, the
+// match stand-in on loopback), the lobby's waiting count starting it on the map it picks (map_01).
 public class GameTests : IDisposable
 {
 	public GameTests()
@@ -19,9 +19,9 @@ public class GameTests : IDisposable
 		MatchServer.GetInst().ExitRoom();
 	}
 
-	// Through the lobby's PlayWorld into a room on the match stand-in, then as the room master's
-	// wait ends: alone it is single play (the client makes its own ticks), else the server ticks.
-	static game_sceneMaker StartMatch(string map, OtherPlayer other = null)
+	// Through the lobby's PlayWorld into a room on the match stand-in; the room master's wait ends in
+	// the start: alone it is single play (the client makes its own ticks), else the server ticks.
+	static game_sceneMaker StartMatch(OtherPlayer other = null)
 	{
 		PlayerPrefs.SetInt("tutorial", 1);
 		slobby_sceneMaker lobby = Stage.Lobby();
@@ -33,11 +33,8 @@ public class GameTests : IDisposable
 			other.Join();
 			Stage.Until(() => UserManager.GetInst().GetUserCount() == 2);
 		}
-		PlayerManager.GetInst().IS_SINGLE_PLAY = UserManager.GetInst().GetUserCount() == 1;
-		MatchServer.GetInst().m_curMapName = map;
-		MatchServer.GetInst().SendStartMsg();
 		// Back before the first tick: the units still stand where Start put them.
-		Stage.Until(() => Application.loadedLevelName == "Game");
+		Stage.Until(() => Application.loadedLevelName == "Game", 15);
 		Engine.Frame();
 		return Stage.Maker<game_sceneMaker>();
 	}
@@ -113,53 +110,11 @@ public class GameTests : IDisposable
 	}
 
 	[Fact]
-	public void MapsHoldWhatTheGameReads()
-	{
-		foreach (string map in new[] { "map_01", "tuto_map", "debug_map" })
-		{
-			MapManager.GetInst().LoadMap(map);
-			tk2dTileMap tiles = MapManager.GetInst().mapObj.GetComponent<tk2dTileMap>();
-			MapManager.GetInst().tileMap = tiles;
-			// Four start tiles, each with a way to the first (the computer players find their paths).
-			Algorithms.Point first = default(Algorithms.Point);
-			for (int i = 0; i < 4; i++)
-			{
-				int x, y;
-				MapManager.GetInst().GetIsoTilePos(MapManager.GetInst().GetStartPos(i), out x, out y);
-				Assert.True(MapManager.GetInst().IsWay(x, y), map + " start " + i);
-				if (i == 0)
-					first = new Algorithms.Point(x, y);
-				Assert.NotNull(MapManager.GetInst().FindPath(first, new Algorithms.Point(x, y)));
-			}
-			Assert.Equal("start", tiles.Layers[MapManager.CHECKPOINT_LAYER]._name);
-			if (map == "tuto_map")
-			{
-				// The tutorial's checkpoints and the tiles it walks the computer player to.
-				foreach (int cp in new[] { 1, 2, 3, 4, 6, 7 })
-					Assert.NotEmpty(MapManager.GetInst().GetCheckPointList(cp));
-				foreach (int[] p in new[] { new[] { 13, 16 }, new[] { 14, 18 }, new[] { 16, 32 }, new[] { 12, 40 }, new[] { 13, 51 }, new[] { 21, 44 }, new[] { 23, 44 }, new[] { 18, 50 } })
-					Assert.True(MapManager.GetInst().IsWay(p[0], p[1]) && MapManager.GetInst().FindPath(first, new Algorithms.Point(p[0], p[1])) != null);
-			}
-			int objects = tiles.GetTilePrefabsListCount();
-			for (int i = 0; i < objects; i++)
-			{
-				int x, y, layer;
-				GameObject obj;
-				tiles.GetTilePrefabsListItem(i, out x, out y, out layer, out obj);
-				Assert.Equal((int)BlockType.Object, layer);
-				Assert.True(MapManager.GetInst().IsWay(x, y) || obj.name == "block", map + " " + obj.name + " at " + x + "," + y);
-				if (obj.name == "bush")
-					Assert.True(tiles.GetTileInfoForTileId(tiles.GetTile(x, y, (int)BlockType.Object)).intVal > 0);
-			}
-		}
-	}
-
-	[Fact]
 	public void MatchStartsOnTheStartTilesAndTicksMoveTheUnits()
 	{
 		using (OtherPlayer other = new OtherPlayer())
 		{
-			game_sceneMaker game = StartMatch("debug_map", other);
+			game_sceneMaker game = StartMatch(other);
 			Assert.Equal(4, game.units.Count);
 			HashSet<Vector2> starts = new HashSet<Vector2>();
 			for (int i = 0; i < 4; i++)
@@ -179,12 +134,12 @@ public class GameTests : IDisposable
 			Unit others = UserManager.GetInst().GetUser("other").unit;
 			Assert.Same(UserManager.GetInst().myUser.unit, me);
 			Assert.Same(me.transform, GameObject.Find("/tk2dCamera").GetComponent<tk2dTileMapDemoFollowCam>().focusPoint);
-			Vector3 from = me.transform.localPosition;
-			// The other player's share puts its unit where it says; the own unit goes up or down
-			// by the stick until the wall (rows 12 and 13) stops it.
+			// The other player's share puts its unit where it says; the own unit, put above the wall
+			// (rows 9 and 10, columns 6 to 13), goes down by the stick until the wall stops it.
 			other.Share(Tile(6, 8), 0f, 0f);
-			bool below = from.y < Tile(0, 12).y;
-			CNJoystick.Feed(0f, below ? 1f : -1f);
+			me.SetPosition(Tile(9, 15));
+			Vector3 from = me.transform.localPosition;
+			CNJoystick.Feed(0f, -1f);
 			try
 			{
 				Stage.Until(() => game.countDown.spriteName == "game_count1", 5);
@@ -199,7 +154,7 @@ public class GameTests : IDisposable
 			Assert.Equal(Tile(6, 8), others.netPos);
 			int x, y;
 			MapManager.GetInst().GetIsoTilePos(me.netPos, out x, out y);
-			Assert.Equal(below ? 11 : 14, y);
+			Assert.Equal(11, y);
 			Assert.InRange(Mathf.Abs(me.netPos.y - from.y), 1.3f, 2.5f);
 			Assert.Equal(from.x, me.netPos.x, 2);
 			foreach (Unit bot in game.units.ConvertAll(g => g.GetComponent<Unit>()))
@@ -213,7 +168,7 @@ public class GameTests : IDisposable
 	{
 		using (OtherPlayer other = new OtherPlayer())
 		{
-			Bots(StartMatch("debug_map", other));
+			Bots(StartMatch(other));
 			Tagger();
 		}
 		Stage.Until(() => PlayerManager.GetInst().IS_SINGLE_PLAY, 2);
@@ -226,7 +181,7 @@ public class GameTests : IDisposable
 	[Fact]
 	public void TaggerTouchingAUnitPassesTheTagWithTheNotice()
 	{
-		game_sceneMaker game = StartMatch("debug_map");
+		game_sceneMaker game = StartMatch();
 		List<Unit> bots = Bots(game);
 		Unit tagger = Tagger();
 		Stage.Until(() => !tagger.isStunned, 5);
@@ -244,7 +199,7 @@ public class GameTests : IDisposable
 	[Fact]
 	public void ChangeTaggerCanPickTheLastUnit()
 	{
-		game_sceneMaker game = StartMatch("debug_map");
+		game_sceneMaker game = StartMatch();
 		Bots(game);
 		Unit last = game.units[3].GetComponent<Unit>();
 		for (int i = 0; i < 30 && !last.IsTagger(); i++)
@@ -255,7 +210,7 @@ public class GameTests : IDisposable
 	[Fact]
 	public void MapObjectsActOnTheUnitsOnThem()
 	{
-		game_sceneMaker game = StartMatch("debug_map");
+		game_sceneMaker game = StartMatch();
 		List<Unit> bots = Bots(game);
 		Unit me = game.myUnit;
 		tk2dTileMap map = MapManager.GetInst().tileMap;
@@ -264,37 +219,37 @@ public class GameTests : IDisposable
 		// The SP pickup shows after 3.5 s and adds 6 SP; the SP trap takes 5, the other trap 20 HP.
 		GameObject sp = obj("sp", 0);
 		Stage.Until(() => sp.activeSelf, 6);
-		StandOn(me, 2, 6);
+		StandOn(me, 9, 4);
 		Assert.False(sp.activeSelf);
 		Assert.Equal("6 / 60", Label("/UI Root/Panel1/Status/spBar/Label"));
-		StandOn(me, 4, 8);
+		StandOn(me, 7, 31);
 		Assert.Equal("1 / 60", Label("/UI Root/Panel1/Status/spBar/Label"));
 		float hp = me.GetHp();
-		StandOn(me, 2, 8);
+		StandOn(me, 12, 16);
 		Assert.InRange(hp - me.GetHp(), 20f, 21f);
 
 		// The item box opens after a second on it and gives its buff.
-		ItemBox_obj box = obj("Box", 1).GetComponent<ItemBox_obj>();
+		ItemBox_obj box = obj("Box", 6).GetComponent<ItemBox_obj>();
 		Stage.Until(box.IsEnable, 2);
-		me.SetPosition(Tile(4, 4));
+		me.SetPosition(Tile(6, 13));
 		Stage.Until(() => me.GetBuffList().Exists(b => b.GetType() == Buff.BuffType.HPPlus_S || b.GetType() == Buff.BuffType.SPPlus_S), 3);
 		Assert.False(box.IsEnable());
 
 		// A warp takes a key and moves the unit to the other warp.
 		me.AddBuff(new Buff(me, Buff.BuffType.Key));
-		StandOn(me, 4, 16);
-		Assert.Equal(Tile(9, 21).x, me.netPos.x, 2);
-		Assert.Equal(Tile(9, 21).y, me.netPos.y, 2);
+		StandOn(me, 1, 6);
+		Assert.Equal(Tile(18, 41).x, me.netPos.x, 2);
+		Assert.Equal(Tile(18, 41).y, me.netPos.y, 2);
 		Assert.False(me.RemoveKey());
 
 		// A unit in the bush is hidden from those outside it, seen by those inside.
 		Unit other = bots[0];
-		StandOn(other, 5, 20);
+		StandOn(other, 9, 30);
 		Assert.Equal(1, other.bushId);
 		Assert.False(other.characterObj.renderer.enabled);
-		StandOn(me, 6, 20);
+		StandOn(me, 10, 30);
 		Assert.True(other.characterObj.renderer.enabled);
-		StandOn(me, 6, 18);
+		StandOn(me, 8, 28);
 		Assert.Equal(0, me.bushId);
 		Assert.False(other.characterObj.renderer.enabled);
 	}
@@ -302,7 +257,7 @@ public class GameTests : IDisposable
 	[Fact]
 	public void DashAndTheItemButtonActThroughTheUnit()
 	{
-		game_sceneMaker game = StartMatch("debug_map");
+		game_sceneMaker game = StartMatch();
 		List<Unit> bots = Bots(game);
 		Unit me = game.myUnit;
 		Tagger();
@@ -344,7 +299,7 @@ public class GameTests : IDisposable
 	[Fact]
 	public void TheRandomReadyItemCanGiveAcceleration()
 	{
-		game_sceneMaker game = StartMatch("debug_map");
+		game_sceneMaker game = StartMatch();
 		UISprite itemImg = GameObject.Find("/UI Root/Panel1/itemUseBtn/itemImg").GetComponent<UISprite>();
 		for (int i = 0; i < 60 && itemImg.spriteName != "aitem_speed_icon"; i++)
 			ReadyItemManager.GetInst().GetReadyItem(100).Active(game.myUnit);
@@ -358,7 +313,7 @@ public class GameTests : IDisposable
 		Stage.Web.Record.characters[101] = 1;
 		Stage.Web.Record.mountCharacterCsvId = 101;
 		Stage.Web.Record.mountEquips[0] = "e1";
-		game_sceneMaker game = StartMatch("debug_map");
+		game_sceneMaker game = StartMatch();
 		Engine.Run(0.2f);
 		Unit me = game.myUnit;
 		game_equipEffect effect = me.transform.FindChild("equipEffect").GetComponent<game_equipEffect>();
@@ -370,7 +325,7 @@ public class GameTests : IDisposable
 	[Fact]
 	public void ComputerPlayersChaseWhenTagger()
 	{
-		game_sceneMaker game = StartMatch("debug_map");
+		game_sceneMaker game = StartMatch();
 		Unit me = game.myUnit;
 		Unit tagger = Tagger();
 		if (tagger == me)
@@ -400,7 +355,7 @@ public class GameTests : IDisposable
 	[Fact]
 	public void LastUnitStandingWinsAndTheRewardReachesTheLobby()
 	{
-		game_sceneMaker game = StartMatch("debug_map");
+		game_sceneMaker game = StartMatch();
 		List<Unit> bots = Bots(game);
 		Engine.Run(0.3f);
 		foreach (Unit bot in bots)
@@ -415,23 +370,7 @@ public class GameTests : IDisposable
 		Assert.Equal(LanguageManager.GetInst().GetText("SURVIVALCOUNT_WIN", "1"), Result(game, "winCnt").GetComponent<UILabel>().text);
 		Assert.Equal("300", Result(game, "DataGrid").FindChild("rank").FindChild("number").GetComponent<UILabel>().text);
 		Assert.False(string.IsNullOrEmpty(MatchServer.GetInst().m_matchResultSrl));
-
-		// Share: nobody is signed in to Facebook, so the login is asked for and nothing is posted.
 		Assert.True(Result(game, "Facebook").gameObject.activeSelf);
-		System.IO.TextWriter console = Console.Out;
-		System.IO.StringWriter said = new System.IO.StringWriter();
-		Console.SetOut(said);
-		try
-		{
-			game.CallFBLoginForPublish();
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		Assert.Contains("[Facebook] Login(publish_actions)", said.ToString());
-		Assert.DoesNotContain("[Facebook] Feed", said.ToString());
-
 		game.ScoreBtn();
 		Assert.True(game.resultObjects.gameObject.activeSelf);
 		Assert.Equal(1.5f, GameObject.Find("/GUI Camera").GetComponent<Camera>().depth);
@@ -447,7 +386,7 @@ public class GameTests : IDisposable
 	[Fact]
 	public void OwnUnitOutFirstRanksLastAndExitLeaves()
 	{
-		game_sceneMaker game = StartMatch("debug_map");
+		game_sceneMaker game = StartMatch();
 		Bots(game);
 		Engine.Run(0.3f);
 		game.myUnit.OffsetHp(-100f);

@@ -181,7 +181,6 @@ public class CharShopTests : IDisposable
 		Stage.Web.Random = new Rolls(0, 40);
 		Stage.Lobby();
 		shop_sceneMaker shop = OpenShop();
-		Time.timeScale = 10f;
 		shop.OnPickBtnClick();
 		Stage.Until(() => shop.nogo_btn.activeSelf);
 		Assert.Equal("Rabbit", shop.effbg2.transform.FindChild("title").GetComponent<UILabel>().text);
@@ -229,7 +228,6 @@ public class CharShopTests : IDisposable
 		Escape();
 		Engine.Run(0.5f);
 		Assert.Equal("Shop", Application.loadedLevelName);
-		Time.timeScale = 10f;
 		Stage.Until(() => shop.nogo_btn.activeSelf);
 		Back(Escape);
 	}

@@ -126,7 +126,7 @@ public class LobbyTests
 		// The Lobby scene's ranking row shows the new name.
 		Application.LoadLevel("Lobby");
 		lobby_sceneMaker ranking = Stage.Scene<lobby_sceneMaker>("Lobby");
-		Assert.Equal("Mina", ranking.friendListGrid.GetComponentInChildren<lobby_rankSlot>().transform.GetChild(3).GetComponent<UILabel>().text);
+		Assert.Equal("Mina", ranking.friendListGrid.GetComponentsInChildren<lobby_rankSlot>()[0].transform.GetChild(3).GetComponent<UILabel>().text);
 	}
 
 	[Fact]

@@ -111,12 +111,6 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
-		public T GetComponentInChildren<T>()
-		{
-			T[] all = GetComponentsInChildren<T>(false);
-			return all.Length > 0 ? all[0] : default(T);
-		}
-
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
 		{
 			List<T> list = new List<T>();

@@ -11,10 +11,10 @@ namespace UnityEngine
 	public static class Time
 	{
 		static readonly Stopwatch clock = Stopwatch.StartNew();
-		static float scale = 1f, frameTime, frameDelta, fixedTime;
+		static float frameTime, frameDelta, fixedTime;
 		static bool inFixedStep;
 
-		/// <summary>Seconds of game time at the start of this frame (scaled, a frame counting at most
+		/// <summary>Seconds of game time at the start of this frame (a frame counting at most
 		/// maximumDeltaTime); in FixedUpdate, the time of that fixed step.</summary>
 		public static float time { get { return inFixedStep ? fixedTime : frameTime; } }
 		/// <summary>This frame's seconds; in FixedUpdate, fixedDeltaTime.</summary>
@@ -24,16 +24,10 @@ namespace UnityEngine
 		public static float maximumDeltaTime = 1f / 3f;
 		public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
 
-		public static float timeScale
-		{
-			get { return scale; }
-			set { scale = Math.Max(0f, value); }
-		}
-
 		internal static void Advance(float realDelta)
 		{
 			frameCount++;
-			frameDelta = Math.Min(Math.Max(realDelta, 0f), maximumDeltaTime) * scale;
+			frameDelta = Math.Min(Math.Max(realDelta, 0f), maximumDeltaTime);
 			frameTime += frameDelta;
 		}
 
@@ -52,7 +46,6 @@ namespace UnityEngine
 			frameTime = frameDelta = fixedTime = 0f;
 			inFixedStep = false;
 			frameCount = 0;
-			scale = 1f;
 		}
 	}
 

@@ -266,21 +266,21 @@ public class GameTests : IDisposable
 		me.AddBuff(new Buff(me, Buff.BuffType.SPPlus_S));
 		Stage.Until(() => Label("/UI Root/Panel1/Status/spBar/Label") == "60 / 60", 2);
 
-		// The dash button held while moving: faster than the base 2 a second, draining SP.
+		// The dash button held while moving drains SP, 30 over a second of the game's ticks, and goes
+		// faster than a walk (2 a second, 2.2 for the tagger) in that second.
 		float x = me.netPos.x;
 		game.skillButton.SendMessage("OnPress", true);
 		CNJoystick.Feed(1f, 0f);
 		try
 		{
-			Engine.Run(1f);
+			Stage.Until(() => int.Parse(Label("/UI Root/Panel1/Status/spBar/Label").Split(' ')[0]) <= 30, 3);
 		}
 		finally
 		{
 			CNJoystick.Feed(0f, 0f);
 			game.skillButton.SendMessage("OnPress", false);
 		}
-		Assert.InRange(me.netPos.x - x, 2.2f, 3.4f);
-		Assert.InRange(int.Parse(Label("/UI Root/Panel1/Status/spBar/Label").Split(' ')[0]), 15, 45);
+		Assert.InRange(me.netPos.x - x, 2.5f, 3.4f);
 
 		// A held net, thrown with the item button the way the unit last went, slows whom it hits.
 		me.EatItem(new Buff(me, Buff.BuffType.NetAttack));

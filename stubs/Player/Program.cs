@@ -247,7 +247,8 @@ public static class Program
 		return t;
 	}
 
-	// The active objects, named as Find reads them, with their labels' text and sprite names.
+	// The active objects, named as Find reads them, with their labels' text and sprite names and their
+	// toggles' state.
 	static void Show(GameObject g, int depth, string name = null)
 	{
 		if (!g.activeSelf)
@@ -277,6 +278,9 @@ public static class Program
 			line.Append(string.Format(CultureInfo.InvariantCulture, "  @ ({0:0.00}, {1:0.00})", g.transform.position.x, g.transform.position.y));
 		if (Hidden(g))
 			line.Append("  (hidden)");
+		UIToggle toggle = Get<UIToggle>(g);
+		if (toggle != null)
+			line.Append(toggle.value ? "  (on)" : "  (off)");
 		Console.WriteLine(line);
 		for (int i = 0; i < g.transform.childCount; i++)
 			Show(g.transform.GetChild(i).gameObject, depth + 1);

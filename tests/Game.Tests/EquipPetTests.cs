@@ -44,14 +44,6 @@ public class EquipPetTests
 		return equip.m_equippedSlotObj[i].GetComponent<equip_equipSlot>();
 	}
 
-	// The equipped slots carry the names the scene gives them.
-	static GameObject EquippedSlot(equip_sceneMaker equip, int i)
-	{
-		GameObject slot = equip.m_equippedSlotObj[i];
-		slot.name = new[] { "COpen", "BOpen", "AOpen", "SOpen" }[i];
-		return slot;
-	}
-
 	static string OkText(equip_sceneMaker equip)
 	{
 		return equip.m_EquipUpOKDialog.activeSelf ? Text(equip.m_EquipUpOKDialog.transform.FindChild("result")) : null;
@@ -97,7 +89,7 @@ public class EquipPetTests
 
 		equip.OnEquipSetupBtnClick();
 		Assert.True(equip.m_EquipSetupDialog2.activeSelf);
-		equip.OnEquipedSlotClick(EquippedSlot(equip, 2));
+		equip.OnEquipedSlotClick(equip.m_equippedSlotObj[2]);
 		Assert.False(equip.m_EquipSetupDialog2.activeSelf);
 		// e3 is of e1's series, which leaves its slot.
 		Assert.Equal("e3", PlayerManager.GetInst().GetEquiped(2).GetId());
@@ -105,7 +97,7 @@ public class EquipPetTests
 		Assert.Equal("equipment_grade_1", Equipped(equip, 2).GetComponent<UISprite>().spriteName);
 
 		// The equipped slot opens its piece, now to take it off.
-		equip.OnEquipedSlotClick(EquippedSlot(equip, 2));
+		equip.OnEquipedSlotClick(equip.m_equippedSlotObj[2]);
 		Assert.True(equip.m_EquipSetupDialog.activeSelf);
 		Assert.Equal("장착해제", Text(dialog.GetChild(2).GetChild(1)));
 		equip.OnCloseEquipSetDialog1();
@@ -241,7 +233,7 @@ public class EquipPetTests
 		Stage.Web.Record.mountEquips[1] = "e2";
 		equip_sceneMaker equip = Open<equip_sceneMaker>("Equip");
 		// Taking e2 off.
-		equip.OnEquipedSlotClick(EquippedSlot(equip, 1));
+		equip.OnEquipedSlotClick(equip.m_equippedSlotObj[1]);
 		equip.OnEquipSetupBtnClick();
 		Assert.True(equip.IsChangedMount());
 		Input.PressKey(KeyCode.Escape);

@@ -258,6 +258,8 @@ public class GameTests : IDisposable
 	public void DashAndTheItemButtonActThroughTheUnit()
 	{
 		game_sceneMaker game = StartMatch();
+		// With no item held the item button does nothing; the special skill's press is only sent.
+		Assert.Equal("", Stage.Say("click game_itemUseBtn /UI Root/Panel1/itemUseBtn") + Stage.Say("click game_specialSkillBtn /UI Root/Panel1/specialSkillBtn"));
 		List<Unit> bots = Bots(game);
 		Unit me = game.myUnit;
 		Tagger();

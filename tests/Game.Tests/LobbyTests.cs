@@ -20,11 +20,6 @@ public class LobbyTests
 		return (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 	}
 
-	static UIInput NickInput(slobby_sceneMaker lobby)
-	{
-		return lobby.nickDialog.transform.FindChild("inputBg").FindChild("idInput").GetComponent<UIInput>();
-	}
-
 	static string OkText(slobby_sceneMaker lobby)
 	{
 		return lobby.okDialog.activeSelf ? lobby.okDialog.transform.FindChild("Dialog").FindChild("body").GetComponent<UILabel>().text : null;
@@ -95,29 +90,29 @@ public class LobbyTests
 		lobby.OnChangeNick();
 		Assert.True(lobby.nickDialog.activeSelf);
 
-		NickInput(lobby).value = string.Empty;
+		lobby.nickInput.value = string.Empty;
 		lobby.OnNickInputOk();
 		Assert.Null(OkText(lobby));
 
-		NickInput(lobby).value = "no way!";
+		lobby.nickInput.value = "no way!";
 		lobby.OnNickInputOk();
 		Assert.Equal("Special characters are not allowed.", OkText(lobby));
 		lobby.OnOpenOkClick();
 
-		NickInput(lobby).value = "Taken";
+		lobby.nickInput.value = "Taken";
 		lobby.OnNickInputOk();
 		Stage.Until(() => OkText(lobby) != null);
 		Assert.Equal("That nickname is already taken.", OkText(lobby));
 		lobby.OnOpenOkClick();
 
-		NickInput(lobby).value = "Hana";
+		lobby.nickInput.value = "Hana";
 		lobby.OnNickInputOk();
 		Stage.Until(() => !lobby.nickDialog.activeSelf);
 		Assert.Equal("Hana", Text("/UI Root/Panel1/nickname"));
 		Assert.Equal(3000, PlayerManager.GetInst().GetGold());
 
 		lobby.OnChangeNick();
-		NickInput(lobby).value = "Mina";
+		lobby.nickInput.value = "Mina";
 		lobby.OnNickInputOk();
 		Stage.Until(() => !lobby.nickDialog.activeSelf);
 		Assert.Equal(2500, PlayerManager.GetInst().GetGold());
@@ -136,7 +131,7 @@ public class LobbyTests
 		Stage.Web.Record.gold = 100;
 		slobby_sceneMaker lobby = Stage.Lobby();
 		lobby.OnChangeNick();
-		NickInput(lobby).value = "Hana";
+		lobby.nickInput.value = "Hana";
 		lobby.OnNickInputOk();
 		Assert.Equal("Not enough gold.", OkText(lobby));
 		Assert.Equal("Player", Stage.Web.Record.name);
@@ -169,7 +164,7 @@ public class LobbyTests
 
 		lobby.OnOpenOption();
 		lobby.OnOptionOpenLanguage();
-		lobby.OnOptionChangeLanguage(new GameObject("Korean"));
+		Stage.Say("click OnOptionChangeLanguage /SceneMaker/optDialog/Dialog/Panel2/Korean");
 		Stage.Until(() => Stage.Maker<slobby_sceneMaker>() != lobby);
 		Stage.Scene<slobby_sceneMaker>("SLobby");
 		Assert.Equal("캐릭터 뽑기\n1000 골드", Text("/UI Root/Panel1/CharpickBtn/child0/child0"));

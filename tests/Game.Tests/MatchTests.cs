@@ -218,10 +218,10 @@ public class MatchTests : IDisposable
 			Stage.Until(() => UserManager.GetInst().GetUserCount() == 2);
 			GameObject hp10 = GameObject.Find("/UI Root/items/item200"), hp10Special = GameObject.Find("/UI Root/items/item600");
 			hp10.SendMessage("OnClick");
-			Assert.True(hp10.GetComponent<UIToggle>().value);
-			Assert.Equal(200, PlayerManager.GetInst().GetGold());
+			Assert.Contains("item200  (on)", Stage.Say("show"));
 			hp10Special.SendMessage("OnClick");
 			Engine.Frame();
+			Assert.Equal("200", GameObject.Find("/PlayerStatus/GoldLabel").GetComponent<UILabel>().text);
 			Assert.False(hp10Special.GetComponent<UIToggle>().value);
 			Assert.Equal("골드가 부족합니다.", ready.okPanel.transform.FindChild("Dialog").FindChild("noticeLabel").GetComponent<UILabel>().text);
 			ready.Play();

@@ -3,8 +3,10 @@
 // when the scene loads, right after its scene maker. A line "PATH: TYPE, TYPE(field=value)" is the
 // object at PATH (from a root; a part missing on the way is a blank placeholder) with those components
 // in that order, the value set in that enum field. An object named after a field of the scene maker
-// is that field's placeholder, put there with its holder. "TABLE | LINE" is the line for each row of
-// that data table, "{column}" standing for the row's value.
+// is that field's placeholder, put there with its holder; "PATH = FIELD" (or
+// "FIELD[N]", an array's element) is that field's placeholder put at PATH under PATH's last name, its
+// holder gone. "TABLE | LINE" is the line for each row of that data table, "{column}" standing for the
+// row's value.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -16,20 +18,39 @@ namespace UnityEngine
 		static readonly Dictionary<string, string[]> scenes = new Dictionary<string, string[]>
 		{
 			// The option dialog holds the sound toggles, so they start when it first shows.
+			// The nickname dialog's input is the scene maker's nickInput; the language panel holds a
+			// button per language of Csv/language.
 			{ "SLobby", new[] {
 				"/SceneMaker/optDialog/optDialog/optMuteBgm",
-				"/SceneMaker/optDialog/optDialog/optMuteSound" } },
+				"/SceneMaker/optDialog/optDialog/optMuteSound",
+				"/SceneMaker/nickDialog/nickDialog/inputBg/idInput = nickInput",
+				"/SceneMaker/optDialog/optDialog/Dialog/Panel2/Korean: UIButton",
+				"/SceneMaker/optDialog/optDialog/Dialog/Panel2/English: UIButton",
+				"/SceneMaker/optDialog/optDialog/Dialog/Panel2/Japanese: UIButton" } },
 			// The buttons that take the Lobby to League and Mode to a quick start's room.
 			{ "Lobby", new[] { "/UI Root/Panel1/modeSelectBtn: lobby_modeSelectBtn" } },
 			{ "Mode", new[] { "/UI Root/Panel1/quickStartBtn: mode_quickStartBtn" } },
-			// The chat log's lines; a button for each ready item, its toggle flipping before its script.
+			// The equipped slots, named as OnEquipedSlotClick reads them.
+			{ "Equip", new[] {
+				"/SceneMaker/COpen = m_equippedSlotObj[0]",
+				"/SceneMaker/BOpen = m_equippedSlotObj[1]",
+				"/SceneMaker/AOpen = m_equippedSlotObj[2]",
+				"/SceneMaker/SOpen = m_equippedSlotObj[3]" } },
+			// The item button (its image shown once an item is held) and the special skill button.
+			{ "Game", new[] {
+				"/UI Root/Panel1/itemUseBtn: game_itemUseBtn",
+				"/UI Root/Panel1/itemUseBtn/itemImg: UISprite",
+				"/UI Root/Panel1/specialSkillBtn: game_specialSkillBtn" } },
+			// The chat log's lines; a button for each ready item, its toggle flipping before its script; the
+			// status bar, showing the gold less the chosen items'.
 			{ "Ready", new[] {
 				"/SceneMaker/chatGrid/chatGrid/line0: UILabel",
 				"/SceneMaker/chatGrid/chatGrid/line1: UILabel",
 				"/SceneMaker/chatGrid/chatGrid/line2: UILabel",
 				"/SceneMaker/chatGrid/chatGrid/line3: UILabel",
 				"Csv/item | /UI Root/items/item{id}: UIToggle, ready_itemBtn(type={id})",
-				"Csv/item | /UI Root/items/item{id}/Background: UISprite" } },
+				"Csv/item | /UI Root/items/item{id}/Background: UISprite",
+				"/PlayerStatus: lobby_playerStatus" } },
 		};
 
 		internal static void Build(string scene, Component maker)
@@ -63,10 +84,24 @@ namespace UnityEngine
 		static void Make(string line, Component maker)
 		{
 			string[] pathAndTypes = line.Split(": ");
-			string[] parts = pathAndTypes[0].Trim('/').Split('/');
+			string[] pathAndField = pathAndTypes[0].Split(" = ");
+			string[] parts = pathAndField[0].Trim('/').Split('/');
 			Transform parent = null;
 			for (int i = 0; i < parts.Length - 1; i++)
 				parent = Child(parent, parts[i]);
+			if (pathAndField.Length == 2)
+			{
+				string[] fieldAndIndex = pathAndField[1].TrimEnd(']').Split('[');
+				object value = maker.GetType().GetField(fieldAndIndex[0]).GetValue(maker);
+				if (fieldAndIndex.Length == 2)
+					value = ((System.Collections.IList)value)[int.Parse(fieldAndIndex[1])];
+				GameObject placeholder = value as GameObject ?? ((Component)value).gameObject;
+				GameObject holder = placeholder.transform.parent.gameObject;
+				placeholder.name = parts[parts.Length - 1];
+				placeholder.transform.SetParent(parent, false);
+				Engine.DestroyNow(holder);
+				return;
+			}
 			FieldInfo field = maker.GetType().GetField(parts[parts.Length - 1]);
 			if (field != null)
 			{

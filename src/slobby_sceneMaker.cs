@@ -60,6 +60,8 @@ public class slobby_sceneMaker : MonoBehaviour
 		LoadTimer = 0;
 		isWaiting = false;
 		page = 0;
+		// Gold held back for a ready room's chosen items is let go once the room is left.
+		PlayerManager.GetInst().SetGoldReducer(0);
 
 		// BGM 설정.
 		if(PlayerPrefs.GetInt("muteBgm", 0) == 0)

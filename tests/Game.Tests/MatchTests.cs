@@ -213,6 +213,11 @@ public class MatchTests : IDisposable
 	{
 		Stage.Web.Record.gold = 500;
 		ready_sceneMaker ready = QuickStart();
+		// Leaving the room lets go of the gold held for a chosen item.
+		GameObject.Find("/UI Root/items/item200").SendMessage("OnClick");
+		ready.OnBack();
+		Assert.Equal("500", Stage.Scene<slobby_sceneMaker>("SLobby").userGold.text);
+		ready = QuickStart();
 		using (Friend friend = new Friend("", "Mika"))
 		{
 			Stage.Until(() => UserManager.GetInst().GetUserCount() == 2);

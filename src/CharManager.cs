@@ -90,9 +90,8 @@ public class CharManager
 				continue;
 			}
 			
-			// Split on '\n' leaves no newline, so this check never strips; a trailing '\r' stays
-			// and is tolerated by int.Parse.
-			if( values[values.Length-1][values[values.Length-1].Length-1] == '\n' )
+			// A CRLF file leaves a '\r' on the last field, which is stripped.
+			if( values[values.Length-1].EndsWith('\r') )
 			{
 				values[values.Length-1] = values[values.Length-1].Substring(0, values[values.Length-1].Length-1);
 			}
@@ -124,7 +123,7 @@ public class CharManager
 				continue;
 			}
 			
-			if( values[values.Length-1][values[values.Length-1].Length-1] == '\n' )
+			if( values[values.Length-1].EndsWith('\r') )
 			{
 				values[values.Length-1] = values[values.Length-1].Substring(0, values[values.Length-1].Length-1);
 			}
@@ -158,7 +157,7 @@ public class CharManager
 				continue;
 			}
 			
-			if( values[values.Length-1][values[values.Length-1].Length-1] == '\n' )
+			if( values[values.Length-1].EndsWith('\r') )
 			{
 				values[values.Length-1] = values[values.Length-1].Substring(0, values[values.Length-1].Length-1);
 			}
@@ -192,7 +191,7 @@ public class CharManager
 				continue;
 			}
 			
-			if( values[values.Length-1][values[values.Length-1].Length-1] == '\n' )
+			if( values[values.Length-1].EndsWith('\r') )
 			{
 				values[values.Length-1] = values[values.Length-1].Substring(0, values[values.Length-1].Length-1);
 			}
@@ -203,8 +202,8 @@ public class CharManager
 			int grade = SubUtil.Grade2Num(values[filedDic["grade"]]);
 			int[] skills = SubUtil.GetIntArrayStr(values[filedDic["skillCsvIds"]]);
 			int rate = int.Parse(values[filedDic["rate"]]);
-			float buyCashGoogle = float.Parse(values[filedDic["buyCashGoogle"]]);
-			float buyCashApple = float.Parse(values[filedDic["buyCashApple"]]);
+			float buyCashGoogle = float.Parse(values[filedDic["buyCashGoogle"]], System.Globalization.CultureInfo.InvariantCulture);
+			float buyCashApple = float.Parse(values[filedDic["buyCashApple"]], System.Globalization.CultureInfo.InvariantCulture);
 
 			Character c = new Character(id, 1, resName, string.Empty, string.Empty, grade, charGradeMap[grade].equipSlotCnt, charGradeMap[grade].maxLevel, skills, buyCashGoogle, buyCashApple);
 			charMap[id] = c;

@@ -39,7 +39,7 @@ public class ConstManager  {
 				continue;
 			}
 			
-			if( values[values.Length-1][values[values.Length-1].Length-1] == '\n' )
+			if( values[values.Length-1].EndsWith('\r') )
 			{
 				values[values.Length-1] = values[values.Length-1].Substring(0, values[values.Length-1].Length-1);
 			}

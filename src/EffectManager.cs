@@ -44,8 +44,8 @@ public class EffectManager{
 	}
 	
 	/// <summary>
-	/// Shares effectEtcDic with GetShopEquipAniObj, so one name maps to whichever folder loaded it
-	/// first.
+	/// Shares effectEtcDic with GetShopEquipAniObj, whose names are kept under their folder's, so a
+	/// character and an equipment animation of one name stay apart.
 	/// </summary>
 	public Object GetShopCharAniObj(string name)
 	{
@@ -57,10 +57,10 @@ public class EffectManager{
 	
 	public Object GetShopEquipAniObj(string name)
 	{
-		if( effectEtcDic.ContainsKey(name) == false )
-			effectEtcDic[name] = Resources.Load("Effects/pickbox_equip/" + name);
+		if( effectEtcDic.ContainsKey("pickbox_equip/" + name) == false )
+			effectEtcDic["pickbox_equip/" + name] = Resources.Load("Effects/pickbox_equip/" + name);
 		
-		return effectEtcDic[name];
+		return effectEtcDic["pickbox_equip/" + name];
 	}
 	
 

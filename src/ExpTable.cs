@@ -73,7 +73,7 @@ class ExpTable {
 			if (field.Length == 0 || field[0].CompareTo(string.Empty) == 0)
 				continue; 
 			
-			if (field[field.Length - 1][field[field.Length - 1].Length - 1] == '\n')
+			if (field[field.Length - 1].EndsWith('\r'))
 				field[field.Length - 1] = field[field.Length - 1].Substring(0,  field[field.Length - 1].Length - 1);
 			
 			int cnt 			= int.Parse(field[columnOrder["cnt"]]);		
@@ -97,7 +97,7 @@ class ExpTable {
 			if (field.Length == 0 || field[0].CompareTo(string.Empty) == 0)
 				continue; 
 
-			if (field[field.Length - 1][field[field.Length - 1].Length - 1] == '\n')
+			if (field[field.Length - 1].EndsWith('\r'))
 				field[field.Length - 1] = field[field.Length - 1].Substring(0,  field[field.Length - 1].Length - 1);
 
 			int rank 	= int.Parse(field[columnOrder["rank"]]);		
@@ -121,7 +121,7 @@ class ExpTable {
 			if (field.Length == 0 || field[0].CompareTo(string.Empty) == 0)
 				continue; 
 			
-			if (field[field.Length - 1][field[field.Length - 1].Length - 1] == '\n')
+			if (field[field.Length - 1].EndsWith('\r'))
 				field[field.Length - 1] = field[field.Length - 1].Substring(0,  field[field.Length - 1].Length - 1);
 			
 			int cnt 	= int.Parse(field[columnOrder["cnt"]]);		
@@ -144,12 +144,12 @@ class ExpTable {
 			if (field.Length == 0 || field[0].CompareTo(string.Empty) == 0)
 				continue; 
 			
-			if (field[field.Length - 1][field[field.Length - 1].Length - 1] == '\n')
+			if (field[field.Length - 1].EndsWith('\r'))
 				field[field.Length - 1] = field[field.Length - 1].Substring(0,  field[field.Length - 1].Length - 1);
 			
 			int level 	= int.Parse(field[columnOrder["level"]]);		
 			int max_xp = int.Parse(field[columnOrder["maxExp"]]);		
-			float bonus_rp_per = float.Parse(field[columnOrder["bonusRankPointPer"]]);
+			float bonus_rp_per = float.Parse(field[columnOrder["bonusRankPointPer"]], System.Globalization.CultureInfo.InvariantCulture);
 
 
 			 PlayerTable temptable  = new PlayerTable();
@@ -174,7 +174,7 @@ class ExpTable {
 			if (field.Length == 0 || field[0].CompareTo(string.Empty) == 0)
 				continue; 
 
-			if (field[field.Length - 1][field[field.Length - 1].Length - 1] == '\n')
+			if (field[field.Length - 1].EndsWith('\r'))
 				field[field.Length - 1] = field[field.Length - 1].Substring(0,  field[field.Length - 1].Length - 1);
 
 			int grade 	= SubUtil.Grade2Num(field[columnOrder["grade"]]);		
@@ -201,7 +201,7 @@ class ExpTable {
 			if (field.Length == 0 || field[0].CompareTo(string.Empty) == 0)
 				continue; 
 			
-			if (field[field.Length - 1][field[field.Length - 1].Length - 1] == '\n')
+			if (field[field.Length - 1].EndsWith('\r'))
 				field[field.Length - 1] = field[field.Length - 1].Substring(0,  field[field.Length - 1].Length - 1);
 			
 			// Grade strings are converted with Grade2Num, so these keys are numbers and not the
@@ -240,7 +240,7 @@ class ExpTable {
 			if (field.Length == 0 || field[0].CompareTo(string.Empty) == 0)
 				continue; 
 			
-			if (field[field.Length - 1][field[field.Length - 1].Length - 1] == '\n')
+			if (field[field.Length - 1].EndsWith('\r'))
 				field[field.Length - 1] = field[field.Length - 1].Substring(0,  field[field.Length - 1].Length - 1);
 			
 			int id 	= int.Parse(field[columnOrder["petId"]]);		

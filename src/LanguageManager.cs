@@ -157,9 +157,9 @@ public class LanguageManager
 			string[] array2 = array[i].Split(';');
 			if (array2.Length != 0 && !(array2[0].CompareTo(string.Empty) == 0))
 			{
-				// Split on '\n' already removes newlines, so this trim only acts on data that
-				// still ends in one; an empty last field would throw on index -1.
-				if (array2[array2.Length - 1][array2[array2.Length - 1].Length - 1] == '\n')
+				// A CRLF file leaves a '\r' on the last field, which is stripped; an empty last field
+				// is kept as it is.
+				if (array2[array2.Length - 1].EndsWith('\r'))
 				{
 					array2[array2.Length - 1] = array2[array2.Length - 1].Substring(0, array2[array2.Length - 1].Length - 1);
 				}

@@ -90,7 +90,7 @@ public class MapManager
 			string[] array2 = array[i].Split(';');
 			if (array2.Length != 0 && !(array2[0].CompareTo(string.Empty) == 0))
 			{
-				if (array2[array2.Length - 1][array2[array2.Length - 1].Length - 1] == '\n')
+				if (array2[array2.Length - 1].EndsWith('\r'))
 				{
 					array2[array2.Length - 1] = array2[array2.Length - 1].Substring(0, array2[array2.Length - 1].Length - 1);
 				}

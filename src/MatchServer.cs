@@ -16,6 +16,7 @@ public class MatchServer
 	private IPEndPoint m_hostEP;
 
 	private byte[] m_recvData;
+	private Decoder m_decoder = Encoding.UTF8.GetDecoder();	// keeps a character split between two receives
 	private string			m_chatMsg;
 	private int				m_step;		// 0 unDecide
 										// 1 connect setp
@@ -474,7 +475,8 @@ public class MatchServer
 			if (recvTotalLength > 0) 
 			{
 				Monitor.Enter(this);
-				m_data += Encoding.UTF8.GetString(m_recvData, 0, recvTotalLength);
+				char[] chars = new char[m_decoder.GetCharCount(m_recvData, 0, recvTotalLength)];
+				m_data += new string(chars, 0, m_decoder.GetChars(m_recvData, 0, recvTotalLength, chars, 0));
 				Monitor.Exit(this);	
 				
 				// again recv
@@ -538,9 +540,10 @@ public class MatchServer
 				temp.Add(j);
 			}
 
+			System.Random random = new System.Random();
 			for (int j = 0; j < i; j++)
 			{
-				int charIdx = new System.Random().Next(temp.Count);
+				int charIdx = random.Next(temp.Count);
 				sequenceList.Add(temp[charIdx]);
 				temp.RemoveAt(charIdx);
 			}
@@ -688,7 +691,7 @@ public class WServer
 		{
             form.AddField(param.Key, param.Value);
 		}
-		WWW www = new WWW(m_url, form);
+		WWW www = new WWW("http://" + m_url, form);
 		
 		return www;
 	}

@@ -589,6 +589,9 @@ public class PlayerManager {
 		var card = (JsonObjectCollection)data["characterCard"];
 		var lv = int.Parse(card["level"].GetValue().ToString());
 		var exp = int.Parse(card["exp"].GetValue().ToString());
+		var upChar = GetCharacterOwn(int.Parse(card["characterCsvId"].GetValue().ToString()));
+		upChar.SetLevel(lv);
+		upChar.SetExp(exp);
 		var cardIds = (JsonArrayCollection)data["removeCharacterCardIds"];
 		foreach(var value in cardIds)
 		{
@@ -614,12 +617,12 @@ public class PlayerManager {
 	}
 	
 	public bool ParsePetData(string jsonText) {
-		// petMap is cleared even if the response turns out to be a failure. petIdMap is kept, so a
-		// repeated id throws inside AddPetOwn.
-		petMap.Clear();
+		// Both pet maps are rebuilt, and kept as they were when the response is a failure.
 		var parser = new JsonTextParser();
 		var json = (JsonObjectCollection)parser.Parse(jsonText);
 		if(SubUtil.FailCheckLog(json)) return false;
+		petMap.Clear();
+		petIdMap.Clear();
 		var data = (JsonObjectCollection)json["data"];
 		var petsCollection = (JsonArrayCollection)data["pets"];
 		foreach(var value in petsCollection)
@@ -667,13 +670,13 @@ public class PlayerManager {
 
 	public bool ParseEquipData(string jsonText) {
 		
-		// Both collections are cleared before parsing. equipmentMap is not cleared, so calling
-		// this a second time with the same ids throws on the duplicate Add.
-		equipedMap.Clear();
-		equipmentList.Clear();
+		// The collections are rebuilt, and kept as they were when the response is a failure.
 		var parser = new JsonTextParser();
 		var json = (JsonObjectCollection)parser.Parse(jsonText);
 		if(SubUtil.FailCheckLog(json)) return false;
+		equipedMap.Clear();
+		equipmentList.Clear();
+		equipmentMap.Clear();
 		var data = (JsonObjectCollection)json["data"];
 		var equipColllection = (JsonArrayCollection)data["equips"];
 		foreach(var value in equipColllection)
@@ -711,11 +714,11 @@ public class PlayerManager {
 		
 		// The character list is rebuilt from the server data. curCharacter is set only if an entry
 		// matches mountCharacterCsvId from the last login, and otherwise it keeps its old
-		// reference.
-		characterList.Clear();
+		// reference. A failure response keeps the list as it was.
 		var parser = new JsonTextParser();
 		var json = (JsonObjectCollection)parser.Parse(jsonText);
 		if(SubUtil.FailCheckLog(json)) return false;
+		characterList.Clear();
 		var data = (JsonObjectCollection)json["data"];
 		var charCollection = (JsonArrayCollection)data["characters"];
 		foreach(var value in charCollection)

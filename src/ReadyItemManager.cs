@@ -39,9 +39,8 @@ public class ReadyItemManager
 			if (field.Length == 0 || field[0].CompareTo(string.Empty) == 0)
 				continue; 
 
-			// Split('\n') already removed every newline, so this test never matches; a trailing
-			// '\r' from CRLF files stays on the last field.
-			if (field[field.Length - 1][field[field.Length - 1].Length - 1] == '\n')
+			// A trailing '\r' from CRLF files is stripped from the last field.
+			if (field[field.Length - 1].EndsWith('\r'))
 				field[field.Length - 1] = field[field.Length - 1].Substring(0,  field[field.Length - 1].Length - 1);
 {
 				int id = int.Parse(field[columnOrder["id"]]);	

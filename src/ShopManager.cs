@@ -49,7 +49,7 @@ public class ShopManager {
 			if (field.Length == 0 || field[0].CompareTo(string.Empty) == 0)
 				continue;
 			
-			if (field[field.Length - 1][field[field.Length - 1].Length - 1] == '\n')
+			if (field[field.Length - 1].EndsWith('\r'))
 				field[field.Length - 1] = field[field.Length - 1].Substring(0,  field[field.Length - 1].Length - 1);
 			
 			
@@ -61,9 +61,8 @@ public class ShopManager {
 			int good_ref_id		= int.Parse(field[columnOrder["goodRefId"]]);
 			int good_cnt		= int.Parse(field[columnOrder["goodCnt"]]);
 			int buy_resource_type		= int.Parse(field[columnOrder["buyResourceType"]]);
-			// float.Parse follows the current culture, so a device whose culture uses a comma
-			// decimal separator would read a value like "1.5" differently.
-			float buy_resource_cnt		= float.Parse(field[columnOrder["buyResourceCnt"]]);
+			// The table writes "1.5" whatever the device's culture.
+			float buy_resource_cnt		= float.Parse(field[columnOrder["buyResourceCnt"]], System.Globalization.CultureInfo.InvariantCulture);
 			string name = field[columnOrder["name"]];	
 			string title = field[columnOrder["title"]];	
 			string explain = field[columnOrder["explain"]];	

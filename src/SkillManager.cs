@@ -46,7 +46,7 @@ public class SkillManager
 			if (field.Length == 0 || field[0].CompareTo(string.Empty) == 0)
 				continue;
 
-			if (field[field.Length - 1][field[field.Length - 1].Length - 1] == '\n')
+			if (field[field.Length - 1].EndsWith('\r'))
 				field[field.Length - 1] = field[field.Length - 1].Substring(0,  field[field.Length - 1].Length - 1);
     
 
@@ -85,7 +85,7 @@ public class SkillManager
 			if (field.Length == 0 || field[0].CompareTo(string.Empty) == 0)
 				continue;
 
-			if (field[field.Length - 1][field[field.Length - 1].Length - 1] == '\n')
+			if (field[field.Length - 1].EndsWith('\r'))
 				field[field.Length - 1] = field[field.Length - 1].Substring(0,  field[field.Length - 1].Length - 1);
 
 

@@ -36,6 +36,14 @@ public class LobbyTests
 		Assert.Contains(Engine.Objects, o => o.name == "rabbit(Clone)");
 		Assert.Equal("00:01", lobby.timeRewardSecondsLabel.text);
 		Assert.Equal("Player", FriendManager.GetInst().GetMe().GetShowName());
+
+		// The first scene opened again logs in again and reads the player's things afresh.
+		Stage.Web.Record.pets.Add(new Servers.OwnedItem { id = "p1", csvId = 1 });
+		Stage.Say("scene Start");
+		Engine.Frame();
+		Stage.Scene<slobby_sceneMaker>("SLobby");
+		Assert.Equal(3, PlayerManager.GetInst().GetEquipList().Count);
+		Assert.Single(PlayerManager.GetInst().GetPetMap());
 	}
 
 	[Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -234,6 +235,28 @@ public class MatchTests : IDisposable
 			Assert.Equal(200, Stage.Web.Record.gold);
 			Assert.Equal(200, PlayerManager.GetInst().GetGold());
 		}
+	}
+
+	// A match server's message whose bytes come in two receives, split inside a Korean character.
+	[Fact]
+	public void AMessageSplitInsideACharacterIsReadWhole()
+	{
+		Stage.Lobby();
+		TcpListener host = new TcpListener(IPAddress.Loopback, 0);
+		host.Start();
+		MatchServer.GetInst().Connect("127.0.0.1", ((IPEndPoint)host.LocalEndpoint).Port);
+		using (Socket server = host.AcceptSocket())
+		{
+			Stage.Until(() => !MatchServer.GetInst().m_isDisconnected);
+			string json = "{\"api\":\"evt:chat\",\"ref\":{\"userId\":\"Mika\",\"type\":0,\"ref\":\"안녕\"}}";
+			byte[] frame = Encoding.UTF8.GetBytes(json.Length + ":" + json);
+			int cut = frame.Length - 5;	// after the first two of 녕's three bytes
+			server.Send(frame, cut, SocketFlags.None);
+			Stage.Say("wait 0.2");
+			server.Send(frame[cut..]);
+			Assert.Contains("\"ref\":\"안녕\"", Stage.Say("wait 0.2"));
+		}
+		host.Stop();
 	}
 
 	[Fact]

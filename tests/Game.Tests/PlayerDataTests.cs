@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
 using Xunit;
 
 public class PlayerDataTests
@@ -28,6 +31,35 @@ public class PlayerDataTests
 		Assert.Equal(3000, PetManager.GetInst().GetPetInfo(2).GetGoldPrice());
 		Assert.Equal(ReadyItem.ItemType.HPMaxPlus10, ReadyItemManager.GetInst().GetReadyItem(200).GetItemType());
 		Assert.Equal("That nickname is already taken.", LanguageManager.GetInst().GetText("NICK_OVERLAP"));
+	}
+
+	// Tables saved with Windows line endings, a last row ending in an empty field and no line end,
+	// read on a device whose culture writes decimals with a comma.
+	[Fact]
+	public void LoadersReadCrlfTablesAndDotDecimalsInAnyCulture()
+	{
+		string root = Directory.CreateTempSubdirectory().FullName, was = Resources.Root;
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		Directory.CreateDirectory(Path.Combine(root, "Csv"));
+		foreach (string file in Directory.GetFiles(Path.Combine(was, "Csv")))
+			File.WriteAllText(Path.Combine(root, "Csv", Path.GetFileName(file)), File.ReadAllText(file).Replace("\n", "\r\n"));
+		File.AppendAllText(Path.Combine(root, "Csv", "language.csv"), "NO_JAPANESE;없음;None;");
+		Resources.Root = root;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			LanguageManager.GetInst().SetBaseLanguage("Japanese");
+			Assert.Equal("購入", LanguageManager.GetInst().GetText("CHARACTER_PRICE"));
+			Assert.Equal(string.Empty, LanguageManager.GetInst().GetText("NO_JAPANESE"));
+			Assert.Equal(0.99f, ShopManager.GetInst().GetShopItemData()[1].BuyResourceCnt);
+			Assert.Equal(0.99f, CharManager.GetInst().GetCharInfo(101).GetPriceByGoogle());
+		}
+		finally
+		{
+			Resources.Root = was;
+			CultureInfo.CurrentCulture = culture;
+			Directory.Delete(root, true);
+		}
 	}
 
 	[Fact]
@@ -68,6 +100,17 @@ public class PlayerDataTests
 		Assert.Equal(1, errorCode);
 		Assert.Equal("unknown ticket", message);
 		Assert.False(PlayerManager.GetInst().ParseCharMountData(@"{""fail"":{""code"":9,""message"":""not owned""}}"));
+	}
+
+	[Fact]
+	public void CharacterUpgradeAnswerSetsTheCharactersLevelAndExp()
+	{
+		PlayerManager player = PlayerManager.GetInst();
+		player.ParseCharacterData(Login);
+		Assert.True(player.ParseCharUpData(@"{""data"":{""userGold"":2500,""characterCard"":{""characterCsvId"":101,""level"":3,""exp"":40},
+			""removeCharacterCardIds"":[],""removeMaterialCardIds"":[]}}"));
+		Assert.Equal(3, player.GetCharacterOwn(101).GetLevel());
+		Assert.Equal(40, player.GetCharacterOwn(101).GetExp());
 	}
 
 	[Fact]

@@ -652,7 +652,10 @@ public class Buff {
 		}
 		else if(m_type == BuffType.NetAttackSlow)
 		{
-			Object.Destroy(unit.transform.FindChild("netEffect").gameObject);
+			// A net whose effect prefab was missing left no effect to remove.
+			Transform netEffect = unit.transform.FindChild("netEffect");
+			if(netEffect != null)
+				Object.Destroy(netEffect.gameObject);
 		}
 		else if(m_type == BuffType.Scanner)
 		{
@@ -1354,6 +1357,7 @@ public class Buff {
 			Unit target = goTemp.GetComponent<Unit>();
 			if(unit != target && target.isDead == false)
 			{
+				float targetValue = value;
 				if(value < 0)
 				{
 					if(target.user.ReadyItemActive(ReadyItem.ItemType.DefenceDebuff) == true)
@@ -1362,13 +1366,12 @@ public class Buff {
 					}
 
 					float minusSkillValue = target.user.GetSkillValue(Skill.SkillType.HPReduceDefence, 0, null);
-					// value is reassigned inside the loop, so each target's reduction is applied
-					// on top of the value left by the previous target. Example: -20 with a 0.5
-					// defence gives -10 for that target, and the next target starts from -10.
-					value = value - (value * minusSkillValue);
+					// Each target's own defence reduces its share only. Example: -20 with a 0.5
+					// defence gives -10 for that target, and the next target starts from -20 again.
+					targetValue = value - (value * minusSkillValue);
 				}
 
-				target.OffsetHp(value);
+				target.OffsetHp(targetValue);
 				// A kill is counted for the caster when this hit leaves the target at zero HP or
 				// below.
 				if(target.GetHp() <= 0)
@@ -1388,6 +1391,7 @@ public class Buff {
 			// Unlike HPPlusAll, dead units are not skipped here.
 			if(unit != target)
 			{
+				float targetValue = value;
 				if(value < 0)
 				{
 					if(target.user.ReadyItemActive(ReadyItem.ItemType.DefenceDebuff) == true)
@@ -1396,12 +1400,11 @@ public class Buff {
 					}
 
 					float minusSkillValue = target.user.GetSkillValue(Skill.SkillType.SPReduceDefence, 0, null);
-					// value carries over between targets here too, so the order of elementList
-					// changes how much SP each target loses.
-					value = value - (value * minusSkillValue);
+					// As in HPPlusAll, each target's defence reduces its own share only.
+					targetValue = value - (value * minusSkillValue);
 				}
 
-				target.OffsetSp(value);
+				target.OffsetSp(targetValue);
 				target.AddBuff(Clone());
 			}
 		}

@@ -190,12 +190,15 @@ public class ComUnit : Unit
                         List<PathFinderNode> path = null;
                         Point nearst;
                         int closest_distance;
-                        // chase_target can be null when no other live unit is reachable. The next
-                        // line dereferences it.
+                        // chase_target is null when no other live unit is reachable; the unit then
+                        // stays still.
                         Unit chase_target = FindCloserUnit(out path, out nearst, out closest_distance);
-                        Vector2 moving_axis = AABB.V2(chase_target.netPos - netPos);
-                        moving_axis.Normalize();
-                        axis_last = moving_axis;
+                        if (chase_target != null)
+                        {
+                            Vector2 moving_axis = AABB.V2(chase_target.netPos - netPos);
+                            moving_axis.Normalize();
+                            axis_last = moving_axis;
+                        }
                     }
                 }
             }
@@ -960,12 +963,15 @@ public class ComUnit : Unit
                     }
                     dists.Sort();
                     dists.Reverse();
-                    // dists[0] throws when no sampled spot was reachable. Equal lengths keep the
-                    // first point seen.
-                    nearst = points[dists[0]];
-                    destination = nearst;
+                    // With no reachable spot sampled, nearst stays (-1, -1) and nothing is set.
+                    // Equal lengths keep the first point seen.
+                    if (dists.Count > 0)
+                    {
+                        nearst = points[dists[0]];
+                        destination = nearst;
 
-                    destState = AIState.eAvoid;
+                        destState = AIState.eAvoid;
+                    }
                 }
             }
             target_state = destState;

@@ -1422,6 +1422,8 @@ public class Unit : MonoBehaviour {
 		GameObject obj = null;
 		for (int b = 0; b < tileMap.GetTilePrefabsListCount (); b++) {
 			tileMap.GetTilePrefabsListItem(b, out tileX, out tileY, out layer, out obj);
+			if (obj == null)
+				continue;
 			
 			Transform o = obj.transform;
 			

@@ -97,6 +97,7 @@ public class equip_equipSlot : MonoBehaviour
 		theEquipItem = item;
 		
 		transform.GetChild(1).gameObject.SetActive(false);
+		transform.GetChild(2).gameObject.SetActive(false);
 		
 		if(item == null)
 		{

@@ -364,10 +364,12 @@ public class equip_sceneMaker : MonoBehaviour
 
 		yield return w;
 
-		// On network or parse failure the blocking panel is hidden and the local mounts stay as
-		// they are, so IsChangedMount still reports the change.
+		// On network or parse failure the blocking panel is hidden, back works again and the local
+		// mounts stay as they are, so IsChangedMount still reports the change.
 		if (w.error != null)
 		{
+			GameObject.Find ("BackBtn").GetComponent<BoxCollider> ().enabled = true;
+			isBack = false;
 			m_EquipUpResultPanel.SetActive(false);
 			OpenOkPanel (null, false, 0, w.error);
 			PlayerManager.GetInst().WebRequestNetError(w, address);
@@ -382,6 +384,8 @@ public class equip_sceneMaker : MonoBehaviour
 			else
 			{				
 				print("EquipMountFail");
+				GameObject.Find ("BackBtn").GetComponent<BoxCollider> ().enabled = true;
+				isBack = false;
 				m_EquipUpResultPanel.SetActive(false);
 				OpenOkPanel (null, false, 0, "장비 장착에 실패했습니다.");
 				PlayerManager.GetInst().WebRequestError(w, address);

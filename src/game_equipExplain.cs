@@ -10,7 +10,9 @@ public class game_equipExplain : MonoBehaviour
 	// Unity Function Area
 	// =================================================================================
 	
-	private void Start() 
+	// Awake, not Start: a popup that starts inactive wakes inside Play's SetActive, before Play
+	// marks it busy, so a deferred Start can't mark it done while it shows.
+	private void Awake() 
 	{
 		Init();
 	}
@@ -52,10 +54,9 @@ public class game_equipExplain : MonoBehaviour
 	/// </summary>
 	public void Play(EquipmentOwn equipOwn)
 	{
-		m_bComplete = false;
-
     //==========================
     gameObject.SetActive(true);
+    m_bComplete = false;
 
     //==========================
     transform.FindChild("ItemBtn").gameObject.SetActive(false);
@@ -82,10 +83,9 @@ public class game_equipExplain : MonoBehaviour
 	//=========================================================================
 	public void Play(ReadyItem item)
 	{
-		m_bComplete = false;
-
     //==========================
     gameObject.SetActive(true);
+    m_bComplete = false;
 
     //==========================
     transform.FindChild("ItemBtn").gameObject.SetActive(true);

@@ -50,12 +50,16 @@ public class game_rankBar : MonoBehaviour
 		Transform rpTransform = transform.FindChild("rankingPoint");
 		rpTransform.GetChild(0).GetComponent<UILabel>().text = SubUtil.GetCommaNum(nRankingPoint);
 		
-		// Compares by reference with the logged-in user's data. The "me" marker is only ever
-		// switched on here, so a reused row keeps it on.
+		// Compares by reference with the logged-in user's data; a reused row of another player
+		// has the "me" marker switched off.
 		if(unitInfo.user == UserManager.GetInst().myUser)
 		{
 			Transform meTransform = transform.FindChild("me");
 			meTransform.gameObject.SetActive(true);
+		}
+		else
+		{
+			transform.FindChild("me").gameObject.SetActive(false);
 		}
 	}
 

@@ -267,6 +267,7 @@ public class pet_sceneMaker : MonoBehaviour {
 		
 		//에러
 		if(reqWWW.error != null){
+			GameObject.Find("BackBtn").GetComponent<BoxCollider>().enabled = true;
 			settingSpr.SetActive(false);
 			OpenOkBox(reqWWW.error);
 			PlayerManager.GetInst().WebRequestNetError(reqWWW,reqUrl);
@@ -280,6 +281,7 @@ public class pet_sceneMaker : MonoBehaviour {
 				GoToBack();
 			}else{
 				print("PetMountFail");
+				GameObject.Find("BackBtn").GetComponent<BoxCollider>().enabled = true;
 				settingSpr.SetActive(false);
 				OpenOkBox("펫 장착에 실패했습니다.");
 				PlayerManager.GetInst().WebRequestError(reqWWW,reqUrl);

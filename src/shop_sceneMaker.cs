@@ -227,6 +227,9 @@ public class shop_sceneMaker : MonoBehaviour {
     
         if(www.error != null) {
             BackBtnEnable(true);
+            // A draw again from the last result gets its buttons back.
+            yesgo_btn.SetActive(pickCid != 0);
+            nogo_btn.SetActive(pickCid != 0);
 
             shut_window.SetActive(false);
             
@@ -265,6 +268,8 @@ public class shop_sceneMaker : MonoBehaviour {
                 print("BuyFail");
 
                 BackBtnEnable(true);
+                yesgo_btn.SetActive(pickCid != 0);
+                nogo_btn.SetActive(pickCid != 0);
 
                 shut_window.SetActive(false);
                 

@@ -144,6 +144,7 @@ public class EquipPetTests
 		Click(Slot(equip, 0));
 		equip.OnEquipSellCancelClick();
 		Assert.False(equip.m_EquipSellDialog.activeSelf);
+		Assert.False(Slot(equip, 0).transform.GetChild(2).gameObject.activeSelf);
 		Assert.Equal("0", equip.m_sellGoldLabel.text);
 
 		equip.OnEquipSellBtnClick();
@@ -236,6 +237,17 @@ public class EquipPetTests
 		equip.OnEquipedSlotClick(equip.m_equippedSlotObj[1]);
 		equip.OnEquipSetupBtnClick();
 		Assert.True(equip.IsChangedMount());
+		// With the server unreachable the mount fails, and back works again.
+		Stage.Web.Stop();
+		try
+		{
+			equip.OnBack();
+			Stage.Until(() => !equip.m_EquipUpResultPanel.activeSelf);
+		}
+		finally
+		{
+			Stage.Web.Start();
+		}
 		Input.PressKey(KeyCode.Escape);
 		Stage.Scene<slobby_sceneMaker>("SLobby");
 		Assert.Empty(Mounts());
@@ -319,7 +331,19 @@ public class EquipPetTests
 		pet.OnOkPanelOkBtnClick();
 
 		Assert.Equal(string.Empty, Stage.Web.Record.mountPetId);
-		pet.OnBack();
+		// With the server unreachable the mount fails, and back works again.
+		Stage.Web.Stop();
+		try
+		{
+			pet.OnBack();
+			Stage.Until(() => PetOkText(pet) != null);
+		}
+		finally
+		{
+			Stage.Web.Start();
+		}
+		pet.OnOkPanelOkBtnClick();
+		Input.PressKey(KeyCode.Escape);
 		Stage.Scene<slobby_sceneMaker>("SLobby");
 		Assert.Equal(Stage.Web.Record.pets[0].id, Stage.Web.Record.mountPetId);
 		Assert.Single(Stage.Web.Record.pets);

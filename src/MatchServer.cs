@@ -475,7 +475,7 @@ public class MatchServer
 			if (recvTotalLength > 0) 
 			{
 				Monitor.Enter(this);
-				char[] chars = new char[m_decoder.GetCharCount(m_recvData, 0, recvTotalLength)];
+				char[] chars = new char[Encoding.UTF8.GetMaxCharCount(recvTotalLength)];
 				m_data += new string(chars, 0, m_decoder.GetChars(m_recvData, 0, recvTotalLength, chars, 0));
 				Monitor.Exit(this);	
 				

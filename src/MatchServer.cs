@@ -29,7 +29,7 @@ public class MatchServer
 	public string			m_matchResultSrl;
 	public bool				m_isDisconnected;
 	public bool				m_isPingTest;
-	public int				m_pingChanllengeCount;
+	public int				m_pingChallengeCount;
 	public string			m_userToken;
 	public float			gameStartTime;	// when the game's first tick went out
 
@@ -50,7 +50,7 @@ public class MatchServer
 		m_socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 		m_recvData = new byte[1024 * 20];
 		m_step = (int)ServerStep.CONNECTING;
-		m_pingChanllengeCount = 5;
+		m_pingChallengeCount = 5;
 	}
 
 	static MatchServer m_inst = null;
@@ -121,9 +121,7 @@ public class MatchServer
 		}
 
 
-		float t1 = Time.realtimeSinceStartup;
 		Monitor.Enter(this);
-		float dd =   Time.realtimeSinceStartup - t1;
 		if (m_data.Length > 0)
 		{
 			int posIndex = m_data.IndexOf(":");	// 포지션  위치
@@ -176,11 +174,11 @@ public class MatchServer
 			float ping = sendTime * 1000;
 			m_pingSec += (int)ping;
 
-			--m_pingChanllengeCount;
-			if (m_pingChanllengeCount <= 0) 
+			--m_pingChallengeCount;
+			if (m_pingChallengeCount <= 0) 
 			{
 				m_isPingTest = false;
-				m_pingChanllengeCount = 5;
+				m_pingChallengeCount = 5;
 				m_pingSec /= 5;
 				MonoBehaviour.print("Ping : " + m_pingSec);
 				SendMyInfo();
@@ -529,28 +527,28 @@ public class MatchServer
 		if (UserManager.GetInst().IsRoomMaster() == true) 
 		{
 			string curMapName = m_curMapName;	// 맵 동기화 시켜줘야 함 
-			int   i = 4;
+			int   slotCount = 4;
 			JsonObjectCollection masterNode = new JsonObjectCollection("master");
 			masterNode.Add(new JsonStringValue("mapName", curMapName));
 
-			List<int> temp = new List<int>();
+			List<int> restSlots = new List<int>();
 			List<int> sequenceList = new List<int>();
 			for (int j=0; j<4; j++) 
 			{
-				temp.Add(j);
+				restSlots.Add(j);
 			}
 
 			System.Random random = new System.Random();
-			for (int j = 0; j < i; j++)
+			for (int j = 0; j < slotCount; j++)
 			{
-				int charIdx = random.Next(temp.Count);
-				sequenceList.Add(temp[charIdx]);
-				temp.RemoveAt(charIdx);
+				int charIdx = random.Next(restSlots.Count);
+				sequenceList.Add(restSlots[charIdx]);
+				restSlots.RemoveAt(charIdx);
 			}
 
 
 			JsonArrayCollection userSequenceNode = new JsonArrayCollection();
-			for (int j = 0; j < i; j++) 
+			for (int j = 0; j < slotCount; j++) 
 			{
 				userSequenceNode.Add(new JsonNumericValue(sequenceList[j]));
 			}

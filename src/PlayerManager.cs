@@ -66,7 +66,7 @@ public class PlayerManager {
 	public int withdrawSeq = 0;
 	public int maxMultiKillCount;
 	public string extraInfo;
-	public bool IS_GPGS_AUTHERICATED;	// signed in to Google Play Games (slobby_sceneMaker)
+	public bool IS_GPGS_AUTHENTICATED;	// signed in to Google Play Games (slobby_sceneMaker)
 	public bool IS_SINGLE_PLAY;			// the game is played alone against computer players, driven locally
 	public bool lastIsSinglePlay;		// IS_SINGLE_PLAY when the last game started
 	public int lastMatchUserCount;		// the room's user count when the last game started
@@ -489,11 +489,11 @@ public class PlayerManager {
 		if(SubUtil.FailCheckLog(json)) return false;
 		var data = (JsonObjectCollection)json["data"];
 		var user = (JsonObjectCollection)data["user"];
-		var oldGold = int.Parse(user["gold"].GetValue().ToString());
+		var newGold = int.Parse(user["gold"].GetValue().ToString());
 		// The server sends the new total gold. The difference from the local value is stored as a
 		// pending amount rather than applied at once, and it is added later by GoldAdderCalc. For
 		// example, a server value of 1500 with a local value of 1200 gives a pending 300.
-		SetGoldAdder(oldGold - gold);
+		SetGoldAdder(newGold - gold);
 		
 		totalScore = int.Parse(user["rankPoint"].GetValue().ToString());
 		loseCount = int.Parse(user["loseCnt"].GetValue().ToString());
@@ -678,8 +678,8 @@ public class PlayerManager {
 		equipmentList.Clear();
 		equipmentMap.Clear();
 		var data = (JsonObjectCollection)json["data"];
-		var equipColllection = (JsonArrayCollection)data["equips"];
-		foreach(var value in equipColllection)
+		var equipCollection = (JsonArrayCollection)data["equips"];
+		foreach(var value in equipCollection)
 		{
 			var e = (JsonObjectCollection)value;
 			var id = e["_id"].GetValue().ToString();
@@ -952,10 +952,10 @@ public class PlayerManager {
 	/// removed either way.
 	/// </summary>
 	private void RemoveEquip(string uuid) {
-		foreach(var aChar in equipmentList) {
-			if(aChar.GetId() == uuid) {
-				equipmentList.Remove(aChar);
-				RemoveEquiped(aChar);
+		foreach(var aEquip in equipmentList) {
+			if(aEquip.GetId() == uuid) {
+				equipmentList.Remove(aEquip);
+				RemoveEquiped(aEquip);
 				break;
 			}
 		}

@@ -131,7 +131,7 @@ class QuestTable {
 		
 		// Without a sign-in nothing is reported or queued, so an achievement reached while signed
 		// out is lost unless the check is run again later.
-		if(PlayerManager.GetInst().IS_GPGS_AUTHERICATED)
+		if(PlayerManager.GetInst().IS_GPGS_AUTHENTICATED)
 		{
 			Social.ReportProgress(
 				temp, 

@@ -1029,7 +1029,7 @@ class Tutorial
 		}  
 		PlayerPrefs.SetInt("tutorial", 1);  
   
-		if (PlayerManager.GetInst().IS_GPGS_AUTHERICATED)  
+		if (PlayerManager.GetInst().IS_GPGS_AUTHENTICATED)  
 		{  
 			Social.ReportProgress("ACHIEVEMENT_ID_PLACEHOLDER", 100.0, (bool success) => {MonoBehaviour.print ("Quest2 : " + success);});  
 		}  

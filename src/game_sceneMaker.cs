@@ -626,7 +626,7 @@ public class game_sceneMaker : MonoBehaviour
         }
 
         totalRpLb.text = PlayerManager.GetInst().GetBestScore().ToString();
-        if (PlayerManager.GetInst().IS_GPGS_AUTHERICATED)
+        if (PlayerManager.GetInst().IS_GPGS_AUTHENTICATED)
         {
             long score = PlayerManager.GetInst().GetBestScore();
             string leaderBoardID = "LEADERBOARD_ID_BEST_SCORE";
@@ -637,7 +637,7 @@ public class game_sceneMaker : MonoBehaviour
                 });
         }
 
-        if (PlayerManager.GetInst().IS_GPGS_AUTHERICATED)
+        if (PlayerManager.GetInst().IS_GPGS_AUTHENTICATED)
         {
             Social.ReportScore(PlayerManager.GetInst().RepeatCount, "LEADERBOARD_ID_SURVIVAL_COUNT",
                 (bool a) =>

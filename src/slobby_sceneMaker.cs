@@ -75,7 +75,7 @@ public class slobby_sceneMaker : MonoBehaviour
 		SecondsUpdate();
 		
 		// 리더보드 업데이트.
-		if( PlayerManager.GetInst().IS_GPGS_AUTHERICATED)
+		if( PlayerManager.GetInst().IS_GPGS_AUTHENTICATED)
 		{
 			// An empty localId is the case this check skips. ChangeUser clears localId after
 			// success, so later loads of this scene skip the user change.
@@ -105,7 +105,7 @@ public class slobby_sceneMaker : MonoBehaviour
 		RefreshScene();
     
     // Quest사용자 인경우 업데이트.
-      if( PlayerManager.GetInst().IS_GPGS_AUTHERICATED)
+      if( PlayerManager.GetInst().IS_GPGS_AUTHENTICATED)
       {
         string id = "YOUR_ACHIEVEMENT_SURVIVAL_ID";
 
@@ -735,7 +735,7 @@ public class slobby_sceneMaker : MonoBehaviour
 	
 	public void ShowLeaderBoard()
 	{
-		if(PlayerManager.GetInst().IS_GPGS_AUTHERICATED)
+		if(PlayerManager.GetInst().IS_GPGS_AUTHENTICATED)
 		{
 			Social.ShowLeaderboardUI();
 		}
@@ -744,7 +744,7 @@ public class slobby_sceneMaker : MonoBehaviour
 				print("GPGS Login(LeaderBoard) : " + success);
 				if(success)
 				{
-					PlayerManager.GetInst().IS_GPGS_AUTHERICATED = true;
+					PlayerManager.GetInst().IS_GPGS_AUTHENTICATED = true;
 					
 					// 잠시후 다시 시도.
 					long best = PlayerManager.GetInst().GetBestScore(); 
@@ -764,7 +764,7 @@ public class slobby_sceneMaker : MonoBehaviour
 	
 	public void ShowQuest()
 	{
-    if(PlayerManager.GetInst().IS_GPGS_AUTHERICATED)
+    if(PlayerManager.GetInst().IS_GPGS_AUTHENTICATED)
     {
 			Social.ShowAchievementsUI();
 		}
@@ -773,7 +773,7 @@ public class slobby_sceneMaker : MonoBehaviour
 				print("GPGS Login(Quest) : " + success);
 				if(success)
 				{
-					PlayerManager.GetInst().IS_GPGS_AUTHERICATED = true;
+					PlayerManager.GetInst().IS_GPGS_AUTHENTICATED = true;
 					
 					// 잠시후 다시 시도.
 					long best = PlayerManager.GetInst().GetBestScore(); 

@@ -80,7 +80,7 @@ public class CharManager
 		string[] lines = text.Split('\n');
 		
 		// The header line names the columns, so column order in the file can change.
-		Dictionary<string, int> filedDic = SubUtil.SplitField(lines[0]);
+		Dictionary<string, int> fieldDic = SubUtil.SplitField(lines[0]);
 		for(int i = 1; i < lines.Length; ++i)
 		{
 			string[] values = lines[i].Split(';');
@@ -97,12 +97,12 @@ public class CharManager
 			}
 			
 			
-			int grade = SubUtil.Grade2Num(values[filedDic["grade"]]);
-			int equipSlotCnt = int.Parse(values[filedDic["equipSlotCnt"]]);
-			int maxLevel =  int.Parse(values[filedDic["maxLevel"]]);
-			int exp =  int.Parse(values[filedDic["exp"]]);
-			int sellGold = int.Parse(values[filedDic["sellGold"]]);
-			int upgradeGoldPerExp = int.Parse(values[filedDic["upgradeGoldPerExp"]]);
+			int grade = SubUtil.Grade2Num(values[fieldDic["grade"]]);
+			int equipSlotCnt = int.Parse(values[fieldDic["equipSlotCnt"]]);
+			int maxLevel =  int.Parse(values[fieldDic["maxLevel"]]);
+			int exp =  int.Parse(values[fieldDic["exp"]]);
+			int sellGold = int.Parse(values[fieldDic["sellGold"]]);
+			int upgradeGoldPerExp = int.Parse(values[fieldDic["upgradeGoldPerExp"]]);
 			charGradeMap[grade] = new CharGradeData(equipSlotCnt, maxLevel, exp, sellGold, upgradeGoldPerExp);
 		}	
 	}
@@ -114,7 +114,7 @@ public class CharManager
 		string text = textAsset.text;
 		string[] lines = text.Split('\n');
 		
-		Dictionary<string, int> filedDic = SubUtil.SplitField(lines[0]);
+		Dictionary<string, int> fieldDic = SubUtil.SplitField(lines[0]);
 		for(int i = 1; i < lines.Length; ++i)
 		{
 			string[] values = lines[i].Split(';');
@@ -129,11 +129,11 @@ public class CharManager
 			}
 			
 			
-			int grade = SubUtil.Grade2Num(values[filedDic["grade"]]);
+			int grade = SubUtil.Grade2Num(values[fieldDic["grade"]]);
 			
-			int exp =  int.Parse(values[filedDic["exp"]]);
-			int sellGold = int.Parse(values[filedDic["sellGold"]]);
-			int upgradeGold = int.Parse(values[filedDic["upgradeGold"]]);
+			int exp =  int.Parse(values[fieldDic["exp"]]);
+			int sellGold = int.Parse(values[fieldDic["sellGold"]]);
+			int upgradeGold = int.Parse(values[fieldDic["upgradeGold"]]);
 			this.materialGradeMap[grade] = new MaterialGradeData(exp, sellGold, upgradeGold);
 		}	
 	}
@@ -148,7 +148,7 @@ public class CharManager
 		string text = textAsset.text;
 		string[] lines = text.Split('\n');
 		
-		Dictionary<string, int> filedDic = SubUtil.SplitField(lines[0]);
+		Dictionary<string, int> fieldDic = SubUtil.SplitField(lines[0]);
 		for(int i = 1; i < lines.Length; ++i)
 		{
 			string[] values = lines[i].Split(';');
@@ -163,10 +163,10 @@ public class CharManager
 			}
 			
 			
-			int id = int.Parse(values[filedDic["id"]]);
-			string resName = values[filedDic["resName"]];
-			string name = values[filedDic["name"]];
-			int grade = SubUtil.Grade2Num(values[filedDic["grade"]]);
+			int id = int.Parse(values[fieldDic["id"]]);
+			string resName = values[fieldDic["resName"]];
+			string name = values[fieldDic["name"]];
+			int grade = SubUtil.Grade2Num(values[fieldDic["grade"]]);
 
 		}	
 	}
@@ -182,7 +182,7 @@ public class CharManager
 		string text = textAsset.text;
 		string[] lines = text.Split('\n');
 		
-		Dictionary<string, int> filedDic = SubUtil.SplitField(lines[0]);
+		Dictionary<string, int> fieldDic = SubUtil.SplitField(lines[0]);
 		for(int i = 1; i < lines.Length; ++i)
 		{
 			string[] values = lines[i].Split(';');
@@ -197,13 +197,13 @@ public class CharManager
 			}
 			
 			
-			int id = int.Parse(values[filedDic["id"]]);
-			string resName = values[filedDic["resName"]];
-			int grade = SubUtil.Grade2Num(values[filedDic["grade"]]);
-			int[] skills = SubUtil.GetIntArrayStr(values[filedDic["skillCsvIds"]]);
-			int rate = int.Parse(values[filedDic["rate"]]);
-			float buyCashGoogle = float.Parse(values[filedDic["buyCashGoogle"]], System.Globalization.CultureInfo.InvariantCulture);
-			float buyCashApple = float.Parse(values[filedDic["buyCashApple"]], System.Globalization.CultureInfo.InvariantCulture);
+			int id = int.Parse(values[fieldDic["id"]]);
+			string resName = values[fieldDic["resName"]];
+			int grade = SubUtil.Grade2Num(values[fieldDic["grade"]]);
+			int[] skills = SubUtil.GetIntArrayStr(values[fieldDic["skillCsvIds"]]);
+			int rate = int.Parse(values[fieldDic["rate"]]);
+			float buyCashGoogle = float.Parse(values[fieldDic["buyCashGoogle"]], System.Globalization.CultureInfo.InvariantCulture);
+			float buyCashApple = float.Parse(values[fieldDic["buyCashApple"]], System.Globalization.CultureInfo.InvariantCulture);
 
 			Character c = new Character(id, 1, resName, string.Empty, string.Empty, grade, charGradeMap[grade].equipSlotCnt, charGradeMap[grade].maxLevel, skills, buyCashGoogle, buyCashApple);
 			charMap[id] = c;

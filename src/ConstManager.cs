@@ -30,7 +30,7 @@ public class ConstManager  {
 		string text = textAsset.text;
 		string[] lines = text.Split('\n');
 		
-		Dictionary<string, int> filedDic = SubUtil.SplitField(lines[0]);
+		Dictionary<string, int> fieldDic = SubUtil.SplitField(lines[0]);
 		for(int i = 1; i < lines.Length; ++i)
 		{
 			string[] values = lines[i].Split(';');
@@ -44,8 +44,8 @@ public class ConstManager  {
 				values[values.Length-1] = values[values.Length-1].Substring(0, values[values.Length-1].Length-1);
 			}
 			
-			string key = values[filedDic["key"]];
-			int value = int.Parse(values[filedDic["value"]]);
+			string key = values[fieldDic["key"]];
+			int value = int.Parse(values[fieldDic["value"]]);
 				
 			// Add throws on a duplicate key, so keys must be unique in the file.
 			constMap.Add(key, value);

@@ -18,13 +18,13 @@ public class EquipManager  {
 	}
 	private static EquipManager inst;
 	
-	Dictionary<string, Object> charDic;
+	Dictionary<string, Object> equipDic;
 	Dictionary<int, Equipment> equipMap;
 	Dictionary<int, EquipGradeData> equipGradeMap;
 	
 	public EquipManager()
 	{
-		charDic = new Dictionary<string, Object>();
+		equipDic = new Dictionary<string, Object>();
 		equipMap = new Dictionary<int, Equipment>();
 		equipGradeMap = new Dictionary<int, EquipGradeData>();
 		// Depends on ExpTable for each grade's level cap, which LoadEquipCsv reads.
@@ -47,7 +47,7 @@ public class EquipManager  {
 		string text = textAsset.text;
 		string[] lines = text.Split('\n');
 		
-		Dictionary<string, int> filedDic = SubUtil.SplitField(lines[0]);
+		Dictionary<string, int> fieldDic = SubUtil.SplitField(lines[0]);
 		for(int i = 1; i < lines.Length; ++i)
 		{
 			string[] values = lines[i].Split(';');
@@ -62,9 +62,9 @@ public class EquipManager  {
 			}
 			
 			
-			int grade = SubUtil.Grade2Num(values[filedDic["grade"]]);
-			int vp = int.Parse(values[filedDic["vp"]]);
-			int sellGold = int.Parse(values[filedDic["sellGold"]]);
+			int grade = SubUtil.Grade2Num(values[fieldDic["grade"]]);
+			int vp = int.Parse(values[fieldDic["vp"]]);
+			int sellGold = int.Parse(values[fieldDic["sellGold"]]);
 
 			equipGradeMap[grade] = new EquipGradeData(vp, sellGold);
 		}	
@@ -78,7 +78,7 @@ public class EquipManager  {
 		string text = textAsset.text;
 		string[] lines = text.Split('\n');
 		
-		Dictionary<string, int> filedDic = SubUtil.SplitField(lines[0]);
+		Dictionary<string, int> fieldDic = SubUtil.SplitField(lines[0]);
 		for(int i = 1; i < lines.Length; ++i)
 		{
 			string[] values = lines[i].Split(';');
@@ -93,16 +93,16 @@ public class EquipManager  {
 			}
 			
 			
-			int id = int.Parse(values[filedDic["id"]]);
-			int imgId = int.Parse(values[filedDic["imgId"]]);
-			string name = values[filedDic["name"]];
-			string explain = values[filedDic["explain"]];
-			string skillView = values[filedDic["skillView"]];
-			int grade =  SubUtil.Grade2Num(values[filedDic["grade"]]);
+			int id = int.Parse(values[fieldDic["id"]]);
+			int imgId = int.Parse(values[fieldDic["imgId"]]);
+			string name = values[fieldDic["name"]];
+			string explain = values[fieldDic["explain"]];
+			string skillView = values[fieldDic["skillView"]];
+			int grade =  SubUtil.Grade2Num(values[fieldDic["grade"]]);
 			// skillCsvIds holds a list of skill ids parsed by SubUtil.
-			int[] skills = SubUtil.GetIntArrayStr(values[filedDic["skillCsvIds"]]);
-			int effectTarget =  int.Parse(values[filedDic["effectTarget"]]);
-			int seriesNo =  int.Parse(values[filedDic["seriesNo"]]);
+			int[] skills = SubUtil.GetIntArrayStr(values[fieldDic["skillCsvIds"]]);
+			int effectTarget =  int.Parse(values[fieldDic["effectTarget"]]);
+			int seriesNo =  int.Parse(values[fieldDic["seriesNo"]]);
 			
 			// '@' in the table stands for a line break in explanation texts.
 			explain = explain.Replace('@', '\n');
@@ -116,12 +116,12 @@ public class EquipManager  {
 	
 	public Object GetEquipObj(string name)
 	{
-		if( charDic.ContainsKey(name) == false )
+		if( equipDic.ContainsKey(name) == false )
 		{
-			charDic[name] = Resources.Load("Maps/equip/" + name + "/" + name);
+			equipDic[name] = Resources.Load("Maps/equip/" + name + "/" + name);
 		}
 		
-		return charDic[name];
+		return equipDic[name];
 	}	
 	
 	/// <summary>

@@ -85,7 +85,7 @@ public class ItemManager
 		string text = textAsset.text;
 		string[] lines = text.Split('\n');
 		
-		Dictionary<string, int> filedDic = SubUtil.SplitField(lines[0]);
+		Dictionary<string, int> fieldDic = SubUtil.SplitField(lines[0]);
 		for(int i = 1; i < lines.Length; ++i)
 		{
 			string[] values = lines[i].Split(';');
@@ -100,10 +100,10 @@ public class ItemManager
 			}
 			
 			
-			int id = int.Parse(values[filedDic["id"]]);
-			string name = values[filedDic["name"]];
-			int storeGold = int.Parse(values[filedDic["gold"]]);
-			bool isSell = (int.Parse(values[filedDic["isSell"]]) == 1) ? true : false;
+			int id = int.Parse(values[fieldDic["id"]]);
+			string name = values[fieldDic["name"]];
+			int storeGold = int.Parse(values[fieldDic["gold"]]);
+			bool isSell = (int.Parse(values[fieldDic["isSell"]]) == 1) ? true : false;
 			
 			StoreItem item = new StoreItem(id, name, storeGold, isSell);
 			storeItemMap[id] = item;

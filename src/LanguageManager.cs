@@ -148,29 +148,29 @@ public class LanguageManager
 	{
 		TextAsset textAsset = (TextAsset)Resources.Load("Csv/language");
 		string text = textAsset.text;
-		string[] array = text.Split('\n');
-		Dictionary<string, int> dictionary = SubUtil.SplitField(array[0]);
-		for (int i = 1; i < array.Length; i++)
+		string[] lines = text.Split('\n');
+		Dictionary<string, int> fieldDic = SubUtil.SplitField(lines[0]);
+		for (int i = 1; i < lines.Length; i++)
 		{
 			// The header row maps column names to indexes; rows with an empty first field are
 			// skipped.
-			string[] array2 = array[i].Split(';');
-			if (array2.Length != 0 && !(array2[0].CompareTo(string.Empty) == 0))
+			string[] values = lines[i].Split(';');
+			if (values.Length != 0 && !(values[0].CompareTo(string.Empty) == 0))
 			{
 				// A CRLF file leaves a '\r' on the last field, which is stripped; an empty last field
 				// is kept as it is.
-				if (array2[array2.Length - 1].EndsWith('\r'))
+				if (values[values.Length - 1].EndsWith('\r'))
 				{
-					array2[array2.Length - 1] = array2[array2.Length - 1].Substring(0, array2[array2.Length - 1].Length - 1);
+					values[values.Length - 1] = values[values.Length - 1].Substring(0, values[values.Length - 1].Length - 1);
 				}
-				string key = array2[dictionary["id"]];
-				string value = array2[dictionary["Korean"]];
-				string value2 = array2[dictionary["English"]];
-				string value3 = array2[dictionary["Japanese"]];
+				string key = values[fieldDic["id"]];
+				string krText = values[fieldDic["Korean"]];
+				string enText = values[fieldDic["English"]];
+				string jpText = values[fieldDic["Japanese"]];
 				// Add throws on a duplicate id, so every id in the sheet must be unique.
-				krData.Add(key, value);
-				enData.Add(key, value2);
-				japanData.Add(key, value3);
+				krData.Add(key, krText);
+				enData.Add(key, enText);
+				japanData.Add(key, jpText);
 			}
 		}
 	}

@@ -54,26 +54,26 @@ public class LeagueManager
 	{
 		TextAsset textAsset = (TextAsset)Resources.Load("Csv/league");
 		string text = textAsset.text;
-		string[] array = text.Split('\n');
-		Dictionary<string, int> dictionary = SubUtil.SplitField(array[0]);
-		for (int i = 1; i < array.Length; i++)
+		string[] lines = text.Split('\n');
+		Dictionary<string, int> fieldDic = SubUtil.SplitField(lines[0]);
+		for (int i = 1; i < lines.Length; i++)
 		{
-			string[] array2 = array[i].Split(';');
-			if (array2.Length != 0 && !(array2[0].CompareTo(string.Empty) == 0))
+			string[] values = lines[i].Split(';');
+			if (values.Length != 0 && !(values[0].CompareTo(string.Empty) == 0))
 			{
-				if (array2[array2.Length - 1].EndsWith('\r'))
+				if (values[values.Length - 1].EndsWith('\r'))
 				{
-					array2[array2.Length - 1] = array2[array2.Length - 1].Substring(0, array2[array2.Length - 1].Length - 1);
+					values[values.Length - 1] = values[values.Length - 1].Substring(0, values[values.Length - 1].Length - 1);
 				}
 				// Numeric fields must parse as integers or loading throws; a repeated id
 				// overwrites the earlier row instead of failing.
-				int id = int.Parse(array2[dictionary["id"]]);
-				string name = array2[dictionary["name"]];
-				int minLevel = int.Parse(array2[dictionary["needLevel"]]);
-				int needHeart = int.Parse(array2[dictionary["needHeart"]]);
+				int id = int.Parse(values[fieldDic["id"]]);
+				string name = values[fieldDic["name"]];
+				int minLevel = int.Parse(values[fieldDic["needLevel"]]);
+				int needHeart = int.Parse(values[fieldDic["needHeart"]]);
 				// Only the value 1 means a ticket is needed; any other number means no ticket.
-				bool isNeedTicket = int.Parse(array2[dictionary["isNeedTicket"]]) == 1;
-				int rewardPersonelPoint = int.Parse(array2[dictionary["rewardRankPoint"]]);
+				bool isNeedTicket = int.Parse(values[fieldDic["isNeedTicket"]]) == 1;
+				int rewardPersonelPoint = int.Parse(values[fieldDic["rewardRankPoint"]]);
 				leagueDic[id] = new LeagueData(id, name, minLevel, needHeart, isNeedTicket, rewardPersonelPoint);
 			}
 		}

@@ -83,27 +83,27 @@ public class MapManager
 	{
 		TextAsset textAsset = (TextAsset)Resources.Load("Csv/map");
 		string text = textAsset.text;
-		string[] array = text.Split('\n');
-		Dictionary<string, int> dictionary = SubUtil.SplitField(array[0]);
-		for (int i = 1; i < array.Length; i++)
+		string[] lines = text.Split('\n');
+		Dictionary<string, int> fieldDic = SubUtil.SplitField(lines[0]);
+		for (int i = 1; i < lines.Length; i++)
 		{
-			string[] array2 = array[i].Split(';');
-			if (array2.Length != 0 && !(array2[0].CompareTo(string.Empty) == 0))
+			string[] values = lines[i].Split(';');
+			if (values.Length != 0 && !(values[0].CompareTo(string.Empty) == 0))
 			{
-				if (array2[array2.Length - 1].EndsWith('\r'))
+				if (values[values.Length - 1].EndsWith('\r'))
 				{
-					array2[array2.Length - 1] = array2[array2.Length - 1].Substring(0, array2[array2.Length - 1].Length - 1);
+					values[values.Length - 1] = values[values.Length - 1].Substring(0, values[values.Length - 1].Length - 1);
 				}
-				string name = array2[dictionary["name"]];
-				int[] intArrayStr = SubUtil.GetIntArrayStr(array2[dictionary["user_count"]]);
-				int rATE = int.Parse(array2[dictionary["rate"]]);
+				string name = values[fieldDic["name"]];
+				int[] userCounts = SubUtil.GetIntArrayStr(values[fieldDic["user_count"]]);
+				int rate = int.Parse(values[fieldDic["rate"]]);
 				MapData mapData = default(MapData);
-				mapData.RATE = rATE;
+				mapData.RATE = rate;
 				mapData.NAME = name;
 				mapData.USER_COUNT = new List<int>();
-				for (int j = 0; j < intArrayStr.Length; j++)
+				for (int j = 0; j < userCounts.Length; j++)
 				{
-					mapData.USER_COUNT.Add(intArrayStr[j]);
+					mapData.USER_COUNT.Add(userCounts[j]);
 				}
 				mapDatas.Add(mapData);
 			}

@@ -32,31 +32,31 @@ public class PetManager
 	{
 		TextAsset textAsset = (TextAsset)Resources.Load("Csv/pet");
 		string text = textAsset.text;
-		string[] array = text.Split('\n');
-		Dictionary<string, int> dictionary = SubUtil.SplitField(array[0]);
-		for (int i = 1; i < array.Length; i++)
+		string[] lines = text.Split('\n');
+		Dictionary<string, int> fieldDic = SubUtil.SplitField(lines[0]);
+		for (int i = 1; i < lines.Length; i++)
 		{
-			string[] array2 = array[i].Split(';');
-			if (array2.Length != 0 && !(array2[0].CompareTo(string.Empty) == 0))
+			string[] values = lines[i].Split(';');
+			if (values.Length != 0 && !(values[0].CompareTo(string.Empty) == 0))
 			{
-				if (array2[array2.Length - 1].EndsWith('\r'))
+				if (values[values.Length - 1].EndsWith('\r'))
 				{
-					array2[array2.Length - 1] = array2[array2.Length - 1].Substring(0, array2[array2.Length - 1].Length - 1);
+					values[values.Length - 1] = values[values.Length - 1].Substring(0, values[values.Length - 1].Length - 1);
 				}
-				int num = int.Parse(array2[dictionary["id"]]);
-				string name = array2[dictionary["name"]];
-				string resName = array2[dictionary["resName"]];
-				int[] intArrayStr = SubUtil.GetIntArrayStr(array2[dictionary["skillCsvIds"]]);
-				int needLevel = int.Parse(array2[dictionary["needLevel"]]);
-				int gold = int.Parse(array2[dictionary["gold"]]);
-				int gem = int.Parse(array2[dictionary["gem"]]);
-				string explain = array2[dictionary["explain"]];
+				int id = int.Parse(values[fieldDic["id"]]);
+				string name = values[fieldDic["name"]];
+				string resName = values[fieldDic["resName"]];
+				int[] skills = SubUtil.GetIntArrayStr(values[fieldDic["skillCsvIds"]]);
+				int needLevel = int.Parse(values[fieldDic["needLevel"]]);
+				int gold = int.Parse(values[fieldDic["gold"]]);
+				int gem = int.Parse(values[fieldDic["gem"]]);
+				string explain = values[fieldDic["explain"]];
 				// '@' in the explain text marks a line break.
 				explain = explain.Replace('@', '\n');
 				// Needs ExpTable loaded first for the pet's max level; a repeated id overwrites
 				// the earlier pet.
-				Pet value = new Pet(num, name, resName, ExpTable.GetInst().GetPetMaxLevel(num), needLevel, gold, gem, intArrayStr, explain);
-				petDictionary[num] = value;
+				Pet pet = new Pet(id, name, resName, ExpTable.GetInst().GetPetMaxLevel(id), needLevel, gold, gem, skills, explain);
+				petDictionary[id] = pet;
 			}
 		}
 	}

@@ -117,30 +117,30 @@ public class MapManager
 	public string ChoiceMap(int userCount)
 	{
 		List<MapData> list = new List<MapData>();
-		foreach (MapData mapData2 in mapDatas)
+		foreach (MapData mapData in mapDatas)
 		{
-			if (mapData2.USER_COUNT.Contains(userCount))
+			if (mapData.USER_COUNT.Contains(userCount))
 			{
-				list.Add(mapData2);
+				list.Add(mapData);
 			}
 		}
-		int num = 0;
-		foreach (MapData item in list)
+		int totalRate = 0;
+		foreach (MapData mapData in list)
 		{
-			num += item.RATE;
+			totalRate += mapData.RATE;
 		}
 		// When no map matches or all rates are zero, the name "debug_map" is returned.
-		if (num >= 1)
+		if (totalRate >= 1)
 		{
 			// Uses a new unseeded System.Random, not the seeded Chemi.Random, so the choice is not
 			// repeated across clients by SetRandomSeed.
-			int num2 = new System.Random().Next(1, num + 1);
-			foreach (MapData item2 in list)
+			int draw = new System.Random().Next(1, totalRate + 1);
+			foreach (MapData mapData in list)
 			{
-				num2 -= item2.RATE;
-				if (num2 <= 0)
+				draw -= mapData.RATE;
+				if (draw <= 0)
 				{
-					return item2.NAME;
+					return mapData.NAME;
 				}
 			}
 		}
@@ -164,44 +164,44 @@ public class MapManager
 
 	public Point ConvertIsoToOrthCoord(int x, int y)
 	{
-		// Example: iso (3,5) gives num2 = 2+1+3 = 6 and num = -2+3+64 = 65, so the result is
+		// Example: iso (3,5) gives orthX = 2+1+3 = 6 and orthY = -2+3+64 = 65, so the result is
 		// (6,65).
-		int num = -(y / 2);
-		int num2 = y / 2 + y % 2;
-		num += x + 64;
-		num2 += x;
-		return new Point(num2, num);
+		int orthY = -(y / 2);
+		int orthX = y / 2 + y % 2;
+		orthY += x + 64;
+		orthX += x;
+		return new Point(orthX, orthY);
 	}
 
 	public void GetIsoTilePos(Vector3 pos, out int oriX, out int oriY)
 	{
-		float num = 0.82f;
-		float num2 = 0.3f;
-		float num3 = num2 * 2f;
+		float tileWidth = 0.82f;
+		float rowHeight = 0.3f;
+		float rowPairHeight = rowHeight * 2f;
 		// Tiles are 0.82 wide and rows step 0.3, so each pair of rows spans 0.6; the slope 0.7317
 		// is 0.6/0.82. The rough cell is then moved to the diamond neighbour on whichever edge
 		// line the point lies beyond.
-		float num4 = (pos.x + num / 2f) / num;
-		float num5 = (pos.y + 0.08f) / num3;
-		float num6 = 0.73170733f;
-		oriX = (int)num4;
-		oriY = (int)num5 * 2;
-		float num7 = pos.y - (float)oriY * num2 - Z_OFFSET;
-		float num8 = pos.x - (float)oriX * num;
-		if (num7 < num6 * num8 - num2)
+		float cellX = (pos.x + tileWidth / 2f) / tileWidth;
+		float cellY = (pos.y + 0.08f) / rowPairHeight;
+		float slope = 0.73170733f;
+		oriX = (int)cellX;
+		oriY = (int)cellY * 2;
+		float dy = pos.y - (float)oriY * rowHeight - Z_OFFSET;
+		float dx = pos.x - (float)oriX * tileWidth;
+		if (dy < slope * dx - rowHeight)
 		{
 			oriY--;
 		}
-		else if (num7 > 0f - num6 * num8 + num2)
+		else if (dy > 0f - slope * dx + rowHeight)
 		{
 			oriY++;
 		}
-		else if (num7 < 0f - num6 * num8 - num2)
+		else if (dy < 0f - slope * dx - rowHeight)
 		{
 			oriY--;
 			oriX--;
 		}
-		else if (num7 > num6 * num8 + num2)
+		else if (dy > slope * dx + rowHeight)
 		{
 			oriY++;
 			oriX--;
@@ -210,68 +210,66 @@ public class MapManager
 
 	public float IsoLineFuncChar(int originDir, Vector3 tp, float offset, float x)
 	{
-		float num = 0.73170733f;
+		float slope = 0.73170733f;
 		// Directions 1, 3, 7 and 9 select the four diamond edges, each a line of slope ±0.7317
 		// through tp shifted by offset; any other direction returns 0.
 		if (originDir == 3)
 		{
-			return num * (x - tp.x) - offset + tp.y;
+			return slope * (x - tp.x) - offset + tp.y;
 		}
 		if (originDir == 9)
 		{
-			return 0f - num * (x - tp.x) + offset + tp.y;
+			return 0f - slope * (x - tp.x) + offset + tp.y;
 		}
 		if (originDir == 1)
 		{
-			return 0f - num * (x - tp.x) - offset + tp.y;
+			return 0f - slope * (x - tp.x) - offset + tp.y;
 		}
 		if (originDir == 7)
 		{
-			return num * (x - tp.x) + offset + tp.y;
+			return slope * (x - tp.x) + offset + tp.y;
 		}
 		return 0f;
 	}
 
 	public Vector2 GetTileCenterPos(int x, int y)
 	{
-		float num = 0.3f;
-		float num2 = 0.82f;
-		float num3 = Z_OFFSET;
-		float num4 = 0f;
+		float rowHeight = 0.3f;
+		float tileWidth = 0.82f;
+		float offsetX = 0f;
 		// Odd rows are shifted half a tile to the right.
 		if (y % 2 != 0)
 		{
-			num4 = num2 / 2f;
+			offsetX = tileWidth / 2f;
 		}
-		return new Vector2(num2 * (float)x + num4, num * (float)y + num3);
+		return new Vector2(tileWidth * (float)x + offsetX, rowHeight * (float)y + Z_OFFSET);
 	}
 
 	public float IsoLineFunc(int dir, int x, int y, float curX)
 	{
-		float num = 0.73170733f;
-		float num2 = 0.3f;
-		float num3 = 0.82f;
-		float num4 = Z_OFFSET;
-		float num5 = 0f;
+		float slope = 0.73170733f;
+		float rowHeight = 0.3f;
+		float tileWidth = 0.82f;
+		float offsetX = 0f;
 		if (y % 2 != 0)
 		{
-			num5 = num3 / 2f;
+			offsetX = tileWidth / 2f;
 		}
 		if (dir == 3)
 		{
-			return num * (curX - (float)x * num3 - num5) - num2 + (float)y * num2 + num4;
+			return slope * (curX - (float)x * tileWidth - offsetX) - rowHeight + (float)y * rowHeight + Z_OFFSET;
 		}
 		if (dir == 9)
 		{
-			return 0f - num * (curX - (float)x * num3 - num5) + num2 + (float)y * num2 + num4;
+			return 0f - slope * (curX - (float)x * tileWidth - offsetX) + rowHeight + (float)y * rowHeight + Z_OFFSET;
 		}
 		if (dir == 1)
 		{
-			return 0f - num * (curX - (float)x * num3 - num5) - num2 + (float)y * num2 + num4;
+			return 0f - slope * (curX - (float)x * tileWidth - offsetX) - rowHeight + (float)y * rowHeight + Z_OFFSET;
 		}
 		if (dir == 7)
 		{
-			return num * (curX - (float)x * num3 - num5) + num2 + (float)y * num2 + num4;
+			return slope * (curX - (float)x * tileWidth - offsetX) + rowHeight + (float)y * rowHeight + Z_OFFSET;
 		}
 		return 0f;
 	}
@@ -284,7 +282,7 @@ public class MapManager
 	/// </summary>
 	public bool IsCollisionIsoBody(Vector3 start, Vector3 next, Vector3 dir, out Vector3 normal, out Vector3 tangent)
 	{
-		float num = 0.73170733f;
+		float slope = 0.73170733f;
 		int oriX;
 		int oriY;
 		GetIsoTilePos(next, out oriX, out oriY);
@@ -294,18 +292,18 @@ public class MapManager
 		{
 			return false;
 		}
-		int[] array = new int[4] { 3, 1, 9, 7 };
-		float num2 = -1f;
-		foreach (int num3 in array)
+		int[] edgeDirs = new int[4] { 3, 1, 9, 7 };
+		float crossRatio = -1f;
+		foreach (int edgeDir in edgeDirs)
 		{
 			// The lower edges (3, 1) have the outside below their line, the upper edges (9, 7) above.
-			float num4 = (num3 == 3 || num3 == 1) ? -1f : 1f;
-			float num5 = num4 * (start.y - IsoLineFunc(num3, oriX, oriY, start.x));
-			float num6 = num4 * (next.y - IsoLineFunc(num3, oriX, oriY, next.x));
-			if (num5 > 0f && num6 <= 0f && num5 / (num5 - num6) > num2)
+			float side = (edgeDir == 3 || edgeDir == 1) ? -1f : 1f;
+			float startDist = side * (start.y - IsoLineFunc(edgeDir, oriX, oriY, start.x));
+			float nextDist = side * (next.y - IsoLineFunc(edgeDir, oriX, oriY, next.x));
+			if (startDist > 0f && nextDist <= 0f && startDist / (startDist - nextDist) > crossRatio)
 			{
-				num2 = num5 / (num5 - num6);
-				normal = new Vector3((num3 == 3 || num3 == 9) ? num : (0f - num), num4, 0f).normalized;
+				crossRatio = startDist / (startDist - nextDist);
+				normal = new Vector3((edgeDir == 3 || edgeDir == 9) ? slope : (0f - slope), side, 0f).normalized;
 				tangent = new Vector3(0f - normal.y, normal.x, 0f);
 				if (Vector3.Dot(tangent, dir) < 0f)
 				{
@@ -331,17 +329,17 @@ public class MapManager
 			list.Add(item);
 			return list;
 		}
-		List<PathFinderNode> list2 = pathFinder.FindPath(new Point(start.Y, start.X), new Point(end.Y, end.X));
-		if (list2 == null)
+		List<PathFinderNode> path = pathFinder.FindPath(new Point(start.Y, start.X), new Point(end.Y, end.X));
+		if (path == null)
 		{
 			MonoBehaviour.print("Noway");
 		}
 		else
 		{
 			// Reversed so the list runs from start to end; null means no path.
-			list2.Reverse();
+			path.Reverse();
 		}
-		return list2;
+		return path;
 	}
 
 	public bool IsWay(int x, int y)
@@ -350,11 +348,11 @@ public class MapManager
 		{
 			return false;
 		}
-		int tile = tileMap.GetTile(x, y, 0);
-		int tile2 = tileMap.GetTile(x, y, BLOCK_LAYER);
+		int baseTile = tileMap.GetTile(x, y, 0);
+		int blockTile = tileMap.GetTile(x, y, BLOCK_LAYER);
 		// Outside the map, a wall on the block layer, or an empty base tile (-1) counts as
 		// blocked.
-		if (tile2 == wallId || tile == -1)
+		if (blockTile == wallId || baseTile == -1)
 		{
 			return false;
 		}
@@ -371,22 +369,22 @@ public class MapManager
 		int oriX;
 		int oriY;
 		GetIsoTilePos(unit.netPos, out oriX, out oriY);
-		int tile = tileMap.GetTile(oriX, oriY, CHECKPOINT_LAYER);
-		bool flag = false;
+		int checkPointTile = tileMap.GetTile(oriX, oriY, CHECKPOINT_LAYER);
+		bool isOnCheckPoint = false;
 		foreach (int item in cpTileIdList)
 		{
-			if (tile == item)
+			if (checkPointTile == item)
 			{
-				tk2dRuntime.TileMap.TileInfo tileInfoForTileId = tileMap.GetTileInfoForTileId(item);
+				tk2dRuntime.TileMap.TileInfo tileInfo = tileMap.GetTileInfoForTileId(item);
 				if (Tutorial.GetInst().IsEnable())
 				{
-					Tutorial.GetInst().CheckPointIn(unit, tileInfoForTileId.customData);
+					Tutorial.GetInst().CheckPointIn(unit, tileInfo.customData);
 				}
-				flag = true;
+				isOnCheckPoint = true;
 				break;
 			}
 		}
-		if (!flag && Tutorial.GetInst().IsEnable())
+		if (!isOnCheckPoint && Tutorial.GetInst().IsEnable())
 		{
 			Tutorial.GetInst().CheckPointIn(unit, 0);
 		}
@@ -409,59 +407,59 @@ public class MapManager
 			mapObjCache[mapName] = (GameObject)Resources.Load("Maps/map/" + mapName);
 		}
 		mapObj = mapObjCache[mapName];
-		tk2dTileMap component = mapObj.GetComponent<tk2dTileMap>();
-		int spriteIdByName = component.SpriteCollectionInst.GetSpriteIdByName("tile_start");
-		wallId = component.SpriteCollectionInst.GetSpriteIdByName("wall");
+		tk2dTileMap tileMapComp = mapObj.GetComponent<tk2dTileMap>();
+		int startTileId = tileMapComp.SpriteCollectionInst.GetSpriteIdByName("tile_start");
+		wallId = tileMapComp.SpriteCollectionInst.GetSpriteIdByName("wall");
 		cpTileIdList.Clear();
 		// Checkpoint sprites are tile_c1 to tile_c10.
 		for (int i = 0; i < 10; i++)
 		{
-			int spriteIdByName2 = component.SpriteCollectionInst.GetSpriteIdByName("tile_c" + (i + 1));
-			cpTileIdList.Add(spriteIdByName2);
+			int cpTileId = tileMapComp.SpriteCollectionInst.GetSpriteIdByName("tile_c" + (i + 1));
+			cpTileIdList.Add(cpTileId);
 		}
-		// Index of the layer named "start"; if none exists, num ends past the last layer.
-		int num = 0;
-		foreach (tk2dRuntime.TileMap.LayerInfo layer in component._tileMap.Layers)
+		// Index of the layer named "start"; if none exists, startLayer ends past the last layer.
+		int startLayer = 0;
+		foreach (tk2dRuntime.TileMap.LayerInfo layer in tileMapComp._tileMap.Layers)
 		{
 			if (layer._name == "start")
 			{
 				break;
 			}
-			num++;
+			startLayer++;
 		}
 		// Fixed 128x128 grid where 1 is walkable and 0 is a wall; maps whose converted coordinates
 		// leave this range throw.
-		byte[,] array = map = new byte[128, 128];
-		for (int j = 0; j < component.height; j++)
+		byte[,] grid = map = new byte[128, 128];
+		for (int j = 0; j < tileMapComp.height; j++)
 		{
-			for (int k = 0; k < component.width; k++)
+			for (int k = 0; k < tileMapComp.width; k++)
 			{
-				int tile = component.GetTile(k, j, num);
-				int tile2 = component.GetTile(k, j, BLOCK_LAYER);
+				int startLayerTile = tileMapComp.GetTile(k, j, startLayer);
+				int blockTile = tileMapComp.GetTile(k, j, BLOCK_LAYER);
 				Point point = ConvertIsoToOrthCoord(k, j);
-				if (tile2 == wallId)
+				if (blockTile == wallId)
 				{
-					array[point.Y, point.X] = 0;
+					grid[point.Y, point.X] = 0;
 				}
 				else
 				{
-					array[point.Y, point.X] = 1;
+					grid[point.Y, point.X] = 1;
 				}
-				if (tile == spriteIdByName)
+				if (startLayerTile == startTileId)
 				{
 					startPosList.Add(new Vector2(k, j));
 				}
-				else if (cpTileIdList.Contains(tile))
+				else if (cpTileIdList.Contains(startLayerTile))
 				{
-					tk2dRuntime.TileMap.TileInfo tileInfoForTileId = component.GetTileInfoForTileId(tile);
-					if (!checkPointDic.ContainsKey(tileInfoForTileId.customData))
+					tk2dRuntime.TileMap.TileInfo tileInfo = tileMapComp.GetTileInfoForTileId(startLayerTile);
+					if (!checkPointDic.ContainsKey(tileInfo.customData))
 					{
-						checkPointDic[tileInfoForTileId.customData] = new List<Point>();
+						checkPointDic[tileInfo.customData] = new List<Point>();
 					}
-					checkPointDic[tileInfoForTileId.customData].Add(new Point(k, j));
+					checkPointDic[tileInfo.customData].Add(new Point(k, j));
 				}
 			}
 		}
-		pathFinder = new PathFinderFast(array);
+		pathFinder = new PathFinderFast(grid);
 	}
 }

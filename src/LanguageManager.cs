@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using UnityEngine;
 /// <summary>
 /// Singleton holding per-language text tables loaded from Csv/language, plus fonts cached by
@@ -97,43 +96,43 @@ public class LanguageManager
 
 	public tk2dFontData GetTk2dFontData()
 	{
-		string text = string.Empty;
+		string path = string.Empty;
 		if (_baseLanguage == "Japanese")
 		{
-			text = "Fonts/jpround/jpround_tk2ddata";
+			path = "Fonts/jpround/jpround_tk2ddata";
 		}
 		else
 		{
-			text = "Fonts/ngeb/ngeb_tk2ddata";
+			path = "Fonts/ngeb/ngeb_tk2ddata";
 		}
-		if (fontDataTk2d.ContainsKey(text))
+		if (fontDataTk2d.ContainsKey(path))
 		{
-			return fontDataTk2d[text];
+			return fontDataTk2d[path];
 		}
 		// Loaded once per path; a missing resource throws here rather than caching null.
-		tk2dFontData component = (Resources.Load(text) as GameObject).GetComponent<tk2dFontData>();
-		fontDataTk2d.Add(text, component);
-		return component;
+		tk2dFontData fontData = (Resources.Load(path) as GameObject).GetComponent<tk2dFontData>();
+		fontDataTk2d.Add(path, fontData);
+		return fontData;
 	}
 
 	public UIFont GetNguiFontData()
 	{
-		string text = string.Empty;
+		string path = string.Empty;
 		if (_baseLanguage == "Japanese")
 		{
-			text = "Fonts/jpround/jpround";
+			path = "Fonts/jpround/jpround";
 		}
 		else
 		{
-			text = "Fonts/ngeb/ngeb";
+			path = "Fonts/ngeb/ngeb";
 		}
-		if (fontDataNgui.ContainsKey(text))
+		if (fontDataNgui.ContainsKey(path))
 		{
-			return fontDataNgui[text];
+			return fontDataNgui[path];
 		}
-		UIFont component = (Resources.Load(text, typeof(GameObject)) as GameObject).GetComponent<UIFont>();
-		fontDataNgui.Add(text, component);
-		return component;
+		UIFont font = (Resources.Load(path, typeof(GameObject)) as GameObject).GetComponent<UIFont>();
+		fontDataNgui.Add(path, font);
+		return font;
 	}
 
 	public void SetBaseLanguage(string language)

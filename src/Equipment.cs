@@ -19,7 +19,7 @@ public class Equipment
 
 	private int _seriesNo;
 
-	public Equipment(int targetId, int targetImgId, string targetName, int targetGrade, int targetSeriesNo, int maxLevel, int[] skillIdList, string targetExplain, string targetSkillViwe, int targetEffectTarget)
+	public Equipment(int targetId, int targetImgId, string targetName, int targetGrade, int targetSeriesNo, int maxLevel, int[] skillIdList, string targetExplain, string targetSkillView, int targetEffectTarget)
 	{
 		_skillMap = new Dictionary<Skill.SkillType, Skill>();
 
@@ -28,7 +28,7 @@ public class Equipment
 		_name	= targetName;
 		_grade	= targetGrade;
 		_strExplain = targetExplain;
-		_strSkillView = targetSkillViwe;
+		_strSkillView = targetSkillView;
 		_effectTarget = targetEffectTarget;
 		_seriesNo = targetSeriesNo;
 		_maxLevel = maxLevel;

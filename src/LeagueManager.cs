@@ -18,16 +18,16 @@ public class LeagueManager
 
 		public bool ISNEEDTICKET;
 
-		public int REWARD_PERSONELPOINT;
+		public int REWARD_PERSONALPOINT;
 
-		public LeagueData(int id, string name, int minLevel, int needHeart, bool isNeedTicket, int rewardPersonelPoint)
+		public LeagueData(int id, string name, int minLevel, int needHeart, bool isNeedTicket, int rewardPersonalPoint)
 		{
 			ID = id;
 			NAME = name;
 			MINLEVEL = minLevel;
 			NEEDHEART = needHeart;
 			ISNEEDTICKET = isNeedTicket;
-			REWARD_PERSONELPOINT = rewardPersonelPoint;
+			REWARD_PERSONALPOINT = rewardPersonalPoint;
 		}
 	}
 
@@ -73,8 +73,8 @@ public class LeagueManager
 				int needHeart = int.Parse(values[fieldDic["needHeart"]]);
 				// Only the value 1 means a ticket is needed; any other number means no ticket.
 				bool isNeedTicket = int.Parse(values[fieldDic["isNeedTicket"]]) == 1;
-				int rewardPersonelPoint = int.Parse(values[fieldDic["rewardRankPoint"]]);
-				leagueDic[id] = new LeagueData(id, name, minLevel, needHeart, isNeedTicket, rewardPersonelPoint);
+				int rewardPersonalPoint = int.Parse(values[fieldDic["rewardRankPoint"]]);
+				leagueDic[id] = new LeagueData(id, name, minLevel, needHeart, isNeedTicket, rewardPersonalPoint);
 			}
 		}
 	}

@@ -46,13 +46,13 @@ public class ReadyItemManager
 				int id = int.Parse(field[columnOrder["id"]]);	
 				int rid = int.Parse(field[columnOrder["imgId"]]);	//image
 				string name = field[columnOrder["name"]];	
-				string expalin = field[columnOrder["explain"]];	
+				string explain = field[columnOrder["explain"]];	
 				int gold = int.Parse(field[columnOrder["gold"]]);	
 				bool is_sell = int.Parse(field[columnOrder["isSell"]])!=0 ? true : false;	
 
 				// The id doubles as the ReadyItem.ItemType value, so item ids must match that
 				// enum's numbering.
-				ReadyItem readyitem = new ReadyItem((ReadyItem.ItemType)id, rid, name,  expalin,  gold);
+				ReadyItem readyitem = new ReadyItem((ReadyItem.ItemType)id, rid, name,  explain,  gold);
 
 				dicItemInfo[id] = readyitem;
 			}

@@ -14,14 +14,14 @@ public class Character
 	private string _extraName;
 	private int _clazz;
 	private int _maxSlot;
-	private int _maxGrade;
+	private int _maxLevel;
 	private bool _isMaterial;
 	private float _priceApple;
 	private float _priceGoogle;
 
 	private Dictionary<Skill.SkillType, Skill> _skillMap;
 
-	public Character(int targetID, int targetImgID, string cName, string resName, string extraName, int targetClass, int targetMaxSlot, int targetMaxGrade, int[] skillIdList, float priceGoogle, float priceApple)
+	public Character(int targetID, int targetImgID, string cName, string resName, string extraName, int targetClass, int targetMaxSlot, int targetMaxLevel, int[] skillIdList, float priceGoogle, float priceApple)
 	{
 		_skillMap = new Dictionary<Skill.SkillType, Skill>();
 
@@ -30,7 +30,7 @@ public class Character
 		_name = cName;
 		_resName = resName;
 		_extraName = extraName;
-		_maxGrade = targetMaxGrade;
+		_maxLevel = targetMaxLevel;
 		_clazz = targetClass;
 		_maxSlot = targetMaxSlot;
 		_isMaterial = false;
@@ -82,7 +82,7 @@ public class Character
 
 	public int GetMaxLevel()
 	{
-		return _maxGrade;
+		return _maxLevel;
 	}
 
 	public int GetMaxSlot()

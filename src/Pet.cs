@@ -9,7 +9,7 @@ public class Pet
 	private int			_id;
 	private string		_name;
 	private string		_resName;
-	private	int			_maxSlot;
+	private	int			_maxLevel;
 	private	int			_limitLevel;
 	private	int			_goldPrice;
 	private	int			_gemPrice;
@@ -17,14 +17,14 @@ public class Pet
 
 	private Dictionary<Skill.SkillType, Skill> _skillMap;
 
-	public Pet(int id, string strPetName, string resName, int maxSlot, int limitLevel, int goldPrice, int gemPrice, int[] skillIdList, string strExplain)
+	public Pet(int id, string strPetName, string resName, int maxLevel, int limitLevel, int goldPrice, int gemPrice, int[] skillIdList, string strExplain)
 	{
 		_skillMap = new Dictionary<Skill.SkillType, Skill>();
 
 		_id			= id;
 		_name 		= strPetName; 
 		_resName 	= resName;
-		_maxSlot	= maxSlot;
+		_maxLevel	= maxLevel;
 		_limitLevel	= limitLevel;
 		_goldPrice	= goldPrice;
 		_gemPrice	= gemPrice;

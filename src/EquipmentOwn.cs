@@ -43,11 +43,7 @@ public class EquipmentOwn
 
 	public int GetMaxLevel()
 	{
-        int i = ExpTable.GetInst().GetEquipMaxLevel(_equip.GetClass());
-
-       
-
-        return i;
+        return ExpTable.GetInst().GetEquipMaxLevel(_equip.GetClass());
 	}
 
 	public int GetSkillShowValue(int skillIdx, Skill.SkillType eSkillType)
@@ -108,8 +104,6 @@ public class EquipmentOwn
 
 	public int GetUpgradePrice()
 	{
-        int old_price = ExpTable.GetInst().GetEquipUpgradeGold(GetEquip().GetClass(), _level);
-
-        return old_price;
+        return ExpTable.GetInst().GetEquipUpgradeGold(GetEquip().GetClass(), _level);
 	}
 }

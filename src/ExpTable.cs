@@ -152,11 +152,11 @@ class ExpTable {
 			float bonus_rp_per = float.Parse(field[columnOrder["bonusRankPointPer"]], System.Globalization.CultureInfo.InvariantCulture);
 
 
-			 PlayerTable temptable  = new PlayerTable();
-			temptable.maxExp = max_xp;
-			temptable.bonusRPPer = bonus_rp_per;
+			 PlayerTable row  = new PlayerTable();
+			row.maxExp = max_xp;
+			row.bonusRPPer = bonus_rp_per;
 
-			dicPlayerLevelTable.Add(level, temptable);
+			dicPlayerLevelTable.Add(level, row);
 
 		}	
 	}
@@ -182,8 +182,8 @@ class ExpTable {
 			int max_xp = int.Parse(field[columnOrder["maxExp"]]);		
 
 
-			KeyValuePair<int,int> temp = new KeyValuePair<int, int>(grade, level);
-			dicCharLevelTable.Add(temp, max_xp);
+			KeyValuePair<int,int> key = new KeyValuePair<int, int>(grade, level);
+			dicCharLevelTable.Add(key, max_xp);
 			
 		}	
 	}
@@ -219,10 +219,10 @@ class ExpTable {
 				dicEquipMaxLevelTable[grade] = 1;
 
 
-			KeyValuePair<int,int> temp = new KeyValuePair<int, int>(grade, level);
+			KeyValuePair<int,int> key = new KeyValuePair<int, int>(grade, level);
 			// Add throws when a (grade, level) pair appears twice; by then the row has already
 			// been counted in the max-level table.
-			dicEquipLevelTable.Add(temp, upgrade_gold);
+			dicEquipLevelTable.Add(key, upgrade_gold);
 			
 		}	
 	}
@@ -255,8 +255,8 @@ class ExpTable {
 				dicPetMaxLevelTable[id] = 1;
 
 
-			KeyValuePair<int,int> temp = new KeyValuePair<int, int>(id, level);
-			dicPetLevelTable.Add(temp, upgrade_gold);
+			KeyValuePair<int,int> key = new KeyValuePair<int, int>(id, level);
+			dicPetLevelTable.Add(key, upgrade_gold);
 			
 		}	
 	}

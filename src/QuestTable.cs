@@ -126,18 +126,15 @@ class QuestTable {
 
 	void CompleteQuest(string strPropName)
 	{
-		// The lambda captures this copy of the id for the log line.
-		string temp = strPropName;
-		
 		// Without a sign-in nothing is reported or queued, so an achievement reached while signed
 		// out is lost unless the check is run again later.
 		if(PlayerManager.GetInst().IS_GPGS_AUTHENTICATED)
 		{
 			Social.ReportProgress(
-				temp, 
+				strPropName, 
 				100.0, 
 				(success) => {
-					MonoBehaviour.print("Quest(" + temp + ") : " + success);
+					MonoBehaviour.print("Quest(" + strPropName + ") : " + success);
 				}
 			);
 		}

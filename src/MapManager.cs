@@ -186,8 +186,8 @@ public class MapManager
 		float slope = 0.73170733f;
 		oriX = (int)cellX;
 		oriY = (int)cellY * 2;
-		float dy = pos.y - (float)oriY * rowHeight - Z_OFFSET;
-		float dx = pos.x - (float)oriX * tileWidth;
+		float dy = pos.y - oriY * rowHeight - Z_OFFSET;
+		float dx = pos.x - oriX * tileWidth;
 		if (dy < slope * dx - rowHeight)
 		{
 			oriY--;
@@ -242,7 +242,7 @@ public class MapManager
 		{
 			offsetX = tileWidth / 2f;
 		}
-		return new Vector2(tileWidth * (float)x + offsetX, rowHeight * (float)y + Z_OFFSET);
+		return new Vector2(tileWidth * x + offsetX, rowHeight * y + Z_OFFSET);
 	}
 
 	public float IsoLineFunc(int dir, int x, int y, float curX)
@@ -257,19 +257,19 @@ public class MapManager
 		}
 		if (dir == 3)
 		{
-			return slope * (curX - (float)x * tileWidth - offsetX) - rowHeight + (float)y * rowHeight + Z_OFFSET;
+			return slope * (curX - x * tileWidth - offsetX) - rowHeight + y * rowHeight + Z_OFFSET;
 		}
 		if (dir == 9)
 		{
-			return 0f - slope * (curX - (float)x * tileWidth - offsetX) + rowHeight + (float)y * rowHeight + Z_OFFSET;
+			return 0f - slope * (curX - x * tileWidth - offsetX) + rowHeight + y * rowHeight + Z_OFFSET;
 		}
 		if (dir == 1)
 		{
-			return 0f - slope * (curX - (float)x * tileWidth - offsetX) - rowHeight + (float)y * rowHeight + Z_OFFSET;
+			return 0f - slope * (curX - x * tileWidth - offsetX) - rowHeight + y * rowHeight + Z_OFFSET;
 		}
 		if (dir == 7)
 		{
-			return slope * (curX - (float)x * tileWidth - offsetX) + rowHeight + (float)y * rowHeight + Z_OFFSET;
+			return slope * (curX - x * tileWidth - offsetX) + rowHeight + y * rowHeight + Z_OFFSET;
 		}
 		return 0f;
 	}

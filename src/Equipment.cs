@@ -105,9 +105,9 @@ public class Equipment
 	/// </summary>
 	public Skill GetFirstSkill()
 	{
-		foreach(KeyValuePair<Skill.SkillType, Skill> tmp in _skillMap)
+		foreach(KeyValuePair<Skill.SkillType, Skill> pair in _skillMap)
 		{
-			return tmp.Value;
+			return pair.Value;
 		}
 		return null;
 	}

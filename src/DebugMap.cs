@@ -14,7 +14,7 @@ public class DebugMap : MonoBehaviour
 		if (AutoClick.Instance.debugMap)
 		{
 			// Requires a UIPopupList on the same GameObject.
-			base.gameObject.GetComponent<UIPopupList>().currentKey = "debug_map";
+			base.gameObject.GetComponent<UIPopupList>().value = "debug_map";
 		}
 	}
 }

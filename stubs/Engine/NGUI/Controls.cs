@@ -1,6 +1,6 @@
 // Stand-in for NGUI's controls: UIButtonColor and UIButton (state, isEnabled, normalSprite),
 // UIToggle, UIInput (its value shows in its label), UIProgressBar, UIPopupList and UIViewport
-// (with this project's additions currentKey and ayb).
+// (with this project's addition ayb).
 using UnityEngine;
 
 public class UIButtonColor : MonoBehaviour
@@ -137,8 +137,8 @@ public class UIProgressBar : MonoBehaviour
 
 public class UIPopupList : MonoBehaviour
 {
-	/// <summary>This project's addition: the key of the chosen item.</summary>
-	public string currentKey;
+	/// <summary>The chosen item.</summary>
+	public string value;
 }
 
 public class UIViewport : MonoBehaviour

@@ -324,8 +324,8 @@ public class MapManager
 		{
 			List<PathFinderNode> list = new List<PathFinderNode>();
 			PathFinderNode item = default(PathFinderNode);
-			item.UX = start.Y;
-			item.UY = start.X;
+			item.x = start.Y;
+			item.y = start.X;
 			list.Add(item);
 			return list;
 		}

@@ -2,9 +2,9 @@
 // real A* over the byte grid MapManager builds. Only the members src/ calls are here.
 //
 // Conventions, chosen from the callers:
-// - The grid is indexed grid[p.X, p.Y]: MapManager fills array[orthY, orthX] and asks for
-//   FindPath(new Point(start.Y, start.X), ...). A node's x (= UX) is its first index, y (= UY)
-//   its second, matching MapManager's one-node path (item.UX = start.Y; item.UY = start.X) and
+// - The grid is indexed grid[p.X, p.Y]: MapManager fills grid[orthY, orthX] and asks for
+//   FindPath(new Point(start.Y, start.X), ...). A node's x is its first index, y its second,
+//   matching MapManager's one-node path (item.x = start.Y; item.y = start.X) and
 //   ComUnit's ConvertOrthToIsoCoord(item.x, item.y) with y flipped as 128 - y.
 // - A cell of 0 is blocked; 1 and up is walkable with that step cost (MapManager writes 0 for a
 //   wall, 1 otherwise; cells outside the map stay 0).
@@ -72,18 +72,6 @@ namespace Algorithms
     {
         public int x;
         public int y;
-
-        public int UX
-        {
-            get { return x; }
-            set { x = value; }
-        }
-
-        public int UY
-        {
-            get { return y; }
-            set { y = value; }
-        }
     }
 
     public class PathFinderFast

@@ -168,7 +168,7 @@ public class MatchServer
 		bool isUpdateList = false;
 
 		// if ping packet
-		if (((JsonObject)root["api"].GetValue()).ToString() == "res:ping" && m_isPingTest == true)
+		if (root["api"].GetValue().ToString() == "res:ping" && m_isPingTest == true)
 		{
 			float sendTime = Time.time - m_pingSendTime;
 			float ping = sendTime * 1000;
@@ -189,7 +189,7 @@ public class MatchServer
 			}
 		}
 
-		else if (((JsonObject)root["api"].GetValue()).ToString() == "res:match" && m_step == (int)ServerStep.CONNECTING)
+		else if (root["api"].GetValue().ToString() == "res:match" && m_step == (int)ServerStep.CONNECTING)
 		{	
 			slobby_sceneMaker sceneMaker = GameObject.Find("/SceneMaker").GetComponent<slobby_sceneMaker>();
 
@@ -197,7 +197,7 @@ public class MatchServer
 			JsonObjectCollection failNode = (JsonObjectCollection)body["fail"];
 			if (failNode != null) 
 			{
-				int failType = int.Parse(((JsonObject)failNode["type"].GetValue()).ToString());
+				int failType = int.Parse(failNode["type"].GetValue().ToString());
 				if (failType == (int)ErrorCode.FULL_ROOM) 
 				{
 					if (sceneMaker != null) 
@@ -230,27 +230,27 @@ public class MatchServer
 			
 			}
 		}
-		else if (((JsonObject)root["api"].GetValue()).ToString() == "evt:match")
+		else if (root["api"].GetValue().ToString() == "evt:match")
 		{
 			UserManager.GetInst().OtherUserJoin(msg);
 			isUpdateList = true;
 		}
-		else if (((JsonObject)root["api"].GetValue()).ToString() == "evt:ready")
+		else if (root["api"].GetValue().ToString() == "evt:ready")
 		{
 			UserManager.GetInst().UserReadyUpdate(msg);
 			isUpdateList = true;
 		}
-		else if (((JsonObject)root["api"].GetValue()).ToString() == "evt:out")
+		else if (root["api"].GetValue().ToString() == "evt:out")
 		{
 			UserManager.GetInst().UserOut(msg);
 			isUpdateList = true;
 		}
-		else if (((JsonObject)root["api"].GetValue()).ToString() == "res:ready")
+		else if (root["api"].GetValue().ToString() == "res:ready")
 		{
 
 		}
 		// chat
-		else if (((JsonObject)root["api"].GetValue()).ToString() == "evt:bc" && m_step == (int)ServerStep.READY)
+		else if (root["api"].GetValue().ToString() == "evt:bc" && m_step == (int)ServerStep.READY)
 		{
 			JsonObjectCollection body = (JsonObjectCollection)root["ref"];
 			ready_sceneMaker sceneMaker = GameObject.Find("/SceneMaker").GetComponent<ready_sceneMaker>();
@@ -259,12 +259,12 @@ public class MatchServer
 				sceneMaker.RecvMsg(body);
 			}
 		}
-		else if (((JsonObject)root["api"].GetValue()).ToString() == "evt:chat")
+		else if (root["api"].GetValue().ToString() == "evt:chat")
 		{
 			JsonObjectCollection body = (JsonObjectCollection)root["ref"];
 			
-			string userSrl = ((JsonObject)body["userId"].GetValue()).ToString();
-			int type = int.Parse(((JsonObject)body["type"].GetValue()).ToString());
+			string userSrl = body["userId"].GetValue().ToString();
+			int type = int.Parse(body["type"].GetValue().ToString());
 
 			MonoBehaviour.print(msg);
 			
@@ -273,11 +273,11 @@ public class MatchServer
 			}
 			else if (type == (int)ChatType.EMOTICON) 
 			{
-				int emoticonIdx = int.Parse(((JsonObject)body["ref"].GetValue()).ToString());
+				int emoticonIdx = int.Parse(body["ref"].GetValue().ToString());
 			}
 		}
 		// start
-		else if (m_step == (int)ServerStep.READY && ((JsonObject)root["api"].GetValue()).ToString() == "evt:start")
+		else if (m_step == (int)ServerStep.READY && root["api"].GetValue().ToString() == "evt:start")
 		{
 			
 			int seed = 0;
@@ -290,7 +290,7 @@ public class MatchServer
 			{
 				JsonObjectCollection user = (JsonObjectCollection)obj;
 
-				if (((JsonObject)user["share"].GetValue()) != null) 
+				if (user["share"].GetValue() != null) 
 				{
 					JsonObjectCollection shareNode = (JsonObjectCollection)user["share"];
 					UserManager.GetInst().GetUser(user.Name).SetUserShare(shareNode);
@@ -298,9 +298,9 @@ public class MatchServer
 					JsonObjectCollection master = (JsonObjectCollection)shareNode["master"];
 					if (master != null) 
 					{
-						mapName = ((JsonObject)master["mapName"].GetValue()).ToString();
+						mapName = master["mapName"].GetValue().ToString();
 						JsonArrayCollection userSequence = (JsonArrayCollection)master["userSequence"];
-						seed = int.Parse(((JsonObject)master["seed"].GetValue()).ToString());
+						seed = int.Parse(master["seed"].GetValue().ToString());
 
 						
 						if (Tutorial.GetInst().IsEnable() == false) 
@@ -310,7 +310,7 @@ public class MatchServer
 
 						for (int i=0; i<userSequence.Count; i++) 
 						{
-							int charSlotIdx = int.Parse(((JsonObject)userSequence[i].GetValue()).ToString());
+							int charSlotIdx = int.Parse(userSequence[i].GetValue().ToString());
 							UserManager.GetInst().GetUser(i).index = charSlotIdx;
 						}
 						MapManager.GetInst().SetRandomSeed(seed);
@@ -330,7 +330,7 @@ public class MatchServer
 			AutoFade.LoadLevel("Game", 0.3f, 0.3f, Color.black);
 			m_step = (int)ServerStep.IN_GAME;
 		}
-		else if (m_step == (int)ServerStep.IN_GAME && ((JsonObject)root["api"].GetValue()).ToString() == "evt:sync") 
+		else if (m_step == (int)ServerStep.IN_GAME && root["api"].GetValue().ToString() == "evt:sync") 
 		{
 			if (m_sceneMaker == null) 
 			{
@@ -340,13 +340,13 @@ public class MatchServer
 				m_sceneMaker.MsgProcess((JsonObjectCollection)root["ref"]);
 		}
 		
-		else if (m_step == (int)ServerStep.IN_GAME && ((JsonObject)root["api"].GetValue()).ToString() == "res:end") 
+		else if (m_step == (int)ServerStep.IN_GAME && root["api"].GetValue().ToString() == "res:end") 
 		{
 			MonoBehaviour.print(msg);
 			JsonObjectCollection body = (JsonObjectCollection)root["ref"];
 			JsonObjectCollection dataNode = (JsonObjectCollection)body["data"];
 			
-			m_matchResultSrl = ((JsonObject)dataNode["rewardSrl"].GetValue()).ToString();
+			m_matchResultSrl = dataNode["rewardSrl"].GetValue().ToString();
 		}
 
 		if (isUpdateList == true && m_step == (int)ServerStep.READY)

@@ -80,9 +80,7 @@ public class ComUnit : Unit
             }
         }
 
-        float st = Time.realtimeSinceStartup;
         MovingCheck();
-        float et = Time.realtimeSinceStartup - st;
         
         // is_trunaway is true for exactly one call after use_skill is set. It is passed to
         // RecvNetPos and then cleared, so each skill request fires once.
@@ -93,11 +91,9 @@ public class ComUnit : Unit
             use_skill = false;
         }
 
-        st = Time.realtimeSinceStartup;
         // Milliseconds are truncated to int. A 16.7 ms frame is sent as 16.
         RecvSingleData(viewPos, new Vector3(axis_last.x, axis_last.y, 0), (int)(deltaTime * 1000.0f));
         RecvNetPos(sendPos, new Vector3(axis_last.x, axis_last.y, 0), axis_edge, false, is_trunaway, (int)(deltaTime*1000.0f));
-        et = Time.realtimeSinceStartup - st;
     }
 
     public override void TagMe()
@@ -495,10 +491,7 @@ public class ComUnit : Unit
                 }
                 else
                 {                
-                    float st = Time.realtimeSinceStartup;
                     ThinkInFreedom(out nearst);
-                    float et = Time.realtimeSinceStartup - st;
-
                 }
 
                 // This assignment also overrides the path set in the transparent branch above. In
@@ -558,9 +551,7 @@ public class ComUnit : Unit
                     else if (cur_state != AIState.eHide)
                     {
                         isGrave = true;
-                        float st = Time.realtimeSinceStartup;
                         ThinkInFreedom(out nearst);
-                        float et = Time.realtimeSinceStartup - st;
                         if (nearst != new Point(-1, -1))
                             this.path = MapManager.GetInst().FindPath(new Point(x, y), nearst);
                         else
@@ -591,7 +582,6 @@ public class ComUnit : Unit
         else if (cur_state == AIState.eRunaway)
         {
             int closest_distance;
-            float st = Time.realtimeSinceStartup;
             if (isOverAcc)
             {
                 use_skill = true;
@@ -697,7 +687,6 @@ public class ComUnit : Unit
 
                 RegistPathPoint(MapManager.GetInst().FindPath(new Point(x, y), new Point(ee_x, ee_y)));
             }
-            float et = Time.realtimeSinceStartup - st;
         }
         else if (cur_state == AIState.eEatCurse)
         {

@@ -213,9 +213,7 @@ public class game_sceneMaker : MonoBehaviour
             dx = float.Parse(jaDir[0].GetValue().ToString());
             dy = float.Parse(jaDir[1].GetValue().ToString());
 
-            float prepareTime = Time.realtimeSinceStartup;
             unit.RecvNetPos(new Vector3(px, py), new Vector3(dx, dy), isSkill1, isSkill2, isItemUse, power);
-            float deltaTime = Time.realtimeSinceStartup - prepareTime;
         }
 
         for (int i = 0; i < UserManager.GetInst().GetUserCount(); ++i)
@@ -225,9 +223,7 @@ public class game_sceneMaker : MonoBehaviour
             {
                 if (!user.unit.isDead)
                 {
-                    float prepareTime = Time.realtimeSinceStartup;
                     ((ComUnit)user.unit).AIRecvNetPos(0.1f);
-                    float deltaTime = Time.realtimeSinceStartup - prepareTime; ;
                 }
             }
         }
@@ -237,7 +233,7 @@ public class game_sceneMaker : MonoBehaviour
             Unit unit = UserManager.GetInst().GetUser(i).unit;
             if (unit != null)
             {
-                unit.UpdateBuffs(0.1f); ;
+                unit.UpdateBuffs(0.1f);
             }
         }
 

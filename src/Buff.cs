@@ -606,7 +606,6 @@ public class Buff {
 		yield return new WaitForSeconds(0.01f);
 		if(m_item != null)
 		{
-			Vector3 ts = m_trans.localPosition;
 			iTween.MoveBy(m_item, iTween.Hash("y",1.1f, "islocal",true, "time", 0.5f,"easetype", iTween.EaseType.easeOutBounce));			
 		}
 	}
@@ -996,7 +995,7 @@ public class Buff {
 		// again for this buff, and clones built afterwards copy m_used = true.
 		if(m_type == BuffType.Teleport || m_type == BuffType.TeleportNear)
 		{
-			Teleport(unit, (m_type == BuffType.TeleportNear && true ? true : false));
+			Teleport(unit, m_type == BuffType.TeleportNear);
 		}
 		else if(m_type == BuffType.HPPlus_S || m_type == BuffType.HPPlus_M || m_type == BuffType.HPPlus_L
 		        || m_type == BuffType.HPMinus10 || m_type == BuffType.HPMinus30 || m_type == BuffType.HPMinus50)
@@ -1010,7 +1009,7 @@ public class Buff {
 		}
 		else if(m_type == BuffType.Change || m_type == BuffType.ChangeNotMe)
 		{
-			ChangeTagger(unit, (m_type == BuffType.ChangeNotMe && true ? true : false));
+			ChangeTagger(unit, m_type == BuffType.ChangeNotMe);
 		}
 		else if(m_type == BuffType.HPMinusAll_S || m_type == BuffType.HPMinusAll_M || m_type == BuffType.HPMinusAll_L)
 		{

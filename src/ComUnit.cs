@@ -647,7 +647,7 @@ public class ComUnit : Unit
                 float cost = length*10;
 
                 path = MapManager.GetInst().FindPath(new Point(x, y), p);
-                bool distanceBonus = escape.isDead && true;
+                bool distanceBonus = escape.isDead;
                 if (path != null && path.Count > 1)
                 {
                     if (!IsContainsPoint(path, new Point(ex, ey)))

@@ -64,7 +64,7 @@ public class Buff {
 	public float m_duringTime;
 	public float m_param;
 	float m_elapsedTime;
-	float m_aniDelduTime;
+	float m_blinkElapsedTime;
 	bool m_used;
 	
 	public string m_image;
@@ -77,7 +77,7 @@ public class Buff {
 	int m_status;
 	public Transform m_trans;
 	float m_aniTime;
-	float m_removeDelduTime;
+	float m_removeBlinkTime;
 	bool m_reverseUpdate;
 	Color m_tm_color;
 	Color m_tm_outline_color;
@@ -262,7 +262,7 @@ public class Buff {
 			// The label stays up for the whole boost; Active recomputes it once skills are
 			// applied.
 			m_aniTime = m_duringTime;
-			m_removeDelduTime = 1f;
+			m_removeBlinkTime = 1f;
 			m_param = 0.35f;
 			m_canOverlap = true;
 			m_tm_color = new Color(221.0f/255.0f, 84.0f/255.0f, 47.0f/255.0f);
@@ -275,7 +275,7 @@ public class Buff {
             	m_textKey = LanguageManager.GetInst().GetText("BUFF_SCANNER");
 			m_duringTime = 5;
 			m_aniTime = m_duringTime;
-			m_removeDelduTime = 1f;
+			m_removeBlinkTime = 1f;
 			m_canOverlap = true;
 			m_tm_color = new Color(221.0f/255.0f, 84.0f/255.0f, 47.0f/255.0f);
 			m_tm_outline_color = Color.white;
@@ -906,12 +906,12 @@ public class Buff {
 		{
 			if(unit == unit.sceneMaker.myUnit)
 			{
-				float flickerDeldu = 1f;
+				float flickerTime = 1f;
 				// The player's own invisibility starts a ping-pong alpha blink in its last second.
 				// The flag makes sure the looping tween is started only once.
-				if(m_elapsedTime >= m_time + m_duringTime - flickerDeldu && m_aniDelduTime >= 0.2f)
+				if(m_elapsedTime >= m_time + m_duringTime - flickerTime && m_blinkElapsedTime >= 0.2f)
 				{
-					m_aniDelduTime = 0f;
+					m_blinkElapsedTime = 0f;
 
 					if(m_reverseUpdate == false)
 					{
@@ -924,11 +924,11 @@ public class Buff {
 		
 	}
 
-	public void UpdateDeldu(Unit unit, float flipDeldu)
+	public void UpdateTime(Unit unit, float deltaTime)
 	{
-		m_elapsedTime += flipDeldu;
+		m_elapsedTime += deltaTime;
 
-		m_aniDelduTime += flipDeldu;
+		m_blinkElapsedTime += deltaTime;
 		
 		//Buff Activate (start)
 		if(m_elapsedTime >= m_time && m_used == false)
@@ -953,9 +953,9 @@ public class Buff {
 				Object.Destroy(m_item);
 				m_item = null;
 			}
-			else if(m_elapsedTime >= m_aniTime - m_removeDelduTime && m_aniDelduTime >= 0.2f)
+			else if(m_elapsedTime >= m_aniTime - m_removeBlinkTime && m_blinkElapsedTime >= 0.2f)
 			{
-				m_aniDelduTime = 0f;
+				m_blinkElapsedTime = 0f;
 				if(m_reverseUpdate == false)
 				{
 					iTween.ValueTo(m_item, iTween.Hash("from",1, "to",0.5, "time",0.2f, "onupdate",(System.Action<float>)((newValue) => {
@@ -991,7 +991,7 @@ public class Buff {
 		//Buff Activation
 		m_used = true;
 		
-		// Activation runs once: m_used is set before the effect so UpdateDeldu never calls Active
+		// Activation runs once: m_used is set before the effect so UpdateTime never calls Active
 		// again for this buff, and clones built afterwards copy m_used = true.
 		if(m_type == BuffType.Teleport || m_type == BuffType.TeleportNear)
 		{
@@ -1066,9 +1066,9 @@ public class Buff {
 			m_type = m_type, 
 			m_duringTime = m_duringTime, 
 			m_param = m_param, 
-			m_removeDelduTime = m_removeDelduTime,
+			m_removeBlinkTime = m_removeBlinkTime,
 			m_aniTime = m_aniTime,
-			m_aniDelduTime = m_aniDelduTime, 
+			m_blinkElapsedTime = m_blinkElapsedTime, 
 			m_status = m_status,
 			m_accumulated = m_accumulated,
 			m_used = true,
@@ -1214,9 +1214,9 @@ public class Buff {
 		m_speed = speed;
 		m_dirStart = (posDest - m_itemResult.transform.localPosition);
 		m_dirStart.Normalize();
-		// The start point is placed one GetNetDeldu step behind the spawn point, so the first
+		// The start point is placed one GetNetDeltaTime step behind the spawn point, so the first
 		// update in UpdateEvent moves the net back onto it.
-		m_dir = m_itemResult.transform.localPosition - (m_dirStart * m_speed * unit.GetNetDeldu());
+		m_dir = m_itemResult.transform.localPosition - (m_dirStart * m_speed * unit.GetNetDeltaTime());
 		
 		// The angle is measured from straight up and made negative for leftward aims, so the
 		// sprite child can be turned to face the direction of travel.
@@ -1261,7 +1261,7 @@ public class Buff {
 
 	void Transparent(Unit target)
 	{
-		float removeDeldu = 0.75f;
+		float fadeTime = 0.75f;
 		float transparentParam = 0f;
 		// The invisible unit is drawn at m_param alpha only for the local player, or when the
 		// local player is scanning. Everyone else sees it fade to 0.
@@ -1281,7 +1281,7 @@ public class Buff {
 				Buff uiBuff = b;
 				if(bUIItem != null)
 				{
-					iTween.ValueTo(bUIItem, iTween.Hash("from",1, "to",0, "time",removeDeldu, "onupdate",(System.Action<float>)((newValue) => {
+					iTween.ValueTo(bUIItem, iTween.Hash("from",1, "to",0, "time",fadeTime, "onupdate",(System.Action<float>)((newValue) => {
 						if(bUIItem != null)
 						{
 							uiBuff.SetBuffUIAlpha(newValue);
@@ -1310,7 +1310,7 @@ public class Buff {
 			target.alpha = 0.5f;
 		}
 		
-		iTween.ValueTo(target.gameObject, iTween.Hash("name","transparentValue", "from",target.alpha, "to",transparentParam, "time",removeDeldu, "onupdate","OnAlphaUpdate"));
+		iTween.ValueTo(target.gameObject, iTween.Hash("name","transparentValue", "from",target.alpha, "to",transparentParam, "time",fadeTime, "onupdate","OnAlphaUpdate"));
 		SoundManager.GetSingleton().PlayShot("snd_inv_posion");
 		target.alpha = transparentParam;
 		

@@ -40,7 +40,7 @@ public class ItemBox_obj : ObjBase
     /// <summary>
     /// Accumulated open progress for the current owner; reaching openTime opens the box.
     /// </summary>
-    float delduTime = 0.0f;
+    float openElapsedTime = 0.0f;
     float openTime = 0.0f;
     float afterTime = 0.0f;
     float afterTime2 = 0.0f;
@@ -273,7 +273,7 @@ public class ItemBox_obj : ObjBase
     /// </summary>
     public void CloseBox()
     {
-        delduTime = 0;
+        openElapsedTime = 0;
         if (owner_)
         {
             owner_.itemBox = null;
@@ -314,7 +314,7 @@ public class ItemBox_obj : ObjBase
                 {
                     // Skills that make opening instant preload full progress, so the box opens on
                     // this same collision.
-                    delduTime = openTime;
+                    openElapsedTime = openTime;
                 }
             }
             else if (boxType == ItemBoxType.Curse)
@@ -325,7 +325,7 @@ public class ItemBox_obj : ObjBase
 
                 if (skill_value != 0)
                 {
-                    delduTime = openTime;
+                    openElapsedTime = openTime;
                 }
             }
 
@@ -341,7 +341,7 @@ public class ItemBox_obj : ObjBase
             else
             {
 
-                float deltime = owner_.GetNetDeldu();
+                float deltime = owner_.GetNetDeltaTime();
                 // OpenBoxTimeReduce scales the unit's step, e.g. a step of 0.1 with delElse 0.5
                 // becomes 0.15.
                 deltime += deltime * delElse;
@@ -351,16 +351,16 @@ public class ItemBox_obj : ObjBase
                 }
 
                 
-                delduTime += deltime;
+                openElapsedTime += deltime;
 
                 // Clamped so the bar never shows more than full when the step overshoots openTime.
-                float progress = Mathf.Clamp01(delduTime / openTime);
+                float progress = Mathf.Clamp01(openElapsedTime / openTime);
 
-                //배치된 유닛이 박스에 떨어지는 시간의 유닛의 NetDeldu값 반영에 따라 각자의 캐릭터의 오픈시간 조절
+                //배치된 유닛이 박스에 떨어지는 시간의 유닛의 NetDeltaTime값 반영에 따라 각자의 캐릭터의 오픈시간 조절
 
                 progressBar.Value = progress;
 
-                if (delduTime >= openTime)
+                if (openElapsedTime >= openTime)
                 {
 
                     Open(owner_);

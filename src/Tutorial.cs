@@ -13,7 +13,7 @@ class Tutorial
   
 	bool _bMoveLock;  
 	float _delayTime;  
-	bool delayDeduLock;  
+	bool delayedMoveLock;  
 	bool _bIgnoreLocked;  
 	int _prevCheckPointID;  
   
@@ -536,7 +536,7 @@ class Tutorial
 		case 210:  
 			Notice(LanguageManager.GetInst().GetText("TUTORIALTEXT_" + curStep));  
 			_tutorialScene.DetachObjArrows();  
-			SetDelayDelduLock(1f, true);  
+			SetDelayedMoveLock(1f, true);  
 			myUnit.SetMovingLock(true);  
 			SetVisibleTouchIcon(true);  
 			nextStep = 220;  
@@ -574,7 +574,7 @@ class Tutorial
 			break;  
 		case 260:  
 			Notice(LanguageManager.GetInst().GetText("TUTORIALTEXT_" + curStep));  
-			SetDelayDelduLock(1f, true);  
+			SetDelayedMoveLock(1f, true);  
 			SetVisibleTouchIcon(true);  
 			nextStep = 270;  
 			break;  
@@ -701,7 +701,7 @@ class Tutorial
 		case 430:  
 			AttachCheckPointArrow(6);  
 			Notice(LanguageManager.GetInst().GetText("TUTORIALTEXT_" + curStep));  
-			SetDelayDelduLock(1f, true);  
+			SetDelayedMoveLock(1f, true);  
 			SetVisibleTouchIcon(true);  
 			myUnit.SetMovingLock(true);  
 			nextStep = 440;  
@@ -755,7 +755,7 @@ class Tutorial
 			break;  
 		case 490:  
 			AttachCheckPointArrow(7);  
-			SetDelayDelduLock(1f, true);  
+			SetDelayedMoveLock(1f, true);  
 			AIUnit.SetMovingLock(true);  
 			
 			Notice(LanguageManager.GetInst().GetText("TUTORIALTEXT_" + curStep));  
@@ -1035,9 +1035,9 @@ class Tutorial
 		}  
 	}  
   
-	void SetDelayDelduLock(float time, bool bLocked)  
+	void SetDelayedMoveLock(float time, bool bLocked)  
 	{  
-		delayDeduLock = bLocked;  
+		delayedMoveLock = bLocked;  
 		_delayTime = time;  
 	}  
   
@@ -1111,7 +1111,7 @@ class Tutorial
 			}  
 		}  
   
-		// When the SetDelayDelduLock timer expires, it writes delayDeduLock into _bMoveLock. Steps
+		// When the SetDelayedMoveLock timer expires, it writes delayedMoveLock into _bMoveLock. Steps
 		// 220, 440 and 500 zero _delayTime so a pending timer cannot relock movement after they
 		// have unlocked it.
 		if (_delayTime > 0)  
@@ -1121,7 +1121,7 @@ class Tutorial
 			if (_delayTime <= 0)  
 			{  
 				_delayTime = 0;  
-				_bMoveLock = delayDeduLock;  
+				_bMoveLock = delayedMoveLock;  
 			}  
 		}  
 		  

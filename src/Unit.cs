@@ -624,7 +624,7 @@ public class Unit : MonoBehaviour {
 		for (int i = 0; i < buffs.Count; i++) {
 			Buff buff = buffs[i];
 
-			buff.UpdateDeldu (this,deltaTime);
+			buff.UpdateTime (this,deltaTime);
 
 			if (!buff.m_enable) {
 				buffs.Remove(buff);
@@ -1858,7 +1858,7 @@ public class Unit : MonoBehaviour {
 		netDirObj.transform.localPosition = myTransform.localPosition + new Vector3(0, 0.6f, -1) + lookDir.normalized*0.65f;
 	}
 	
-	public float GetNetDeldu()
+	public float GetNetDeltaTime()
 	{
 		return netDeltaTime;
 	}

@@ -1099,7 +1099,7 @@ public class game_sceneMaker : MonoBehaviour
         }
     }
 
-    private void SingleUpdateWithNetDeldu()
+    private void SingleUpdateWithNetDeltaTime()
     {
     }
 

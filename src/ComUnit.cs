@@ -35,7 +35,7 @@ public class ComUnit : Unit
     private Point destination;
 
     private bool axis_edge;
-    private bool is_trunaway;
+    private bool is_item_use;
     private bool use_skill;
     private bool isOverAcc;
     private bool isGrave;
@@ -82,18 +82,18 @@ public class ComUnit : Unit
 
         MovingCheck();
         
-        // is_trunaway is true for exactly one call after use_skill is set. It is passed to
+        // is_item_use is true for exactly one call after use_skill is set. It is passed to
         // RecvNetPos and then cleared, so each skill request fires once.
-        is_trunaway = false;
+        is_item_use = false;
         if (use_skill)
         {
-            is_trunaway = true;
+            is_item_use = true;
             use_skill = false;
         }
 
         // Milliseconds are truncated to int. A 16.7 ms frame is sent as 16.
         RecvSingleData(viewPos, new Vector3(axis_last.x, axis_last.y, 0), (int)(deltaTime * 1000.0f));
-        RecvNetPos(sendPos, new Vector3(axis_last.x, axis_last.y, 0), axis_edge, false, is_trunaway, (int)(deltaTime*1000.0f));
+        RecvNetPos(sendPos, new Vector3(axis_last.x, axis_last.y, 0), axis_edge, false, is_item_use, (int)(deltaTime*1000.0f));
     }
 
     public override void TagMe()
@@ -184,11 +184,11 @@ public class ComUnit : Unit
                     else if(IsTagger() && cur_state == AIState.eChase)
                     {
                         List<PathFinderNode> path = null;
-                        Point nearst;
+                        Point nearest;
                         int closest_distance;
                         // chase_target is null when no other live unit is reachable; the unit then
                         // stays still.
-                        Unit chase_target = FindCloserUnit(out path, out nearst, out closest_distance);
+                        Unit chase_target = FindCloserUnit(out path, out nearest, out closest_distance);
                         if (chase_target != null)
                         {
                             Vector2 moving_axis = AABB.V2(chase_target.netPos - netPos);
@@ -235,9 +235,9 @@ public class ComUnit : Unit
         {
             foreach (var item in path)
             {
-                Algorithms.Point chheho = MapManager.GetInst().ConvertOrthToIsoCoord(item.x, item.y);
-                chheho.y = 128 - chheho.y;
-                path_point.Add(chheho);
+                Algorithms.Point iso_point = MapManager.GetInst().ConvertOrthToIsoCoord(item.x, item.y);
+                iso_point.y = 128 - iso_point.y;
+                path_point.Add(iso_point);
             }
         }
     }
@@ -279,15 +279,15 @@ public class ComUnit : Unit
     /// position. Hidden units score 15 extra tiles unless this unit has a Scanner. Returns null, a
     /// null path and (-1,-1) when nothing is reachable.
     /// </summary>
-    Unit FindCloserUnit(out List<PathFinderNode> path, out Point nearst, out int closest_distance)
+    Unit FindCloserUnit(out List<PathFinderNode> path, out Point nearest, out int closest_distance)
     {
         int x, y;
         MapManager.GetInst().GetIsoTilePos(netPos, out x, out y);
         closest_distance = int.MaxValue;
         List<PathFinderNode> target_path = null;
-        Unit farget = null;
+        Unit closest_unit = null;
         path = null;
-        nearst = new Point(-1, -1);
+        nearest = new Point(-1, -1);
         foreach (GameObject item in sceneMaker.units)
         {
             Unit unit = item.GetComponent<Unit>();
@@ -319,13 +319,13 @@ public class ComUnit : Unit
                     {
                         closest_distance = distance;
                         path = target_path;
-                        farget = unit;
-                        nearst = new Point(cx, cy);
+                        closest_unit = unit;
+                        nearest = new Point(cx, cy);
                     }
                 }
             }
         }
-        return farget;
+        return closest_unit;
     }
 
     Point ConvertPathTileToIsoTile(PathFinderNode node)
@@ -341,9 +341,9 @@ public class ComUnit : Unit
             path_point.Clear();
             foreach (var item in path)
             {
-                Algorithms.Point chheho = MapManager.GetInst().ConvertOrthToIsoCoord(item.x, item.y);
-                chheho.y = 128 - chheho.y;
-                path_point.Add(chheho);
+                Algorithms.Point iso_point = MapManager.GetInst().ConvertOrthToIsoCoord(item.x, item.y);
+                iso_point.y = 128 - iso_point.y;
+                path_point.Add(iso_point);
             }
         }
     }
@@ -359,14 +359,14 @@ public class ComUnit : Unit
         MapManager.GetInst().GetIsoTilePos(netPos, out x, out y);
         out_sp = null;
         distance = float.MaxValue;
-        int typeX = 0, typeY = 0,revision = 0;
+        int tileX = 0, tileY = 0,layer = 0;
     
         GameObject tempPrefab = null;
 
         Point target = new Point(-1, -1);
         for (int i = 0; i < MapManager.GetInst().tileMap.GetTilePrefabsListCount(); i++)
         {
-            MapManager.GetInst().tileMap.GetTilePrefabsListItem(i, out typeX, out typeY, out revision, out tempPrefab);
+            MapManager.GetInst().tileMap.GetTilePrefabsListItem(i, out tileX, out tileY, out layer, out tempPrefab);
             if (tempPrefab.activeSelf && tempPrefab.name.Contains("sp"))
             {
                 float temp_dist = Vector2.Distance(AABB.V2(netPos), AABB.V2(tempPrefab.transform.position));
@@ -391,23 +391,23 @@ public class ComUnit : Unit
         MapManager.GetInst().GetIsoTilePos(netPos, out x, out y);
 
         float distance = float.MaxValue;
-        int typeX = 0, typeY = 0, revision = 0;
+        int tileX = 0, tileY = 0, layer = 0;
 
         GameObject tempPrefab = null;
         Point target = new Point(-1, -1);
 
         for (int i = 0; i < MapManager.GetInst().tileMap.GetTilePrefabsListCount(); i++)
         {
-            MapManager.GetInst().tileMap.GetTilePrefabsListItem(i, out typeX, out typeY, out revision, out tempPrefab);
+            MapManager.GetInst().tileMap.GetTilePrefabsListItem(i, out tileX, out tileY, out layer, out tempPrefab);
             if (tempPrefab.name.Contains("bush"))
             {
                 float temp_dist = Vector2.Distance(AABB.V2(netPos), AABB.V2(tempPrefab.transform.position));
                 if (temp_dist < distance)
                 {
                     distance = temp_dist;
-                    int type_x, type_y;
-                    MapManager.GetInst().GetIsoTilePos(tempPrefab.transform.position, out type_x, out type_y);
-                    target = new Point(type_x, type_y);
+                    int bush_x, bush_y;
+                    MapManager.GetInst().GetIsoTilePos(tempPrefab.transform.position, out bush_x, out bush_y);
+                    target = new Point(bush_x, bush_y);
                 }
             }
         }
@@ -424,12 +424,12 @@ public class ComUnit : Unit
         MapManager.GetInst().GetIsoTilePos(netPos, out x, out y);
         out_item = null;
         distance = float.MaxValue;
-        int typeX = 0, typeY = 0, revision = 0;
+        int tileX = 0, tileY = 0, layer = 0;
         GameObject tempPrefab = null;
         Point target = new Point(-1, -1);
         for (int i = 0; i < MapManager.GetInst().tileMap.GetTilePrefabsListCount(); i++)
         {
-            MapManager.GetInst().tileMap.GetTilePrefabsListItem(i, out typeX, out typeY, out revision, out tempPrefab);
+            MapManager.GetInst().tileMap.GetTilePrefabsListItem(i, out tileX, out tileY, out layer, out tempPrefab);
     
             if (tempPrefab.name.Contains("Box"))
             {                
@@ -465,7 +465,7 @@ public class ComUnit : Unit
         MapManager.GetInst().GetIsoTilePos(netPos, out x, out y);
 
         List<PathFinderNode> path = null;
-        Point nearst = new Point(-1, -1);
+        Point nearest = new Point(-1, -1);
         isOverAcc = false;
 
         // Tagger: chase when the nearest target is within OVER_THREAT_DISTANCE (5) path tiles, and
@@ -474,11 +474,11 @@ public class ComUnit : Unit
         if (IsTagger())
         {
             int closest_distance;
-            FindCloserUnit(out path, out nearst, out closest_distance);
+            FindCloserUnit(out path, out nearest, out closest_distance);
             if (path != null && closest_distance <= OVER_THREAT_DISTANCE)
             {
                 isOverAcc = true;
-                this.path = MapManager.GetInst().FindPath(new Point(x, y), nearst);
+                this.path = MapManager.GetInst().FindPath(new Point(x, y), nearest);
                 cur_state = AIState.eChase;
                 target_state = AIState.eNone;
             }
@@ -486,18 +486,18 @@ public class ComUnit : Unit
             {
                 if (IsOnTransparent())
                 {
-                    this.path = MapManager.GetInst().FindPath(new Point(x, y), nearst);
+                    this.path = MapManager.GetInst().FindPath(new Point(x, y), nearest);
                     cur_state = AIState.eChase;
                 }
                 else
                 {                
-                    ThinkInFreedom(out nearst);
+                    ThinkInFreedom(out nearest);
                 }
 
                 // This assignment also overrides the path set in the transparent branch above. In
-                // both cases the path goes to nearst.
-                if (nearst != new Point(-1, -1))
-                    this.path = MapManager.GetInst().FindPath(new Point(x, y), nearst);
+                // both cases the path goes to nearest.
+                if (nearest != new Point(-1, -1))
+                    this.path = MapManager.GetInst().FindPath(new Point(x, y), nearest);
                 else
                     this.path = null;
             }
@@ -507,9 +507,9 @@ public class ComUnit : Unit
             Unit tagger = (MapManager.GetInst().tagger != null)? MapManager.GetInst().tagger.unit : null;
             if (tagger == null)
             {
-                ThinkInFreedom(out nearst);
-                if (nearst != new Point(-1, -1))
-                    this.path = MapManager.GetInst().FindPath(new Point(x, y), nearst);
+                ThinkInFreedom(out nearest);
+                if (nearest != new Point(-1, -1))
+                    this.path = MapManager.GetInst().FindPath(new Point(x, y), nearest);
                 else
                     this.path = null;
             }
@@ -539,11 +539,11 @@ public class ComUnit : Unit
                     // heads to the nearest bush. If no bush exists it keeps its previous state.
                     if (IsOnTransparent() && distance > 6)
                     {
-                        nearst = FindBush();
-                        if (nearst != new Point(-1, -1))
+                        nearest = FindBush();
+                        if (nearest != new Point(-1, -1))
                         {
                             cur_state = AIState.eHide;
-                            this.path = MapManager.GetInst().FindPath(new Point(x, y), nearst);
+                            this.path = MapManager.GetInst().FindPath(new Point(x, y), nearest);
                         }
                     }
                     else if (!isGrave && path.Count < 10)
@@ -551,9 +551,9 @@ public class ComUnit : Unit
                     else if (cur_state != AIState.eHide)
                     {
                         isGrave = true;
-                        ThinkInFreedom(out nearst);
-                        if (nearst != new Point(-1, -1))
-                            this.path = MapManager.GetInst().FindPath(new Point(x, y), nearst);
+                        ThinkInFreedom(out nearest);
+                        if (nearest != new Point(-1, -1))
+                            this.path = MapManager.GetInst().FindPath(new Point(x, y), nearest);
                         else
                             this.path = null;
                     }
@@ -600,8 +600,8 @@ public class ComUnit : Unit
             Unit escape = (MapManager.GetInst().tagger != null)? MapManager.GetInst().tagger.unit : null;
             if(escape == null)
             {
-                Point nears = new Point(-1, -1);
-                escape = FindCloserUnit(out path, out nears, out closest_distance);
+                Point nearest = new Point(-1, -1);
+                escape = FindCloserUnit(out path, out nearest, out closest_distance);
                 if (escape == null)
                     return;
             }
@@ -631,7 +631,7 @@ public class ComUnit : Unit
             MapManager.GetInst().GetIsoTilePos(netPos, out tx, out ty);
             MapManager.GetInst().GetIsoTilePos(escape.netPos, out ex, out ey);
 
-            List<float> lenghts = new List<float>();
+            List<float> lengths = new List<float>();
             Dictionary<float, Point> lengths_and_points = new Dictionary<float, Point>();
             for (int i = 0; i < re_y; ++i)
             {
@@ -656,8 +656,8 @@ public class ComUnit : Unit
                     // path[1] is the first step after the start tile. A first step within 45
                     // degrees of either side of the direction away from the chaser adds 20 to the
                     // score.
-                    Point temp = ConvertPathTileToIsoTile(path[1]);
-                    Vector2 nextDir = MapManager.GetInst().GetTileCenterPos(temp.x, temp.y) - AABB.V2(netPos);
+                    Point next_tile = ConvertPathTileToIsoTile(path[1]);
+                    Vector2 nextDir = MapManager.GetInst().GetTileCenterPos(next_tile.x, next_tile.y) - AABB.V2(netPos);
                     nextDir.Normalize();
 
                     Vector2 dest45 = Quaternion.AngleAxis(45, Vector3.forward) * base_vector;
@@ -670,20 +670,20 @@ public class ComUnit : Unit
 
                 // Candidates are keyed by score, so equal scores keep only the first point. The
                 // highest score wins after sorting in descending order.
-                if (!lenghts.Contains(cost) && distanceBonus)
+                if (!lengths.Contains(cost) && distanceBonus)
                 {
-                    lenghts.Add(cost);
+                    lengths.Add(cost);
                     lengths_and_points.Add(cost, p);
                 }
             }
-            lenghts.Sort();
-            lenghts.Reverse();
+            lengths.Sort();
+            lengths.Reverse();
             // If no candidate qualifies, path_point is left as it was and the unit keeps its
             // previous route.
-            if(lenghts.Count>0) 
+            if(lengths.Count>0) 
             {
-                ee_x = lengths_and_points[lenghts[0]].x;
-                ee_y = lengths_and_points[lenghts[0]].y;
+                ee_x = lengths_and_points[lengths[0]].x;
+                ee_y = lengths_and_points[lengths[0]].y;
 
                 RegistPathPoint(MapManager.GetInst().FindPath(new Point(x, y), new Point(ee_x, ee_y)));
             }
@@ -757,12 +757,12 @@ public class ComUnit : Unit
     /// tagger is to each target, then one is drawn at random in proportion. With no weights, the
     /// tagger chases and a runner flees to a random spot.
     /// </summary>
-    void ThinkInFreedom(out Point nearst)
+    void ThinkInFreedom(out Point nearest)
     {
         Dictionary<AIState, int> percentage_list = new Dictionary<AIState, int>();
         int[] reference = new int[4] { 50, 25, 13, 6 };
 
-        nearst = new Point(-1, -1);
+        nearest = new Point(-1, -1);
         //item
         Unit tagger = (MapManager.GetInst().tagger != null)? MapManager.GetInst().tagger.unit : null;
 
@@ -876,20 +876,20 @@ public class ComUnit : Unit
             }
             if (destState == AIState.eEatItem)
             {
-                nearst = itemPoint;
-                destination = nearst;
+                nearest = itemPoint;
+                destination = nearest;
                 target = itemObj;
             }
             else if (destState == AIState.eEatCurse)
             {
-                nearst = curseItemPoint;
-                destination = nearst;
+                nearest = curseItemPoint;
+                destination = nearest;
                 target = curseItemObj;
             }
             else if (destState == AIState.eEatSP)
             {
-                nearst = spPoint;
-                destination = nearst;
+                nearest = spPoint;
+                destination = nearest;
                 target = spObj;
             }
             else if (destState == AIState.eNone)
@@ -899,7 +899,7 @@ public class ComUnit : Unit
                 {
                     int closest_distance;
                     List<PathFinderNode> path = null;
-                    FindCloserUnit(out path, out nearst, out closest_distance);
+                    FindCloserUnit(out path, out nearest, out closest_distance);
                     destState = AIState.eChase;
                 }
                 else
@@ -952,12 +952,12 @@ public class ComUnit : Unit
                     }
                     dists.Sort();
                     dists.Reverse();
-                    // With no reachable spot sampled, nearst stays (-1, -1) and nothing is set.
+                    // With no reachable spot sampled, nearest stays (-1, -1) and nothing is set.
                     // Equal lengths keep the first point seen.
                     if (dists.Count > 0)
                     {
-                        nearst = points[dists[0]];
-                        destination = nearst;
+                        nearest = points[dists[0]];
+                        destination = nearest;
 
                         destState = AIState.eAvoid;
                     }
@@ -982,7 +982,7 @@ public class ComUnit : Unit
                 }
                 else
                 {
-                    nearst = destination;
+                    nearest = destination;
                 }
             }
             else if (target_state == AIState.eEatSP)
@@ -993,12 +993,12 @@ public class ComUnit : Unit
                 }
                 else
                 {
-                    nearst = destination;
+                    nearest = destination;
                 }
             }
             else if (target_state == AIState.eAvoid)
             {
-                nearst = destination;
+                nearest = destination;
                 if (new Point(x, y) == destination)
                 {
                     target_state = AIState.eNone;
@@ -1007,7 +1007,7 @@ public class ComUnit : Unit
 
             if (target_state == AIState.eNone)
             {
-                ThinkInFreedom(out nearst);
+                ThinkInFreedom(out nearest);
             }
         }
         cur_state = target_state;

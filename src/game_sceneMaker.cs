@@ -32,7 +32,7 @@ public class game_sceneMaker : MonoBehaviour
     public GameObject textPanelGameReady;
     public GameObject equipExplainBox;
     private bool bsceneOver;
-    private UILabel myUnitName_comment;
+    private UILabel commentCallerName;
     public UISprite tentSprite;
     // The dash button; the local unit sends it as held while it is pressed.
     public UIButton skillButton;
@@ -41,10 +41,10 @@ public class game_sceneMaker : MonoBehaviour
     public GameObject popupGuideR;
     public GameObject popupTouch;
     private Unit commentCaller;
-    private bool bCommentBox;
+    private bool bMovingDataSent;
     private bool isStart;
-    private bool bIceTarumTagDefence;
-    private bool bdisconected;
+    private bool bSkipTagDefence;
+    private bool bDisconnected;
     private bool bmatchingPacketUnitConnected;
     private int unitReadyCnt;
     private Dictionary<string, GameObject> dicIDUnit = new Dictionary<string, GameObject>();
@@ -57,11 +57,11 @@ public class game_sceneMaker : MonoBehaviour
             SoundManager.GetSingleton().Play("bgm_ingame", true);
         }
 
-        myUnitName_comment = boardNotice.transform.GetChild(1).GetComponent<UILabel>();
+        commentCallerName = boardNotice.transform.GetChild(1).GetComponent<UILabel>();
 
-        bCommentBox = false;
+        bMovingDataSent = false;
         boardNotice_lb.enabled = false;
-        myUnitName_comment.enabled = false;
+        commentCallerName.enabled = false;
         this.queEquipExplain = new List<object>();
         BushManager.Destroy();
         PlayerManager.GetInst().ClearSpecialItem();
@@ -175,7 +175,7 @@ public class game_sceneMaker : MonoBehaviour
         // the first moving data is sent here instead of in MsgProcess.
         if (PlayerManager.GetInst().IS_SINGLE_PLAY || Tutorial.GetInst().IsEnable())
         {
-            bCommentBox = true;
+            bMovingDataSent = true;
             myUnit.SendMovingData();
             MatchServer.GetInst().gameStartTime = Time.realtimeSinceStartup;
         }
@@ -183,9 +183,9 @@ public class game_sceneMaker : MonoBehaviour
 
     public void MsgProcess(JsonObjectCollection json)
     {
-        if (bCommentBox == false)
+        if (bMovingDataSent == false)
         {
-            bCommentBox = true;
+            bMovingDataSent = true;
             myUnit.SendMovingData();
             MatchServer.GetInst().gameStartTime = Time.realtimeSinceStartup;
         }
@@ -197,8 +197,8 @@ public class game_sceneMaker : MonoBehaviour
             var id = obj.Name;
             // Every id in the packet must be a key in dicIDUnit, which holds the m_srl of each
             // user spawned in Start; any other id makes the indexer throw.
-            GameObject gu = dicIDUnit[id];
-            Unit unit = gu.GetComponent<Unit>();
+            GameObject unitObj = dicIDUnit[id];
+            Unit unit = unitObj.GetComponent<Unit>();
             int power = int.Parse(obj["ddt"].GetValue().ToString());
 
             var isSkill1 = bool.Parse(jsonShare["skill1"].GetValue().ToString());
@@ -257,11 +257,11 @@ public class game_sceneMaker : MonoBehaviour
                 // and tagReason 3 (see ChangeTagger).
                 if (unit.isDead && unit.IsTagger())
                 {
-                    bIceTarumTagDefence = true;
+                    bSkipTagDefence = true;
                 }
                 else
                 {
-                    bIceTarumTagDefence = false;
+                    bSkipTagDefence = false;
                 }
 
                 ChangeTagger(unit, true);
@@ -280,7 +280,7 @@ public class game_sceneMaker : MonoBehaviour
             if (outedUnit.scoreUp)
             {
                 outedUnit.scoreUp = false;
-                bIceTarumTagDefence = true;
+                bSkipTagDefence = true;
                 ChangeTagger(outedUnit, true);
             }
 
@@ -304,10 +304,10 @@ public class game_sceneMaker : MonoBehaviour
             }
         }
 
-        User commentOwnerUser = MapManager.GetInst().tagger;
-        if (commentOwnerUser != null)
+        User taggerUser = MapManager.GetInst().tagger;
+        if (taggerUser != null)
         {
-            GameObject obj = dicIDUnit[commentOwnerUser.m_srl];
+            GameObject obj = dicIDUnit[taggerUser.m_srl];
             obj.GetComponent<Unit>().TaggerCheck();
         }
 
@@ -388,27 +388,27 @@ public class game_sceneMaker : MonoBehaviour
             {
                 deltaCd = 0.0f;
                 boardNotice_lb.enabled = false;
-                myUnitName_comment.enabled = false;
+                commentCallerName.enabled = false;
             }
         }
     }
 
     public void MapObjectTimeStamp(float deltaTime)
     {
-        int tileId;
-        int flags;
-        int colliderType;
-        GameObject forceObject;
+        int tileX;
+        int tileY;
+        int layer;
+        GameObject tileObj;
         tk2dTileMap tilemap = MapManager.GetInst().tileMap;
         for (int i = 0; i < tilemap.GetTilePrefabsListCount(); ++i)
         {
-            tilemap.GetTilePrefabsListItem(i, out tileId, out flags, out colliderType, out forceObject);
-            if (colliderType ==(int)BlockType.Object && forceObject != null)
+            tilemap.GetTilePrefabsListItem(i, out tileX, out tileY, out layer, out tileObj);
+            if (layer ==(int)BlockType.Object && tileObj != null)
             {
-                if (forceObject.name.Contains("sp") || forceObject.name.Contains("Box"))
+                if (tileObj.name.Contains("sp") || tileObj.name.Contains("Box"))
                 {
-                    ObjBase cache = ObjManager.GetInst().GetObjCache(forceObject).objBase;
-                    cache.TimeStamp(deltaTime);
+                    ObjBase objBase = ObjManager.GetInst().GetObjCache(tileObj).objBase;
+                    objBase.TimeStamp(deltaTime);
                 }
             }
         }
@@ -443,18 +443,18 @@ public class game_sceneMaker : MonoBehaviour
     /// <summary>
     /// Picks a new tagger at random among units that are not out. fromScoreUpdate excludes
     /// target_unit itself. The skill check and the DefenceChange ready item can cancel the change,
-    /// but only when bIceTarumTagDefence is false.
+    /// but only when bSkipTagDefence is false.
     /// </summary>
     public void ChangeTagger(Unit target_unit, bool fromScoreUpdate)
     {
         // Reads the current tagger from MapManager, so the tagger must already be set; MsgProcess
         // also reads it to run TaggerCheck each tick.
-        Unit oldTarumUnit = MapManager.GetInst().tagger.unit;
+        Unit oldTaggerUnit = MapManager.GetInst().tagger.unit;
 
         int aliveCount = 0;
-        foreach (var m_u in target_unit.sceneMaker.units)
+        foreach (var unitObj in target_unit.sceneMaker.units)
         {
-            var unit = m_u.GetComponent<Unit>();
+            var unit = unitObj.GetComponent<Unit>();
             if (unit == null)
             {
                 continue;
@@ -473,34 +473,34 @@ public class game_sceneMaker : MonoBehaviour
         while (aliveCount > 1)
         {
             int randomIdx = Chemi.Random.Range(0, target_unit.sceneMaker.units.Count);
-            GameObject newTarumObj = target_unit.sceneMaker.units[randomIdx];
-            if (fromScoreUpdate && newTarumObj == target_unit.gameObject)
+            GameObject newTaggerObj = target_unit.sceneMaker.units[randomIdx];
+            if (fromScoreUpdate && newTaggerObj == target_unit.gameObject)
             {
                 continue;
             }
 
             // The condition in brackets is always true when the first part holds, so the current
             // tagger is never picked again, even with only two alive units.
-            if (newTarumObj == oldTarumUnit.gameObject && (!fromScoreUpdate || aliveCount != 2 || newTarumObj != oldTarumUnit.gameObject))
+            if (newTaggerObj == oldTaggerUnit.gameObject && (!fromScoreUpdate || aliveCount != 2 || newTaggerObj != oldTaggerUnit.gameObject))
             {
                 continue;
             }
 
-            Unit newTarumUnit = newTarumObj.GetComponent<Unit>();
-            if (!newTarumUnit.isDead)
+            Unit newTaggerUnit = newTaggerObj.GetComponent<Unit>();
+            if (!newTaggerUnit.isDead)
             {
                 bool checkDefence = false;
-                if (!this.bIceTarumTagDefence)
+                if (!this.bSkipTagDefence)
                 {
-                    float skillValue = newTarumUnit.user.GetSkillValuePer(
+                    float skillValue = newTaggerUnit.user.GetSkillValuePer(
                         Skill.SkillType.ChangeTaggerInvalidity, 0, target_unit);
                     if (skillValue > 0.0f)
                     {
                         checkDefence = true;
                     }
 
-                    var reading = newTarumUnit.user.ReadyItemActive(ReadyItem.ItemType.DefenceChange);
-                    if (reading)
+                    var defenceItemUsed = newTaggerUnit.user.ReadyItemActive(ReadyItem.ItemType.DefenceChange);
+                    if (defenceItemUsed)
                     {
                         checkDefence = true;
                     }
@@ -508,16 +508,16 @@ public class game_sceneMaker : MonoBehaviour
                     // tagReason 2 marks a normal tag change. Type 3, for a tagger that went out,
                     // is only set when the defence checks are skipped; type 0 is used by
                     // RandomPickTagger.
-                    newTarumUnit.tagReason = 2;
+                    newTaggerUnit.tagReason = 2;
                 }
                 else if (target_unit.isDead && target_unit.IsTagger())
                 {
-                    newTarumUnit.tagReason = 3;
+                    newTaggerUnit.tagReason = 3;
                 }
 
                 if (!checkDefence)
                 {
-                    target_unit.ChangeTagger(oldTarumUnit, newTarumUnit);
+                    target_unit.ChangeTagger(oldTaggerUnit, newTaggerUnit);
                 }
 
                 break;
@@ -578,9 +578,9 @@ public class game_sceneMaker : MonoBehaviour
             resultObjects.transform.FindChild("resultBg").FindChild("charImg").GetComponent<UISprite>();
         if (bWin)
         {
-            var particsObj = resultObjects.transform.FindChild("resultBg").FindChild("eft_Win").gameObject;
-            particsObj.SetActive(true);
-            particsObj.GetComponent<ParticleSystem>().Play();
+            var particleObj = resultObjects.transform.FindChild("resultBg").FindChild("eft_Win").gameObject;
+            particleObj.SetActive(true);
+            particleObj.GetComponent<ParticleSystem>().Play();
             characterSprite.spriteName = "char_" + myUnit.user.charOwn.GetChar().GetName() + "_thumnail";
         }
         else
@@ -672,9 +672,9 @@ public class game_sceneMaker : MonoBehaviour
         int aliveCount = 0;
         Unit unitWon = null;
         int userCnt = 0;
-        foreach (GameObject gu in units)
+        foreach (GameObject unitObj in units)
         {
-            Unit u = gu.GetComponent<Unit>();
+            Unit u = unitObj.GetComponent<Unit>();
 
             if (u == null)
             {
@@ -688,7 +688,7 @@ public class game_sceneMaker : MonoBehaviour
 
             ++aliveCount;
             unitWon = u;
-            if (gu.GetComponent<ComUnit>() == null)
+            if (unitObj.GetComponent<ComUnit>() == null)
             {
                 ++userCnt;
             }
@@ -720,12 +720,12 @@ public class game_sceneMaker : MonoBehaviour
             }
         }
 
-        int a, b, c;
+        int rewardGold, score, winStreakBonus;
         // Rewards and results go to the server only once for the local player: when it is the unit
         // that went out, or when it is the last unit alive.
         if (myUnit == unit)
         {
-            unit.user.GameEndSetReward(unit.user.rank, out a, out b, out c);
+            unit.user.GameEndSetReward(unit.user.rank, out rewardGold, out score, out winStreakBonus);
             this.SetTentColor(Color.black);
             if (Tutorial.GetInst().IsEnable() == false)
             {
@@ -738,12 +738,12 @@ public class game_sceneMaker : MonoBehaviour
             if (Tutorial.GetInst().IsEnable() == false)
             {
                 StartCoroutine(this.ShowGameOverUI(3.0f, false, myUnit.user.rank, (int)myUnit.GetHp(),
-                    myUnit.GetAcquireSp(), myUnit.killCount, c, b));
+                    myUnit.GetAcquireSp(), myUnit.killCount, winStreakBonus, score));
             }
         }
         else if (myUnit.isDead == false && aliveCount == 1)
         {
-            myUnit.user.GameEndSetReward(myUnit.user.rank, out a, out b, out c);
+            myUnit.user.GameEndSetReward(myUnit.user.rank, out rewardGold, out score, out winStreakBonus);
             this.SetTentColor(Color.black);
             if (Tutorial.GetInst().IsEnable() == false)
             {
@@ -756,7 +756,7 @@ public class game_sceneMaker : MonoBehaviour
             if (Tutorial.GetInst().IsEnable() == false)
             {
                 StartCoroutine(this.ShowGameOverUI(3.0f, true, myUnit.user.rank, (int)myUnit.GetHp(),
-                    myUnit.GetAcquireSp(), myUnit.killCount, c, b));
+                    myUnit.GetAcquireSp(), myUnit.killCount, winStreakBonus, score));
             }
             else
             {
@@ -891,7 +891,7 @@ public class game_sceneMaker : MonoBehaviour
         if (www.error != null)
         {
             resultObjects.gameObject.SetActive(false);
-            bdisconected = true;
+            bDisconnected = true;
             OpenOkPanel(www.error);
             PlayerManager.GetInst().WebRequestNetError(www, api);
         }
@@ -903,8 +903,8 @@ public class game_sceneMaker : MonoBehaviour
 
             var eventName = "EndGame";
             // "S" after a single play start and "M" otherwise sets the event name, e.g. "EndGameS".
-            var unityVersionPostfix = PlayerManager.GetInst().lastIsSinglePlay ? "S" : "M";
-            string successEvent = eventName + unityVersionPostfix;
+            var playModePostfix = PlayerManager.GetInst().lastIsSinglePlay ? "S" : "M";
+            string successEvent = eventName + playModePostfix;
             Dictionary<string, System.Object> eventData = new Dictionary<string, System.Object>();
             eventData.Add("userCnt", PlayerManager.GetInst().lastMatchUserCount);
             eventData.Add("rank", PlayerManager.GetInst().lastGameRank);
@@ -919,7 +919,7 @@ public class game_sceneMaker : MonoBehaviour
         {
             MonoBehaviour.print("RewardFail");
             resultObjects.gameObject.SetActive(false);
-            bdisconected = true;
+            bDisconnected = true;
             OpenOkPanel("보상요청이 실패했습니다.");
             PlayerManager.GetInst().WebRequestError(www, api);
         }
@@ -994,7 +994,7 @@ public class game_sceneMaker : MonoBehaviour
         deltaCd = 0f;
         boardText = text;
         boardNotice_lb.enabled = false;
-        myUnitName_comment.enabled = false;
+        commentCallerName.enabled = false;
         commentCaller = unit;
         boardNotice.transform.localPosition = new Vector3(0f, 260f, 0f);
         iTween.MoveTo(boardNotice, iTween.Hash("name", "TextBoxIn", "position", new Vector3(0f, 220f, 0f), "islocal", true, "time", 0.5f,
@@ -1010,10 +1010,10 @@ public class game_sceneMaker : MonoBehaviour
     void NoticeBoxArrived()
     {
         boardNotice_lb.enabled = true;
-        myUnitName_comment.enabled = true;
+        commentCallerName.enabled = true;
         boardNotice_lb.text = boardText;
-        myUnitName_comment.ambigiousFont = LanguageManager.GetInst().GetNguiFontDataByUser(commentCaller.user);
-        myUnitName_comment.text = commentCaller.user.id;
+        commentCallerName.ambigiousFont = LanguageManager.GetInst().GetNguiFontDataByUser(commentCaller.user);
+        commentCallerName.text = commentCaller.user.id;
 
         // Text stays up for 2 s, matching the 2 s delay on the "TextBoxOut" tween below.
         deltaCd = 2;
@@ -1021,7 +1021,7 @@ public class game_sceneMaker : MonoBehaviour
         var s1 = boardNotice_lb.GetComponent<TweenScale>();
         s1.ResetToBeginning();
         s1.Play(true);
-        var s2 = myUnitName_comment.GetComponent<TweenScale>();
+        var s2 = commentCallerName.GetComponent<TweenScale>();
         s2.ResetToBeginning();
         s2.Play(true);
         iTween.MoveTo(boardNotice, iTween.Hash("name", "TextBoxOut", "position", new Vector3(0f, 260f, 0f), "islocal", true, "time", 0.5f,
@@ -1044,9 +1044,9 @@ public class game_sceneMaker : MonoBehaviour
         if (Tutorial.GetInst().IsEnable() == false)
         {
             MatchServer.GetInst().Update();
-            if (MatchServer.GetInst().m_isDisconnected && !bdisconected)
+            if (MatchServer.GetInst().m_isDisconnected && !bDisconnected)
             {
-                bdisconected = true;
+                bDisconnected = true;
                 StartCoroutine(CheckDisconnected());
             }
         }
@@ -1089,7 +1089,7 @@ public class game_sceneMaker : MonoBehaviour
     {
         // After a disconnection or reward failure, OK leaves for the lobby; otherwise it only
         // closes the panel.
-        if (bdisconected == true)
+        if (bDisconnected == true)
         {
             MatchServer.GetInst().GoToLobby();
         }

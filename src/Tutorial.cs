@@ -34,7 +34,7 @@ class Tutorial
 	ComUnit AIUnit;  
 	Buff _pushedBuff;  
 	  
-	private static Tutorial printData = null;  
+	private static Tutorial m_inst = null;  
 	  
 	ItemBox_obj _itemBox;  
 	  
@@ -45,11 +45,11 @@ class Tutorial
 	/// </summary>
 	static public Tutorial GetInst()  
 	{  
-		if (printData == null)  
+		if (m_inst == null)  
 		{  
-			printData = new Tutorial();  
+			m_inst = new Tutorial();  
 		}  
-		return printData;  
+		return m_inst;  
 	}  
 	  
 	public bool IsEnable()  

@@ -45,7 +45,7 @@ public class ItemBox_obj : ObjBase
     float afterTime = 0.0f;
     float afterTime2 = 0.0f;
     public tk2dUIProgressBar progressBar;
-    float delElse = 0.0f;
+    float openTimeReduce = 0.0f;
 
     public bool islunch = false;
 
@@ -294,7 +294,7 @@ public class ItemBox_obj : ObjBase
             owner_.itemBox = this;
             progressBar.renderer.enabled = true;
             progressBar.Foreground.renderer.enabled = true;
-            delElse = owner_.user.GetSkillValue(Skill.SkillType.OpenBoxTimeReduce, 0, null);
+            openTimeReduce = owner_.user.GetSkillValue(Skill.SkillType.OpenBoxTimeReduce, 0, null);
 
             if (Tutorial.GetInst().IsEnable())
             {
@@ -342,9 +342,9 @@ public class ItemBox_obj : ObjBase
             {
 
                 float deltime = owner_.GetNetDeltaTime();
-                // OpenBoxTimeReduce scales the unit's step, e.g. a step of 0.1 with delElse 0.5
+                // OpenBoxTimeReduce scales the unit's step, e.g. a step of 0.1 with openTimeReduce 0.5
                 // becomes 0.15.
-                deltime += deltime * delElse;
+                deltime += deltime * openTimeReduce;
                 if (islunch)
                 {
                     deltime = 0;

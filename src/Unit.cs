@@ -367,10 +367,10 @@ public class Unit : MonoBehaviour {
 			SoundManager.GetSingleton ().PlayShot ("snd_potion");
 		} else if (buff.GetType () == Buff.BuffType.SPPlus_S) {
 			UnityEngine.Object obj = EffectManager.GetInst().GetParticleObj("eft_sp_get");
-			GameObject obObj = (GameObject)UnityEngine.Object.Instantiate(obj);
-			obObj.transform.parent = myTransform;
-			obObj.transform.localPosition = new Vector3 (0,0,-1.0f);
-			obObj.transform.localScale = Vector3.one;
+			GameObject spObj = (GameObject)UnityEngine.Object.Instantiate(obj);
+			spObj.transform.parent = myTransform;
+			spObj.transform.localPosition = new Vector3 (0,0,-1.0f);
+			spObj.transform.localScale = Vector3.one;
 			SoundManager.GetSingleton ().PlayShot ("snd_potion");
 		}
 
@@ -966,7 +966,7 @@ public class Unit : MonoBehaviour {
 	/// </summary>
 	public int AnimationUpdate(Vector3 dir)
 	{
-		int a = GetArrow( dir );
+		int arrow = GetArrow( dir );
 	        if (isDead && isMovingLocked) {
 			if(!boneAnimation.IsPlaying( aniLose ))
 			{
@@ -1122,7 +1122,7 @@ public class Unit : MonoBehaviour {
 		
 		
 		lastAnimDir = dir;
-		return a;
+		return arrow;
 	}
 	
 	IEnumerator PetMovingAni()
@@ -1227,13 +1227,13 @@ public class Unit : MonoBehaviour {
 	public virtual void TagMe()
 	{
 		RemoveTransparent ();
-		bool b = false;
+		bool skipStun = false;
 		if( tagReason == 0 )
 		{
 			float stunImmune = user.GetSkillValuePer(Skill.SkillType.TaggerStunInvalidity,0,null);
 			if( stunImmune > 0 )
 			{
-				b = true;
+				skipStun = true;
 			}
 			float changeOther = user.GetSkillValuePer(Skill.SkillType.FirstTaggerChangeOther,0,null);
 			if( changeOther > 0 )
@@ -1247,11 +1247,11 @@ public class Unit : MonoBehaviour {
 			float changeStunImmune = user.GetSkillValuePer(Skill.SkillType.ChangeTaggerStunInvalidity,0,null);
 			if( changeStunImmune > 0 )
 			{
-				b = true;
+				skipStun = true;
 			}
 		}
 
-		if( !b )
+		if( !skipStun )
 		{
 			float stunTime = 3f;
 			Stun(stunTime);
@@ -1299,20 +1299,20 @@ public class Unit : MonoBehaviour {
 			if(iconObj != null)
 			{
 				var sprite = iconObj.GetComponent<tk2dSprite>();
-				Color temp = sprite.color;
-				temp.a = value;
-				sprite.color = temp;
+				Color color = sprite.color;
+				color.a = value;
+				sprite.color = color;
 
-				tk2dTextMesh textTemp = iconObj.transform.GetChild(0).GetComponent<tk2dTextMesh>();
-				Color textTempColor = textTemp.color;
-				textTempColor.a = value;
-				textTemp.color = textTempColor;
+				tk2dTextMesh textMesh = iconObj.transform.GetChild(0).GetComponent<tk2dTextMesh>();
+				Color textColor = textMesh.color;
+				textColor.a = value;
+				textMesh.color = textColor;
 
 				for (int i = 0; i < iconObj.transform.GetChild (0).childCount; i++) {
-					textTemp = iconObj.transform.GetChild(0).GetChild(i).GetComponent<tk2dTextMesh>();
-					textTempColor = textTemp.color;
-					textTempColor.a = value;
-					textTemp.color = textTempColor;
+					textMesh = iconObj.transform.GetChild(0).GetChild(i).GetComponent<tk2dTextMesh>();
+					textColor = textMesh.color;
+					textColor.a = value;
+					textMesh.color = textColor;
 				}
 			}
 		})
@@ -1732,11 +1732,11 @@ public class Unit : MonoBehaviour {
 		}
 	}
 
-	protected void SetEffectsAlpha(float enabled)
+	protected void SetEffectsAlpha(float a)
 	{
 		foreach(var ef in effects)
 		{
-			ef.Value.run_eff_index.SetMeshColor( new Color( baseColor.r, baseColor.g, baseColor.b, enabled) );
+			ef.Value.run_eff_index.SetMeshColor( new Color( baseColor.r, baseColor.g, baseColor.b, a) );
 		}
 	}
 
@@ -1834,9 +1834,9 @@ public class Unit : MonoBehaviour {
 			if(item.GetType() == Buff.BuffType.NetAttack)
 			{
                                 UnityEngine.Object obj = ItemManager.GetInst ().GetItemObj ("aitem_net_direction");
-                                GameObject objObj = (GameObject)UnityEngine.Object.Instantiate(obj);
-				objObj.transform.localScale = Vector3.one;
-				netDirObj = objObj;
+                                GameObject arrowObj = (GameObject)UnityEngine.Object.Instantiate(obj);
+				arrowObj.transform.localScale = Vector3.one;
+				netDirObj = arrowObj;
 				UpdateNetDirObj();
 			}
 		}

@@ -5,85 +5,83 @@ public static class AABB
 {
 	public static void ResizeOrthographic()
 	{
-		GameObject gameObject = GameObject.Find("/UI Root");
-		GameObject gameObject2 = gameObject.transform.FindChild("Camera").gameObject;
-		Camera component = gameObject2.GetComponent<Camera>();
-		float num = (float)Screen.width / (float)Screen.height;
-		float num2 = 1.6666666f;
+		GameObject uiRoot = GameObject.Find("/UI Root");
+		GameObject cameraObj = uiRoot.transform.FindChild("Camera").gameObject;
+		Camera camera = cameraObj.GetComponent<Camera>();
+		float zoom = (float)Screen.width / (float)Screen.height;
+		float wideAspect = 1.6666666f;
 		// Adds zoom only for screens narrower than 5:3, e.g. 4:3 gives 1 + 1.667 - 1.333 = 1.333.
-		num = 1f + num2 - num;
-		if (num < 1f)
+		zoom = 1f + wideAspect - zoom;
+		if (zoom < 1f)
 		{
-			num = 1f;
+			zoom = 1f;
 		}
 		// Multiplies the current size, so each further call compounds the zoom.
-		component.orthographicSize *= num;
-		UIViewport component2 = component.GetComponent<UIViewport>();
-		if (null != component2)
+		camera.orthographicSize *= zoom;
+		UIViewport viewport = camera.GetComponent<UIViewport>();
+		if (null != viewport)
 		{
-			component2.ayb = num;
+			viewport.ayb = zoom;
 		}
 	}
 
 	public static bool Colliding(GameObject mainObject, GameObject otherObject)
 	{
-		Rect rect = mainObject.BoxToRect();
+		Rect mainRect = mainObject.BoxToRect();
 		// An all-zero rect is the no-collider result of BoxToRect, treated as never colliding.
-		if (0f == rect.x && 0f == rect.y && 0f == rect.width && 0f == rect.height)
+		if (0f == mainRect.x && 0f == mainRect.y && 0f == mainRect.width && 0f == mainRect.height)
 		{
 			return false;
 		}
-		Rect rect2 = otherObject.BoxToRect();
-		if (0f == rect2.x && 0f == rect2.y && 0f == rect2.width && 0f == rect2.height)
+		Rect otherRect = otherObject.BoxToRect();
+		if (0f == otherRect.x && 0f == otherRect.y && 0f == otherRect.width && 0f == otherRect.height)
 		{
 			return false;
 		}
-		return AABB.Intersect(rect, rect2);
+		return AABB.Intersect(mainRect, otherRect);
 	}
 
 	public static bool Intersect(Rect a, Rect b)
 	{
-		bool result;
 		AABB.FlipNegative(ref a);
 		AABB.FlipNegative(ref b);
 		// Strict comparisons, so boxes that only touch at an edge do not intersect.
-		bool flag = a.xMin < b.xMax;
-		bool flag2 = a.xMax > b.xMin;
-		bool flag3 = a.yMin < b.yMax;
-		bool flag4 = a.yMax > b.yMin;
-		result = (flag && flag2 && flag3 && flag4);
-		return result;
+		bool leftOverlap = a.xMin < b.xMax;
+		bool rightOverlap = a.xMax > b.xMin;
+		bool bottomOverlap = a.yMin < b.yMax;
+		bool topOverlap = a.yMax > b.yMin;
+		return (leftOverlap && rightOverlap && bottomOverlap && topOverlap);
 	}
 
 	public static float calcDistance(float cX, float cY, float vX, float vY, float pX, float pY)
 	{
-		Vector2 vector = new Vector2(cX, cY);
+		Vector2 c = new Vector2(cX, cY);
 		Vector2 v = new Vector2(vX, vY);
-		Vector2 v2 = new Vector2(pX, pY);
-		Vector2 lhs = v - vector;
+		Vector2 p = new Vector2(pX, pY);
+		Vector2 dir = v - c;
 		// A zero-length line (c equal to v) leaves a zero direction, and the result becomes the
 		// distance from c to p.
-		lhs.Normalize();
-		Vector2 rhs = v2 - vector;
+		dir.Normalize();
+		Vector2 toP = p - c;
 		// Projection onto the infinite line through c and v, not clamped to the segment.
-		Vector2 v3 = vector + Vector2.Dot(lhs, rhs) * lhs;
-		return Vector2.Distance(v3, v2);
+		Vector2 projected = c + Vector2.Dot(dir, toP) * dir;
+		return Vector2.Distance(projected, p);
 	}
 
 	private static Rect BoxToRect(this GameObject obj)
 	{
-		BoxCollider2D component = obj.GetComponent<BoxCollider2D>();
-		if (!component)
+		BoxCollider2D box = obj.GetComponent<BoxCollider2D>();
+		if (!box)
 		{
 			return new Rect(0f, 0f, 0f, 0f);
 		}
 		// Uses localPosition, so both objects must share a parent space for the test to hold.
-		Vector2 vector = obj.transform.localPosition.V2();
-		vector += component.center;
-		vector.x -= component.size.x / 2f;
-		vector.y += component.size.y / 2f;
+		Vector2 corner = obj.transform.localPosition.V2();
+		corner += box.center;
+		corner.x -= box.size.x / 2f;
+		corner.y += box.size.y / 2f;
 		// Top-left origin with a negative height; FlipNegative turns it back into a positive rect.
-		return new Rect(vector.x, vector.y, component.size.x, -component.size.y);
+		return new Rect(corner.x, corner.y, box.size.x, -box.size.y);
 	}
 
 	public static void FlipNegative(ref Rect self)
@@ -91,14 +89,14 @@ public static class AABB
 		if (self.width < 0f)
 		{
 			float x = self.x;
-			float num = self.width *= -1f;
-			self.x = x - num;
+			float width = self.width *= -1f;
+			self.x = x - width;
 		}
 		if (self.height < 0f)
 		{
 			float y = self.y;
-			float num2 = self.height *= -1f;
-			self.y = y - num2;
+			float height = self.height *= -1f;
+			self.y = y - height;
 		}
 	}
 

@@ -31,7 +31,7 @@ public class ObjBase : MonoBehaviour
     /// <summary>
     /// Returns the position the unit should end up at; the default leaves it unchanged.
     /// </summary>
-    public virtual Vector3 CollisionEvent(int row, int ancolor, int index, Unit collidee, Vector3 o_position_)
+    public virtual Vector3 CollisionEvent(int row, int col, int index, Unit collidee, Vector3 o_position_)
     {
         return o_position_;
     }

@@ -65,7 +65,7 @@ public class Sp_obj : ObjBase
         }
     }
 
-    public override Vector3 CollisionEvent(int row, int ancolor, int index, Unit collidee, Vector3 o_position_)
+    public override Vector3 CollisionEvent(int row, int col, int index, Unit collidee, Vector3 o_position_)
     {
         if (gameObject.activeSelf)
         {

@@ -27,7 +27,7 @@ public class Trap_obj : ObjBase
     {
         alreadyEats_.Remove(ignoreUnit);
     }
-    public override Vector3 CollisionEvent(int row, int ancolor, int index, Unit collidee, Vector3 o_position_)
+    public override Vector3 CollisionEvent(int row, int col, int index, Unit collidee, Vector3 o_position_)
     {
 
         if (alreadyEats_.ContainsKey(collidee) == false)

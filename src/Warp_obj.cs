@@ -23,7 +23,7 @@ public class Warp_obj : ObjBase
         alreadyEats_.Remove(pCollisionUnit);
       
     }
-    public override Vector3 CollisionEvent(int row, int ancolor, int index, Unit pCollisionUnit, Vector3 o_position_)
+    public override Vector3 CollisionEvent(int row, int col, int index, Unit pCollisionUnit, Vector3 o_position_)
     {
         if (alreadyEats_.ContainsKey(pCollisionUnit) == false)
         {
@@ -32,14 +32,14 @@ public class Warp_obj : ObjBase
             if (pCollisionUnit.RemoveKey())
             {
 
-                tk2dTileMap sTmpMap = MapManager.GetInst().tileMap;
-                for (int i = 0; i < sTmpMap.GetTilePrefabsListCount(); i++)
+                tk2dTileMap tileMap = MapManager.GetInst().tileMap;
+                for (int i = 0; i < tileMap.GetTilePrefabsListCount(); i++)
                 {
                     int x, y, z;
                     x = y = z = 0;
                     GameObject Outprefab = null;
 
-                    sTmpMap.GetTilePrefabsListItem(i, out x, out y, out z, out Outprefab);
+                    tileMap.GetTilePrefabsListItem(i, out x, out y, out z, out Outprefab);
 
                     // Picks the first other warp on the object layer of the tile map, so with
                     // several warps the target depends on list order.

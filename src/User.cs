@@ -143,7 +143,7 @@ public class User
 			float equipValue = equip.GetSkillValue(type, index);
 			if( equipValue > 0f && showEquip )
 			{
-				if( equip.GetEquip().GetEffectTarget() == 0 )
+				if( equip.GetEquip().GetEffectTarget() == (int)EFFECT_TARGET.SELF )
 				{
 					unit.AddEquipShow(equip.GetEquip());
 					if( this == UserManager.GetInst().myUser )
@@ -151,7 +151,7 @@ public class User
 						unit.sceneMaker.AddEquipExplain(equip);
 					}
 				}
-				else if( equip.GetEquip().GetEffectTarget() == 1 && target != null )
+				else if( equip.GetEquip().GetEffectTarget() == (int)EFFECT_TARGET.ENEMY && target != null )
 				{
 					target.AddEquipShow(equip.GetEquip());
 				}

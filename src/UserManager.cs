@@ -137,7 +137,7 @@ public class UserManager
 		m_userMap.Remove(user.m_srl);
 	}
 
-	public Unit GetOutedUser()
+	public Unit GetOutedUnit()
 	{
 		Unit unit = null;
 		if (m_outedUnits.Count > 0) 

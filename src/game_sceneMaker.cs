@@ -268,7 +268,7 @@ public class game_sceneMaker : MonoBehaviour
             }
         }
 
-        Unit outedUnit = UserManager.GetInst().GetOutedUser();
+        Unit outedUnit = UserManager.GetInst().GetOutedUnit();
         if (outedUnit != null)
         {
             // 하트 : 0  (퇴장)

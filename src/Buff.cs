@@ -68,7 +68,7 @@ public class Buff {
 	bool m_used;
 	
 	public string m_image;
-	public string m_textKey;
+	public string m_text;
 	public string m_eqImage;
 	public string m_eqImageResult;
 	GameObject m_item;
@@ -111,7 +111,7 @@ public class Buff {
 		if (m_type == BuffType.HPPlus_S)
 		{
 			m_image = "hp_s";
-            	m_textKey = LanguageManager.GetInst().GetText("BUFF_HPPLUS");
+            	m_text = LanguageManager.GetInst().GetText("BUFF_HPPLUS");
 			m_param = 10.0f;
 			m_duringTime = 0;
 			m_tm_color = new Color(221.0f/255.0f, 84.0f/255.0f, 47.0f/255.0f);
@@ -120,7 +120,7 @@ public class Buff {
 		else if(m_type == BuffType.SPPlus_S)
 		{
 			m_image = "sp_s";
-            	m_textKey = LanguageManager.GetInst().GetText("BUFF_SPPLUS");
+            	m_text = LanguageManager.GetInst().GetText("BUFF_SPPLUS");
 			// SP restore uses 999, which presumably fills SP completely, depending on OffsetSp's
 			// limits.
 			m_param = 999f;
@@ -132,7 +132,7 @@ public class Buff {
 		else if(m_type == BuffType.ChangeNotMe)
 		{
 			m_time = 2.5f;
-            	m_textKey = LanguageManager.GetInst().GetText("BUFF_CHANGE");
+            	m_text = LanguageManager.GetInst().GetText("BUFF_CHANGE");
 			m_duringTime = 0;
 			m_image = "pchange";
 			m_tm_color = new Color(221.0f/255.0f, 84.0f/255.0f, 47.0f/255.0f);
@@ -141,7 +141,7 @@ public class Buff {
 		else if ( m_type == BuffType.HPMinusAll_S)
 		{
 			m_image = "php_s";
-            	m_textKey = LanguageManager.GetInst().GetText("BUFF_HPMINUS");
+            	m_text = LanguageManager.GetInst().GetText("BUFF_HPMINUS");
 			m_param = -10.0f;
 			m_duringTime = 0;
 			m_tm_color = new Color(114.0f/255.0f, 45.0f/255.0f, 218.0f/255.0f);
@@ -150,7 +150,7 @@ public class Buff {
 		else if ( m_type == BuffType.HPMinusAll_M)
 		{
 			m_image = "php_l";
-            	m_textKey = LanguageManager.GetInst().GetText("BUFF_HPMINUS");
+            	m_text = LanguageManager.GetInst().GetText("BUFF_HPMINUS");
 			m_param = -20.0f;
 			m_duringTime = 0;
 			m_tm_color = new Color(114.0f/255.0f, 45.0f/255.0f, 218.0f/255.0f);
@@ -159,7 +159,7 @@ public class Buff {
 		else if(m_type == BuffType.SPMinusAll_S)
 		{
 			m_image = "psp_s";
-            	m_textKey = LanguageManager.GetInst().GetText("BUFF_SPMINUS");
+            	m_text = LanguageManager.GetInst().GetText("BUFF_SPMINUS");
 			m_param = -50f;
 			m_duringTime = 0;
 			m_tm_color = new Color(114.0f/255.0f, 45.0f/255.0f, 218.0f/255.0f);
@@ -168,7 +168,7 @@ public class Buff {
 		else if(m_type == BuffType.CtrlReverseAll_S)
 		{
 			m_image = "control_s";
-            	m_textKey = LanguageManager.GetInst().GetText("BUFF_CTRLREVERSE");
+            	m_text = LanguageManager.GetInst().GetText("BUFF_CTRLREVERSE");
 			m_duringTime = 7.0f;
 			m_enableRemove = true;
 			m_tm_color = new Color(114.0f/255.0f, 45.0f/255.0f, 218.0f/255.0f);
@@ -177,7 +177,7 @@ public class Buff {
 		else if(m_type == BuffType.ViewReverseAll_S)
 		{
 			m_image = "mirror_s";
-            	m_textKey = LanguageManager.GetInst().GetText("BUFF_VIEWREVERSE");
+            	m_text = LanguageManager.GetInst().GetText("BUFF_VIEWREVERSE");
 			m_duringTime = 7.0f;
 			m_enableRemove = true;
 			m_tm_color = new Color(114.0f/255.0f, 45.0f/255.0f, 218.0f/255.0f);
@@ -186,7 +186,7 @@ public class Buff {
 		else if(m_type == BuffType.SightDecreaseAll_S)
 		{
 			m_image = "blind_s";
-            	m_textKey = LanguageManager.GetInst().GetText("BUFF_SIGHTCURSE");
+            	m_text = LanguageManager.GetInst().GetText("BUFF_SIGHTCURSE");
 			m_duringTime = 7.0f;
 			m_enableRemove = true;
 			m_tm_color = new Color(114.0f/255.0f, 45.0f/255.0f, 218.0f/255.0f);
@@ -195,7 +195,7 @@ public class Buff {
 		else if(m_type == BuffType.SpeedMinusAll_S)
 		{
 			m_image = "pspeed_s";
-            	m_textKey = LanguageManager.GetInst().GetText("BUFF_SPEEDMINUS");
+            	m_text = LanguageManager.GetInst().GetText("BUFF_SPEEDMINUS");
 			m_param = 0.325f;
 			m_duringTime = 7.0f;
 			m_enableRemove = true;
@@ -256,7 +256,7 @@ public class Buff {
 		else if(m_type == BuffType.Acceleration)
 		{
 			m_image = "speed_s";
-            	m_textKey = LanguageManager.GetInst().GetText("BUFF_SPEEDPLUS");
+            	m_text = LanguageManager.GetInst().GetText("BUFF_SPEEDPLUS");
 			m_eqImage = "aitem_speed_icon";
 			m_duringTime = 2.5f;
 			// The label stays up for the whole boost; Active recomputes it once skills are
@@ -272,7 +272,7 @@ public class Buff {
 		{
 			m_image = "scanner";
 			m_eqImage = "aitem_scanner_icon";
-            	m_textKey = LanguageManager.GetInst().GetText("BUFF_SCANNER");
+            	m_text = LanguageManager.GetInst().GetText("BUFF_SCANNER");
 			m_duringTime = 5;
 			m_aniTime = m_duringTime;
 			m_removeBlinkTime = 1f;
@@ -486,7 +486,7 @@ public class Buff {
 			}
 
 			m_trans.GetChild(0).GetComponent<tk2dTextMesh>().font = LanguageManager.GetInst().GetTk2dFontData();
-			m_trans.GetChild(0).GetComponent<tk2dTextMesh>().text = m_textKey;
+			m_trans.GetChild(0).GetComponent<tk2dTextMesh>().text = m_text;
 			m_trans.GetChild(0).GetComponent<tk2dTextMesh>().color = m_tm_color;
 			if(isPlayer == true)
 			{
@@ -498,7 +498,7 @@ public class Buff {
 			for(int i = 0; i < m_trans.GetChild(0).childCount;i++)
 			{
 				m_trans.GetChild(0).GetChild(i).GetComponent<tk2dTextMesh>().font = LanguageManager.GetInst().GetTk2dFontData();
-				m_trans.GetChild(0).GetChild(i).GetComponent<tk2dTextMesh>().text = m_textKey;
+				m_trans.GetChild(0).GetChild(i).GetComponent<tk2dTextMesh>().text = m_text;
 				m_trans.GetChild(0).GetChild(i).GetComponent<tk2dTextMesh>().color = m_tm_outline_color;
 				if(isPlayer == true)
 				{
@@ -1078,7 +1078,7 @@ public class Buff {
 			m_canOverlap = m_canOverlap,
 			m_enableRemove = m_enableRemove,
 			m_owner = m_owner,
-			m_textKey= m_textKey,
+			m_text= m_text,
 			m_tm_color = m_tm_color,
 			m_tm_outline_color = m_tm_outline_color
 		};

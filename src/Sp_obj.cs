@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class Sp_obj : ObjBase 
 {
-    bool poped_ = false;
+    bool popped_ = false;
 
 	// Use this for initialization
 	new public void Start () 
@@ -34,14 +34,14 @@ public class Sp_obj : ObjBase
         // Timers only advance while the pickup is inactive, because it hides its own GameObject.
         if (!gameObject.activeSelf)
         {
-            if (poped_ == false)
+            if (popped_ == false)
             {
                 timer += rSec;
 
                 if (timer > FirstPopTime)
                 {
                     this.gameObject.SetActive(true);
-                    poped_ = true;
+                    popped_ = true;
                 }
 
             }

@@ -20,7 +20,7 @@ public class game_sceneMaker : MonoBehaviour
     public bool isObserverMode;
     public GameObject boardNotice;
     public UILabel boardNotice_lb;
-    private float boardNoticeCd;
+    private float countDownCd;
     public UILabel[] gameUIIDNames;
     public UIProgressBar[] gameUIHPBars;
     private string boardText;
@@ -345,13 +345,13 @@ public class game_sceneMaker : MonoBehaviour
 
     private void TimeStamp(float deltaTime)
     {
-        boardNoticeCd += deltaTime;
+        countDownCd += deltaTime;
         // sec starts at 3 and is only lowered once per full second of accumulated deltaTime,
         // giving the sprites 2, 1, "go", then the destroy branch at sec == -1; after that sec
         // stays -1 and this block never runs again.
-        if (boardNoticeCd >= 1.0f && sec >= 0)
+        if (countDownCd >= 1.0f && sec >= 0)
         {
-            boardNoticeCd = 0f;
+            countDownCd = 0f;
             --sec;
             if (sec > 0)
             {

@@ -21,7 +21,7 @@ public static class AABB
 		UIViewport viewport = camera.GetComponent<UIViewport>();
 		if (null != viewport)
 		{
-			viewport.ayb = zoom;
+			viewport.fullSize = zoom;
 		}
 	}
 

@@ -1,6 +1,5 @@
 // Stand-in for NGUI's controls: UIButtonColor and UIButton (state, isEnabled, normalSprite),
-// UIToggle, UIInput (its value shows in its label), UIProgressBar, UIPopupList and UIViewport
-// (with this project's addition ayb).
+// UIToggle, UIInput (its value shows in its label), UIProgressBar, UIPopupList and UIViewport.
 using UnityEngine;
 
 public class UIButtonColor : MonoBehaviour
@@ -143,6 +142,6 @@ public class UIPopupList : MonoBehaviour
 
 public class UIViewport : MonoBehaviour
 {
-	/// <summary>This project's addition: the zoom factor AABB.ResizeOrthographic gives the viewport.</summary>
-	public float ayb = 1f;
+	/// <summary>The zoom factor AABB.ResizeOrthographic gives the viewport.</summary>
+	public float fullSize = 1f;
 }

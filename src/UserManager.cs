@@ -44,7 +44,7 @@ public class UserManager
 	{
 		JsonTextParser parser = new JsonTextParser();
 		JsonObjectCollection root = (JsonObjectCollection)(parser.Parse(msg) as JsonObjectCollection)["ref"];
-		string srl =  ((JsonObject)root["userId"].GetValue()).ToString();
+		string srl =  root["userId"].GetValue().ToString();
 	}
 
 	public User OtherUserJoin(string msg) 
@@ -55,7 +55,7 @@ public class UserManager
 		JsonObjectCollection brief = (JsonObjectCollection)root["brief"];
 
 		User newUser = new User();
-		newUser.m_srl = ((JsonObject)root["srl"].GetValue()).ToString();
+		newUser.m_srl = root["srl"].GetValue().ToString();
 		newUser.m_isOnline = false;
 		newUser.SetBriefInfo(brief);
 		AddUser(newUser);
@@ -68,7 +68,7 @@ public class UserManager
 		JsonTextParser parser = new JsonTextParser();
 		JsonObjectCollection root = (JsonObjectCollection)(parser.Parse(msg) as JsonObjectCollection)["ref"];
 		
-		string outUserSrl =  ((JsonObject)root["outUserSrl"].GetValue()).ToString();
+		string outUserSrl =  root["outUserSrl"].GetValue().ToString();
 		RemoveUser(m_userMap[outUserSrl]);
 	}
 
@@ -100,7 +100,7 @@ public class UserManager
 			JsonObjectCollection brief = (JsonObjectCollection)user["brief"];
 			
 			User newUser = new User();
-			newUser.m_srl = ((JsonObject)user["srl"].GetValue()).ToString();
+			newUser.m_srl = user["srl"].GetValue().ToString();
 			newUser.m_isOnline = true;
 			newUser.SetBriefInfo(brief);
 

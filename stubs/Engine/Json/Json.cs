@@ -3,10 +3,8 @@
 // Parsing and writing are handed on to System.Text.Json. Only the members src/ calls are here.
 //
 // Conventions, chosen from how src/ uses them:
-// - GetValue() returns a JsonObject (the node itself), never a CLR string/double/bool, because the
-//   game casts its result: ((JsonObject)root["api"].GetValue()).ToString() (MatchServer.cs,
-//   UserManager.cs). Its ToString() is the plain value text, so int.Parse/float.Parse/bool.Parse
-//   and comparisons like == "True" work on it.
+// - GetValue() returns the node itself, whose ToString() is the plain value text, so the game's
+//   GetValue().ToString() feeds int.Parse/float.Parse/bool.Parse and comparisons like == "True".
 // - A value's ToString() is its plain text: strings as they are, numbers in invariant culture with
 //   no decimal part when whole ("3", "1.5"), booleans "True"/"False". A collection's ToString() is
 //   its JSON text ({...} or [...]), which the game sends over the network.

@@ -8,10 +8,10 @@ using SmoothMoves;
 public class EffectManager{
 	public class EffectProp
 	{
-	    public string start_eff_index;
-		public BoneAnimation run_eff_index;
-		public float end_eff_time;
-		public bool parent_scale_use;
+	    public string eff_name;
+		public BoneAnimation eff_ani;
+		public float eff_time_left;
+		public bool is_blinking;
 	}
 
 	private static EffectManager inst;

@@ -1705,9 +1705,9 @@ public class Unit : MonoBehaviour {
 			effectObj.transform.localPosition = localPos;
 			effectObj.transform.localScale = Vector3.one;
 			EffectManager.EffectProp e = new EffectManager.EffectProp ();
-			e.end_eff_time = time;
-			e.run_eff_index = effectObj.GetComponent<SmoothMoves.BoneAnimation> ();
-			e.start_eff_index = a;
+			e.eff_time_left = time;
+			e.eff_ani = effectObj.GetComponent<SmoothMoves.BoneAnimation> ();
+			e.eff_name = a;
 			if (this != sceneMaker.myUnit) {
 				if (IsOnTransparent () || bush != null) {
 					effectObj.renderer.enabled = false;
@@ -1718,9 +1718,9 @@ public class Unit : MonoBehaviour {
 
 		EffectManager.EffectProp ef = effects [a];
 		if (refresh) {
-			ef.end_eff_time = Mathf.Max(ef.end_eff_time, time);
+			ef.eff_time_left = Mathf.Max(ef.eff_time_left, time);
 		} else {
-			ef.end_eff_time = time;
+			ef.eff_time_left = time;
 		}
 	}
 	
@@ -1728,7 +1728,7 @@ public class Unit : MonoBehaviour {
 	{
 		foreach(var ef in effects)
 		{
-			ef.Value.run_eff_index.renderer.enabled = a;
+			ef.Value.eff_ani.renderer.enabled = a;
 		}
 	}
 
@@ -1736,7 +1736,7 @@ public class Unit : MonoBehaviour {
 	{
 		foreach(var ef in effects)
 		{
-			ef.Value.run_eff_index.SetMeshColor( new Color( baseColor.r, baseColor.g, baseColor.b, a) );
+			ef.Value.eff_ani.SetMeshColor( new Color( baseColor.r, baseColor.g, baseColor.b, a) );
 		}
 	}
 
@@ -1747,22 +1747,22 @@ public class Unit : MonoBehaviour {
 		List<string> list = new List<string>();
 		foreach (var ef in effects)
 		{
-			ef.Value.end_eff_time = ef.Value.end_eff_time - deltaTime;
-			if(ef.Value.end_eff_time <= blinkTime && !ef.Value.parent_scale_use)
+			ef.Value.eff_time_left = ef.Value.eff_time_left - deltaTime;
+			if(ef.Value.eff_time_left <= blinkTime && !ef.Value.is_blinking)
 			{
-				ef.Value.parent_scale_use = true;
-				iTween.ValueTo(gameObject, iTween.Hash("name", "blink:"+ef.Value.start_eff_index
+				ef.Value.is_blinking = true;
+				iTween.ValueTo(gameObject, iTween.Hash("name", "blink:"+ef.Value.eff_name
 				                                       ,"from", 1f
 				                                       ,"to", 0.25f
 				                                       ,"time", 0.2f
 				                                       ,"onupdate", "SetEffectsAlpha"
 				                                       ,"looptype", "pingpong"));
 			}
-			if(ef.Value.end_eff_time <= 0)
+			if(ef.Value.eff_time_left <= 0)
 			{
-				iTween.StopByName(gameObject, "blink:"+ef.Value.start_eff_index);
+				iTween.StopByName(gameObject, "blink:"+ef.Value.eff_name);
 				list.Add(ef.Key);
-                          	UnityEngine.Object.Destroy (ef.Value.run_eff_index.gameObject);
+                          	UnityEngine.Object.Destroy (ef.Value.eff_ani.gameObject);
 			}
 		}
 		foreach (var l in list) {

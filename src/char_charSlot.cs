@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class char_charSlot : MonoBehaviour {
 
-	UISprite m_charThumnail;
+	UISprite m_charThumbnail;
 	UILabel m_userID;
 	UISprite m_nationFlag;
 
@@ -18,24 +18,24 @@ public class char_charSlot : MonoBehaviour {
 
 	public void RefreshInfo(User user)
 	{
-		if (m_charThumnail == null) 
+		if (m_charThumbnail == null) 
 		{
-			m_charThumnail = GetComponent<UISprite>();
+			m_charThumbnail = GetComponent<UISprite>();
 			m_userID = transform.FindChild("userId").GetComponent<UILabel>();
 			m_nationFlag = transform.FindChild("nation").GetComponent<UISprite>();
 		}
 	
 		if (user == null) // wait
 		{
-			m_charThumnail.spriteName = "result_lose_thumbnail";
-			m_charThumnail.MakePixelPerfect();
+			m_charThumbnail.spriteName = "result_lose_thumbnail";
+			m_charThumbnail.MakePixelPerfect();
 			m_userID.text = "Waiting..";
 			m_nationFlag.gameObject.SetActive(false);
 		}
 		else 
 		{
-			m_charThumnail.spriteName = "char_" + user.charOwn.GetChar().GetName() + "_thumnail";
-			m_charThumnail.MakePixelPerfect();
+			m_charThumbnail.spriteName = "char_" + user.charOwn.GetChar().GetName() + "_thumnail";
+			m_charThumbnail.MakePixelPerfect();
 			m_userID.text = user.id;
 			string ccode = user.country;
 			if (SubUtil.IsExistFlag(ccode) == false) 

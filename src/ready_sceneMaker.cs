@@ -28,7 +28,7 @@ public class ready_sceneMaker : MonoBehaviour
     /// Set once a disconnect check has started. It stops a second check and makes the OK button
     /// leave the room instead of just closing the notice.
     /// </summary>
-    bool isConnectChekcing=false;
+    bool isConnectChecking=false;
 
     float deltaWaitTime;
     TouchScreenKeyboard chat;
@@ -62,11 +62,11 @@ public class ready_sceneMaker : MonoBehaviour
 
         // The disconnect notice opens once the match server connection is lost, unless the game
         // is single play.
-        if(MatchServer.GetInst().m_isDisconnected && !isConnectChekcing)
+        if(MatchServer.GetInst().m_isDisconnected && !isConnectChecking)
         {
             if (!PlayerManager.GetInst().IS_SINGLE_PLAY)
             {
-                isConnectChekcing = true;
+                isConnectChecking = true;
                 StartCoroutine(CheckDisconnected());
             }
         }
@@ -149,7 +149,7 @@ public class ready_sceneMaker : MonoBehaviour
 
     public void OnOkPanelOkBtn()
     {   
-        if (isConnectChekcing)
+        if (isConnectChecking)
         {            
             OnBack();
         }

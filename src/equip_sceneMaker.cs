@@ -585,7 +585,7 @@ public class equip_sceneMaker : MonoBehaviour
 	/// An item selects the upgrade result, a positive sellGold selects the sale message, and
 	/// anything else shows result as plain text, such as an error or a failure message.
 	/// </summary>
-	public void OpenOkPanel(EquipmentOwn equipObj, bool boolVal, int sellGold, string result) {
+	public void OpenOkPanel(EquipmentOwn equipObj, bool upgradeSuccess, int sellGold, string result) {
 		GameObject okPanelObj = m_EquipUpOKDialog;
 		okPanelObj.SetActive (true);
 
@@ -600,7 +600,7 @@ public class equip_sceneMaker : MonoBehaviour
 			string resultTxt;
 
 			// 성공.
-			if (boolVal) {
+			if (upgradeSuccess) {
 				upgradeResultTransform.GetComponent<UILabel> ().gradientTop = new Color (255/255.0f, 252/255.0f, 126/255.0f);
 				upgradeResultTransform.GetComponent<UILabel> ().gradientBottom = new Color (251/255.0f, 153/255.0f, 30/255.0f);
 				upgradeResultTransform.GetComponent<UILabel> ().gradientMiddle = new Color (142/255.0f, 93/255.0f, 20/255.0f);

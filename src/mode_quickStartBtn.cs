@@ -31,14 +31,14 @@ public class mode_quickStartBtn : MonoBehaviour
 	{
 		User own_user = UserManager.GetInst().myUser;
 		
-		JsonObjectCollection my_robot = new JsonObjectCollection();
+		JsonObjectCollection request_data = new JsonObjectCollection();
 		
-		my_robot.Add(new JsonNumericValue("leagueCsvId", 1));
-		my_robot.Add(new JsonNumericValue ("channel", 20));
+		request_data.Add(new JsonNumericValue("leagueCsvId", 1));
+		request_data.Add(new JsonNumericValue ("channel", 20));
 		string result_url = "room/join";
 		// The response coroutine resumes only after the request finishes, so the loading image
 		// stays visible until then.
-		WWW www = WServer.GetInst().RequestT(result_url, my_robot.ToString());
+		WWW www = WServer.GetInst().RequestT(result_url, request_data.ToString());
 		yield return www;
 		// On error the loading image is hidden here; on success it stays visible.
 		if (www.error != null)

@@ -40,8 +40,8 @@ public class mode_sceneMaker : MonoBehaviour
 		okPanelObject.SetActive (true);
 		
 		// Expects the panel to hold a "Dialog" child with a "body" child that has a UILabel.
-		GameObject ok_panel_object = okPanelObject.transform.FindChild ("Dialog").FindChild ("body").gameObject;
-		ok_panel_object.GetComponent<UILabel> ().text = str;
+		GameObject ok_panel_body = okPanelObject.transform.FindChild ("Dialog").FindChild ("body").gameObject;
+		ok_panel_body.GetComponent<UILabel> ().text = str;
 	}
 	
 	public void OnOkPanelOkBtn()

@@ -290,10 +290,10 @@ public class pet_sceneMaker : MonoBehaviour {
 	}		
 	IEnumerator RequestWebPetUpgrade(){
 		
-		PetOwn upgrePetOwn = PlayerManager.GetInst().GetPetMap()[inspectPet.GetId()];
+		PetOwn upgradePetOwn = PlayerManager.GetInst().GetPetMap()[inspectPet.GetId()];
 		
 		JsonObjectCollection collection = new JsonObjectCollection();
-		collection.Add(new JsonStringValue("id", upgrePetOwn.GetId()));
+		collection.Add(new JsonStringValue("id", upgradePetOwn.GetId()));
 		
 		string reqUrl = "pet/upgrade";
 		WWW reqWWW = WServer.GetInst().RequestT(reqUrl,collection.ToString());
@@ -315,7 +315,7 @@ public class pet_sceneMaker : MonoBehaviour {
 				RefreshPetList();
 				// Reads the level from the same PetOwn after parsing, so it shows the new level
 				// only if ParsePetUpData updates that object in place.
-				OpenOkBox(inspectPet.GetName() + "\n" +"레벨 "+ upgrePetOwn.GetLevel() + " 으로 레벨업!");
+				OpenOkBox(inspectPet.GetName() + "\n" +"레벨 "+ upgradePetOwn.GetLevel() + " 으로 레벨업!");
 				SelectPetSlot(inspectPet);
 			}else{
 				print("PetUpFail");
@@ -344,11 +344,11 @@ public class pet_sceneMaker : MonoBehaviour {
 		StartCoroutine(RequestWebPetSell());
 	}
 	IEnumerator RequestWebPetSell(){
-		PetOwn upgrePetOwn = PlayerManager.GetInst().GetPetMap()[inspectPet.GetId()];
+		PetOwn sellPetOwn = PlayerManager.GetInst().GetPetMap()[inspectPet.GetId()];
 		
 		JsonObjectCollection collection = new JsonObjectCollection();
-		collection.Add(new JsonStringValue("id", upgrePetOwn.GetId()));
-		collection.Add(new JsonNumericValue("sellGold", upgrePetOwn.GetSellPrice()));
+		collection.Add(new JsonStringValue("id", sellPetOwn.GetId()));
+		collection.Add(new JsonNumericValue("sellGold", sellPetOwn.GetSellPrice()));
 		
 		string reqUrl = "pet/sell";
 		WWW reqWWW = WServer.GetInst().RequestT(reqUrl,collection.ToString());

@@ -131,12 +131,12 @@ public class slobby_sceneMaker : MonoBehaviour
 		Character charInfo = PlayerManager.GetInst().GetCurCharacter().GetChar();
 		GameObject preObj = CharManager.GetInst().GetCharObj(charInfo.GetName()) as GameObject;
 		
-		GameObject key =  Instantiate(preObj.transform.FindChild(charInfo.GetName()).gameObject) as GameObject;
-		key.transform.parent = GameObject.Find("Panel1").transform;
-		key.transform.localScale = new Vector3(-1,1,1)*130f;
-		key.transform.localPosition  = new Vector3(18f, -135f, 0);
+		GameObject charObj =  Instantiate(preObj.transform.FindChild(charInfo.GetName()).gameObject) as GameObject;
+		charObj.transform.parent = GameObject.Find("Panel1").transform;
+		charObj.transform.localScale = new Vector3(-1,1,1)*130f;
+		charObj.transform.localPosition  = new Vector3(18f, -135f, 0);
 		
-		curRenderedChar = key;
+		curRenderedChar = charObj;
 	}
 	
 	/// <summary>
@@ -935,15 +935,14 @@ public class slobby_sceneMaker : MonoBehaviour
 		// nothing happens.
 		if(PlayerManager.GetInst().GetGoldAdder() > 0)
 		{
-			GameObject key = flyScore;
-			key.GetComponent<UILabel>().text = "+" + PlayerManager.GetInst().GetGoldAdder();
-			key.SetActive (true);
+			flyScore.GetComponent<UILabel>().text = "+" + PlayerManager.GetInst().GetGoldAdder();
+			flyScore.SetActive (true);
 			
 			// 플레이.
-			key.GetComponent<TweenAlpha>().ResetToBeginning();
-			key.GetComponent<TweenPosition>().ResetToBeginning();
-			key.GetComponent<TweenAlpha>().PlayForward();
-			key.GetComponent<TweenPosition>().PlayForward();
+			flyScore.GetComponent<TweenAlpha>().ResetToBeginning();
+			flyScore.GetComponent<TweenPosition>().ResetToBeginning();
+			flyScore.GetComponent<TweenAlpha>().PlayForward();
+			flyScore.GetComponent<TweenPosition>().PlayForward();
 			
 			PlayerManager.GetInst().GoldAdderCalc();
 			RefreshScene();
@@ -1069,25 +1068,25 @@ public class slobby_sceneMaker : MonoBehaviour
 		// the mount succeeds.
 		curRenderedChar.SetActive(false);
 		unlockBox.SetActive(true);
-		GameObject key = unlockBox.transform.FindChild("result").gameObject;
+		GameObject resultObj = unlockBox.transform.FindChild("result").gameObject;
 		
 		// A fourth child is the character model from the previous popup. It is destroyed at once
 		// so FindChild and the count do not see it again.
-		if(key.transform.childCount == 4)
+		if(resultObj.transform.childCount == 4)
 		{
-			DestroyImmediate( key.transform.GetChild(3).gameObject );
+			DestroyImmediate( resultObj.transform.GetChild(3).gameObject );
 		}
 		
 		Character cInfo = CharManager.GetInst().GetCharInfo(id);
-		key.transform.FindChild("title").GetComponent<UILabel>().text = cInfo.GetShowName();
-		key.transform.FindChild("explain").GetComponent<UILabel>().text = cInfo.GetExplain();
-		key.transform.FindChild("newBadge").gameObject.SetActive(true);
+		resultObj.transform.FindChild("title").GetComponent<UILabel>().text = cInfo.GetShowName();
+		resultObj.transform.FindChild("explain").GetComponent<UILabel>().text = cInfo.GetExplain();
+		resultObj.transform.FindChild("newBadge").gameObject.SetActive(true);
 		
 		GameObject preObj = CharManager.GetInst().GetCharObj(cInfo.GetName()) as GameObject;
 		
 		GameObject uiChar = Instantiate( preObj.transform.FindChild(cInfo.GetName()).gameObject) as GameObject;
 		uiChar.name = "charInfo";
-		uiChar.transform.parent = key.transform;
+		uiChar.transform.parent = resultObj.transform;
 		uiChar.transform.localScale = new Vector3(-1,1,1)*120f;
 		uiChar.transform.localPosition  = new Vector3(0, -114f, 0);
 		uiChar.GetComponent<SmoothMoves.BoneAnimation>().playAutomatically = false;

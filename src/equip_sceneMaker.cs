@@ -752,8 +752,6 @@ public class equip_sceneMaker : MonoBehaviour
     #region Method
     void RefreshEquipSlotList()
 	{
-		Character ch = PlayerManager.GetInst().GetCurCharacter().GetChar();
-
 		// 장비 슬롯 리스트 갱신
 		for (int i = 0; i < m_equippedSlotObj.Length; ++i)
 		{
@@ -773,7 +771,7 @@ public class equip_sceneMaker : MonoBehaviour
 			EquipmentOwn equipObj = PlayerManager.GetInst().GetEquipList()[i];
 			
 				
-			GameObject go = (GameObject)NGUITools.AddChild(m_equipSlotGrid.gameObject, m_equipSlotPrefab);
+			GameObject go = NGUITools.AddChild(m_equipSlotGrid.gameObject, m_equipSlotPrefab);
 			go.GetComponent<equip_equipSlot>().sceneMaker = this;
 
 			RefreshSlotInfo(go, equipObj);

@@ -29,8 +29,6 @@ public class mode_quickStartBtn : MonoBehaviour
 
 	IEnumerator MatchRequest()
 	{
-		User own_user = UserManager.GetInst().myUser;
-		
 		JsonObjectCollection request_data = new JsonObjectCollection();
 		
 		request_data.Add(new JsonNumericValue("leagueCsvId", 1));

@@ -548,7 +548,6 @@ public class slobby_sceneMaker : MonoBehaviour
 	
 	IEnumerator MatchRequest()
 	{
-		User userInfo = UserManager.GetInst().myUser;
 		JsonObjectCollection jsonData = new JsonObjectCollection();
 		if(MatchServer.GetInst().m_userToken != string.Empty)
 		{

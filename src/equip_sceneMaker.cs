@@ -608,7 +608,7 @@ public class equip_sceneMaker : MonoBehaviour
 				resultTxt = "강화 성공";
 
 				// The level is lowered by one only to render the skill text from before the
-				// upgrade, then raised back at 562; both calls must stay paired and in this order,
+				// upgrade, then raised back below; both calls must stay paired and in this order,
 				// or the item keeps the wrong level.
 				equipObj.SetLevel (equipObj.GetLevel () - 1);
 

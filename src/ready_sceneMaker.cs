@@ -291,7 +291,7 @@ public class ready_sceneMaker : MonoBehaviour
             UILabel label1 = chatGrid.GetChild(i).GetComponent<UILabel>();
             UILabel label2 = chatGrid.GetChild(i + 1).GetComponent<UILabel>();
 
-            label1.fontData = label2.fontData;
+            label1.bitmapFont = label2.bitmapFont;
             label1.text = label2.text;
         }
 
@@ -299,7 +299,7 @@ public class ready_sceneMaker : MonoBehaviour
         label.text = writeString;
         // The font is set per line from the sending user, and it moves with the text when lines
         // shift.
-        label.fontData = LanguageManager.GetInst().GetNguiFontDataByUser(user);        
+        label.bitmapFont = LanguageManager.GetInst().GetNguiFontDataByUser(user);        
     }
 
     public void RefreshUserList()

@@ -30,8 +30,8 @@ public class UILabel : UIWidget
 	UIFont mFont;
 	Object mAmbigiousFont;
 
-	/// <summary>This project's NGUI addition: the label's UIFont.</summary>
-	public UIFont fontData
+	/// <summary>The label's bitmap font (a UIFont).</summary>
+	public UIFont bitmapFont
 	{
 		get { return mFont; }
 		set { mFont = value; }

@@ -118,7 +118,7 @@ public class pet_sceneMaker : MonoBehaviour {
 			float progress = (float)petOwn.GetLevel() / (float)csvPet.GetMaxLevel();
 			
 			levelPanel.transform.GetChild(1).gameObject.SetActive(true);
-			levelPanel.transform.GetChild(1).GetComponent<UIProgressBar>().sliderValue = progress;
+			levelPanel.transform.GetChild(1).GetComponent<UIProgressBar>().value = progress;
 		}else{
 			//구매버튼
 			if(csvPet.GetLimitLevel() > PlayerManager.GetInst().GetLevel()){
@@ -162,7 +162,7 @@ public class pet_sceneMaker : MonoBehaviour {
 			Transform childTransform = skillGrid.GetChild(i);
 			childTransform.gameObject.SetActive(true);
 			childTransform.FindChild("name").GetComponent<UILabel>().text = sSkillName;
-			childTransform.FindChild("skillBar").GetComponent<UIProgressBar>().sliderValue 
+			childTransform.FindChild("skillBar").GetComponent<UIProgressBar>().value 
 					= Mathf.Clamp01(fShowValue / maxValue);
 			childTransform.FindChild("value").GetComponent<UILabel>().text = fShowValue.ToString();
 			

@@ -125,13 +125,6 @@ public class UIProgressBar : MonoBehaviour
 		get { return mValue; }
 		set { mValue = Mathf.Clamp01(value); }
 	}
-
-	/// <summary>NGUI's older name for value.</summary>
-	public float sliderValue
-	{
-		get { return value; }
-		set { this.value = value; }
-	}
 }
 
 public class UIPopupList : MonoBehaviour

@@ -19,7 +19,7 @@ public class Block_obj : ObjBase
 		return ObjType.Box;
 	}
 
-    public override Vector3 CollisionEvent(int itx, int ity, int itz, Unit unit, Vector3 new_pos)
+    public override Vector3 CollisionEvent(int row, int col, int index, Unit unit, Vector3 new_pos)
     {
         return new_pos;
     }

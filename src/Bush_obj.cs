@@ -113,7 +113,7 @@ public class Bush_obj : ObjBase
 		unit.OnAlphaUpdate(unit.alpha);
 	}
 
-	public override Vector3 CollisionEvent (int itx, int ity, int itz, Unit unit, Vector3 new_pos)
+	public override Vector3 CollisionEvent (int row, int col, int index, Unit unit, Vector3 new_pos)
 	{
 		// Still inside the same bush, so only refresh the half alpha.
 		if(unit.bush == this)
